@@ -1,0 +1,46 @@
+using System;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.RILShared;
+
+namespace Brarenix.Musketeer.Server.Messages
+{
+    internal sealed class CopyDBMessage : BaseDbMessage
+    {
+        #region C'tor / D'tor
+        public CopyDBMessage(string newdb)
+        {
+            dbaAction = eDataBaseAction.Copying;
+            _newdb = newdb;
+        }
+        #endregion // C'tor / D'tor
+
+        #region BaseDBMessage
+        internal override void Run()
+        {
+            try
+            {
+                RILCommonDebug.DBG("CopyDB");
+                // The current name is read before the ini file is changed so that it can serve as
+                // the copy source.
+                string current = IniFile.GetValue("database", "AxTrax1");
+                // The ini file is saved and the connection strings renewed before the copy. If
+                // DoCopyDB fails, the settings already point at the new database.
+                IniFile.SetValue("database", _newdb);
+                IniFile.SaveIniFile();
+                DB.RenewConnectionStrings();
+                BaseDB<BackupDB>.Instance.DoCopyDB(current, _newdb);
+            }
+            catch (Exception exc)
+            {
+                RILCommonDebug.ErrorLog(exc);
+                DB.RestartDb = true;
+            }
+        }
+        #endregion // BaseDBMessage
+
+        #region Private data
+        private readonly string _newdb;
+        #endregion Private data
+    }
+}

@@ -1,0 +1,13 @@
+using Brarenix.Musketeer.Shared.ACEntities;
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
+
+namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
+{
+	/// <summary>
+	/// Summary description for AuthorizationCodeDownloadMessage.
+	/// </summary>
+	public sealed class AuthorizationCodeDownloadMessage : BaseHlxMessage
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Brarenix.Musketeer.Server.Messages.Protocol825
+{
+    /// <summary>
+    /// Adds no members, so all behaviour comes from LinkedMessage.
+    /// </summary>
+    public sealed class UpdateTimeLinkedMessage : LinkedMessage
+    {
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using LKWni8uX2xm8vw9e0o;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.RILShared;
+using System.Data.OleDb;
+
+namespace ClearDatabaseTasks
+{
+    /// <summary>
+    /// Runs a full clear of the database; the base class holds the action kind in w7Mvtm56Oh, set
+    /// here to ClearNow.
+    /// </summary>
+    internal sealed class ClearDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    {
+        public ClearDatabaseTask() {
+            w7Mvtm56Oh = eDataBaseAction.ClearNow;
+        }
+
+        internal override void Execute()
+        {
+            try
+            {
+                RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(86980), false, Resources.CryptoHelper.LookupString(91096), Resources.CryptoHelper.LookupString(91248), 25);
+
+                BaseDB<BackupDB>.Instance.DoClearNow();
+
+                // The upgrade step runs only after a successful clear; any failure in the three
+                // steps skips the rest and lands in the catch below.
+                BaseDB<BackupDB>.Instance.MinorUpgradeDB(null);
+
+                BaseDB<BackupDB>.Instance.LicenseReaderUpdatedPanelStatus();
+            }
+            catch (Exception ex)
+            {
+                RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(91096), Resources.CryptoHelper.LookupString(91248), 33);
+                // Failures are logged and turned into a database restart request instead of being
+                // rethrown to the caller.
+                ServerDatabase.RestartDb = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Brarenix.Musketeer.Server.Messages.HlxProtocol;
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
+
+namespace HlxResponseListeners
+{
+	/// <summary>
+	/// Implements Composite.ILinkedMessage and declares no members of its own.
+	/// </summary>
+	internal sealed class ZoneConfigurationDownloadMessage : Composite.ILinkedMessage
+	{
+
+	}
+}

@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Permissions;
+using System.Threading;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Server.Messages;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.HikVisionLib;
+using Brarenix.Musketeer.Shared.RILShared;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Brarenix.Musketeer.Shared.VitraxLib;
+
+namespace PanelEvents
+{
+	internal sealed partial class PanelEventHandler
+	{
+		private void SendPendingDownloads()
+		{
+			bool flag = Resources.CryptoHelper.IsEnabled(872);
+			if (!flag)
+			{
+				try
+				{
+					RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(81766), false, Resources.CryptoHelper.LookupString(81806), Resources.CryptoHelper.LookupString(79452), 1603);
+					// A null result skips sending but still writes the closing log entry below.
+					IEnumerable<DownloadInfo> downloads = ServerDatabase.Instance.GetDownloads("");
+					bool flag2 = downloads != null;
+					if (flag2)
+					{
+						// Only downloads that name a panel and whose network passes the
+						// NetworksManager check are queued, grouped so that each network receives
+						// its whole batch in a single AddMessages call.
+						foreach (IGrouping<int, DownloadInfo> grouping in from info in downloads
+						where info.IdPanel != 0 && NetworksManager.Instance.uLaa5FmeeK(info.IdNetwork)
+						group info by info.IdNetwork)
+						{
+							// Every remaining key passed the NetworksManager check above, and the
+							// result is used without a null test, so that check must keep
+							// guaranteeing a connection exists for the network.
+							ModemSupport.IPanelNetwork network = NetworksManager.Instance.FindConnection(grouping.Key);
+							// A rejected batch is only logged with its command list; it is not
+							// retried here and is not removed from the database.
+							bool flag3 = !network.AddMessages(grouping.ToArray<DownloadInfo>());
+							if (flag3)
+							{
+								RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(81834) + network.Info.tDesc + Resources.CryptoHelper.LookupString(1748) + string.Join(Resources.CryptoHelper.LookupString(81882), (from d in grouping
+								select d.eCommand.ToString()).ToArray<string>()), false, Resources.CryptoHelper.LookupString(81806), Resources.CryptoHelper.LookupString(79452), 1612);
+							}
+						}
+					}
+					RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(81888), false, Resources.CryptoHelper.LookupString(81806), Resources.CryptoHelper.LookupString(79452), 1616);
+				}
+				catch (Exception ex)
+				{
+					// Any failure stops the remaining networks from being sent to; groups already
+					// handed to their networks stay queued.
+					RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(81806), Resources.CryptoHelper.LookupString(79452), 1620);
+				}
+			}
+		}
+
+		private void ReadConfigFlag()
+		{
+			// The flag is true only when the stored value matches exactly; a missing key falls
+			// back to the default string.
+			this.isConfigValid = (ConfigCache.SettingsStore.GetValueOrDefault(Resources.CryptoHelper.LookupString(81926), Resources.CryptoHelper.LookupString(222)) == Resources.CryptoHelper.LookupString(228));
+		}
+
+		private static void LoadReaderFormats()
+		{
+			try
+			{
+				// If the database call throws, the reader formats already held by NetworkBase stay
+				// unchanged.
+				NetworkBase.UpdateReaderFormats(ServerDatabase.Instance.GetReaderFormats());
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(81946), Resources.CryptoHelper.LookupString(79452), 1637);
+			}
+		}
+
+		internal void StartServices()
+		{
+			bool flag = Resources.CryptoHelper.IsEnabled(876);
+			if (flag)
+			{
+				try
+				{
+					// These three database calls run before InitializeCollections and before the
+					// event hookups that follow, so the handlers only attach once the database
+					// side is prepared.
+					ServerDatabase.Instance.mQchMeWVsY();
+					ServerDatabase.Instance.SFLhqV6aZF();
+					ServerDatabase.Instance.Ms8hY7Y6hO();
+					this.InitializeCollections();
+					ServerDatabase.Instance.CN6kTq0YMg += this.OnServerStatusChanged2;
+					ServerDatabase.Instance.WatchdogMessage += this.OnWatchdogMessageReceived;
+					// The status timer starts before TimeKeeperSync exists; its handler must not
+					// rely on timeKeeper.
+					this.statusTimer.Start();
+					this.timeKeeper = new TimeKeeperSync();
+					this.AssertAppDirectoryAccess();
+				}
+				catch (Exception ex)
+				{
+					// An exception partway through leaves the steps after it undone, and Start2
+					// continues anyway.
+					RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(81988), Resources.CryptoHelper.LookupString(79452), 1702);
+				}
+			}
+		}
+
+		private void InitializeCollections()
+		{
+			bool flag = Resources.CryptoHelper.IsEnabled(880);
+			if (!flag)
+			{
+				this.networkEventHandler = new PanelSync.NetworkEventHandler(this, this.GetEventHub());
+				this.hlxNetworks = new Dictionary<int, HlxNetwork>();
+				this.accAreas = new Dictionary<int, AccAreaInfo>();
+				// A failure creating the Vitrax dictionary is logged and does not stop the
+				// remaining collections from being created.
+				try
+				{
+					this.vitraxServers = new Dictionary<int, VitraxServerObject>();
+				}
+				catch (Exception ex)
+				{
+					RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(82012), Resources.CryptoHelper.LookupString(79452), 1718);
+				}
+				this.messageHandler = new Action<BaseMessage>(this.PostMessage);
+				// The LPR manager reports back through PostMessage, and its event is tied to
+				// manual panel operations.
+				this.lprManager = new LPR_Manager(this.messageHandler);
+				this.lprManager.BiUNpuid4o += this.RequestPanelManualOperation;
+				this.hikVisionCameras = new Dictionary<int, HikVisionCameraObject>();
+				this.dahuaCameras = new Dictionary<int, Brarenix.Musketeer.Shared.DahuaCamera.DahuaCameraObject>();
+			}
+		}
+
+		private void AssertAppDirectoryAccess()
+		{
+			string codeBase = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string directoryName = Path.GetDirectoryName(codeBase);
+			// Drops the first six characters of the code-base URI's directory, so the Assert
+			// covers a local file path rather than the URI form that GetDirectoryName leaves
+			// behind.
+			string pathWithAcc = directoryName.Substring(6);
+			FileIOPermission fileIOPermission = new FileIOPermission(FileIOPermissionAccess.AllAccess, pathWithAcc);
+			// The Assert lasts only for the current stack frame, so it ends when this method
+			// returns and does not carry over to later file access by callers.
+			fileIOPermission.Assert();
+		}
+
+		internal void Start2()
+		{
+			bool flag = Resources.CryptoHelper.IsEnabled(884);
+			if (!flag)
+			{
+				try
+				{
+					RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(82050) + RunInfo.iVersionServerCurrent + Resources.CryptoHelper.LookupString(82124) + RunInfo.iVersionDBCurrent, true, Resources.CryptoHelper.LookupString(82154), Resources.CryptoHelper.LookupString(79452), 1742);
+					// StartServices must run first: it creates timeKeeper, which is used further
+					// down in this method.
+					this.StartServices();
+					this.license = Intellilock.Get_License_Detailed();
+					ServerDatabase.DbBlocked = false;
+					// A pending restart request reopens the database and clears the request;
+					// otherwise a database that has already started is handed a value from
+					// L0kIMRM79h.
+					bool restartDb = ServerDatabase.RestartDb;
+					if (restartDb)
+					{
+						ServerDatabase.jJNIy5NYS3();
+						ServerDatabase.RestartDb = false;
+					}
+					else
+					{
+						bool started = ServerDatabase.Instance.Started;
+						if (started)
+						{
+							ServerDatabase.Instance.xCMhnL9fuk(ServerDatabase.L0kIMRM79h());
+						}
+					}
+					this.forwardingEnabled = true;
+					// Forwarding is switched on before the synchronization thread starts, so that
+					// thread sees it set.
+					this.SetWorkerThread(new Thread(new ThreadStart(this.OnDoRestartSynchronization)));
+					this.GetWorkerThread().Name = Resources.CryptoHelper.LookupString(82180);
+					this.GetWorkerThread().Start();
+					Brarenix.Musketeer.Server.Server_State.SystemState.IsService = ServerRoot.IsService;
+					bool started2 = ServerDatabase.Instance.Started;
+					if (started2)
+					{
+						// The database language value is used as a culture LCID, which affects
+						// only this start-up thread.
+						Thread.CurrentThread.CurrentUICulture = new CultureInfo((int)ServerDatabase.Instance.CurLanguage);
+						// Runs both before and after the loading steps so the panel status
+						// reflects the licence at both points.
+						BaseDB<BackupDB>.Instance.LicenseReaderUpdatedPanelStatus();
+						this.logonInfo = new LogonServerInfo();
+						this.logonInfo.LogonTime = DateTime.Now;
+						this.logonInfo.LastInLiveTime = DateTime.Now;
+						// The logon record is inserted before loading starts, and its returned ID
+						// is kept for later updates.
+						this.logonInfo.ID = ServerDatabase.Instance.InsertLogonServer(this.logonInfo);
+						this.ReadConfigFlag();
+						PanelEventHandler.LoadReaderFormats();
+						// Reader formats and the config mode are loaded before pending downloads
+						// are sent, since panels receive data built from them.
+						this.LoadConfigMode();
+						// -1 is passed as the identifier for this download-data update.
+						ServerDatabase.Instance.UpdateDownloadData(-1);
+						this.ResetNetworkStatuses();
+						this.StartHlxPolling();
+						this.LoadParkingAreas();
+						this.RefreshSystemStatus();
+						// Pending downloads are sent only after the network statuses have been
+						// reset and polling has started, so the connections they need already
+						// exist.
+						this.SendPendingDownloads();
+						this.backups = ServerDatabase.Instance.rojIh6XjiI();
+						this.extraActions = ServerDatabase.Instance.GetExtraActions();
+						this.backupsLoadedAt = DateTime.Now;
+						this.LoadRuntimeData();
+						BaseDB<BackupDB>.Instance.LicenseReaderUpdatedPanelStatus();
+					}
+					this.startTime = DateTime.Now;
+					this.SubscribeDbEvents();
+					this.InitDahuaNetClient();
+					this.timeKeeper.StatusChanged += this.RelayTkStatusChanged57;
+					// The Started status is announced even if the database did not start; only the
+					// database-dependent steps above are skipped.
+					this.OnServerStatusChanged(this, new ServerStatusChangedEventArgs(eServerStatus.Started));
+					bool started3 = ServerDatabase.Instance.Started;
+					if (started3)
+					{
+						RunInfo run = ServerDatabase.Instance.GetRun();
+						bool bTimeKeeper = run.bTimeKeeper;
+						if (bTimeKeeper)
+						{
+							// The time keeper runs only when the run settings ask for it and the
+							// database is up.
+							this.timeKeeper.Start();
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(82154), Resources.CryptoHelper.LookupString(79452), 1811);
+				}
+			}
+		}
+
+		private void LoadRuntimeData()
+		{
+			try
+			{
+				// Each camera source loads in turn; a failure stops the later ones, since all
+				// three share one catch.
+				this.LoadVitraxServers();
+				this.SyncHikVisionCameras();
+				this.SyncDahuaCameras();
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(82214), Resources.CryptoHelper.LookupString(79452), 1829);
+			}
+		}
+
+		private void SubscribeDbEvents()
+		{
+			bool flag = Resources.CryptoHelper.IsEnabled(888);
+			if (!flag)
+			{
+				// Handlers are added with += and never checked first, so a second call would
+				// attach each one twice and every event would be handled twice.
+				ServerDatabase.Instance.PanelManualOperat += this.OnEntityEventKind0;
+				ServerDatabase.Instance.PanelTest += this.OnEntityEventKind1;
+				ServerDatabase.Instance._evSearchExtnsionManual += this.OnEntityEventKind2;
+				ServerDatabase.Instance.StartedFindPanel += this.OnEntityEventKind3;
+				ServerDatabase.Instance.StoppedFindPanel += this.OnEntityEventKind4;
+				ServerDatabase.Instance.DoorsUpdated += this.OnEntityEventKind5;
+				ServerDatabase.Instance.InputsUpdated += this.OnEntityEventKind6;
+				ServerDatabase.Instance.ReadersUpdated += this.RelayEntityEvent7;
+				ServerDatabase.Instance.OutputsUpdated += this.RelayEntityEvent8;
+				ServerDatabase.Instance.CamerasUpdated += this.RelayEntityEvent9;
+				ServerDatabase.Instance.DownloadInserted += this.RelayEntityEvent10;
+				ServerDatabase.Instance.RequestUserStatus += this.RelayEntityEvent11;
+				ServerDatabase.Instance.UpdateTimeDate += this.RelayTimeUpdate12;
+				ServerDatabase.Instance.RequestTimeDate += this.RelayEntityEvent13;
+				ServerDatabase.Instance.MassManualOperation += this.RelayEntityEvent14;
+				ServerDatabase.Instance.FirmwareUpdate += this.RelayFirmwareUpdate15;
+				ServerDatabase.Instance.Backup += this.RelayBackup16;
+				ServerDatabase.Instance.Import += this.RelayImport17;
+				ServerDatabase.Instance.ImportOld += this.RelayBackup35;
+				ServerDatabase.Instance.ImportEarlier += this.RelayBackup36;
+				ServerDatabase.Instance.Clear += this.RelayEntityEvent18;
+				ServerDatabase.Instance.ClearEvents += this.RelayClearEvents24;
+				ServerDatabase.Instance.Restart += this.RelayGenericEvent19;
+				ServerDatabase.Instance.Shrink += this.RelayGenericEvent20;
+				ServerDatabase.Instance.CopyDB += this.RelayCopyDb22;
+				ServerDatabase.Instance.BackupUpdated += this.RelayEntityEvent23;
+				ServerDatabase.Instance.ModemInitialize += this.RelayEntityEvent25;
+				ServerDatabase.Instance.ModemConnect += this.RelayEntityEvent26;
+				ServerDatabase.Instance.ModemDisconnect += this.RelayEntityEvent27;
+				ServerDatabase.Instance.AlarmUpdated += this.RelayEntityEvent29;
+				ServerDatabase.Instance.AntipassUpdated += this.RelayEntityEvent30;
+				ServerDatabase.Instance.VitraxServerDeleted += this.RelayEntityEvent32;
+				ServerDatabase.Instance.VitraxServerInserted += this.RelayEntityEvent31;
+				ServerDatabase.Instance.VitraxServerUpdated += this.RelayEntityEvent33;
+				ServerDatabase.Instance.EntitiesChanged += this.RelayEntitiesChanged34;
+				ServerDatabase.Instance.EventInserted += this.RelayEntityEvent37;
+				ServerDatabase.Instance.RecordStatus += this.OnRecordStatusChanged;
+				ServerDatabase.Instance.LanguageChanged += this.RelayGenericEvent39;
+				ServerDatabase.Instance.MessageInserted += this.RelaySystemEvent40;
+				ServerDatabase.Instance.LinkChanged += this.RelayLinkChanged41;
+				ServerDatabase.Instance.FullUploadInitialized += this.RelayFullUpload42;
+				ServerDatabase.Instance.HlxRequest += this.RelayHlxRequest43;
+				ServerDatabase.Instance.HlxUpdate += this.OnHlxUpdateReceived;
+				ServerDatabase.Instance.StartSearchHlx += this.OnDeviceIdReceived;
+				ServerDatabase.Instance.StartReceiveEventsHlx += this.OnDeviceIdAcknowledged;
+				ServerDatabase.Instance.StartFirmwareUpgradeHlx += this.OnFirmwareUpgradeReported;
+				ServerDatabase.Instance.HlxSystemStatusUpdate += this.OnSystemStatusReported;
+				ServerDatabase.Instance.HlxCommand += this.OnCommandReceived;
+				ServerDatabase.Instance.IniSettingsChanged += this.OnNotificationRaised;
+				ServerDatabase.Instance.HlxRemotePCActivation += this.OnRemotePcActivation;
+				ServerDatabase.Instance.ResetCounter += this.OnEntityChanged;
+				ServerDatabase.Instance.SnapshotAdded += this.OnEntityUpdated;
+				ServerDatabase.Instance.HlxRestoreDefaultSettings += this.OnDefaultSettingsRestored;
+				ServerDatabase.Instance.HikVisionRecording += this.RelayEntityEvent56;
+				ServerDatabase.Instance.DoRestartSyncronization += this.RelayGenericEvent58;
+				ServerDatabase.Instance.HikVisionCommand += this.OnSignalRaised;
+				ServerDatabase.Instance.GetIsHikVisionRecording += this.IsHikVisionRecording;
+				ServerDatabase.Instance.DahuaCamera.DahuaCommand += this.OnSignalDispatched;
+				ServerDatabase.Instance.DahuaCamera.DahuaRecording += this.OnEntityRemoved;
+				ServerDatabase.Instance.DebugCommand += this.OnDebugCommandReceived;
+				ServerDatabase.Instance.DatabaseDisconnected += this.RelayGenericEvent64;
+			}
+		}
+	}
+}

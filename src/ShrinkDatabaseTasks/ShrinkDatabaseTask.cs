@@ -1,0 +1,34 @@
+using System;
+using LKWni8uX2xm8vw9e0o;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.RILShared;
+using System.Data.OleDb;
+
+namespace ShrinkDatabaseTasks
+{
+    /// <summary>
+    /// Shrinks the database file.
+    /// </summary>
+    internal sealed class ShrinkDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    {
+        public ShrinkDatabaseTask() {
+            w7Mvtm56Oh = eDataBaseAction.Shrink;
+        }
+        internal override void Execute()
+        {
+            try
+            {
+                RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(92632), false, Resources.CryptoHelper.LookupString(91096), Resources.CryptoHelper.LookupString(92654), 21);
+                BaseDB<BackupDB>.Instance.DoShrinkNow();
+            }
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(91096), Resources.CryptoHelper.LookupString(92654), 26);
+				// As with the other tasks, a failure requests a restart instead of being rethrown.
+				ServerDatabase.RestartDb = true;
+			}
+		}
+    }
+}
