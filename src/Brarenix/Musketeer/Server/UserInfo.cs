@@ -1,5 +1,4 @@
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.Tools;
 using System;
 using System.Collections.Concurrent;
 

@@ -16,7 +16,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         /// <summary>
         /// 22 bytes, all 0xFF.
         /// </summary>
-        protected static readonly byte[] FillPattern = new[]
+        protected static readonly byte[] FF = new[]
                                                   {
                                                       (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF,
                                                       (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF,
@@ -30,6 +30,11 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         int panelId;
         internal int GetPanelId() { return panelId; }
         private void SetPanelId(int value) { panelId = value; }
+
+        /// <summary>
+        /// Hardware id of the addressed panel, as the networks read it.
+        /// </summary>
+        public int PanelId { get { return GetPanelId(); } }
 
         public AC215Commands Command
         {
@@ -55,6 +60,12 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         ChannelMode kind;
         internal ChannelMode GetKind() { return kind; }
         internal void SetKind(ChannelMode value) { kind = value; }
+
+        /// <summary>
+        /// The panel's door type, sent as the destination system byte (the kind); the reply
+        /// carries it back as its source system byte.
+        /// </summary>
+        internal PanelType PanelType { get { return (PanelType)GetKind(); } set { SetKind((ChannelMode)value); } }
 
         AcTypeCode flags;
         internal AcTypeCode GetFlags() { return flags; }

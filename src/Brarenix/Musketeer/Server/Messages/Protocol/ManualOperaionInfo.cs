@@ -1,5 +1,4 @@
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 
 
 namespace Brarenix.Musketeer.Server.Messages.Protocol

@@ -13,6 +13,12 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         SingleDoor = 2,
         TwoDoors = 3,
         FourDoors = 4,
-        MultiPanel = 0
+        MultiPanel = 0,
+        /// <summary>
+        /// The AC-825 names of the two door types: a double panel is sent as AC_825, a single one
+        /// as AC_425.
+        /// </summary>
+        AC_825 = TwoDoors,
+        AC_425 = SingleDoor
     }
 }

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Brarenix.Musketeer.Server.Messages.Protocol.DataMessageExceptions;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Brarenix.Musketeer.Server.Messages.Protocol;
-using Brarenix.Musketeer.Server.Messages.Protocol.DataMessageExceptions;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;

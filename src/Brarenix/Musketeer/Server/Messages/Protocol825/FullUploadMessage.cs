@@ -1,5 +1,4 @@
 using System;
-using Brarenix.Musketeer.Server.Messages.Protocol.DataMessageExceptions;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using Brarenix.Musketeer.Server.Messages;
-using Brarenix.Musketeer.Server.Messages.Protocol825.Parsers;
 using Brarenix.Musketeer.Shared.ACEntities;
 using LinkedMessages;
 

@@ -1,4 +1,3 @@
-using Brarenix.Musketeer.Server.Messages.Protocol.DataMessageExceptions;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;
 

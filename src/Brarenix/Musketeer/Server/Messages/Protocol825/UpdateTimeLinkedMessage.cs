@@ -5,5 +5,8 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
     /// </summary>
     public sealed class UpdateTimeLinkedMessage : LinkedMessage
     {
+        public UpdateTimeLinkedMessage(int id, int netid, int pnlid) : base(id, netid, pnlid)
+        {
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Server.Messages.Protocol825.DoorStatus;
 
 namespace Brarenix.Musketeer.Server.Messages.Protocol825
 {

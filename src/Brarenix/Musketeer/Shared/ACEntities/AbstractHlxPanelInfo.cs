@@ -1,0 +1,9 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	[Serializable]
+	public class AbstractHlxPanelInfo : BasePanelInfo
+	{
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// What every panel kind keeps: its address on its network and its model.
+	/// </summary>
+	[Serializable]
+	public class BasePanelInfo : BaseEntityInfo
+	{
+		/// <summary>
+		/// The panel's address on its network.
+		/// </summary>
+		public int IdHardware;
+
+		public bool bDoublePanel;
+
+		/// <summary>
+		/// The controller model (eACType).
+		/// </summary>
+		public eACType wACType;
+
+		public eACIODOBoardExist wIODOBoardExist;
+
+		public bool bAntipassSoft;
+
+		/// <summary>
+		/// The number of the last event read from the panel.
+		/// </summary>
+		public int iEventNum;
+
+		/// <summary>
+		/// Event numbers run from 1 and are sent in two bytes.
+		/// </summary>
+		public bool IsValidEventNumber(int num)
+		{
+			return num >= 1 && num <= ushort.MaxValue;
+		}
+	}
+}

@@ -1,0 +1,56 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// A user (employee) and the access the panels give them.
+	/// </summary>
+	[Serializable]
+	public class EmployeeInfo : BaseEntityInfo
+	{
+		public int iEmpSlot;
+
+		public string tCodePIN = string.Empty;
+
+		public string tCodePINDuress = string.Empty;
+
+		public DateTime dtStartDate;
+
+		public DateTime dtStopDate;
+
+		public bool bValidDate;
+
+		public int IdOutputsGroup;
+
+		/// <summary>
+		/// The time zone of each reader.
+		/// </summary>
+		public byte[] IdTZReader = new byte[0];
+
+		public int iCounter;
+
+		public bool bEnabledCount;
+
+		public bool bExtended;
+
+		public bool bHandicap;
+
+		public bool bAccessDenied;
+
+		public bool bMasterUser;
+
+		public int wParkingSubGroup;
+
+		public int wCardAndCardGroup;
+
+		public int iAntipassbackImmunity;
+
+		public bool bInterlockGroupImmunity;
+
+		public byte DualAuthenticationForceTimezone;
+
+		public byte DualAuthenticationImmunityTimezone;
+
+		public bool DualAuthenticationTimezoneIsEnabled;
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// An input or output of a panel.
+	/// </summary>
+	[Serializable]
+	public class InOutInfo : BaseEntityInfo
+	{
+		public int IdPanel;
+
+		/// <summary>
+		/// The number on its panel, from 1.
+		/// </summary>
+		public int IdInOut;
+
+		public eInputFunction eType;
+
+		public bool bIsNormallyClosed;
+
+		public DateTime dtDelay;
+	}
+}

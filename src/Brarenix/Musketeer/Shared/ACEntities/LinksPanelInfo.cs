@@ -1,0 +1,33 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// A link of a panel: an event that starts an operation on a destination.
+	/// </summary>
+	[Serializable]
+	public class LinksPanelInfo : BaseEntityInfo
+	{
+		public bool bEnabled;
+
+		public int iPriority;
+
+		public byte eEvent;
+
+		public byte eDestinationType;
+
+		public byte wDestination;
+
+		public eOperationLink eOperation;
+
+		public int IdTimeZone;
+
+		public bool bAlarm;
+
+		public DateTime dtTime;
+
+		public byte wPTZPresetPozition;
+
+		public bool bGlobalOutput;
+	}
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// A reader of a panel and its settings.
+	/// </summary>
+	[Serializable]
+	public class ReaderInfo : BaseEntityInfo
+	{
+		public int IdPanel;
+
+		/// <summary>
+		/// The reader number on its panel, from 1.
+		/// </summary>
+		public int wReader;
+
+		/// <summary>
+		/// The reader type sent to the panel.
+		/// </summary>
+		public byte eReader;
+
+		public byte eKeypad;
+
+		public byte eOperation;
+
+		public eOperationMode eOperationTZ;
+
+		public int IdTimezone;
+
+		public int IdTimezoneAntipass;
+
+		public bool bReaderOut;
+
+		public bool bOpenDoor;
+
+		public bool bCounter;
+
+		public bool bAntipassEnabled;
+
+		public bool bAntipassSoft;
+
+		/// <summary>
+		/// Minutes, with the seconds as hundredths.
+		/// </summary>
+		public double dTimeAntipDelay;
+
+		/// <summary>
+		/// Set when the reader reads a custom format, sent as rules.
+		/// </summary>
+		public bool IsRuleType;
+
+		public bool bCheckSite;
+
+		public bool bRLed;
+
+		public byte eCardAndCardUser;
+
+		public byte DualAuthenticationSession;
+
+		public byte DualAuthenticationTimeout;
+
+		public bool DualAuthenticationIsEnabled;
+
+		public List<SiteCodeInfo> SiteCodes = new List<SiteCodeInfo>();
+
+		public ReaderFormatInfo[] ReaderFormats = new ReaderFormatInfo[0];
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// One rule of a custom card format: its type and its bytes.
+	/// </summary>
+	[Serializable]
+	public class ReaderRuleDataInfo : BaseEntityInfo
+	{
+		public byte eRuleType;
+
+		public byte[] wByte = new byte[0];
+	}
+}
