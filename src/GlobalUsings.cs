@@ -1,3 +1,7 @@
 // Names that files of several namespaces use without importing the namespace that holds them.
 global using AC215Commands = Brarenix.Musketeer.Shared.ACEntities.AC215Commands;
 global using eHlxCommands = Brarenix.Musketeer.Shared.ACEntities.eHlxCommands;
+
+// The project's InternalsVisibleTo item is not written while GenerateAssemblyInfo is off (the
+// first commit carries its own assembly attributes), so the test project is named here.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Server.Tests")]

@@ -1,7 +1,7 @@
 // Stand-ins for the component licence providers of the licensing library that the first commit
-// names in its [LicenseProvider(typeof(...))] attributes (Licensing3.LicenseKeyProvider,
-// LicenseTypes.DBLicenseProvider, Licensing.LicenseProviderType and
-// adRiJK5GPiGP4n8FGu2.LicenseKeyProvider). The library itself is not part of the project, and no
+// names in its [LicenseProvider(typeof(...))] attributes in the built files
+// (Licensing3.LicenseKeyProvider, LicenseTypes.DBLicenseProvider and Licensing.LicenseProviderType).
+// The library itself is not part of the project, and no
 // key or licence file exists for it: at run time every provider refuses the licence, so
 // LicenseManager.Validate throws LicenseException. Component licensing is not enforced at design
 // time (LicenseUsageMode.Designtime), where the providers grant a licence with an empty key.
@@ -33,17 +33,6 @@ namespace LicenseTypes
 namespace Licensing
 {
     public class LicenseProviderType : LicenseProvider
-    {
-        public override License GetLicense(LicenseContext context, Type type, object instance, bool allowExceptions)
-        {
-            return Licensing3.RefusingLicense.GetLicense(context, type, instance, allowExceptions);
-        }
-    }
-}
-
-namespace adRiJK5GPiGP4n8FGu2
-{
-    public class LicenseKeyProvider : LicenseProvider
     {
         public override License GetLicense(LicenseContext context, Type type, object instance, bool allowExceptions)
         {

@@ -29,14 +29,27 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		// Start of a firmware upgrade, and the linked message that carries the firmware.
 		MSG_HLXUPGRADEFIRMWARE = 27,
 
+		// One block of a firmware upgrade (DownloadBlockFirmwareMessage), between the start and the end.
+		MSG_HLXDOWNLOADBLOCKFIRMWARE = 28,
+
 		// End of a firmware upgrade (EndFirmwareUpdateMessage).
 		FirmwareEndCommandSentFromPanelToSecurityKeypadAndExpanderModules = 29,
 
 		// Cancel a firmware upgrade (CancelFirmwareUpdateMessage).
 		FirmwareCancelCommandSentFromPanelToSecurityKeypadAndExpanderModules = 31,
 
+		// GPRS settings download (GPRSSettingsDownloadMessage): its request 91 is no lower-case letter, so the download
+		// takes the request - 32 like the others.
+		MSG_HLX_GPRSDOWN = 59,
+
+		// Security configuration download (SecurityInfoDownloadMessage).
+		MSG_HLX_SECURITYDOWN = 65,
+
 		// Automation configuration download; the linked message starts with it.
 		MSG_HLX_AUTOMATIONCONFIGDOWN = 66,
+
+		// Global communication settings download (GlobalCommunicationSettingsDownloadMessage).
+		MSG_HLX_GLOBALCOMMUNICATIONDOWN = 67,
 
 		// Communication numbers and codes download; the linked message starts with it.
 		MSG_HLX_COMMUNICATIONDOWN = 68,
@@ -44,9 +57,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		// Enrolling download; the linked message starts with it.
 		MSG_HLX_ENROLLINGDOWN = 69,
 
+		// Panel information download (PanelInformationDownloadMessage).
+		MSG_HLXPANELINFODOWN = 72,
+
 		// Installer code download; its acknowledge stores the old installer code (OnAcknowledgeReceived).
 		Door_Settings_Write = 73,
 		InstallerCode = Door_Settings_Write,
+
+		// Messages configuration download (MessagesConfigurationDownloadMessage).
+		MSG_HLX_MESSAGESCONFIGDOWN = 75,
 
 		// Automation key option download (AutomationKeyOptionDownloadMessage).
 		SecurityCommandSentFromPanelToSecurityKeypad = 77,
@@ -57,11 +76,17 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		// System status and clock download (SystemStatusDownloadMessage, HlxSystemStatusEventArgs).
 		SystemStatus = 83,
 
+		// Change of the panel's line speed (ChangeBoudrateMessage); no request reads it back.
+		MSG_HLX_CHANGEBAUDRATE = 84,
+
 		// Authorization codes download.
 		RequestLPACodesDownload = 85,
 
 		// Keep-alive status (first commit: KeepAliveRequestMessage, 30 answered by 87).
 		KEEP_ALIVE_STATUS_REQUEST = 87,
+
+		// Zone information download (ZoneInformationDownloadMessage).
+		MSG_HLX_ZONEINFODOWN = 90,
 
 		// Automation configuration request; the linked request that starts with it has the same command (first commit:
 		// 98 answered by 226, container 98).

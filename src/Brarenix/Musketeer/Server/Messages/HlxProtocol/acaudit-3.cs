@@ -7,6 +7,7 @@ using CommunicationBundles;
 using AutomationBundles;
 using NoOpSupport;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
+using Brarenix.Musketeer.Shared.ACEntities;
 using SpareBundles;
 using EmptyBundles;
 
@@ -15,6 +16,24 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class GlobalCommunicationSettingsDownloadMessage : BaseHlxMessage
     {
+        public GlobalCommunicationSettingsDownloadMessage(int netid, byte[] authcode, AbstractHlxCommunicationInfo info) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)67;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, then one byte each: dial attempts, rings to answer, test report
+            // period, 1 for pulse dialling or 0 for tone, and the reporting protocol. After the
+            // AuthCode this is the global communication settings block the panel uploads.
+            Data = new byte[7];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            Data[2] = info.wDialAttempts;
+            Data[3] = info.wRingsToAnswer;
+            Data[4] = info.wTestReportPeriod;
+            Data[5] = ( byte )( info.bPulseDialing ? 1 : 0 );
+            Data[6] = info.wReportingProtocol;
+        }
+
         static GlobalCommunicationSettingsDownloadMessage()
         {
             LicenseManager.Validate(typeof(GlobalCommunicationSettingsDownloadMessage));
@@ -27,6 +46,29 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class GPRSSettingsDownloadMessage : BaseHlxMessage
     {
+        public GPRSSettingsDownloadMessage(int netid, byte[] authcode, HlxGPRSSettingsInfo info) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)59;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, 1 or 0 for enabled, the four server address bytes, the server port
+            // as big-endian 16 bits, then the APN, user and password in 16 bytes each (57 bytes in
+            // all). After the AuthCode this is the GPRS settings block the panel uploads.
+            Data = new byte[57];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            Data[2] = ( byte )( info.bEnabled ? 1 : 0 );
+            for ( int i = 0; i < 4 && info.wServerIp != null && i < info.wServerIp.Length; i++ )
+            {
+                Data[3 + i] = info.wServerIp[i];
+            }
+            Data[7] = ( byte )( ( info.iServerPort >> 8 ) & 0xFF );
+            Data[8] = ( byte )( info.iServerPort & 0xFF );
+            Convert2ByteArray( info.tAPN ?? string.Empty ).CopyTo( Data, 9 );
+            Convert2ByteArray( info.tUser ?? string.Empty ).CopyTo( Data, 25 );
+            Convert2ByteArray( info.tPassword ?? string.Empty ).CopyTo( Data, 41 );
+        }
+
         static GPRSSettingsDownloadMessage()
         {
             LicenseManager.Validate(typeof(GPRSSettingsDownloadMessage));
@@ -39,6 +81,21 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class InstallerCodeDownloadMessage : BaseHlxMessage
     {
+        public InstallerCodeDownloadMessage(int netid, byte[] authcode, AbstractHlxPanelInfo pnl) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)73;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, then the two installer code bytes, which is the installer code
+            // block the panel uploads. The acknowledge of this command is what makes the new code
+            // the stored one.
+            Data = new byte[4];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            Data[2] = pnl.InstallerCode[0];
+            Data[3] = pnl.InstallerCode[1];
+        }
+
         static InstallerCodeDownloadMessage()
         {
             LicenseManager.Validate(typeof(InstallerCodeDownloadMessage));
@@ -51,6 +108,23 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class MessagesConfigurationDownloadMessage : BaseHlxMessage
     {
+        public MessagesConfigurationDownloadMessage(int netid, byte[] authcode, HlxMessageInfo info) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)75;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, then each text in 16 bytes, in order (130 bytes in all). A missing
+            // text is sent as 16 zero bytes. After the AuthCode this is the messages configuration
+            // block the panel uploads.
+            Data = new byte[2 + ( HlxMessageInfo.MESSAGES * 16 )];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            for ( int i = 0; i < HlxMessageInfo.MESSAGES && i < info.tMessages.Length; i++ )
+            {
+                Convert2ByteArray( info.tMessages[i] ?? string.Empty ).CopyTo( Data, 2 + ( i * 16 ) );
+            }
+        }
+
         static MessagesConfigurationDownloadMessage()
         {
             LicenseManager.Validate(typeof(MessagesConfigurationDownloadMessage));
@@ -63,6 +137,25 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class PanelInformationDownloadMessage : BaseHlxMessage
     {
+        public PanelInformationDownloadMessage(int netid, byte[] authcode, AbstractHlxPanelInfo pnl) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)72;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, the date format, the time format, then the owner's name, phone,
+            // mobile and address in 16 bytes each (68 bytes in all). The panel's firmware, type and
+            // database version are read-only and are not sent.
+            Data = new byte[68];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            Data[2] = ( byte )pnl.eDateFormat;
+            Data[3] = ( byte )pnl.eTimeFormat;
+            Convert2ByteArray( pnl.tOwnerName ?? string.Empty ).CopyTo( Data, 4 );
+            Convert2ByteArray( pnl.tOwnerPhone ?? string.Empty ).CopyTo( Data, 20 );
+            Convert2ByteArray( pnl.tOwnerMobile ?? string.Empty ).CopyTo( Data, 36 );
+            Convert2ByteArray( pnl.tOwnerAddress ?? string.Empty ).CopyTo( Data, 52 );
+        }
+
         static PanelInformationDownloadMessage()
         {
             LicenseManager.Validate(typeof(PanelInformationDownloadMessage));
@@ -75,6 +168,24 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class SecurityInfoDownloadMessage : BaseHlxMessage
     {
+        public SecurityInfoDownloadMessage(int netid, byte[] authcode, HlxSecurityInfo info) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)65;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, then one byte each: entry delay, exit delay, siren time,
+            // supervision time, and 1 or 0 for reporting critical failures. After the AuthCode this
+            // is the security configuration block the panel uploads.
+            Data = new byte[7];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            Data[2] = info.wEntryDelay;
+            Data[3] = info.wExitDelay;
+            Data[4] = info.wSirenTime;
+            Data[5] = info.wSupervisionTime;
+            Data[6] = ( byte )( info.bCriticalFail ? 1 : 0 );
+        }
+
         static SecurityInfoDownloadMessage()
         {
             LicenseManager.Validate(typeof(SecurityInfoDownloadMessage));
@@ -87,6 +198,15 @@ namespace PlainMessages
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     internal sealed class PlainHlxMessage : Brarenix.Musketeer.Server.Messages.HlxProtocol.BaseHlxMessage
     {
+        /// <summary>
+        /// Adds nothing to BaseHlxMessage: no command is set and the payload is empty.
+        /// </summary>
+        internal PlainHlxMessage( int netid, byte[] authcode ) : base( netid, authcode )
+        {
+            NoOpTracer.Touch();
+            Data = new byte[0];
+        }
+
         static PlainHlxMessage()
         {
             LicenseManager.Validate(typeof(PlainHlxMessage));
@@ -99,6 +219,25 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class StartFirmwareUpgradeMessage : BaseHlxMessage
     {
+        public StartFirmwareUpgradeMessage(int netid, byte[] authcode, byte blocklen, int lastblock, ushort crc) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)27;
+            ExpectedResponse = (eHlxCommands)130;
+            // Same layout as the start of a file download, with the CRC of the whole image in
+            // place of the file number: two AuthCode bytes, the block length, the last block number
+            // as big-endian 16 bits, then the CRC as big-endian 16 bits. The panel erases its flash
+            // before it answers, so the network waits longer for this reply.
+            Data = new byte[7];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            Data[2] = blocklen;
+            Data[3] = ( byte )( lastblock >> 8 );
+            Data[4] = ( byte )( lastblock & 0xFF );
+            Data[5] = ( byte )( crc >> 8 );
+            Data[6] = ( byte )( crc & 0xFF );
+        }
+
         static StartFirmwareUpgradeMessage()
         {
             LicenseManager.Validate(typeof(StartFirmwareUpgradeMessage));
@@ -111,6 +250,23 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed class ZoneInformationDownloadMessage : BaseHlxMessage
     {
+        public ZoneInformationDownloadMessage(int netid, byte[] authcode, HlxZoneInfo[] zones) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)90;
+            ExpectedResponse = (eHlxCommands)130;
+            // Two AuthCode bytes, then two bytes per zone in array order, zone type then partition.
+            // For example, two zones give {AuthCode[0], AuthCode[1], type1, part1, type2, part2}.
+            Data = new byte[2 + ( zones.Length * 2 )];
+            Data[0] = AuthCode[0];
+            Data[1] = AuthCode[1];
+            for ( int i = 0; i < zones.Length; i++ )
+            {
+                Data[2 + ( i * 2 )] = zones[i].wZoneType;
+                Data[3 + ( i * 2 )] = zones[i].wPartition;
+            }
+        }
+
         static ZoneInformationDownloadMessage()
         {
             LicenseManager.Validate(typeof(ZoneInformationDownloadMessage));
@@ -466,6 +622,22 @@ namespace EmptyBundles
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     internal sealed class PanelTypeInformationRequestMessage : Composite.ILinkedMessage
     {
+        public PanelTypeInformationRequestMessage(int netid, byte[] authcode, bool isHlx40) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)101;
+            // The children ask for the enrolling sections in order: history, building, devices, and
+            // for an HLX40 the expanders as well.
+            Data = new byte[0];
+            AddChild( new Brarenix.Musketeer.Server.Messages.HlxProtocol.EnrollingRequestMessage( netid, authcode, EnrollmentType.HISTORY ) );
+            AddChild( new Brarenix.Musketeer.Server.Messages.HlxProtocol.EnrollingRequestMessage( netid, authcode, EnrollmentType.BUILDING ) );
+            AddChild( new Brarenix.Musketeer.Server.Messages.HlxProtocol.EnrollingRequestMessage( netid, authcode, EnrollmentType.DEVICES ) );
+            if ( isHlx40 )
+            {
+                AddChild( new Brarenix.Musketeer.Server.Messages.HlxProtocol.EnrollingRequestMessage( netid, authcode, EnrollmentType.EXPANDERS ) );
+            }
+        }
+
         static PanelTypeInformationRequestMessage()
         {
             LicenseManager.Validate(typeof(PanelTypeInformationRequestMessage));
@@ -478,6 +650,26 @@ namespace SpareBundles
     [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     internal sealed class BlockRequestMessage : Composite.ILinkedMessage
     {
+        public BlockRequestMessage(int netid, byte[] authcode, int eventsnum, bool pooling) : base(netid, authcode)
+        {
+            NoOpTracer.Touch();
+            Command = (eHlxCommands)103;
+            Data = new byte[0];
+            Pooling = pooling;
+            // The events log is read in pages of 31 events, at most 250 events, so 250 gives 9
+            // children with offsets 0 to 8. A count of zero or less adds none.
+            if ( eventsnum > 250 )
+            {
+                eventsnum = 250;
+            }
+
+            var times = ( byte )( ( eventsnum / 31 ) + ( ( eventsnum % 31 ) > 0 ? 1 : 0 ) );
+            for ( byte i = 0; i < times; i++ )
+            {
+                AddChild( new Brarenix.Musketeer.Server.Messages.HlxProtocol.EventsLogRequestMessage( netid, authcode, i, pooling ) );
+            }
+        }
+
         static BlockRequestMessage()
         {
             LicenseManager.Validate(typeof(BlockRequestMessage));
