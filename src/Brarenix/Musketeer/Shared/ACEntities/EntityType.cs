@@ -1,0 +1,14 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// The kind of entity a change notice is about.
+	/// </summary>
+	[Serializable]
+	public enum EntityType
+	{
+		AccessArea,
+		CarParkingUserGroup
+	}
+}
