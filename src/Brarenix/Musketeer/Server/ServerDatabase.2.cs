@@ -3,14 +3,9 @@ using Metrics;
 using Resources;
 using Brarenix;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.Properties;
-using Brarenix.Musketeer.Server.VideoElementPopup;
-using Brarenix.Musketeer.ServerShared;
-using Brarenix.Musketeer.ServerShared.Enums;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.BrarenixSecurityException;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using System;
 using System.Collections.Generic;
@@ -26,7 +21,7 @@ using System.Threading;
 
 namespace Brarenix.Musketeer.Server
 {
-    public sealed partial class ServerDatabase : IServerDB, IAccessGrp, IGeneralCComm, IACComm, ICards, IDepartment, IDoors, IHasAlarm, IEmployees, IEvent, IHoliday, IMessage, INetworks, IPanels, IReaders, ITimeZone, IOperator, IAccReaderTZ, IProtocol, IAreaReader, IAccessArea, IStatusMap, ISiteCode, IInput, IOutput, IInputGroup, IOutputGroup, IInputPanel, IOutputPanel, ILinksPanel, ILinkAlarmPC, IAntipReader, IGlobalAp, ISlot, IDownload, IEmployeeUserField, IBackup, IRun, IColor, IUserField, IUserFieldList, ICompanyDetails, IPanelFilter, IAlarm, IViTraxServer, ICameraViTrax, ICameraOptions, ICameraSnapshots, IReaderAccess, IDoorWarning, INetworksDaylight, IEventFilter, IHlxPanel, IHlxAutomationSettings, IHlxMessage, IHlxZone, IHlxEnrollment, IHlxDelays, IHlxAutoArming, IHlxSirens, IHlxGeneralSecurity, IHlxExtendedOption, IHlxCommunication, IHlxGprs, IHlxPrivateReporting, IHlxCentralStation, IHlxMiscellaneous, IHlxProtocol, IHlxSecurity, IHlxEvent, IHLXACLink, IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking, IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
+    public sealed partial class ServerDatabase : IServerDB, IAccessGrp, IGeneralCComm, IACComm, ICards, IDepartment, IDoors, IHasAlarm, IEmployees, IEvent, IHoliday, IMessage, INetworks, IPanels, IReaders, ITimeZone, IOperator, IAccReaderTZ, IProtocol, IAreaReader, IAccessArea, IStatusMap, ISiteCode, IInput, IOutput, IInputGroup, IOutputGroup, IInputPanel, IOutputPanel, ILinksPanel, ILinkAlarmPC, IAntipReader, IGlobalAp, ISlot, IDownload, IEmployeeUserField, IBackup, IRun, IColor, IUserField, IUserFieldList, ICompanyDetails, IPanelFilter, IAlarm, IViTraxServer, ICameraViTrax, ICameraOptions, ICameraSnapshots, IReaderAccess, IDoorWarning, INetworksDaylight, IEventFilter, IHlxPanel, IHlxAutomationSettings, IHlxMessage, IHlxZone, IHlxEnrollment, IHlxDelays, IHlxAutoArming, IHlxSirens, IHlxGeneralSecurity, IHlxExtendedOption, IHlxCommunication, IHlxGprs, IHlxPrivateReporting, IHlxCentralStation, IHlxMiscellaneous, IHlxProtocol, IHlxSecurity, IHlxEvent, IHLXACLink, IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking, IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
         static ServerDatabase()
         {
@@ -40,7 +35,7 @@ namespace Brarenix.Musketeer.Server
             FiveMinuteInterval = new TimeSpan(0, 5, 0);
             lastActionTimes = new Dictionary<int, DateTime>();
             metricsContext = Metric.Context("Server");
-            meter = GetMetricsContext().Meter("UserValidateRequests", Unit.Requests, TimeUnit.Seconds);
+            meter = ServerMetrics.Meter("UserValidateRequests", Unit.Requests, TimeUnit.Seconds);
             // Any failure while loading settings or building the instance is only logged. The type
             // still initializes, and Instance stays null if the failure happened before the
             // assignment below.
@@ -48,9 +43,9 @@ namespace Brarenix.Musketeer.Server
             {
                 // CodeBase is a URI, so GetDirectoryName returns a path starting with "file:\";
                 // Substring(6) cuts those six characters to leave a plain directory path.
-                string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+                string directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
                 SettingsStore.LoadFile(directory + CryptoHelper.LookupString(16872));
-                InitializeStaticSettings();
+                RenewConnectionStrings();
                 // The instance is created only after the settings are loaded, so its constructor
                 // can read them.
                 instance = new ServerDatabase();
@@ -136,13 +131,13 @@ namespace Brarenix.Musketeer.Server
             remove { languageChanged -= value; }
         }
 
-        internal void CacheDatabases()
+        internal void InitDBInterfaces()
         {
             if (CryptoHelper.IsEnabled(248))
             {
                 // The handler is subscribed before the properties below are read, so every
                 // database component they create raises InstanceCreated.
-                BaseDB.InstanceCreated += new EventHandler(DB_InstanceCreatedHandler);
+                BaseDB.InstanceCreated += new EventHandler(OnDatabaseInstanceCreated);
                 //This is just a trick of creating all database control instances
                 DaServerDB ds = Instance.DahuaServer;
                 DaCameraDB dc = Instance.DahuaCamera;
@@ -242,7 +237,7 @@ namespace Brarenix.Musketeer.Server
 
             // The meter is marked with the calling member's name on every call, whether or not the
             // checks above succeeded.
-            GetRequestMeter().Mark(membername);
+            DatabaseSyncTimeoutMeter.Mark(membername);
         }
 
     }

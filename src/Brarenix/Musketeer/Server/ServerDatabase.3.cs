@@ -1,18 +1,14 @@
 using ConfigCache;
 using Microsoft.Win32;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.LicenseManager;
-using Brarenix.Musketeer.Server.ServiceConsumption;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Wcf;
 using System;
 using System.ComponentModel;
 using System.Data;
-using System.ServiceModel.Configuration;
 using System.Threading;
 using Resources;
 
@@ -41,14 +37,14 @@ namespace Brarenix.Musketeer.Server
         IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking, IExtraAction, ITASchedule, 
         ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, 
         IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, 
-        IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite , ILprServer, IVehicle, IVehicleManufactor, IVehicleType,IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
+        IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite , ILprServer, IVehicle, IVehicleManufactor, IVehicleType,IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
 		#endregion
 	{
         // Runs the server start-up in a fixed order: watchdog hook, connection settings, server
         // check, database and run info, licence, SQL rights, then event subscriptions. Every
         // failure path sets Started to false, reports a status and returns, so Started becomes
         // true only at the very end.
-        internal void Initialize()
+        internal void InitDB()
         {
             // This returns before anything is set up, so Started, the status and the subscriptions
             // keep whatever values they had.
@@ -62,9 +58,9 @@ namespace Brarenix.Musketeer.Server
 
                 // Subscribed before any database call, so watchdog messages raised during the
                 // checks below already reach ErrorHandling.
-                ACDAL.BaseDB<BackupDB>.Instance.WatchdogMessage += new EventHandler<WatchdogMessageEventArgs>(ErrorHandling);
+                ACDAL.BaseDB<BackupDB>.Instance.WatchdogMessage += new EventHandler<WatchdogMessageEventArgs>(OnWatchdogMessage);
 
-                UpdateServerStatus(eServerStatus.ConnectingSqlServer, eWathcdogMessageType.Undefined);
+                OnServerStatusChanged(eServerStatus.ConnectingSqlServer, eWathcdogMessageType.Undefined);
 
                 // The default value equals the compared value, so a missing setting counts as true
                 // and the registry import runs.
@@ -147,8 +143,8 @@ namespace Brarenix.Musketeer.Server
                         RILCommonDebug.ErrorLog(new Exception(CryptoHelper.LookupString(0x44de)), true, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x13e);
 
                         Started = false;
-                        UpdateServerStatus(eServerStatus.RightsError, eWathcdogMessageType.Critical_LackOfRights);
-                        ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_LackOfRights));
+                        OnServerStatusChanged(eServerStatus.RightsError, eWathcdogMessageType.Critical_LackOfRights);
+                        OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_LackOfRights));
                         return;
                     }
                 }
@@ -160,8 +156,8 @@ namespace Brarenix.Musketeer.Server
                     AutoRestartTime = DateTime.Now + FiveMinuteInterval;
 
                     Started = false;
-                    UpdateServerStatus(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
-                    ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
+                    OnServerStatusChanged(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
+                    OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
                     return;
                 }
 
@@ -216,15 +212,15 @@ namespace Brarenix.Musketeer.Server
                                 RILCommonDebug.ErrorLog(new Exception(CryptoHelper.LookupString(0x46c2)), true, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x177);
 
                                 Started = false;
-                                UpdateServerStatus(eServerStatus.RightsError, eWathcdogMessageType.Critical_DbStructureIsOld_missin_rights);
-                                ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_DbStructureIsOld_missin_rights));
+                                OnServerStatusChanged(eServerStatus.RightsError, eWathcdogMessageType.Critical_DbStructureIsOld_missin_rights);
+                                OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_DbStructureIsOld_missin_rights));
 
                                 return;
                             }
 
                             RILCommonDebug.DBG(CryptoHelper.LookupString(0x4724), false, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x17d);
 
-                            UpdateServerStatus(eServerStatus.Restoring, eWathcdogMessageType.Undefined);
+                            OnServerStatusChanged(eServerStatus.Restoring, eWathcdogMessageType.Undefined);
                             // Restores from the fallback connection into the database named by the
                             // configured connection value. Run info is then loaded again from the
                             // restored database.
@@ -239,7 +235,7 @@ namespace Brarenix.Musketeer.Server
                                     RILCommonDebug.ErrorLog(new Exception(CryptoHelper.LookupString(0x4776)), true, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x185);
 
                                     Started = false;
-                                    UpdateServerStatus(eServerStatus.RightsError, eWathcdogMessageType.None);
+                                    OnServerStatusChanged(eServerStatus.RightsError, eWathcdogMessageType.None);
                                     return;
                                 }
                                 // The skip-date-time setting is overwritten and saved only after a
@@ -255,7 +251,7 @@ namespace Brarenix.Musketeer.Server
                                 RILCommonDebug.ErrorLog(new Exception(CryptoHelper.LookupString(0x47ec)), true, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x190);
 
                                 Started = false;
-                                UpdateServerStatus(eServerStatus.RightsError, eWathcdogMessageType.None);
+                                OnServerStatusChanged(eServerStatus.RightsError, eWathcdogMessageType.None);
                                 return;
                             }
                         }
@@ -265,8 +261,8 @@ namespace Brarenix.Musketeer.Server
                             AutoRestartTime = DateTime.Now + FiveMinuteInterval;
 
                             Started = false;
-                            UpdateServerStatus(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
-                            ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
+                            OnServerStatusChanged(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
+                            OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
                             return;
                         }
 
@@ -277,8 +273,8 @@ namespace Brarenix.Musketeer.Server
                         AutoRestartTime = DateTime.Now + FiveMinuteInterval;
 
                         Started = false;
-                        UpdateServerStatus(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
-                        ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
+                        OnServerStatusChanged(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
+                        OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
                         return;
                     }
 				}
@@ -311,8 +307,8 @@ namespace Brarenix.Musketeer.Server
                     RILCommonDebug.DBG(CryptoHelper.LookupString(0x48cc) + lastRight, false, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x1c0);
 
                     Started = false;
-                    UpdateServerStatus(eServerStatus.ServerError, eWathcdogMessageType.Critical_SqlUserDoesNotHaveEnoughRightToStartTheApplication);
-                    ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_SqlUserDoesNotHaveEnoughRightToStartTheApplication));
+                    OnServerStatusChanged(eServerStatus.ServerError, eWathcdogMessageType.Critical_SqlUserDoesNotHaveEnoughRightToStartTheApplication);
+                    OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_SqlUserDoesNotHaveEnoughRightToStartTheApplication));
                     return;
                 }
 
@@ -359,8 +355,8 @@ namespace Brarenix.Musketeer.Server
                 AutoRestartTime = DateTime.Now + FiveMinuteInterval;
 
                 Started = false;
-                UpdateServerStatus(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
-                ErrorHandling(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
+                OnServerStatusChanged(eServerStatus.ServerError, eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning);
+                OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.Critical_ServerInterfaceIsNotRunning));
 
             }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using System.Windows.Forms;
 using System.Threading;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -9,11 +8,9 @@ using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Server.VitraxLib;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using System.ComponentModel;
-using System.Management;
 
 
 namespace Brarenix.Musketeer.Server
@@ -117,7 +114,7 @@ namespace Brarenix.Musketeer.Server
         ICardDesignField,
         ITimeKeeper,
 
-        ISite,
+        Brarenix.Musketeer.Shared.ACCSInterface.ISite,
         ILprServer, 
         IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup,  IVehicleAccessGrpCameraTZ,
         ILPROutput
@@ -129,8 +126,8 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
-                ((BaseDB)b).EntityChanged += new EventHandler<EntitiesChangedEventArgs>(HandleEntityChanged);
-                ((BaseDB)b).DatabaseDisconnected += new EventHandler<EventArgs>(HandleDatabaseDisconnected);
+                ((BaseDB)b).EntityChanged += new EventHandler<EntitiesChangedEventArgs>(OnEntitiesChanged);
+                ((BaseDB)b).DatabaseDisconnected += new EventHandler<EventArgs>(OnDatabaseDisconnected);
             }
             catch (Exception ex)
             {
@@ -141,7 +138,7 @@ namespace Brarenix.Musketeer.Server
         // Returns true only when the schema version equals the current one and the server version
         // is not behind, after any permitted upgrades. Every false path first sets Started to
         // false and raises a RunningErrors status.
-        internal bool CheckDatabaseVersion(RunInfo b)
+        internal bool CheckDBVersion(RunInfo b)
         {
             RunInfo oldRun = null;
 
@@ -161,7 +158,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     Started = false;
                     OnServerStatusChanged(eServerStatus.RunningErrors, eWathcdogMessageType.OldSqlServerToUpgrade);
-                    WatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.OldSqlServerToUpgrade));
+                    OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.OldSqlServerToUpgrade));
                     return false;
                 }
 
@@ -227,7 +224,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     Started = false;
                     OnServerStatusChanged(eServerStatus.RunningErrors, eWathcdogMessageType.OldSqlServerToUpgrade);
-                    WatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.OldSqlServerToUpgrade));
+                    OnWatchdogMessage(this, new WatchdogMessageEventArgs(eWathcdogMessageType.OldSqlServerToUpgrade));
                     return false;		// don't have premissions, can't upgrade
                 }
             }
@@ -260,7 +257,7 @@ namespace Brarenix.Musketeer.Server
 
         // Internal event name wrapping the backing delegate; subscribers are added to and removed
         // from that delegate directly.
-        internal event EventHandler<ServerStatusChangedEventArgs> m_serverStatusChanged
+        internal event EventHandler<ServerStatusChangedEventArgs> DBStatusChanged
         {
             add { Iimkp3376o += value; }
             remove { Iimkp3376o -= value; }
@@ -273,7 +270,7 @@ namespace Brarenix.Musketeer.Server
                 handler(this, new ServerStatusChangedEventArgs(serverStatus, messageType));
         }
 
-        internal static void SetDBConnections()
+        internal static void RenewConnectionStrings()
         {
             // Only the masked form of the connection string is written to the debug log.
             RILCommonDebug.DBG(MaskConnectionPassword(GetConfiguredConnectionString()), false);

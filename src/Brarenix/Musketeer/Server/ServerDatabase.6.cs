@@ -4,33 +4,16 @@ using System.Threading;
 using ConfigCache;
 using Resources;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.ACDAL.BaseClass;
-using Brarenix.Musketeer.Server.ACDAL.HlxPanel;
-using Brarenix.Musketeer.Server.ACDAL.Vehicle;
-using Brarenix.Musketeer.Server.Vehicle;
-using Brarenix.Musketeer.Server.Integration.OPC.Common;
-using Brarenix.Musketeer.Shared.ACEntities.HlxPanel;
-using Brarenix.Musketeer.Shared.ACEntities.Vehicle;
-using Brarenix.Musketeer.Shared.ViTrax.Metrics;
-using Brarenix.Musketeer.Server.Server_State;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.ACEntities.Time_And_Attendance;
-using Brarenix.Musketeer.Server.Integration.ACC;
-using Brarenix.Musketeer.Shared.ACEntities.Integration.ACC;
-using Brarenix.Musketeer.Shared.ACEntities.HikVision;
-using Brarenix.Musketeer.Server.Integration.OPC.Things;
-using Brarenix.Musketeer.Server.Integration.HID.Common;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.ACEntities.External_Credentials;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Server.ACDAL.Integration.HID;
 
 namespace Brarenix.Musketeer.Server
 {
     public sealed partial class ServerDatabase : IServerDB,IAccessGrp, IGeneralCComm, IACComm, ICards, IDepartment, IDoors, IHasAlarm, IEmployees, IEvent, IHoliday, IMessage, INetworks, IPanels, IReaders, ITimeZone, IOperator, IAccReaderTZ, IProtocol, IAreaReader, IAccessArea, IStatusMap, ISiteCode, IInput, IOutput, IInputGroup, IOutputGroup, IInputPanel, IOutputPanel, ILinksPanel, ILinkAlarmPC, IAntipReader, IGlobalAp, ISlot, IDownload, IEmployeeUserField, IBackup, IRun, IColor, IUserField, IUserFieldList, ICompanyDetails, IPanelFilter, IAlarm, IViTraxServer, ICameraViTrax, ICameraOptions, ICameraSnapshots, IReaderAccess, IDoorWarning, INetworksDaylight, IEventFilter, IHlxPanel, IHlxAutomationSettings, IHlxMessage, IHlxZone, IHlxEnrollment, IHlxDelays, IHlxAutoArming
         , IHlxSirens, IHlxGeneralSecurity, IHlxExtendedOption, IHlxCommunication, IHlxGprs, IHlxPrivateReporting, IHlxCentralStation, IHlxMiscellaneous, IHlxProtocol, IHlxSecurity, IHlxEvent,  IHLXACLink, IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking, IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules
-        , IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
+        , IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
         public event EventHandler<WatchdogMessageEventArgs> WatchdogMessage
         {

@@ -7,10 +7,7 @@ using Microsoft.Win32;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Shared.UtilityClasses;
-using Brarenix.Musketeer.Shared.VitraxLib;
 using EventArgs = System.EventArgs;
-using LicenseExceptionEventArgs = Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.LicenseExceptionEventArgs;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 
 namespace Brarenix.Musketeer.Server
@@ -27,7 +24,7 @@ namespace Brarenix.Musketeer.Server
         IHlxEvent, IHLXACLink, IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking,
         IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails,
         IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus,
-        IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle,
+        IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle,
         IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
         #region internal_consts
@@ -68,10 +65,10 @@ namespace Brarenix.Musketeer.Server
         private static bool dbBlocked;
         private static bool restartDb;
 
-        private static readonly MetricsContext metricsContext = new MetricsContext();
+        private static readonly MetricsContext metricsContext;
         // Every database-sync timeout is counted on this single meter in the shared metrics
         // context.
-        private static readonly Meter meter = new Meter(metricsContext, "DatabaseSync", "Timeout");
+        private static readonly Meter meter;
 
         #endregion
         #region private_members
@@ -308,13 +305,13 @@ namespace Brarenix.Musketeer.Server
         // Hooks every database known to BaseDB.Instances at the time of the call. A database added
         // to Instances later gets no handlers, and calling this twice subscribes each database
         // twice, so every change and disconnect notice would be handled twice.
-        internal void _Attach()
+        internal void RegisterDBEvents()
         {
             foreach (var db in BaseDB.Instances)
             {
                 // Change notices from all databases share the one Incoming handler.
-                db.EntityChanged += Incoming;
-                db.DatabaseDisconnected += DBSErver_DatabaseDisconnected;
+                db.EntityChanged += OnEntitiesChanged;
+                db.DatabaseDisconnected += OnDatabaseDisconnected;
             }
         }
     }

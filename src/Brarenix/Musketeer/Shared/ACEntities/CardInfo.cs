@@ -30,5 +30,20 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public int iFacilityCodeSecond;
 
 		public int iIssueNumber;
+
+		/// <summary>
+		/// The user (employee) who holds the card, 0 for a free card.
+		/// </summary>
+		public int IdEmpNum;
+
+		/// <summary>
+		/// The card's status (eCardStatus).
+		/// </summary>
+		public int wStatus;
+
+		/// <summary>
+		/// The access group given with the card, 0 for none.
+		/// </summary>
+		public int IdAccessGroup;
 	}
 }

@@ -10,6 +10,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	{
 		public int iEmpSlot;
 
+		/// <summary>
+		/// The user's department, 0 for none.
+		/// </summary>
+		public int IdDepartment;
+
 		public string tCodePIN = string.Empty;
 
 		public string tCodePINDuress = string.Empty;

@@ -9,5 +9,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	public class SiteCodeInfo : BaseEntityInfo
 	{
 		public int IdSiteCode;
+
+		/// <summary>
+		/// The reader that accepts the site code.
+		/// </summary>
+		public int IdReader;
+
+		/// <summary>
+		/// The card type the site code is for.
+		/// </summary>
+		public eCardType eCardType;
 	}
 }

@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Linq;
+using Brarenix.Musketeer.Shared.ACEntities;
+
+namespace Brarenix.Musketeer.Server.ACDAL
+{
+	/// <summary>
+	/// The access areas, car parks among them. Areas nest by IdParent.
+	/// </summary>
+	public class AccAreaDB : BaseDB<AccAreaDB>
+	{
+		protected override string[] Schema
+		{
+			get { return new[] { EntityTable("AccessAreas", "IdParent INTEGER NOT NULL") }; }
+		}
+
+		public AccAreaInfo[] GetAccessArea()
+		{
+			return Select<AccAreaInfo>("AccessAreas");
+		}
+
+		public AccAreaInfo GetAccessAreaByID(int id)
+		{
+			return SelectById<AccAreaInfo>("AccessAreas", id);
+		}
+
+		/// <summary>
+		/// The areas directly inside an area.
+		/// </summary>
+		public AccAreaInfo[] GetAccessAreaByParentID(int id)
+		{
+			return Select<AccAreaInfo>("AccessAreas", "IdParent = @p0", id);
+		}
+
+		/// <summary>
+		/// Every area inside an area, at any depth, nearest first.
+		/// </summary>
+		public AccAreaInfo[] GetAccessAreaReqursiveByParentID(int id)
+		{
+			AccAreaInfo[] all = GetAccessArea();
+			var result = new List<AccAreaInfo>();
+			var seen = new HashSet<int> { id };
+			var parents = new Queue<int>();
+			parents.Enqueue(id);
+			while (parents.Count > 0)
+			{
+				int parent = parents.Dequeue();
+				foreach (AccAreaInfo area in all.Where(a => a.IdParent == parent && seen.Add(a.ID)))
+				{
+					result.Add(area);
+					parents.Enqueue(area.ID);
+				}
+			}
+			return result.ToArray();
+		}
+
+		public AccAreaInfo[] GetCarParkingAccessAreas()
+		{
+			return GetAccessArea().Where(a => a.IsParking).ToArray();
+		}
+
+		public bool GetAccessAreaCarParkingExist()
+		{
+			return GetAccessArea().Any(a => a.IsParking);
+		}
+
+		/// <summary>
+		/// The areas that may become car parks: neither car parks already nor used by a global
+		/// anti-passback zone.
+		/// </summary>
+		public AccAreaInfo[] GetAvailableAccessAreasForCarParking()
+		{
+			return GetAccessArea().Where(a => !a.IsParking && !a.IsGlobalAp).ToArray();
+		}
+
+		/// <summary>
+		/// Whether a global anti-passback zone or a car park uses the area.
+		/// </summary>
+		public bool IsOccupiedByGlobalApOrCarParking(int id)
+		{
+			AccAreaInfo area = GetAccessAreaByID(id);
+			return area != null && (area.IsParking || area.IsGlobalAp);
+		}
+
+		/// <summary>
+		/// The car parks with a reader on the panel.
+		/// </summary>
+		public AccAreaInfo[] GetAccessAreaCarParkingByPanel(int IdPanel)
+		{
+			return GetCarParkingAccessAreas().Where(a => a.AreaReaders.Any(r => r.IdPanel == IdPanel)).ToArray();
+		}
+
+		/// <summary>
+		/// Whether a reader of the area is on a panel of the older AC-215 family, the models
+		/// before the AC-825.
+		/// </summary>
+		public bool IsAccessAreaWithOldPanel(int areaid)
+		{
+			AccAreaInfo area = GetAccessAreaByID(areaid);
+			if (area == null)
+				return false;
+			return area.AreaReaders.Select(r => PanelsDB.Instance.GetPanelsById(r.IdPanel))
+				.Any(p => p != null && p.wACType < eACType.AC_8250_25);
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// An access area: a place whose entrances and exits are readers; areas nest, and an area may
+	/// be a car park.
+	/// </summary>
+	[Serializable]
+	public class AccAreaInfo : BaseEntityInfo
+	{
+		/// <summary>
+		/// The area this one lies in, 0 for none.
+		/// </summary>
+		public int IdParent;
+
+		/// <summary>
+		/// Whether the area is a car park.
+		/// </summary>
+		public bool IsParking;
+
+		/// <summary>
+		/// Whether a global anti-passback zone uses the area.
+		/// </summary>
+		public bool IsGlobalAp;
+
+		/// <summary>
+		/// The readers at the area's entrances and exits.
+		/// </summary>
+		public AreaReaderInfo[] AreaReaders = new AreaReaderInfo[0];
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// A client computer that shows the alarm of a panel link.
+	/// </summary>
+	[Serializable]
+	public class LinkAlarmPCInfo : BaseEntityInfo
+	{
+		/// <summary>
+		/// The link (LinksPanelInfo) whose alarm is shown.
+		/// </summary>
+		public int IdLink;
+
+		/// <summary>
+		/// The link's panel.
+		/// </summary>
+		public int IdPanel;
+
+		public string tPCName = string.Empty;
+	}
+}

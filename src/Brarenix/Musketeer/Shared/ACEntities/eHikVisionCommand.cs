@@ -1,0 +1,9 @@
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// A command to a HikVision camera.
+	/// </summary>
+	public enum eHikVisionCommand
+	{
+	}
+}

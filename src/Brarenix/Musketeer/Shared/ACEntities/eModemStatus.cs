@@ -1,0 +1,9 @@
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// The state of a network's modem.
+	/// </summary>
+	public enum eModemStatus
+	{
+	}
+}
