@@ -61,7 +61,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			add
 			{
-				EventHandler<EntitiesChangedEventArgs> entitiesChanged = hqor0fUo41;
+				EventHandler<EntitiesChangedEventArgs> entitiesChanged = m_entitiesChanged;
 				EventHandler<EntitiesChangedEventArgs> comparand;
 				// Lock-free add: retry until no other thread swapped the delegate between the read
 				// and the CompareExchange, so two subscribers added at the same moment are both
@@ -70,13 +70,13 @@ namespace Brarenix.Musketeer.Server
 				{
 					comparand = entitiesChanged;
 					EventHandler<EntitiesChangedEventArgs> value2 = (EventHandler<EntitiesChangedEventArgs>)Delegate.Combine(comparand, value);
-					entitiesChanged = Interlocked.CompareExchange(ref hqor0fUo41, value2, comparand);
+					entitiesChanged = Interlocked.CompareExchange(ref m_entitiesChanged, value2, comparand);
 				}
 				while ((object)entitiesChanged != comparand);
 			}
 			remove
 			{
-				EventHandler<EntitiesChangedEventArgs> entitiesChanged = hqor0fUo41;
+				EventHandler<EntitiesChangedEventArgs> entitiesChanged = m_entitiesChanged;
 				EventHandler<EntitiesChangedEventArgs> comparand;
 				// Lock-free remove with the same retry rule as add. Removing a handler that was
 				// never added leaves the delegate unchanged, and the loop exits after one pass.
@@ -84,7 +84,7 @@ namespace Brarenix.Musketeer.Server
 				{
 					comparand = entitiesChanged;
 					EventHandler<EntitiesChangedEventArgs> value2 = (EventHandler<EntitiesChangedEventArgs>)Delegate.Remove(comparand, value);
-					entitiesChanged = Interlocked.CompareExchange(ref hqor0fUo41, value2, comparand);
+					entitiesChanged = Interlocked.CompareExchange(ref m_entitiesChanged, value2, comparand);
 				}
 				while ((object)entitiesChanged != comparand);
 			}
@@ -96,7 +96,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				// A throwing subscriber is logged and swallowed so the raiser keeps running. Any
 				// handlers later in the invocation list are skipped for that raise.
-				hqor0fUo41?.Invoke(sender, e);
+				m_entitiesChanged?.Invoke(sender, e);
 			}
 			catch (Exception ex)
 			{

@@ -12,7 +12,7 @@ namespace Brarenix.Musketeer.Server
     /// </summary>
     static DebugCommandEventArgs()
     {
-      LicenseManager.Validate(Type.GetTypeFromHandle(Licensing2.TypeHandleResolver.ResolveTypeHandle(33554490)));
+      LicenseManager.Validate(typeof(DebugCommandEventArgs));
     }
 
     public DebugCommandEventArgs(eDebugCommand cmd, object param)

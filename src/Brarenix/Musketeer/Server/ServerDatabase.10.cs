@@ -6,16 +6,9 @@ using System.Runtime.Remoting;
 
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Shared.ReaderRuleCmdClass;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Server.AntiPassbackProviderSpace;
-using Brarenix.Musketeer.Server.HoursCalculatorSpace;
-using Brarenix.Musketeer.Server.ViTrax;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.HikVision;
 using Brarenix.Musketeer;
-using Brarenix.Musketeer.Server.AC_DLL;
-using Brarenix.Musketeer.Shared.Protocols;
 
 
 namespace Brarenix.Musketeer.Server
@@ -34,7 +27,7 @@ namespace Brarenix.Musketeer.Server
        IUserGroupCarParking, IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders,
        ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules,
        IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera,
-       IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType,
+       IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType,
        IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
         #region ICardClubDesign

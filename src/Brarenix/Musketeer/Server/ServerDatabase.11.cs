@@ -4,45 +4,10 @@ using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Server.SQLiteDAL;
-using System.ComponentModel;
-using Brarenix.Musketeer.Server.MikOperationsDAL;
-using Brarenix.Musketeer.Server.AutomationsDAL;
-using Brarenix.Musketeer.Server.CardClubDAL;
-using Brarenix.Musketeer.Server.CardDesignDAL;
-using Brarenix.Musketeer.Server.CardDesignDAL.FieldDB;
-using Brarenix.Musketeer.Server.DaylightDAL;
-using Brarenix.Musketeer.Server.EmployeeDAL.UserField;
-using Brarenix.Musketeer.Server.EventDefDAL;
-using Brarenix.Musketeer.Server.EventDAL;
-using Brarenix.Musketeer.Server.EventDAL.EventLog;
-using Brarenix.Musketeer.Server.InterlinkDAL;
-using Brarenix.Musketeer.Server.LinkDAL;
-using Brarenix.Musketeer.Server.OperatorsDAL;
-using Brarenix.Musketeer.Server.ReaderRuleDAL;
-using Brarenix.Musketeer.Server.ReportingDAL;
-using Brarenix.Musketeer.Server.ReportingDAL.Data;
-using Brarenix.Musketeer.Server.ReportingDAL.Preview;
-using Brarenix.Musketeer.Server.ReportingDAL.REEvents;
-using Brarenix.Musketeer.Server.ReportingDAL.ReportDetailsDAL;
-using Brarenix.Musketeer.Server.SimulatorsDAL.VitraxDAL;
-using Brarenix.Musketeer.Server.SlotDAL;
-using Brarenix.Musketeer.Server.SiteDAL;
-using Brarenix.Musketeer.Server.StatusMapDAL;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL.Data;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL.TaBreaks;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL.TaEvents;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL.TaReaders;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL.TaReport;
-using Brarenix.Musketeer.Server.TimeAttendanceDAL.TaSchedule;
-using Brarenix.Musketeer.Server.TimeKeeperDAL;
-using Brarenix.Musketeer.Server.TimeZoneDAL;
-using Brarenix.Musketeer.Server.TimeZoneDAL.HolidayDAL;
-using UserStatusDAL;
 
 namespace Brarenix.Musketeer.Server
 {
+    using Resources = Brarenix.Musketeer.Server.ServerDatabase.TrackNames;
     public sealed partial class ServerDatabase :
         ACDAL.IServerDB,
 

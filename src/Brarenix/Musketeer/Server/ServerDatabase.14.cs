@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using System.Windows.Forms;
 using System.Drawing.Imaging;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -9,14 +8,12 @@ using System.Linq;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Net.Mail;
-using VitraxLib;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.SharedResources;
-using Server_State;
 using System.ComponentModel;
 
 namespace Brarenix.Musketeer.Server
@@ -37,7 +34,7 @@ namespace Brarenix.Musketeer.Server
                             ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules,
                             IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus,
                             IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField,
-                            ITimeKeeper, ISite, ILprServer,
+                            ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer,
                             IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup,
                             IVehicleAccessGrpCameraTZ, ILPROutput
 
@@ -49,7 +46,7 @@ namespace Brarenix.Musketeer.Server
         // Forwards entity-change notifications to the registered handler. Handler exceptions are
         // logged here and never reach the sender, so one faulty subscriber cannot break the change
         // source.
-        private void OnEntityChanged(object sender, EntityEventArgs e)
+        private void OnDownloadInserted(object sender, EntityEventArgs e)
         {
 #pragma warning disable 168
             try

@@ -4,24 +4,15 @@ using System.Data.SqlClient;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Wcf_Service;
-using System.Data.Entity;
 
-using Microsoft.VisualBasic.CompilerServices;
-using ACEntities;
 
-using Brarenix.Musketeer.Server.Properties;
 
 using System.Data.Odbc;
 using System.Data.OleDb;
-using System.ComponentModel;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.HikVisionLib.CommonStructs;
 using Brarenix.Musketeer.Server;
 
-using Brarenix.Musketeer.Shared.ProtocolEnums;
-using Brarenix.Musketeer.Shared.DahuaCamera;
 using Metrics.ConstantVariables;
 
 namespace Brarenix.Musketeer.Server

@@ -1,8 +1,5 @@
 using System;
-using System.ServiceModel;
-using System.Windows.Forms;
 using System.Security.Cryptography;
-using UtilitiesModule;
 using System.Data.SqlClient;
 
 
@@ -10,14 +7,10 @@ using System.Data.SqlClient;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Server.ACDAL;
-using VitraxLib;
 using Brarenix.Musketeer.Shared.RILShared;
 using System.Management;
-using IPCanJohuConversion;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using ServiceConsumerObject;
-using Brarenix.Musketeer.Server.Wcf_Service;
 using System.Reflection.Emit;
 using System.Security.Principal;
 

@@ -5,11 +5,9 @@ using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Management;
 using System.Runtime.CompilerServices;
-using System.Windows.Forms;
 using Resources;
 
 namespace Brarenix.Musketeer.Server

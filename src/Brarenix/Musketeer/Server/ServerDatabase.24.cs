@@ -6,7 +6,6 @@ namespace Brarenix.Musketeer.Server
     using Brarenix.Musketeer.Shared.RILShared;
     using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
     using System;
-    using System.ComponentModel;
 
     public sealed partial class ServerDatabase : IServerDB, IAccessGrp, IACComm, IGeneralCComm, ICards, IDepartment, IDoors, IHasAlarm, IEmployees, IEvent, IHoliday, IMessage, INetworks, IPanels, IReaders, ITimeZone, IOperator, IAccReaderTZ, IProtocol, IAreaReader, IAccessArea, IStatusMap, ISiteCode, IInput, IOutput, IInputGroup, IOutputGroup, IInputPanel, IOutputPanel, ILinksPanel, ILinkAlarmPC, IAntipReader, IGlobalAp, ISlot, IDownload, IEmployeeUserField, IBackup, IRun, IColor, IUserField, IUserFieldList, ICompanyDetails, IPanelFilter, IAlarm, IViTraxServer, ICameraViTrax, ICameraOptions, ICameraSnapshots, IReaderAccess, IDoorWarning, INetworksDaylight, IEventFilter, IHlxPanel, IHlxAutomationSettings, IHlxMessage, IHlxZone, IHlxEnrollment, IHlxDelays, IHlxAutoArming, IHlxSirens, IHlxGeneralSecurity, IHlxExtendedOption, IHlxCommunication, IHlxGprs, IHlxPrivateReporting, IHlxCentralStation, IHlxMiscellaneous, IHlxProtocol, IHlxSecurity, IHlxEvent, IHLXACLink, IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking, IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
@@ -56,7 +55,7 @@ namespace Brarenix.Musketeer.Server
         /// swallowed, so one failing subscriber never reaches the sender, though later subscribers
         /// in the chain are skipped.
         /// </summary>
-        private void OnEntityAdded(object sender, EntityEventArgs e)
+        private void OnStartedFindPanel(object sender, EntityEventArgs e)
         {
             try
             {
@@ -76,7 +75,7 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// Raises StoppedFindPanel, with the same log-and-swallow handling as above.
         /// </summary>
-        private void OnEntityUpdated(object sender, EntityEventArgs e)
+        private void OnStoppedFindPanel(object sender, EntityEventArgs e)
         {
             try
             {
@@ -94,7 +93,7 @@ namespace Brarenix.Musketeer.Server
         /// Raises ModemConnect. Unlike the two above, nothing catches here, so a handler exception
         /// propagates to whoever raised it.
         /// </summary>
-        private void OnEntityDeleted(object sender, EntityEventArgs e)
+        private void OnModemConnect(object sender, EntityEventArgs e)
         {
             EventHandler<EntityEventArgs> handler = modemConnectHandler;
             if (handler != null)
@@ -104,7 +103,7 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// Raises ModemDisconnect; handler exceptions propagate to the caller.
         /// </summary>
-        private void modemcarrieraccessfailed(object sender, EntityEventArgs e)
+        private void OnModemDisconnect(object sender, EntityEventArgs e)
         {
             EventHandler<EntityEventArgs> handler = modemDisconnectHandler;
             if (handler != null)
@@ -114,7 +113,7 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// Raises ModemInitialize; handler exceptions propagate to the caller.
         /// </summary>
-        private void modemInitializationfailed(object sender, EntityEventArgs e)
+        private void OnModemInitialize(object sender, EntityEventArgs e)
         {
             EventHandler<EntityEventArgs> handler = modemInitializeHandler;
             if (handler != null)

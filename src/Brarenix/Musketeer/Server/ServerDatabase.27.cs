@@ -5,7 +5,6 @@ using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.RILShared;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 
 namespace Brarenix.Musketeer.Server
 {

@@ -4,7 +4,6 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Lifetime;
-using System.Runtime.Remoting.Messaging;
 using System.Data.SqlClient;
 using System.Threading;
 using Brarenix.Musketeer.Server.ACDAL;
@@ -12,14 +11,12 @@ using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.ACEntities;
-using System.ComponentModel;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using System.Linq;
 
 namespace Brarenix.Musketeer.Server
 {
-    [LicenseProvider(typeof(Licensing3.LicenseKeyProvider))]
     public sealed partial class ServerDatabase : IServerDB, IAccessGrp, IGeneralCComm, IACComm, ICards, IDepartment, IDoors, IHasAlarm, IEmployees, IEvent, IHoliday, IMessage, INetworks, IPanels, IReaders, ITimeZone, IOperator, IAccReaderTZ, IProtocol, IAreaReader, IAccessArea, IStatusMap, ISiteCode, IInput, IOutput, IInputGroup, IOutputGroup, IInputPanel, IOutputPanel, ILinksPanel, ILinkAlarmPC, IAntipReader, IGlobalAp, ISlot, IDownload, IEmployeeUserField, IBackup, IRun, IColor, IUserField, IUserFieldList, ICompanyDetails, IPanelFilter, IAlarm, IViTraxServer, ICameraViTrax, ICameraOptions, ICameraSnapshots, IReaderAccess, IDoorWarning, INetworksDaylight, IEventFilter, IHlxPanel, IHlxAutomationSettings, IHlxMessage, IHlxZone, IHlxEnrollment, IHlxDelays, IHlxAutoArming, IHlxSirens, IHlxGeneralSecurity, IHlxExtendedOption, IHlxCommunication, IHlxGprs, IHlxPrivateReporting, IHlxCentralStation, IHlxMiscellaneous, IHlxProtocol, IHlxSecurity, IHlxEvent, IHLXACLink, IHLXACLinkVideoPopup, IHLXDoorRemoteActivation, IHLXReaderRemoteActivation, IUserGroupCarParking, IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations, ICardClubDesign, IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
         public event EventHandler<FullUploadEventArgs> FullUploadInitialized
@@ -369,26 +366,26 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<FirmwareUpdateEventArgs> current = jUOrlkN3E8;
+                EventHandler<FirmwareUpdateEventArgs> current = firmwareUpdateHandler;
                 EventHandler<FirmwareUpdateEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FirmwareUpdateEventArgs> combined = (EventHandler<FirmwareUpdateEventArgs>)(Delegate.Combine(original, value));
-                    current = System.Threading.Interlocked.CompareExchange(ref jUOrlkN3E8, combined, original);
+                    current = System.Threading.Interlocked.CompareExchange(ref firmwareUpdateHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
 
             remove
             {
-                EventHandler<FirmwareUpdateEventArgs> current = jUOrlkN3E8;
+                EventHandler<FirmwareUpdateEventArgs> current = firmwareUpdateHandler;
                 EventHandler<FirmwareUpdateEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FirmwareUpdateEventArgs> reduced = (EventHandler<FirmwareUpdateEventArgs>)(Delegate.Remove(original, value));
-                    current = System.Threading.Interlocked.CompareExchange(ref jUOrlkN3E8, reduced, original);
+                    current = System.Threading.Interlocked.CompareExchange(ref firmwareUpdateHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -399,12 +396,12 @@ namespace Brarenix.Musketeer.Server
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot leave a null delegate. There is no try block here, so a subscriber's
             // exception propagates to the caller.
-            EventHandler<FirmwareUpdateEventArgs> e = jUOrlkN3E8;
+            EventHandler<FirmwareUpdateEventArgs> e = firmwareUpdateHandler;
             if (e != null)
                 e(this, new FirmwareUpdateEventArgs(pnl, frm, extIds, frmVer));
         }
 
-        private void PanelManualOperat_eventHandler(object sender, EntityEventArgs e)
+        private void OnPanelManualOperate(object sender, EntityEventArgs e)
         {
             try
             {
@@ -421,7 +418,7 @@ namespace Brarenix.Musketeer.Server
             }
 
         }
-        private void PanelTest_eventHandler(object sender, EntityEventArgs e)
+        private void OnPanelTested(object sender, EntityEventArgs e)
         {
             try
             {
@@ -437,7 +434,7 @@ namespace Brarenix.Musketeer.Server
             }
 
         }
-        private void _evSearchExtnsionManual_eventHandler(object sender, EntityEventArgs e)
+        private void OnManualExtensionSearch(object sender, EntityEventArgs e)
         {
             try
             {

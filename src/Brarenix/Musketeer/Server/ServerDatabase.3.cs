@@ -83,7 +83,7 @@ namespace Brarenix.Musketeer.Server
 							}
 							// Called after the copy and before saving, so the connection settings
 							// reflect the imported values.
-							RefreshConnectionSettings();
+							RenewConnectionStrings();
                             // The flag is rewritten and saved right after a successful copy, so
                             // the import runs once. Later starts use the settings store only.
                             ConfigCache.SettingsStore.SetValue(CryptoHelper.LookupString(0x43f2), CryptoHelper.LookupString(0xde));
@@ -175,7 +175,7 @@ namespace Brarenix.Musketeer.Server
                             RILCommonDebug.DBG(CryptoHelper.LookupString(0x45d4) + ReadConfiguredConnectionValue() + CryptoHelper.LookupString(0x45de), false, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x159);
                             // Run info is read only when the configured database exists. Otherwise
                             // oRunInfo stays null for this attempt.
-                            oRunInfo = LoadRunInfo();
+                            oRunInfo = GetRunWithoutDBChecking();
                         }
                         else {
                             RILCommonDebug.DBG(CryptoHelper.LookupString(0x45f0) + ReadConfiguredConnectionValue() + CryptoHelper.LookupString(0x45de), false, CryptoHelper.LookupString(0x4456), CryptoHelper.LookupString(0x4212), 0x15e);
@@ -226,7 +226,7 @@ namespace Brarenix.Musketeer.Server
                             // restored database.
                             if (ACDAL.BaseDB<BackupDB>.Instance.DoRestoreNow(GetFallbackConnectionString(), ReadConfiguredConnectionValue()))
                             {
-                                oRunInfo = LoadRunInfo();
+                                oRunInfo = GetRunWithoutDBChecking();
                                 // A restore that succeeds but still yields no run info ends
                                 // start-up without a watchdog alert. Only the status is updated.
                                 if (oRunInfo == null)

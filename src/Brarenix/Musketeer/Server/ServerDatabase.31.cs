@@ -2,35 +2,14 @@
 
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading;
-using Brarenix.Musketeer.Server.ACDAL.Terminal;
 
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.ACDAL.CS.Panels;
-using Brarenix.Musketeer.Server.ACDAL.CS.Terminal;
-using Brarenix.Musketeer.Server.ACDAL.DataChanged;
-using Brarenix.Musketeer.Server.ACDAL.NS;
-using Brarenix.Musketeer.Server.ACDAL.TA;
-using Brarenix.Musketeer.Server.ACDAL.TA.Enum;
-using Brarenix.Musketeer.Server.ACDAL.Userfield;
-using Brarenix.Musketeer.Server.Automations;
-using Brarenix.Musketeer.Server.BiometricsServer;
-using Brarenix.Musketeer.Server.CameraServer;
-using Brarenix.Musketeer.Server.CardsServer;
-using Brarenix.Musketeer.Server.DownLoad;
-using Brarenix.Musketeer.Server.LPRServer;
-using Brarenix.Musketeer.Server.LPRServer.DAL;
-using Brarenix.Musketeer.Server.ServerTrace;
-using Brarenix.Musketeer.Server.TimeKeeper;
-using Brarenix.Musketeer.Server.ViTrax;
-using Brarenix.Musketeer.Server.VMS.Hikvision;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Server.ACCSServer;
 using Resources;
 
 #endregion
@@ -437,7 +416,7 @@ namespace Brarenix.Musketeer.Server
                 RunDB.Instance.UpdateRun(info, pcname);
                 // SetParams runs only after the database write succeeds, so in-memory parameters
                 // never get ahead of a failed write.
-                SetParams(info);
+                ApplyRunInfo(info);
             }
             catch (Exception ex)
             {
@@ -470,7 +449,7 @@ namespace Brarenix.Musketeer.Server
         /// Returns the info of the run entity on the db without the readiness check
         /// </summary>		
         /// <returns>Run info</returns>
-        internal static RunInfo GetRunExternal()
+        internal static RunInfo GetRunWithoutDBChecking()
         {
             try
             {
@@ -510,7 +489,7 @@ namespace Brarenix.Musketeer.Server
         #endregion IRun
         #endregion IEntities
         #region
-        private void RunEntityUpdated(object sender, EntityEventArgs args)
+        private void OnRunInfoChanged(object sender, EntityEventArgs args)
         {
             try
             {

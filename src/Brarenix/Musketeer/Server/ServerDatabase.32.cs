@@ -2,31 +2,16 @@ using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Net_Remoting;
 
 using System;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
-using Brarenix.Musketeer.Shared.MusketeerServices;
 using System.Data.SqlClient;
-using System.ServiceModel;
-using System.ServiceProcess;
-using Brarenix.Musketeer.Server.MusketeerLauncher.Models;
-using static Brarenix.Musketeer.Server.MusketeerLauncher.Models.Enums;
-using static Brarenix.Musketeer.Server.MusketeerLauncher.Uilities.Ut;
 
 
-using Brarenix.Musketeer.Server.MusketeerLauncher.Controllers;
-using Brarenix.Musketeer.Server.MusketeerLauncher.Uilities;
-using Brarenix.Musketeer.Shared.ChannelConstants;
-using Brarenix.Musketeer.Shared.VersionInfo;
-
-using System.ServiceModel.Description;
 
 
-using System.ComponentModel;
-using Brarenix.Musketeer.Server.ConfigurationSupport;
-using System.Windows.Forms;
+
 
 
 namespace Brarenix.Musketeer.Server

@@ -2,12 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Reflection;
-using System.Windows.Forms;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.Communication;
 using Brarenix.Musketeer.Shared.RILShared;
 using System.Collections.Generic;
 

@@ -115,7 +115,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				// Runs in finally so the time-zone cache is rebuilt even when the delete threw,
 				// keeping it in step with whatever the database now holds.
-				DbCleanup.TimeZoneService.RefreshTimeZones();
+				TimezoneChecker.UpdateTimezones();
 			}
 		}
 
@@ -138,7 +138,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				// The refresh runs after both success and failure; on failure the cache is
 				// reloaded from the unchanged table.
-				DbCleanup.TimeZoneService.RefreshTimeZones();
+				TimezoneChecker.UpdateTimezones();
 			}
 			return result;
 		}
@@ -158,7 +158,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				// Same refresh as insert and delete, so every write to time zones is followed by a
 				// cache reload.
-				DbCleanup.TimeZoneService.RefreshTimeZones();
+				TimezoneChecker.UpdateTimezones();
 			}
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
 using System. Data.Common;
-using Brarenix.Musketeer.Shared.DataLib;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;

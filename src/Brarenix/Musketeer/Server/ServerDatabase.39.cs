@@ -28,7 +28,7 @@ namespace Brarenix.Musketeer.Server
         IReaderRuleData, IReaderFormat, IReaderFormatRules,IUserCardAndCardGroup,
 
         ICardAutomations, ICardClubDesign, 
-        IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
+        IUserStatus, IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle, IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
 
         // Returns the next free identifier for a new record of the kind named by

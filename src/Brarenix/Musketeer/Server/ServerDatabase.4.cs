@@ -183,7 +183,7 @@ namespace Brarenix.Musketeer.Server
                 // Reload after the upgrade attempt. A null result or a schema version that still
                 // differs means the upgrade did not take effect, and the server is kept from
                 // starting.
-                b = LoadRunInfo();
+                b = GetRunWithoutDBChecking();
 
                 if (b != null)
                 {
@@ -259,13 +259,13 @@ namespace Brarenix.Musketeer.Server
         // from that delegate directly.
         internal event EventHandler<ServerStatusChangedEventArgs> DBStatusChanged
         {
-            add { Iimkp3376o += value; }
-            remove { Iimkp3376o -= value; }
+            add { m_serverStatusChangedEvent += value; }
+            remove { m_serverStatusChangedEvent -= value; }
         }
         private void OnServerStatusChanged(eServerStatus serverStatus, eWathcdogMessageType messageType)
         {
             // Local copy for the same reason as in the language event.
-            var handler = Iimkp3376o;
+            var handler = m_serverStatusChangedEvent;
             if (handler != null)
                 handler(this, new ServerStatusChangedEventArgs(serverStatus, messageType));
         }
@@ -297,7 +297,7 @@ namespace Brarenix.Musketeer.Server
         // Inserted events are popped and written before the event-number updates, so the updates
         // are applied after the rows from the same flush are in place. Any exception is logged and
         // swallowed; whatever was already popped from the buffer is not pushed back.
-        internal void FlushEventBuffer()
+        internal void SaveEvents()
         {
             try
             {

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.ComponentModel;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.Enumerators;
-using Vitrax;
 using Microsoft.Win32;
 using Brarenix.Musketeer.Shared.AppCommon;
 using Brarenix.Musketeer.Shared.RILShared;
@@ -110,7 +108,7 @@ namespace Brarenix.Musketeer.Server
         IInterlink,
         ICardDesignField,
         ITimeKeeper,
-        ISite,
+        Brarenix.Musketeer.Shared.ACCSInterface.ISite,
         ILprServer,
         IVehicle,
         IVehicleManufactor,

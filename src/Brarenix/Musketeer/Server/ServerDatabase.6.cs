@@ -23,14 +23,14 @@ namespace Brarenix.Musketeer.Server
                 // and swapped in with CompareExchange. If another thread changed the field in
                 // between, the loop rebuilds from the fresh value, so no handler is lost under
                 // concurrent add and remove.
-                EventHandler<WatchdogMessageEventArgs> eventHandler = rdVk7NqOaI;
+                EventHandler<WatchdogMessageEventArgs> eventHandler = m_watchdogEvent;
                 EventHandler<WatchdogMessageEventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<WatchdogMessageEventArgs> value2 = (EventHandler<WatchdogMessageEventArgs>)
                         Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref rdVk7NqOaI, value2, eventHandler2);
+                    eventHandler = Interlocked.CompareExchange(ref m_watchdogEvent, value2, eventHandler2);
                 }
                 while (eventHandler != eventHandler2);
             }
@@ -38,14 +38,14 @@ namespace Brarenix.Musketeer.Server
             {
                 // Same compare-and-swap loop as add. Removing a handler that is not subscribed
                 // leaves the list unchanged and the loop exits after one pass.
-                EventHandler<WatchdogMessageEventArgs> eventHandler = rdVk7NqOaI;
+                EventHandler<WatchdogMessageEventArgs> eventHandler = m_watchdogEvent;
                 EventHandler<WatchdogMessageEventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<WatchdogMessageEventArgs> value2 = (EventHandler<WatchdogMessageEventArgs>)
                         Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref rdVk7NqOaI, value2, eventHandler2);
+                    eventHandler = Interlocked.CompareExchange(ref m_watchdogEvent, value2, eventHandler2);
                 }
                 while (eventHandler != eventHandler2);
             }
@@ -57,7 +57,7 @@ namespace Brarenix.Musketeer.Server
             {
                 // Read the field once into a local so a concurrent remove cannot null it between
                 // the check and the call.
-                EventHandler<WatchdogMessageEventArgs> eventHandler = rdVk7NqOaI;
+                EventHandler<WatchdogMessageEventArgs> eventHandler = m_watchdogEvent;
                 if (eventHandler != null)
                 {
                     eventHandler(sender, args);
@@ -76,25 +76,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<BackupEventArgs> eventHandler = bJpk9P6JJQ;
+                EventHandler<BackupEventArgs> eventHandler = m_backupEvent;
                 EventHandler<BackupEventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<BackupEventArgs> value2 = (EventHandler<BackupEventArgs>)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref bJpk9P6JJQ, value2, eventHandler2);
+                    eventHandler = Interlocked.CompareExchange(ref m_backupEvent, value2, eventHandler2);
                 }
                 while (eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<BackupEventArgs> eventHandler = bJpk9P6JJQ;
+                EventHandler<BackupEventArgs> eventHandler = m_backupEvent;
                 EventHandler<BackupEventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<BackupEventArgs> value2 = (EventHandler<BackupEventArgs>)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref bJpk9P6JJQ, value2, eventHandler2);
+                    eventHandler = Interlocked.CompareExchange(ref m_backupEvent, value2, eventHandler2);
                 }
                 while (eventHandler != eventHandler2);
             }
@@ -313,7 +313,7 @@ namespace Brarenix.Musketeer.Server
                 BaseDB<BackupDB>.Instance.BackupNow(tBackupPath, filepref);
                 // The notification is sent only after the backup call returns. If it throws, no
                 // notification goes out and the error is only logged.
-                NotifyBackupNow(tBackupPath, filepref);
+                RaiseImportBackground(tBackupPath, filepref);
             }
             catch (Exception exception)
             {
@@ -328,7 +328,7 @@ namespace Brarenix.Musketeer.Server
             {
                 BaseDB<BackupDB>.Instance.ShrinkNow();
                 // Notify only after the shrink completes without exception.
-                NotifyShrinkNow();
+                RaiseShrink();
             }
             catch (Exception exception)
             {
@@ -344,7 +344,7 @@ namespace Brarenix.Musketeer.Server
                 BaseDB<BackupDB>.Instance.ClearEventsNow(until, path);
                 // The notification carries the same cutoff and path the clear used, and is skipped
                 // if the clear threw.
-                NotifyClearEventsNow(until, path);
+                RaiseClearEvents(until, path);
             }
             catch (Exception exception)
             {
@@ -360,7 +360,7 @@ namespace Brarenix.Musketeer.Server
                 BaseDB<BackupDB>.Instance.ImportNow(tBakPath, ConfigOnly, bNoMessage);
                 // All three import arguments are passed on unchanged to the notification so
                 // listeners see the same options.
-                NotifyImportNow(tBakPath, ConfigOnly, bNoMessage);
+                RaiseImport(tBakPath, ConfigOnly, bNoMessage);
             }
             catch (Exception exception)
             {
@@ -378,7 +378,7 @@ namespace Brarenix.Musketeer.Server
                 if (Started)
                 {
                     BaseDB<BackupDB>.Instance.ClearNow();
-                    NotifyClearNow();
+                    RaiseClear();
                 }
                 else
                 {
@@ -404,7 +404,7 @@ namespace Brarenix.Musketeer.Server
             {
                 BaseDB<BackupDB>.Instance.ImportEarlierDBAS525(path, photofolder);
                 // The notification is sent only when the import call did not throw.
-                NotifyImportEarlierDBAS525(path, photofolder);
+                RaiseImportOld(path, photofolder);
             }
             catch (Exception exception)
             {
@@ -419,7 +419,7 @@ namespace Brarenix.Musketeer.Server
             {
                 BaseDB<BackupDB>.Instance.ImportEarlierDBAxTraxNG(path, photofolder);
                 // The notification is sent only when the import call did not throw.
-                NotifyImportEarlierDBAxTraxNG(path, photofolder);
+                RaiseImportEarlier(path, photofolder);
             }
             catch (Exception exception)
             {
@@ -434,7 +434,7 @@ namespace Brarenix.Musketeer.Server
                 // No EnsureReadyAndTrack, because ClearNow calls this when the server has not
                 // started.
                 BaseDB<BackupDB>.Instance.RestartServer();
-                NotifyRestartServer();
+                RaiseRestart();
             }
             catch (Exception exception)
             {

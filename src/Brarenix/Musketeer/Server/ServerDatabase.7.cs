@@ -3,25 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Security;
-using Brarenix.Musketeer.DataBase;
 using System.Security.AccessControl;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.Data;
-using Brarenix.Musketeer.Server.BusinessLayer;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 using Brarenix.Musketeer.Shared;
-using Brarenix.Musketeer.Server.BackupRestore;
 using System.Reflection.Emit;
-using System.ServiceModel;
-using Brarenix.Musketeer.Shared.InterLink;
-using Brarenix.Musketeer.Shared.Utils;
-using Brarenix.Musketeer.Server.Utils;
 using System.Threading;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Server.Interfaces;
-using Brarenix.Musketeer.Shared.UsersCardsAndFields;
 using Brarenix.Musketeer.Shared.RILShared;
 using System.Security.Principal;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -71,11 +61,11 @@ namespace Brarenix.Musketeer.Server
         // CompareExchange only if the field still holds the delegate read at the start of the
         // pass. If another thread changed it in between, the loop rereads and tries again, so no
         // concurrent add or remove is lost.
-        public event EventHandler<ImportEventArgs> Import { add { EventHandler<ImportEventArgs> current = this.mltkPK2kyR; EventHandler<ImportEventArgs> original; do { original = current; EventHandler<ImportEventArgs> updated = (EventHandler<ImportEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<ImportEventArgs>>(ref this.mltkPK2kyR, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<ImportEventArgs> current = this.mltkPK2kyR; EventHandler<ImportEventArgs> original; do { original = current; EventHandler<ImportEventArgs> updated = (EventHandler<ImportEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<ImportEventArgs>>(ref this.mltkPK2kyR, updated, original); } while (!ReferenceEquals(current, original)); } }
+        public event EventHandler<ImportEventArgs> Import { add { EventHandler<ImportEventArgs> current = this.m_importEvent; EventHandler<ImportEventArgs> original; do { original = current; EventHandler<ImportEventArgs> updated = (EventHandler<ImportEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<ImportEventArgs>>(ref this.m_importEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<ImportEventArgs> current = this.m_importEvent; EventHandler<ImportEventArgs> original; do { original = current; EventHandler<ImportEventArgs> updated = (EventHandler<ImportEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<ImportEventArgs>>(ref this.m_importEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
         public event EventHandler<EntityEventArgs> Clear { add { EventHandler<EntityEventArgs> current = this.fhYkXi6N95; EventHandler<EntityEventArgs> original; do { original = current; EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.fhYkXi6N95, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<EntityEventArgs> current = this.fhYkXi6N95; EventHandler<EntityEventArgs> original; do { original = current; EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.fhYkXi6N95, updated, original); } while (!ReferenceEquals(current, original)); } }
 
-        public event EventHandler<ClearEventsEventArgs> ClearEvents { add { EventHandler<ClearEventsEventArgs> current = this.hQZkCNVqjy; EventHandler<ClearEventsEventArgs> original; do { original = current; EventHandler<ClearEventsEventArgs> updated = (EventHandler<ClearEventsEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<ClearEventsEventArgs>>(ref this.hQZkCNVqjy, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<ClearEventsEventArgs> current = this.hQZkCNVqjy; EventHandler<ClearEventsEventArgs> original; do { original = current; EventHandler<ClearEventsEventArgs> updated = (EventHandler<ClearEventsEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<ClearEventsEventArgs>>(ref this.hQZkCNVqjy, updated, original); } while (!ReferenceEquals(current, original)); } }
+        public event EventHandler<ClearEventsEventArgs> ClearEvents { add { EventHandler<ClearEventsEventArgs> current = this.m_clearEventsEvent; EventHandler<ClearEventsEventArgs> original; do { original = current; EventHandler<ClearEventsEventArgs> updated = (EventHandler<ClearEventsEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<ClearEventsEventArgs>>(ref this.m_clearEventsEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<ClearEventsEventArgs> current = this.m_clearEventsEvent; EventHandler<ClearEventsEventArgs> original; do { original = current; EventHandler<ClearEventsEventArgs> updated = (EventHandler<ClearEventsEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<ClearEventsEventArgs>>(ref this.m_clearEventsEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
 		// Same lock-free add/remove pattern as Import. ImportOld and ImportEarlier share the
 		// BackupEventArgs payload and differ only in which listeners they reach.
@@ -87,7 +77,7 @@ namespace Brarenix.Musketeer.Server
 
         public event EventHandler Shrink { add { EventHandler current = this.KN9kYKbduy; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.KN9kYKbduy, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler current = this.KN9kYKbduy; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.KN9kYKbduy, updated, original); } while (!ReferenceEquals(current, original)); } }
 
-        public event EventHandler<CopyDBEventArgs> CopyDB { add { EventHandler<CopyDBEventArgs> current = this.o7AkqvEKm4; EventHandler<CopyDBEventArgs> original; do { original = current; EventHandler<CopyDBEventArgs> updated = (EventHandler<CopyDBEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<CopyDBEventArgs>>(ref this.o7AkqvEKm4, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<CopyDBEventArgs> current = this.o7AkqvEKm4; EventHandler<CopyDBEventArgs> original; do { original = current; EventHandler<CopyDBEventArgs> updated = (EventHandler<CopyDBEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<CopyDBEventArgs>>(ref this.o7AkqvEKm4, updated, original); } while (!ReferenceEquals(current, original)); } }
+        public event EventHandler<CopyDBEventArgs> CopyDB { add { EventHandler<CopyDBEventArgs> current = this.m_copyStatusEvent; EventHandler<CopyDBEventArgs> original; do { original = current; EventHandler<CopyDBEventArgs> updated = (EventHandler<CopyDBEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<CopyDBEventArgs>>(ref this.m_copyStatusEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<CopyDBEventArgs> current = this.m_copyStatusEvent; EventHandler<CopyDBEventArgs> original; do { original = current; EventHandler<CopyDBEventArgs> updated = (EventHandler<CopyDBEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<CopyDBEventArgs>>(ref this.m_copyStatusEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
 		// Each Raise helper copies the backing field into a local before testing it. A concurrent
 		// unsubscribe of the last handler then cannot turn the field null between the check and
@@ -104,7 +94,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseCopyDB(string dbname)
 		{
-			EventHandler<CopyDBEventArgs> handler = o7AkqvEKm4;
+			EventHandler<CopyDBEventArgs> handler = m_copyStatusEvent;
 			if (handler != null)
 			{
 				handler(this, new CopyDBEventArgs(dbname));
@@ -134,7 +124,7 @@ namespace Brarenix.Musketeer.Server
 		// The handler field read here is not among the events declared in this part of the class.
 		private void RaiseImportBackground(string backupfullname, string zip_status)
 		{
-			EventHandler<BackupEventArgs> handler = bJpk9P6JJQ;
+			EventHandler<BackupEventArgs> handler = m_backupEvent;
 			if (handler != null)
 			{
 				// This uses a different BackupEventArgs constructor from the other import raises:
@@ -155,7 +145,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseClearEvents(DateTime date, string message)
 		{
-			EventHandler<ClearEventsEventArgs> handler = this.hQZkCNVqjy;
+			EventHandler<ClearEventsEventArgs> handler = this.m_clearEventsEvent;
 			if (handler != null)
 			{
 				handler(this, new ClearEventsEventArgs(date, message));
@@ -164,7 +154,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseImport(string backupfullname, bool importon, bool backupWithoutDate)
 		{
-			EventHandler<ImportEventArgs> handler = this.mltkPK2kyR;
+			EventHandler<ImportEventArgs> handler = this.m_importEvent;
 			if (handler != null)
 			{
 				handler(this, new ImportEventArgs(backupfullname, importon, backupWithoutDate));

@@ -4,17 +4,12 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.ServiceModel.Security;
-using System.Windows.Forms;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using SharedResources;
 using System.Diagnostics.CodeAnalysis;
-using HikVisionLib;
-using Brarenix.Musketeer.Shared.ServiceConsumptionObject;
 using System.ComponentModel;
 
 namespace Brarenix.Musketeer.Server
@@ -35,7 +30,7 @@ namespace Brarenix.Musketeer.Server
         IExtraAction, ITASchedule, ITAPayment, ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents,
         ITADetails, IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup, ICardAutomations,
         ICardClubDesign, IUserStatus,
-        IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, ISite, ILprServer, IVehicle,
+        IHikVisionServer, IHikVisionCamera, IInterlink, ICardDesignField, ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle,
         IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ, ILPROutput
     {
         #region Camera Snapshots

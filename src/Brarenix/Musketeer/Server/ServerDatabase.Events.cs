@@ -13,35 +13,35 @@ namespace Brarenix.Musketeer.Server
 	public sealed partial class ServerDatabase
 	{
 		/// <summary>
-		/// The names that the cards, colours, company details and departments members track their
-		/// calls and log their errors under (written Resources.X there): each member's own name, and
-		/// the module name for the log.
+		/// Stand-in for the hidden resource names that the cards, colours, company details and
+		/// departments members track their calls and log their errors under (written Resources.X
+		/// there): each is a token, its own name, never the hidden text.
 		/// </summary>
 		internal static class TrackNames
 		{
-			internal const string DDB = "Brarenix.Server.DB.cs";
-			internal const string DId = "GetCardsFreeAndByUser";
-			internal const string CCards = "GetCardsByUsers";
-			internal const string CAC = "GetCardsByDownloadId";
-			internal const string CCard = "GetFacilityByCardType";
-			internal const string CAll = "GetFreeCards";
-			internal const string CAUSed = "GetUsedCards";
-			internal const string Dcard = "DeleteCard";
-			internal const string DACards = "DeleteCards";
-			internal const string IcrdData = "InsertCard";
-			internal const string Iacard = "MassInsertCardsWithAccGrp";
-			internal const string Iacards = "MassInsertCards";
-			internal const string Ucard = "UpdateCard";
-			internal const string Uacards = "MassUpdateCards";
-			internal const string Macards = "MarkCardsAsShown";
-			internal const string Ucolor = "UpdateColor";
-			internal const string CClr = "GetColor";
-			internal const string CCD = "GetCompanyDetails";
-			internal const string UCD = "UpdateCompanyDetails";
-			internal const string CDep = "GetDepartment";
-			internal const string CDepId = "GetDepartmentById";
-			internal const string CCdep = "GetDepartmentsWithCards";
-			internal const string Ddep = "DeleteDepartment";
+			internal const string DDB = "DDB";
+			internal const string DId = "DId";
+			internal const string CCards = "CCards";
+			internal const string CAC = "CAC";
+			internal const string CCard = "CCard";
+			internal const string CAll = "CAll";
+			internal const string CAUSed = "CAUSed";
+			internal const string Dcard = "Dcard";
+			internal const string DACards = "DACards";
+			internal const string IcrdData = "IcrdData";
+			internal const string Iacard = "Iacard";
+			internal const string Iacards = "Iacards";
+			internal const string Ucard = "Ucard";
+			internal const string Uacards = "Uacards";
+			internal const string Macards = "Macards";
+			internal const string Ucolor = "Ucolor";
+			internal const string CClr = "CClr";
+			internal const string CCD = "CCD";
+			internal const string UCD = "UCD";
+			internal const string CDep = "CDep";
+			internal const string CDepId = "CDepId";
+			internal const string CCdep = "CCdep";
+			internal const string Ddep = "Ddep";
 		}
 
 		/// <summary>

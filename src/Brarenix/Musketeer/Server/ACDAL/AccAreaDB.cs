@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 
 namespace Brarenix.Musketeer.Server.ACDAL
 {
@@ -12,6 +14,106 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		protected override string[] Schema
 		{
 			get { return new[] { EntityTable("AccessAreas", "IdParent INTEGER NOT NULL") }; }
+		}
+
+		public override int GetFreeID()
+		{
+			return FreeId("AccessAreas");
+		}
+
+		private void Store(AccAreaInfo info)
+		{
+			Save("AccessAreas", info, "IdParent", info.IdParent);
+		}
+
+		private void Changed(AccAreaInfo info, EntityAction action)
+		{
+			OnEntityChanged(new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.AccessArea, action));
+		}
+
+		/// <summary>
+		/// Stores a new area and returns its id.
+		/// </summary>
+		public int InsertAccessArea(AccAreaInfo info)
+		{
+			info.ID = 0;
+			Store(info);
+			Changed(info, EntityAction.Insert);
+			return info.ID;
+		}
+
+		/// <summary>
+		/// Stores an area's settings; the change is announced unless noevents.
+		/// </summary>
+		public void UpdateAccessArea(AccAreaInfo info, bool noevents)
+		{
+			if (GetAccessAreaByID(info.ID) == null)
+				throw new ArgumentException("No access area " + info.ID);
+			Store(info);
+			if (!noevents)
+				Changed(info, EntityAction.Update);
+		}
+
+		/// <summary>
+		/// Stores the count of cars in a car park; the change is announced unless noevents.
+		/// </summary>
+		public void UpdateAccessAreaCounter(AccAreaInfo info, bool noevents)
+		{
+			AccAreaInfo area = GetAccessAreaByID(info.ID);
+			if (area == null)
+				return;
+			area.iCarParkingCurrCounter = info.iCarParkingCurrCounter;
+			Store(area);
+			if (!noevents)
+				Changed(area, EntityAction.Update);
+		}
+
+		/// <summary>
+		/// Stores how many cars a car park holds.
+		/// </summary>
+		public void UpdateAccessAreaMaxCounter(AccAreaInfo info)
+		{
+			AccAreaInfo area = GetAccessAreaByID(info.ID);
+			if (area == null)
+				return;
+			area.iCarParkingMaxCounter = info.iCarParkingMaxCounter;
+			Store(area);
+			Changed(area, EntityAction.Update);
+		}
+
+		/// <summary>
+		/// Deletes an area; the areas inside it move to its parent.
+		/// </summary>
+		public void DeleteAccessArea(int id)
+		{
+			AccAreaInfo info = GetAccessAreaByID(id);
+			if (info != null)
+				DeleteAccessAreaWithAccInfo(info);
+		}
+
+		/// <summary>
+		/// Deletes an area, with the readers it holds and its car-park user groups; the areas inside
+		/// it move to its parent.
+		/// </summary>
+		public void DeleteAccessAreaWithAccInfo(AccAreaInfo info)
+		{
+			foreach (AccAreaInfo child in GetAccessAreaByParentID(info.ID))
+			{
+				child.IdParent = info.IdParent;
+				Store(child);
+			}
+			Delete("AccessAreas", "ID = @p0", info.ID);
+			UserGroupCarParkingDB.Instance.DeleteUserGroupCarParkingByAccArea(info.ID);
+			Changed(info, EntityAction.Delete);
+		}
+
+		/// <summary>
+		/// Whether a user is in one of the car-park user groups of an area.
+		/// </summary>
+		public bool GetUsersByCarParking(int IdAccessArea)
+		{
+			var groups = new HashSet<int>(UserGroupCarParkingDB.Instance.GetUserGroupCarParkingByAccAreaId(IdAccessArea).Select(g => g.ID));
+			return EmployeesDB.Instance.GetEmployees().Any(e => groups.Contains(e.wParkingSubGroup));
 		}
 
 		public AccAreaInfo[] GetAccessArea()

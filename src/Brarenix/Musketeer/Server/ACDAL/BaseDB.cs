@@ -50,6 +50,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		public event EventHandler<EventArgs> DatabaseDisconnected;
 
 		/// <summary>
+		/// The connection string of the catalog this class works on: MyConnectionString, unless the
+		/// class keeps a database of its own.
+		/// </summary>
+		protected virtual string ConnectionString
+		{
+			get { return MyConnectionString; }
+		}
+
+		/// <summary>
 		/// The tables of this class: each CREATE TABLE IF NOT EXISTS statement is run once per
 		/// database file, before the class first uses it.
 		/// </summary>
@@ -89,7 +98,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		protected SqliteConnection Open()
 		{
-			string file = GetDatabaseFile(MyConnectionString);
+			string file = GetDatabaseFile(ConnectionString);
 			try
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -279,6 +288,33 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		public virtual bool HasAlarms(long id)
 		{
 			return false;
+		}
+
+		/// <summary>
+		/// The table of an entity type, for the classes that keep their entities by type: an
+		/// entity table named for the type (e.g. "DahuaCameraInfo"), made when first used.
+		/// </summary>
+		protected string EntityTypeTable(Type type)
+		{
+			string table = type.Name;
+			Execute(EntityTable(table));
+			return table;
+		}
+
+		/// <summary>
+		/// The smallest id from 1 that the table of an entity type does not hold yet.
+		/// </summary>
+		public int GetFreeID<TInfo>()
+		{
+			return FreeId(EntityTypeTable(typeof(TInfo)));
+		}
+
+		/// <summary>
+		/// The number of entities of a type stored.
+		/// </summary>
+		public int GetEntityCount<TInfo>()
+		{
+			return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM " + EntityTypeTable(typeof(TInfo))));
 		}
 	}
 

@@ -41,6 +41,22 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				.Select(e => e.IdDepartment).Distinct().OrderBy(d => d).ToArray();
 		}
 
+		/// <summary>
+		/// Stores a new department and returns its id.
+		/// </summary>
+		public int InsertDepartment(DepartmentInfo info)
+		{
+			info.ID = 0;
+			return Save("Departments", info, "bVisitor", info.bVisitor ? 1 : 0);
+		}
+
+		public void UpdateDepartment(DepartmentInfo info)
+		{
+			if (GetDepartmentById(info.ID) == null)
+				throw new ArgumentException("No department " + info.ID);
+			Save("Departments", info, "bVisitor", info.bVisitor ? 1 : 0);
+		}
+
 		public void DeleteDepartment(int id)
 		{
 			Delete("Departments", "ID = @p0", id);

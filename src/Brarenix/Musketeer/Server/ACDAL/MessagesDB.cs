@@ -109,6 +109,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
+		/// The number of messages of a panel whose action, in English, is tActionEng (any case).
+		/// </summary>
+		public int GetMessagesCountSDCard(string tActionEng, int IdPanel)
+		{
+			return Select<MessageInfo>("Messages", "IdPanel = @p0", IdPanel)
+				.Count(m => string.Equals(m.tEventEng, tActionEng, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
 		/// Deletes the messages dated before dt, or every message when hasdate is false.
 		/// </summary>
 		public void DeleteMessage(bool hasdate, DateTime dt)

@@ -53,7 +53,20 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		public void DeleteOutputPanel(int outnum)
 		{
+			InOutPanelInfo row = SelectById<InOutPanelInfo>("OutputPanels", outnum);
 			Delete("OutputPanels", "ID = @p0", outnum);
+			if (row != null)
+				QueueGroups(row);
+		}
+
+		/// <summary>
+		/// Queues for its panel the block of 64 output groups (DownloadInfo.iTemp1: 0 or 64) that a
+		/// row belongs to.
+		/// </summary>
+		private static void QueueGroups(InOutPanelInfo row)
+		{
+			DownloadDB.Instance.InsertPanelDownloads(row.IdPanel,
+				new DownloadInfo(0, 0, AC215Commands.UpdateLinkGroups, 0, InputPanelDB.Block(row.IdInOutGroup), 0));
 		}
 
 		public void DeleteOutputPanelByPanel(int pnl)
@@ -63,13 +76,17 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		internal void DeleteOutputPanelByGroup(int grp)
 		{
+			InOutPanelInfo[] rows = GetOutputPanelByGroup(grp);
 			Delete("OutputPanels", "IdInOutGroup = @p0", grp);
+			foreach (InOutPanelInfo row in rows)
+				QueueGroups(row);
 		}
 
 		public void InsertOutputPanel(InOutPanelInfo info)
 		{
 			info.ID = 0;
 			Save(info);
+			QueueGroups(info);
 		}
 
 		/// <summary>

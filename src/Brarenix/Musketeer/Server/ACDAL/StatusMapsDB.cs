@@ -24,6 +24,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
+		/// The smallest id from 1 that no status map holds yet.
+		/// </summary>
+		public int GetFreeIdStatusMap()
+		{
+			return FreeId("StatusMaps");
+		}
+
+		/// <summary>
 		/// Stores a map without its items and child maps, which are kept apart.
 		/// </summary>
 		private int SaveMap(StatusMapInfo info)

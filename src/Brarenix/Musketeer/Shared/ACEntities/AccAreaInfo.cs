@@ -25,6 +25,13 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public bool IsGlobalAp;
 
 		/// <summary>
+		/// The cars in the car park now, and how many it holds.
+		/// </summary>
+		public int iCarParkingCurrCounter;
+
+		public int iCarParkingMaxCounter;
+
+		/// <summary>
 		/// The readers at the area's entrances and exits.
 		/// </summary>
 		public AreaReaderInfo[] AreaReaders = new AreaReaderInfo[0];

@@ -56,5 +56,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		{
 			return wType == eNetworkType.RS232 || wType == eNetworkType.Modem;
 		}
+
+		/// <summary>
+		/// Whether the network is kept from the lists of clients (GetNetworks).
+		/// </summary>
+		public bool bHidden;
 	}
 }

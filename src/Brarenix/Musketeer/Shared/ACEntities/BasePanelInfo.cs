@@ -36,5 +36,27 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		{
 			return num >= 1 && num <= ushort.MaxValue;
 		}
+
+		/// <summary>
+		/// The network the panel belongs to.
+		/// </summary>
+		public int IdNetwork;
+
+		public bool bEnabled;
+
+		/// <summary>
+		/// The panel's state (ePanelStatus).
+		/// </summary>
+		public byte wStatus;
+
+		/// <summary>
+		/// The number of the last event of a full upload, or -1 when a full upload is to start.
+		/// </summary>
+		public int iFullUploadNum;
+
+		/// <summary>
+		/// The panel's clock as the panel last reported it.
+		/// </summary>
+		public DateTime dtPanelClock;
 	}
 }

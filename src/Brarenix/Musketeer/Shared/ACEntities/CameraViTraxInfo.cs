@@ -8,5 +8,28 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public class CameraViTraxInfo : BaseEntityInfo
 	{
+		/// <summary>
+		/// The ViTrax server the camera belongs to.
+		/// </summary>
+		public int ServerVitraxId;
+
+		/// <summary>
+		/// The network, panel and reader the camera watches, 0 for none.
+		/// </summary>
+		public int NetworkId;
+
+		public int PanelId;
+
+		public int ReaderId;
+
+		/// <summary>
+		/// Whether the camera is on channel B of its network.
+		/// </summary>
+		public bool bChanelB;
+
+		/// <summary>
+		/// Whether the camera reads licence plates.
+		/// </summary>
+		public bool bLPREnabled;
 	}
 }

@@ -44,5 +44,17 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public DateTime dtHeldAlert;
 
 		public DateTime dtForced;
+
+		/// <summary>
+		/// Whether the door is interlocked with the other doors of its panel.
+		/// </summary>
+		public bool bInterlock;
+
+		/// <summary>
+		/// The door's state as its panel reported it.
+		/// </summary>
+		public byte wStatus;
+
+		public byte wStatusManual;
 	}
 }

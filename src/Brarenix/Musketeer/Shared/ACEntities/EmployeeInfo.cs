@@ -10,6 +10,35 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	{
 		public int iEmpSlot;
 
+		public string tFirstName = string.Empty;
+
+		public string tLastName = string.Empty;
+
+		/// <summary>
+		/// The user's number in the company, 0 for none.
+		/// </summary>
+		public int iEmpCompany;
+
+		/// <summary>
+		/// The user's identification (identity card) number.
+		/// </summary>
+		public string tIdentification = string.Empty;
+
+		/// <summary>
+		/// The user's access group.
+		/// </summary>
+		public AccGrpInfo UserAccGrp = new AccGrpInfo();
+
+		/// <summary>
+		/// The colour the user's events are shown in (ARGB), 0 for none.
+		/// </summary>
+		public int cColor;
+
+		/// <summary>
+		/// The user's photo, kept apart and filled only by the reads that ask for it.
+		/// </summary>
+		public byte[] Picture;
+
 		/// <summary>
 		/// The user's department, 0 for none.
 		/// </summary>

@@ -9,6 +9,14 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	public enum EntityType
 	{
 		AccessArea,
-		CarParkingUserGroup
+		CarParkingUserGroup,
+		Network,
+		Panel,
+		Door,
+		Reader,
+		Input,
+		Output,
+		InputGroup,
+		PanelFilter
 	}
 }

@@ -10,6 +10,13 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	{
 		public int UserSlot;
 
+		/// <summary>
+		/// The network and the hardware address of the panel of the reader.
+		/// </summary>
+		public int NetworkId;
+
+		public int PanelIdHardware;
+
 		public int ReaderNum;
 
 		public byte Blocked;

@@ -8,5 +8,18 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public class HikVisionCameraInfo : BaseEntityInfo
 	{
+		/// <summary>
+		/// The recorder (HikVisionServerInfo) the camera is a channel of.
+		/// </summary>
+		public int IdHikVisionServer;
+
+		/// <summary>
+		/// The file the camera's video is recorded to.
+		/// </summary>
+		public string tVideoFileName = string.Empty;
+
+		public bool bEnabled;
+
+		public byte wStatus;
 	}
 }

@@ -20,5 +20,17 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public bool bIsNormallyClosed;
 
 		public DateTime dtDelay;
+
+		/// <summary>
+		/// Whether this is an input or an output.
+		/// </summary>
+		public eInOutType eTypeFunction;
+
+		/// <summary>
+		/// The state as the panel reported it (eInOutStatus).
+		/// </summary>
+		public byte wStatus;
+
+		public byte wStatusManual;
 	}
 }

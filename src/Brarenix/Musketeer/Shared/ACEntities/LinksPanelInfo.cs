@@ -29,5 +29,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte wPTZPresetPozition;
 
 		public bool bGlobalOutput;
+
+		/// <summary>
+		/// The panel the link belongs to.
+		/// </summary>
+		public int IdPanel;
+
+		/// <summary>
+		/// The number of the link's source (input, reader, output or group) on its panel.
+		/// </summary>
+		public byte wSource;
 	}
 }

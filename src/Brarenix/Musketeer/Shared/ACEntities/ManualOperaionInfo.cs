@@ -27,5 +27,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Only its minutes and seconds are used: how long a timed operation lasts.
 		/// </summary>
 		public DateTime dtTime;
+
+		/// <summary>
+		/// What the operation does.
+		/// </summary>
+		public eManual ManualType;
 	}
 }

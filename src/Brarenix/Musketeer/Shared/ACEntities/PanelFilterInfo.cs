@@ -11,5 +11,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public int ByteFilter;
 
 		public int BitFilter;
+
+		/// <summary>
+		/// The panel told.
+		/// </summary>
+		public int IdPanel;
 	}
 }

@@ -66,5 +66,17 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public List<SiteCodeInfo> SiteCodes = new List<SiteCodeInfo>();
 
 		public ReaderFormatInfo[] ReaderFormats = new ReaderFormatInfo[0];
+
+		/// <summary>
+		/// The door the reader opens.
+		/// </summary>
+		public int IdDoor;
+
+		/// <summary>
+		/// The reader's state as its panel reported it (eOperationMode).
+		/// </summary>
+		public byte wStatus;
+
+		public byte wStatusManual;
 	}
 }

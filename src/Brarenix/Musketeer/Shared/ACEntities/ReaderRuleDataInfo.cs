@@ -8,6 +8,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public class ReaderRuleDataInfo : BaseEntityInfo
 	{
+		/// <summary>
+		/// The format rule (ReaderFormatRuleInfo) the data belong to.
+		/// </summary>
+		public int IdFormatRule;
+
 		public byte eRuleType;
 
 		public byte[] wByte = new byte[0];

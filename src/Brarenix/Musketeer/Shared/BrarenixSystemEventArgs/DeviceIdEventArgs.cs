@@ -8,5 +8,11 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 	[Serializable]
 	public class DeviceIdEventArgs : EventArgs
 	{
+		public DeviceIdEventArgs(int id)
+		{
+			Id = id;
+		}
+
+		public int Id { get; private set; }
 	}
 }

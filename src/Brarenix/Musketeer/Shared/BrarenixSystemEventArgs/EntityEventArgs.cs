@@ -34,6 +34,13 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 		{
 		}
 
+		/// <summary>
+		/// Args of a backup, import or clear of the database: id is what it takes (eBackupType).
+		/// </summary>
+		public EntityEventArgs(eBackupType type) : this((BaseEntityInfo)null, (int)type)
+		{
+		}
+
 		public EntityEventArgs(BaseEntityInfo ent, int id)
 		{
 			this.ent = ent;

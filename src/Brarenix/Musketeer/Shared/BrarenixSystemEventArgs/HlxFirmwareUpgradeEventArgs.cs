@@ -8,5 +8,26 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 	[Serializable]
 	public class HlxFirmwareUpgradeEventArgs : EventArgs
 	{
+		public HlxFirmwareUpgradeEventArgs(int id, string firmwareFile, byte blockLength)
+		{
+			Id = id;
+			FirmwareFile = firmwareFile;
+			BlockLength = blockLength;
+		}
+
+		/// <summary>
+		/// The HLX panel to upgrade.
+		/// </summary>
+		public int Id { get; private set; }
+
+		/// <summary>
+		/// The firmware file to send it.
+		/// </summary>
+		public string FirmwareFile { get; private set; }
+
+		/// <summary>
+		/// The length of each block of the file sent.
+		/// </summary>
+		public byte BlockLength { get; private set; }
 	}
 }

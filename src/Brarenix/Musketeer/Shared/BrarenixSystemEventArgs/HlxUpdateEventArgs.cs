@@ -1,4 +1,5 @@
 using System;
+using Brarenix.Musketeer.Shared.ACEntities;
 
 namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 {
@@ -8,5 +9,20 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 	[Serializable]
 	public class HlxUpdateEventArgs : EventArgs
 	{
+		public HlxUpdateEventArgs(AbstractHlxPanelInfo hlx, eHlxActions[] actions)
+		{
+			Hlx = hlx;
+			Actions = actions;
+		}
+
+		/// <summary>
+		/// The HLX panel, with the settings to send.
+		/// </summary>
+		public AbstractHlxPanelInfo Hlx { get; private set; }
+
+		/// <summary>
+		/// The blocks of settings to send.
+		/// </summary>
+		public eHlxActions[] Actions { get; private set; }
 	}
 }

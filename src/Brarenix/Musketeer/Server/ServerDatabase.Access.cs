@@ -1,0 +1,67 @@
+using System;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Brarenix.Musketeer.Shared.RILShared;
+
+namespace Brarenix.Musketeer.Server
+{
+	/// <summary>
+	/// The facade members of access rules, cards and video that the other pieces call and no piece
+	/// holds.
+	/// </summary>
+	public sealed partial class ServerDatabase
+	{
+		/// <summary>
+		/// Backing fields of the events Clear, ImportOld, ImportEarlier, Restart and Shrink
+		/// (ServerDatabase.7.cs), under the names that piece reads them by.
+		/// </summary>
+		private EventHandler<EntityEventArgs> fhYkXi6N95;
+		private EventHandler<BackupEventArgs> ujRkUSREBT;
+		private EventHandler<BackupEventArgs> JYEkdJGp9x;
+		private EventHandler ElGkjxscDE;
+		private EventHandler KN9kYKbduy;
+
+		/// <summary>
+		/// The ViTrax video servers.
+		/// </summary>
+		public ViTraxServerInfo[] GetTraxServers()
+		{
+			EnsureReadyAndTrack();
+			try
+			{
+				return ViTraxServerDB.Instance.GetTraxServers();
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true);
+				return RILCommonDebug.GetCallerFunction(1) == RILCommonDebug.GetCallerFunction(2) ? null : GetTraxServers();
+			}
+		}
+
+		/// <summary>
+		/// A ViTrax video server, or null.
+		/// </summary>
+		public ViTraxServerInfo GetTraxServerByID(int id)
+		{
+			EnsureReadyAndTrack();
+			try
+			{
+				return ViTraxServerDB.Instance.GetTraxServerById(id);
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true);
+				return RILCommonDebug.GetCallerFunction(1) == RILCommonDebug.GetCallerFunction(2) ? null : GetTraxServerByID(id);
+			}
+		}
+
+		/// <summary>
+		/// The options of a ViTrax camera, for every PC.
+		/// </summary>
+		public CameraOptionsInfo[] GetCameraOptionsByCamera(int camid)
+		{
+			return GetCameraOptionsByCamera(camid, eCameraType.Vitrax);
+		}
+	}
+}

@@ -1,0 +1,114 @@
+using System;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Brarenix.Musketeer.Shared.RILShared;
+using Metrics;
+
+namespace Brarenix.Musketeer.Server
+{
+	/// <summary>
+	/// The hardware members of the facade that the other pieces and the networks call and no piece
+	/// holds: the backing delegates of the door and panel-test events, the metrics step of
+	/// DeletePanel, and the reads and the plain panel update the networks use.
+	/// </summary>
+	public sealed partial class ServerDatabase
+	{
+		#region Backing delegates
+
+		/// <summary>
+		/// Backing delegate of DoorsUpdated.
+		/// </summary>
+		private EventHandler<EntityEventArgs> TWLkKh2NNq;
+
+		/// <summary>
+		/// Backing delegate of PanelTest.
+		/// </summary>
+		private EventHandler<EntityEventArgs> tQKrerOu11;
+
+		#endregion
+
+		#region Panels
+
+		/// <summary>
+		/// Records in the server's metrics that a panel is deleted. The metrics stand-in keeps the
+		/// timers of a deleted panel in its report until the server restarts.
+		/// </summary>
+		private void Delete_Mx_PanelMetrics()
+		{
+			ServerMetrics.Meter("Panels", Unit.Items).Mark("Deleted");
+		}
+
+		/// <summary>
+		/// Stores the settings a panel reported (firmware, state, enabled) as they are: clients are
+		/// told, and nothing is queued for the panel.
+		/// </summary>
+		/// <param name="info">The panel</param>
+		public void UpdatePanel(BasePanelInfo info)
+		{
+			UpdatePanel(info, false, true);
+		}
+
+		#endregion
+
+		#region Inputs and links
+
+		/// <summary>
+		/// Returns the inputs of a panel
+		/// </summary>
+		/// <param name="pnlid">Panel ID</param>
+		/// <returns>The inputs, or null when the read failed twice</returns>
+		public InOutInfo[] GetInputsByPanel(int pnlid)
+		{
+			EnsureReadyAndTrack(nameof(GetInputsByPanel));
+			try
+			{
+				return InputDB.Instance.GetInputsByPanel(pnlid);
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true, nameof(GetInputsByPanel), nameof(ServerDatabase), 0);
+				return RILCommonDebug.GetCallerFunction(1) != RILCommonDebug.GetCallerFunction(2) ? GetInputsByPanel(pnlid) : null;
+			}
+		}
+
+		/// <summary>
+		/// Returns the links of all panels
+		/// </summary>
+		/// <returns>The links, or null when the read failed twice</returns>
+		public LinksPanelInfo[] GetLinksPanel()
+		{
+			EnsureReadyAndTrack(nameof(GetLinksPanel));
+			try
+			{
+				return LinksPanelDB.Instance.GetLinksPanel();
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true, nameof(GetLinksPanel), nameof(ServerDatabase), 0);
+				return RILCommonDebug.GetCallerFunction(1) != RILCommonDebug.GetCallerFunction(2) ? GetLinksPanel() : null;
+			}
+		}
+
+		/// <summary>
+		/// Returns a link of a panel
+		/// </summary>
+		/// <param name="id">Link ID</param>
+		/// <returns>The link, or null when there is none or the read failed twice</returns>
+		public LinksPanelInfo GetLinksPanelById(int id)
+		{
+			EnsureReadyAndTrack(nameof(GetLinksPanelById));
+			try
+			{
+				return LinksPanelDB.Instance.GetLinksPanelById(id);
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true, nameof(GetLinksPanelById), nameof(ServerDatabase), 0);
+				return RILCommonDebug.GetCallerFunction(1) != RILCommonDebug.GetCallerFunction(2) ? GetLinksPanelById(id) : null;
+			}
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// What a workstation shows of the passages at a reader.
+	/// </summary>
+	[Serializable]
+	public class ReaderAccessInfo : BaseEntityInfo
+	{
+		public int IdReader;
+
+		/// <summary>
+		/// The workstation.
+		/// </summary>
+		public string tPCName = string.Empty;
+	}
+}
