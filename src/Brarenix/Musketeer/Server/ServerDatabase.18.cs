@@ -1,21 +1,11 @@
 using System;
-using System.Windows.Forms;
 using System.Collections.Concurrent;
 using System.Data.SqlClient;
-using Brarenix.Musketeer.Server.ACDAL.TAL;
-using Brarenix.Musketeer.Server.HLX;
-using Brarenix.Musketeer.Shared.ToolDataManager;
-using Brarenix.Musketeer.Server.ACDAL.DB;
 
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.ACDAL.ACDALEventAlarms;
-using Brarenix.Musketeer.Shared.LogMessageHandler.MessageText;
-using Brarenix.Musketeer.Server.RILConnection;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Shared.Views;
 using Brarenix.Musketeer.Shared.RILShared;
-using SharedResources;
 
 namespace Brarenix.Musketeer.Server
 {

@@ -3,18 +3,14 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Linq;
 using System.Resources;
-using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
-using Brarenix.Musketeer.Server.Properties;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.SharedResources;
-using Brarenix.Musketeer.Service.Wcf_Service;
-using Brarenix.Musketeer.Service.Server_State;
 using Enumerable = System.Linq.Enumerable;
 
 
@@ -36,7 +32,7 @@ namespace Brarenix.Musketeer.Server
         , ITABreak, ITATimegroup, ITAReaders, ITAReport, ITAPreview, ITAEvents, ITADetails
         , IReaderRuleData, IReaderFormat, IReaderFormatRules, IUserCardAndCardGroup
         , ICardAutomations , ICardClubDesign, IUserStatus , IHikVisionServer, IHikVisionCamera
-        , IInterlink, ICardDesignField , ITimeKeeper, ISite, ILprServer, IVehicle
+        , IInterlink, ICardDesignField , ITimeKeeper, Brarenix.Musketeer.Shared.ACCSInterface.ISite, ILprServer, IVehicle
         , IVehicleManufactor, IVehicleType, IVehicleAccessGroup, IVehicleAccessGrpCameraTZ
         , ILPROutput
     {

@@ -15,6 +15,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new[] { EntityTable("Departments", "bVisitor INTEGER NOT NULL") }; }
 		}
 
+		public override int GetFreeID()
+		{
+			return FreeId("Departments");
+		}
+
 		/// <summary>
 		/// The departments of visitors, or those of employees.
 		/// </summary>

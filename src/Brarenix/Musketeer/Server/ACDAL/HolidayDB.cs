@@ -19,5 +19,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			return FreeId("Holidays");
 		}
+
+		public HolidayInfo[] GetHolidays()
+		{
+			return Select<HolidayInfo>("Holidays");
+		}
+
+		/// <summary>
+		/// The holidays in force.
+		/// </summary>
+		public HolidayInfo[] GetHolidaysEnabled()
+		{
+			return GetHolidays().Where(h => h.bEnabled).ToArray();
+		}
 	}
 }

@@ -110,6 +110,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				(info.IsSerial() ? n.iComPort == info.iComPort : n.IPAddress() == info.IPAddress() && n.iPort == info.iPort));
 		}
 
+		/// <summary>
+		/// Whether no network but the one of this id uses the port (networks on serial lines use
+		/// none).
+		/// </summary>
+		public bool IsPortUnique(int id, int port)
+		{
+			return !GetFullNetworks().Any(n => n.ID != id && !n.IsSerial() && n.iPort == port);
+		}
+
 		private void Changed(BaseNetworkInfo info, EntityAction action)
 		{
 			OnEntityChanged(new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.Network, action));

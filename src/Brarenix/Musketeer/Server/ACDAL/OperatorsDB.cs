@@ -16,6 +16,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new[] { EntityTable("Operators", "Salt BLOB NOT NULL", "Hash BLOB NOT NULL") }; }
 		}
 
+		public override int GetFreeID()
+		{
+			return FreeId("Operators");
+		}
+
 		private static byte[] Hash(byte[] salt, string password)
 		{
 			byte[] text = Encoding.UTF8.GetBytes(password ?? string.Empty);

@@ -15,6 +15,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new[] { EntityTable("OutputGroups", "IdPanel INTEGER NOT NULL") }; }
 		}
 
+		public override int GetFreeID()
+		{
+			return FreeId("OutputGroups");
+		}
+
 		public GroupInfo[] GetOutputGroups()
 		{
 			return Select<GroupInfo>("OutputGroups");

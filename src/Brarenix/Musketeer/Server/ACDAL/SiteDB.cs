@@ -15,6 +15,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new[] { EntityTable("Sites") }; }
 		}
 
+		public override int GetFreeID()
+		{
+			return FreeId("Sites");
+		}
+
 		public SiteInfo[] GetSites()
 		{
 			return Select<SiteInfo>("Sites");

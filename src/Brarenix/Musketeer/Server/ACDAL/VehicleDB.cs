@@ -15,6 +15,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new[] { EntityTable("Vehicles", "tPlateNumber TEXT NOT NULL", "IdVehicleType INTEGER NOT NULL") }; }
 		}
 
+		public override int GetFreeID()
+		{
+			return FreeId("Vehicles");
+		}
+
 		/// <summary>
 		/// The second smallest id from 1 that no vehicle has.
 		/// </summary>

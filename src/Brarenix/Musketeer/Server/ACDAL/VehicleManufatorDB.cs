@@ -15,6 +15,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new[] { EntityTable("VehicleManufactors", "tName TEXT NOT NULL") }; }
 		}
 
+		public override int GetFreeID()
+		{
+			return FreeId("VehicleManufactors");
+		}
+
 		public string[] GetManufactorsName()
 		{
 			return Select<VehicleManufactorInfo>("VehicleManufactors").Select(m => m.tDesc).OrderBy(n => n).ToArray();

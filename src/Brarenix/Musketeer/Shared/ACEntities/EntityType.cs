@@ -17,6 +17,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Input,
 		Output,
 		InputGroup,
-		PanelFilter
+		PanelFilter,
+
+		/// <summary>
+		/// The settings of an HLX panel (auto-arming, automation, central station, communication).
+		/// </summary>
+		HlxSettings
 	}
 }

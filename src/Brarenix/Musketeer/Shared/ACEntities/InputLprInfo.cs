@@ -1,0 +1,12 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// An input that triggers a licence-plate reading.
+	/// </summary>
+	[Serializable]
+	public class InputLprInfo : BaseEntityInfo
+	{
+	}
+}
