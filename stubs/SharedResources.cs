@@ -112,4 +112,19 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
 			return name;
 		}
 	}
+
+	public static class ErrorMessagesStrings
+	{
+		public static string errInvaldData { get { return "errInvaldData"; } }
+		public static string strPanel_configuration_mismatch { get { return "strPanel_configuration_mismatch"; } }
+		public static string strProgrammingFailed { get { return "strProgrammingFailed"; } }
+
+		/// <summary>
+		/// The English text of a resource by its name: its token, the name.
+		/// </summary>
+		public static string GetEngByName(string name)
+		{
+			return name;
+		}
+	}
 }

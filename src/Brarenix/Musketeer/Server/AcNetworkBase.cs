@@ -11,6 +11,7 @@ using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using SendSpecialRequestsMessage = Brarenix.Musketeer.Server.Messages.Protocol825.SendSpecialRequestsMessage;
 
 namespace Brarenix.Musketeer.Server
 {

@@ -1,13 +1,9 @@
 namespace Brarenix.Musketeer.Server
 {
-    using Logger;
-    using Brarenix.Musketeer.Server.Networks;
     using Brarenix.Musketeer.Shared;
     using Brarenix.Musketeer.Shared.ACEntities;
     using Brarenix.Musketeer.Shared.RILShared;
     using Brarenix.Musketeer.Shared.SharedResources.Resources;
-    using Brarenix.Musketeer.Server.NaceFlow;
-    using BrarenixSysEventArgs;
     using System;
     using System.Collections.Generic;
     using System.Threading;

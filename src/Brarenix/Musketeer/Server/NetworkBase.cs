@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using ConfigCache;
 using Resources;
-using Brarenix.Musketeer.Enums;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;

@@ -12,7 +12,7 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// Networks are keyed by the ID of their info, so there is at most one network per ID.
         /// </summary>
-        private readonly Dictionary<int, ModemSupport.IPanelNetwork> _networks;
+        private readonly Dictionary<int, IAcNetwork> _networks;
 
         /// <summary>
         /// A single static lock guards the dictionary and the start and stop of polling.
@@ -33,7 +33,7 @@ namespace Brarenix.Musketeer.Server
 
         private NetworksManager()
         {
-            _networks = new Dictionary<int, ModemSupport.IPanelNetwork>();
+            _networks = new Dictionary<int, IAcNetwork>();
         }
 
         public static NetworksManager Instance
@@ -44,7 +44,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal void DisposeAll()
+        internal void RemoveAll()
         {
             if (VDebug.NetworkManager)
             {
@@ -61,7 +61,7 @@ namespace Brarenix.Musketeer.Server
                     // the networks are being disposed.
                     StopPoolingThreads();
 
-                    foreach (ModemSupport.IPanelNetwork network in _networks.Values)
+                    foreach (IAcNetwork network in _networks.Values)
                     {
                         try
                         {
@@ -84,7 +84,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal void AddNetwork(ModemSupport.IPanelNetwork network)
+        internal void Add(IAcNetwork network)
         {
             if (VDebug.NetworkManager)
             {
@@ -116,9 +116,9 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal void RemoveConnection(int id)
+        internal void Remove(int id)
         {
-            if (VDebug.NetworkManager)
+            if (!VDebug.NetworkManager)
             {
                 try
                 {
@@ -152,9 +152,9 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal ModemSupport.IPanelNetwork FindConnection(int id)
+        internal IAcNetwork GetNetwork(int id)
         {
-            ModemSupport.IPanelNetwork network = null;
+            IAcNetwork network = null;
             lock (locker)
             {
                 // Returns null when no network has this id.
@@ -163,19 +163,19 @@ namespace Brarenix.Musketeer.Server
             return network;
         }
 
-        internal IList<ModemSupport.IPanelNetwork> GetConnectionList()
+        internal IList<IAcNetwork> GetNetworks()
         {
-            IList<ModemSupport.IPanelNetwork> networks = null;
+            IList<IAcNetwork> networks = null;
             lock (locker)
             {
                 // The values are copied to an array so callers can iterate, and the poll loop can
                 // call Pool, without holding the lock.
                 networks = _networks.Values.ToArray();
             }
-            return networks ?? new List<ModemSupport.IPanelNetwork>();
+            return networks ?? new List<IAcNetwork>();
         }
 
-        internal bool ContainsNetwork(int id)
+        internal bool IsNetworkExist(int id)
         {
             lock (locker)
             {
@@ -221,7 +221,7 @@ namespace Brarenix.Musketeer.Server
 
         private void PoolAllNetworks(object state)
         {
-            if (VDebug.NetworkManager)
+            if (!VDebug.NetworkManager)
             {
                 try
                 {
@@ -244,8 +244,8 @@ namespace Brarenix.Musketeer.Server
                         }
                         else
                         {
-                            IList<ModemSupport.IPanelNetwork> currentn = GetConnectionList();
-                            foreach (ModemSupport.IPanelNetwork network in currentn)
+                            IList<IAcNetwork> currentn = GetNetworks();
+                            foreach (IAcNetwork network in currentn)
                             {
                                 // Disabled networks stay registered but are skipped on every pass.
                                 if (!network.Enabled)

@@ -1,5 +1,4 @@
 using Licensing3;
-using Network;
 using Resources;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
@@ -7,7 +6,6 @@ using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using System;
 using System.ComponentModel;
-using Upgrades2;
 
 namespace Brarenix.Musketeer.Server
 {
@@ -22,7 +20,7 @@ namespace Brarenix.Musketeer.Server
     private bool statusReported;
     private bool messagesRefreshNeeded;
 
-    internal Panel(PanelInfo pi, NetworkInfoGetter<NetworkInfo> getNetInfo)
+    internal Panel(PanelInfo pi, GetNetInfo<NetworkInfo> getNetInfo)
       : base(pi, getNetInfo)
     {
     }
@@ -175,9 +173,9 @@ namespace Brarenix.Musketeer.Server
           {
             // Restart messages count as upgrades; other linked messages add their message number
             // to downloads; plain messages count as one download each.
-            if (listOfMessage is PanelRestartMessage restartMessage)
+            if (listOfMessage is FirmwareProgrammingMessage restartMessage)
             {
-              this.SetPendingUpgradeCount(this.GetPendingUpgradeCount() + restartMessage.GetUpgradeCount());
+              this.SetPendingUpgradeCount(this.GetPendingUpgradeCount() + restartMessage.TotalMessageCount);
               this.UpgradeMessages += restartMessage.MessageNumber;
             }
             else

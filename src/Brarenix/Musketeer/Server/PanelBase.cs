@@ -104,7 +104,7 @@ namespace Brarenix.Musketeer.Server {
         /// <summary>
         /// Provides the network information of the panel.
         /// </summary>
-        private readonly Network.NetworkInfoGetter<TNetworkInfo> getNetInfo;
+        private readonly GetNetInfo<TNetworkInfo> getNetInfo;
 
         /// <summary>
         /// Count of pending firmware upgrade packets.
@@ -301,10 +301,10 @@ namespace Brarenix.Musketeer.Server {
                 // unknown ones, allows polling.
                 switch ((ePanelStatus)(this.Info).wStatus)
                 {
-                    case ePanelStatus.FORCED_OFFLINE:
-                    case ePanelStatus.DISABLED:
-                    case ePanelStatus.INACTIVE:
-                    case ePanelStatus.CAN_NOT_COMMUNICATE:
+                    case ePanelStatus.Off:
+                    case ePanelStatus.Disabled:
+                    case ePanelStatus.Inactive:
+                    case ePanelStatus.Failed:
                         return false;
                     default:
                         return true;
@@ -326,6 +326,11 @@ namespace Brarenix.Musketeer.Server {
         /// Get or protected set count of firmware upgrade packets have been received so far.
         /// </summary>
         public long UpgradeMessages { get; protected set; }
+
+        /// <summary>
+        /// The whole count of firmware upgrade packets of the upgrade under way.
+        /// </summary>
+        public long TotalUpgradeMessages => this.GetPendingUpgradeCount();
 
         /// <summary>
         /// Get or set last source timestamp of event have received from panel.
@@ -522,6 +527,50 @@ namespace Brarenix.Musketeer.Server {
         #endregion
 
         /// <summary>
+        /// A panel of the network, with its info and a getter of its network's info.
+        /// </summary>
+        private protected PanelBase(TPanelInfo info, GetNetInfo<TNetworkInfo> getNetInfo) {
+            this.objQueueLock = new object();
+            this.objAntipLock = new object();
+            this.objStatusLocker = new object();
+            this.getNetInfo = getNetInfo;
+            this.GlobalLinks = new Dictionary<int, LinksPanelInfo>();
+            this.LastEvent = EventPanelInfo.UNKNOWN_DATE;
+            this.Info = info;
+            this.currentStatus = (ePanelStatus)info.wStatus;
+            this.InitMetrics();
+            this.UpdatePanelComponenets();
+        }
+
+        /// <summary>
+        /// Whether the panel takes downloads now: enabled, with usable firmware, and in a working
+        /// state (not initializing, upgrading or failed).
+        /// </summary>
+        internal bool PanelReadyForDownload() {
+            if (!this.Info.bEnabled || !this.Info.bVersionOK)
+                return false;
+            switch ((ePanelStatus)this.Info.wStatus) {
+                case ePanelStatus.Normal:
+                case ePanelStatus.Active:
+                case ePanelStatus.V215:
+                case ePanelStatus.FullUploadIsNeeded:
+                case ePanelStatus.FullUploadStarted:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Logs the messages waiting in the panel's queue.
+        /// </summary>
+        internal void LogBuffer() {
+            lock (this.objQueueLock) {
+                RILCommonDebug.DBG(this.Info.tDesc + ": " + this.messages.Count + " pending: " + string.Join(",", this.messages.Select(m => m.GetType().Name).ToArray()));
+            }
+        }
+
+        /// <summary>
         /// Calculate downloads and upgrade.
         /// </summary>
         internal virtual void CalculateMessages() {
@@ -538,7 +587,7 @@ namespace Brarenix.Musketeer.Server {
         internal bool IsReadyForFirmware() {
             // All four conditions must hold. The firmware text must be non-empty, not merely
             // present.
-            return this.Info.bEnabled && this.Info.wStatus == (int)ePanelStatus.ONLINE
+            return this.Info.bEnabled && this.Info.wStatus == (int)ePanelStatus.Normal
                 && this.Info.tFirmware.Length > 0 && this.Info.bVersionOK;
         }
 
@@ -554,7 +603,7 @@ namespace Brarenix.Musketeer.Server {
 
                 // Disabling resets the send attempts and the last event time, so a later re-enable
                 // starts fresh.
-                if (this.Info.wStatus == (int)ePanelStatus.DISABLED) {
+                if (this.Info.wStatus == (int)ePanelStatus.Disabled) {
                     // Reset failure attempts to initial state.
                     this.attempts = 0;
                     this.LastEvent = EventPanelInfo.UNKNOWN_DATE;
@@ -605,14 +654,14 @@ namespace Brarenix.Musketeer.Server {
         internal virtual void Push(TMessage msg) {
             lock (this.objQueueLock) {
                 // If firmware or unlock message is in queue - do not push message
-                if (msg is Ac825ControlMessage) {
+                if (msg is IRequestFirmwareMessage) {
                     if (this.GetFirmwareFlag()) {
                         return;
                     }
 
                     this.SetFirmwareFlag(true);
-                } else if (msg is DoublePanelMessage) {
-                    if (this.messages.Any(m => m is DoublePanelMessage)) {
+                } else if (msg is IInitPanelMessage) {
+                    if (this.messages.Any(m => m is IInitPanelMessage)) {
                         return;
                     }
                 }
@@ -653,10 +702,10 @@ namespace Brarenix.Musketeer.Server {
                 var msgs = msgsSorce;
                 // When the queue already holds DoublePanelMessage items, those same instances are
                 // removed from the batch. Except also drops duplicate entries within the batch.
-                var msgUnlock = msgsSorce.Where(mes => mes is DoublePanelMessage);
+                var msgUnlock = msgsSorce.Where(mes => mes is IInitPanelMessage);
 
                 if (msgUnlock != null && msgUnlock.Any()) {
-                    var tmpUnlock = this.messages.Where(mes => mes is DoublePanelMessage);
+                    var tmpUnlock = this.messages.Where(mes => mes is IInitPanelMessage);
                     if (tmpUnlock != null && tmpUnlock.Any()) {
                         msgs = msgsSorce.Except(tmpUnlock).ToArray();
                     }
@@ -713,7 +762,7 @@ namespace Brarenix.Musketeer.Server {
         /// Peek the message from queue without removing.
         /// </summary>
         /// <returns>Current message or <code>NULL</code> if queue is empty.</returns>
-        internal TMessage PeekMessage() {
+        internal TMessage Top() {
             return this.messages.FirstOrDefault();
         }
 
@@ -721,7 +770,7 @@ namespace Brarenix.Musketeer.Server {
         /// Gets number of messages in the queue.
         /// </summary>
         /// <returns>Count of message</returns>
-        internal int GetQueueCount() {
+        internal int Count() {
             return this.messages.Count;
         }
 
@@ -729,7 +778,7 @@ namespace Brarenix.Musketeer.Server {
         /// Remove the message from queue by request.
         /// </summary>
         /// <param name="msg">Message.</param>
-        internal void RemoveFromQueue(TMessage msg) {
+        internal void Delete(TMessage msg) {
             lock (this.objQueueLock) {
                 // Counters and the firmware flag change only when the message was actually in the
                 // queue.
@@ -737,7 +786,7 @@ namespace Brarenix.Musketeer.Server {
                     this.CalculateMessages();
                     
                     // Removing the control message clears the flag, so another one can be pushed.
-                    if (msg is Ac825ControlMessage) {
+                    if (msg is IRequestFirmwareMessage) {
                         this.SetFirmwareFlag(false);
                     }
 
@@ -765,7 +814,7 @@ namespace Brarenix.Musketeer.Server {
         /// Clears all messages and global antipassback slots from queue and resets all
         /// statistics (deletes the panel downloads in DB if <paramref name="preserveFirmwareUpgrade"/> is set).
         /// </summary>
-        internal void ResetPanelState(bool preserveFirmwareUpgrade) {
+        internal void Clear(bool preserveFirmwareUpgrade) {
             try {
                 // Stored downloads are deleted only when the argument is true. The in-memory reset
                 // below always happens.
@@ -820,7 +869,7 @@ namespace Brarenix.Musketeer.Server {
             try {
                 // This returns the first queued PanelPollMessage. If there is none, or the lookup
                 // throws, the default value is returned.
-                return this.messages.FirstOrDefault(m => m is PanelPollMessage);
+                return this.messages.FirstOrDefault(m => m is IInitPanelMessage);
             } catch (Exception e) {
                 RILCommonDebug.ErrorLog(e);
             }
@@ -832,7 +881,7 @@ namespace Brarenix.Musketeer.Server {
         /// Add a global antipass user slot to process when the global enabled send is allowed (the panel has turned in banned status)
         /// </summary>
         /// <param name="b">Global Antipass user slot info.</param>
-        internal void AddAntipassSlot(GlobalAntipUserSlotInfo b) {
+        internal void PushGlobalAntipass(GlobalAntipUserSlotInfo b) {
             lock (this.objAntipLock) {
                 this.globalAntipsList.Add(b);
             }
@@ -842,7 +891,7 @@ namespace Brarenix.Musketeer.Server {
         /// Add list of a global antipass user slots to process when the global enabled send is allowed (the panel has turned in banned status)
         /// </summary>
         /// <param name="b">Array of Global Antipass user slot info.</param>
-        internal void AddAntipassSlots(IEnumerable<GlobalAntipUserSlotInfo> b) {
+        internal void PushGlobalAntipass(IEnumerable<GlobalAntipUserSlotInfo> b) {
             lock (this.objAntipLock) {
                 this.globalAntipsList.AddRange(b);
             }
@@ -852,7 +901,7 @@ namespace Brarenix.Musketeer.Server {
         /// Put the global antipass user slots back to the front of the list.
         /// </summary>
         /// <param name="b">Array of Global Antipass user slot info.</param>
-        internal void InsertAntipassSlots(IEnumerable<GlobalAntipUserSlotInfo> b) {
+        internal void AddGlobalAntipass(IEnumerable<GlobalAntipUserSlotInfo> b) {
             lock (this.objAntipLock) {
                 // Returned slots go to the front, so the next TakeAntipassSlots call hands them
                 // out first.
@@ -880,7 +929,7 @@ namespace Brarenix.Musketeer.Server {
         /// Takes up to 8 global antipass user slots that are recent or automatically denied, dropping the expired ones.
         /// </summary>
         /// <returns>Array of the global antipass user slots that should be updated on the panel side.</returns>
-        internal GlobalAntipUserSlotInfo[] TakeAntipassSlots() {
+        internal GlobalAntipUserSlotInfo[] PopGlobalAntipass() {
             GlobalAntipUserSlotInfo[] loguid;
             lock (this.objAntipLock) {
                 if (this.globalAntipsList.Any()) {
@@ -916,7 +965,7 @@ namespace Brarenix.Musketeer.Server {
         /// Check if need to skip the polling.
         /// </summary>
         /// <returns>True if skip.</returns>
-        internal bool SkipPolling() {
+        internal bool Skip() {
             // Each call uses up one skip. After a skip count of 30 is set, the next 30 calls
             // return true.
             if (this.iSkip == 0) {

@@ -446,6 +446,7 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
+                RaiseCopyDB(newdb);
             }
             catch (Exception exception)
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Brarenix.Musketeer.Shared.ACEntities;
 
@@ -65,36 +66,62 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// Stores a new reader time zone and returns its id.
+		/// Stores a new reader time zone and returns its id. The users of its access group are
+		/// queued for the panels that keep them, since they carry their time zone of each reader.
 		/// </summary>
 		public int InsertAccReaderTZ(AccReaderTZInfo info)
 		{
 			info.ID = 0;
-			return Save("AccReaderTZ", info, "IdAccessGroup", info.IdAccessGroup, "IdTimeZone", info.IdTimeZone, "IdReader", info.IdReader);
-		}
-
-		public void DeleteAccReaderTZById(int id)
-		{
-			Delete("AccReaderTZ", "ID = @p0", id);
+			int id = Save("AccReaderTZ", info, "IdAccessGroup", info.IdAccessGroup, "IdTimeZone", info.IdTimeZone, "IdReader", info.IdReader);
+			EmployeesDB.Instance.DownloadAccessGroup(info.IdAccessGroup);
+			return id;
 		}
 
 		/// <summary>
-		/// Deletes the reader time zones of an access group in the time zone info names.
+		/// Deletes a reader time zone; the users of its access group are queued again.
+		/// </summary>
+		public void DeleteAccReaderTZById(int id)
+		{
+			DeleteMassAccReaderTZ(new[] { new AccReaderTZInfo { ID = id } });
+		}
+
+		/// <summary>
+		/// Deletes the reader time zones of an access group in the time zone info names; the users
+		/// of the group are queued again.
 		/// </summary>
 		public void DeleteAccReaderTZByTZ(AccReaderTZInfo info)
 		{
-			Delete("AccReaderTZ", "IdAccessGroup = @p0 AND IdTimeZone = @p1", info.IdAccessGroup, info.IdTimeZone);
+			if (Delete("AccReaderTZ", "IdAccessGroup = @p0 AND IdTimeZone = @p1", info.IdAccessGroup, info.IdTimeZone) > 0)
+				EmployeesDB.Instance.DownloadAccessGroup(info.IdAccessGroup);
 		}
 
+		/// <summary>
+		/// Deletes reader time zones by id; the users of each access group that lost one are
+		/// queued again, once.
+		/// </summary>
 		public void DeleteMassAccReaderTZ(AccReaderTZInfo[] artz)
 		{
+			var groups = new HashSet<int>();
 			foreach (AccReaderTZInfo info in artz)
-				DeleteAccReaderTZById(info.ID);
+			{
+				AccReaderTZInfo stored = SelectById<AccReaderTZInfo>("AccReaderTZ", info.ID);
+				if (stored == null)
+					continue;
+				Delete("AccReaderTZ", "ID = @p0", info.ID);
+				groups.Add(stored.IdAccessGroup);
+			}
+			foreach (int group in groups)
+				EmployeesDB.Instance.DownloadAccessGroup(group);
 		}
 
+		/// <summary>
+		/// Deletes the reader time zones of an access group (that is deleted); its users are
+		/// queued again, with no reader they may pass.
+		/// </summary>
 		internal void DeleteAccReaderTZByAcc(int id)
 		{
-			Delete("AccReaderTZ", "IdAccessGroup = @p0", id);
+			if (Delete("AccReaderTZ", "IdAccessGroup = @p0", id) > 0)
+				EmployeesDB.Instance.DownloadAccessGroup(id);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,8 @@ using Mono.Data.Sqlite;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.RILShared;
+using Brarenix.Musketeer.Server.Licensing;
+using EarlierDatabases;
 
 namespace Brarenix.Musketeer.Server.ACDAL
 {
@@ -27,6 +30,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// The tables an import of the configuration only leaves as they are.
 		/// </summary>
 		private static readonly string[] NotConfiguration = { "Events", "Messages", "LogonServer" };
+
+		/// <summary>
+		/// Access events: those at a reader or of a user (as EventDB tells them).
+		/// </summary>
+		private const string AccessEvents = "(IdReader > 0 OR IdEmpNum > 0)";
 
 		protected override string[] Schema
 		{
@@ -221,10 +229,13 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// Records that this server version now works on the database.
+		/// Records that this server version now works on the database: in the run settings given,
+		/// or, when null, in the database's own.
 		/// </summary>
 		public void MinorUpgradeDB(RunInfo info)
 		{
+			if (info == null)
+				info = RunDB.Instance.GetRun() ?? new RunInfo();
 			info.iVersionServer = RunInfo.iVersionServerCurrent;
 			RunDB.Instance.UpdateRun(info, string.Empty);
 		}
@@ -292,39 +303,105 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		#region Maintenance
 
+		// The maintenance the operator asks for comes to the facade (ServerDatabase.BackupNow,
+		// ShrinkNow, …), which calls the member of the same name here and then raises the event
+		// that makes the engine stop and run the job (Messages/*DbMessage.cs). The members of the
+		// request only check that it can be carried out; the job's Do* member does the work.
+
 		/// <summary>
-		/// Copies the database file into a folder as prefix_yyyyMMdd_HHmmss.db and returns the
-		/// copy's path.
+		/// A request for a backup: the folder must be one the backup can be written to.
 		/// </summary>
-		public string BackupNow(string tBackupPath, string filepref)
+		public void BackupNow(string tBackupPath, string filepref)
+		{
+			CheckWritableFolder(tBackupPath);
+		}
+
+		/// <summary>
+		/// Copies the database into a folder as prefix_yyyyMMdd_HHmmss.db and returns the copy's
+		/// path. VACUUM INTO writes a whole and consistent copy while the file is in use.
+		/// </summary>
+		public string DoBackupNow(string tBackupPath, string filepref)
 		{
 			Directory.CreateDirectory(tBackupPath);
 			string target = Path.Combine(tBackupPath, filepref + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture) + ".db");
+			if (File.Exists(target))
+				File.Delete(target);
 			using (SqliteConnection con = Open())
 				Execute(con, "VACUUM INTO @p0", target);
 			return target;
 		}
 
 		/// <summary>
-		/// Gives the file's free pages back (VACUUM).
+		/// A request to shrink: the database file must be there.
 		/// </summary>
 		public void ShrinkNow()
+		{
+			if (!File.Exists(DatabaseFile))
+				throw new FileNotFoundException("The database file does not exist.", DatabaseFile);
+		}
+
+		/// <summary>
+		/// Gives the file's free pages back (VACUUM).
+		/// </summary>
+		public void DoShrinkNow()
 		{
 			Execute("VACUUM");
 		}
 
 		/// <summary>
-		/// Backs the database up into a folder, then deletes the events and system messages
-		/// dated before a day.
+		/// A request to delete the events before a day: the folder the removed ones are kept in,
+		/// when one is given, must be one that can be written.
 		/// </summary>
 		public void ClearEventsNow(DateTime until, string path)
 		{
 			if (!string.IsNullOrEmpty(path))
-				BackupNow(path, "Events");
+				CheckWritableFolder(path);
+		}
+
+		/// <summary>
+		/// Deletes the events and system messages dated before a day. When a folder is given, the
+		/// removed ones are first kept there in a database file of their own,
+		/// Events_yyyyMMdd_HHmmss.db, with the tables Events and Messages.
+		/// </summary>
+		public void ClearPanelEventsAndMessages(DateTime until, string path)
+		{
+			if (!string.IsNullOrEmpty(path))
+			{
+				Directory.CreateDirectory(path);
+				string archive = Path.Combine(path, "Events_" + DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture) + ".db");
+				if (File.Exists(archive))
+					File.Delete(archive);
+				using (SqliteConnection con = Open())
+				{
+					List<string> tables = Tables(con, "main");
+					Execute(con, "ATTACH DATABASE @p0 AS arch", archive);
+					try
+					{
+						if (tables.Contains("Events"))
+							Execute(con, "CREATE TABLE arch.Events AS SELECT * FROM main.Events WHERE dtEventReal < @p0", until.Ticks);
+						if (tables.Contains("Messages"))
+							Execute(con, "CREATE TABLE arch.Messages AS SELECT * FROM main.Messages WHERE dtDate < @p0", until.Ticks);
+					}
+					finally
+					{
+						Execute(con, "DETACH DATABASE arch");
+					}
+				}
+			}
 			EventDB.Instance.DeleteEvent(true, until);
-			using (SqliteConnection con = Open())
-				if (Tables(con, "main").Contains("Messages"))
-					Execute(con, "DELETE FROM Messages WHERE dtDate < @p0", until.Ticks);
+			MessagesDB.Instance.DeleteMessage(true, until);
+		}
+
+		/// <summary>
+		/// The scheduled deletion of old events (the ClearOldEvents schedule): the events and
+		/// system messages older than the schedule's period are deleted. Nothing is deleted
+		/// without that schedule.
+		/// </summary>
+		public void LimitPanelEventsAndMessages()
+		{
+			BackupInfo schedule = GetBackup(eDataBaseAction.ClearOldEvents);
+			if (schedule != null && schedule.iPeriodDays > 0)
+				ClearPanelEventsAndMessages(DateTime.Now.AddDays(-schedule.iPeriodDays), null);
 		}
 
 		/// <summary>
@@ -340,19 +417,52 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			}
 		}
 
+		/// <summary>
+		/// A request to clear the database: there is nothing to check; the job clears it with
+		/// DoClearNow.
+		/// </summary>
 		public void ClearNow()
 		{
-			DoClearNow();
 		}
 
 		/// <summary>
-		/// Replaces the rows of the database with those of a backup file: of every table, or,
-		/// with configOnly, of all but the events, the messages and the logon rows.
+		/// Disables the panels whose readers take the number of readers past the licence's reader
+		/// limit: the enabled panels are counted in the order of their ids, and each one from the
+		/// panel that passes the limit on is disabled.
+		/// </summary>
+		public void LicenseReaderUpdatedPanelStatus()
+		{
+			int limit = Intellilock.ReaderLimit();
+			int readers = 0;
+			foreach (BasePanelInfo panel in PanelsDB.Instance.GetPanels().Where(p => p.bEnabled).OrderBy(p => p.ID))
+			{
+				readers += ReaderDB.Instance.GetReadersByPanel(panel.ID).Length;
+				if (readers > limit)
+					PanelsDB.Instance.PanelDisabledByID(panel.ID);
+			}
+		}
+
+		/// <summary>
+		/// A request to import a backup: the backup file must be there.
 		/// </summary>
 		public void ImportNow(string tBakPath, bool ConfigOnly, bool bNoMessage)
 		{
 			if (!File.Exists(tBakPath))
 				throw new FileNotFoundException("The backup file does not exist.", tBakPath);
+		}
+
+		/// <summary>
+		/// Replaces the rows of the database with those of a backup file: of every table, or,
+		/// with configOnly, of all but the events, the messages and the logon rows. With
+		/// preserveEventNumbers, each panel keeps the number of the last event read from it
+		/// (iEventNum), so that its events are not read again. Unless bNoMessage, the import is
+		/// written to the system messages.
+		/// </summary>
+		public void DoImportNow(string tBakPath, bool ConfigOnly, bool bNoMessage, bool preserveEventNumbers)
+		{
+			if (!File.Exists(tBakPath))
+				throw new FileNotFoundException("The backup file does not exist.", tBakPath);
+			Dictionary<int, int> eventNumbers = preserveEventNumbers ? PanelsDB.Instance.GetPanels().ToDictionary(p => p.ID, p => p.iEventNum) : null;
 			using (SqliteConnection con = Open())
 			{
 				Execute(con, "ATTACH DATABASE @p0 AS src", tBakPath);
@@ -385,26 +495,176 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				}
 			}
 			ResetSchemas();
+			if (eventNumbers != null)
+			{
+				foreach (BasePanelInfo panel in PanelsDB.Instance.GetPanels())
+				{
+					int number;
+					if (eventNumbers.TryGetValue(panel.ID, out number) && panel.iEventNum != number)
+					{
+						panel.iEventNum = number;
+						PanelsDB.Instance.UpdatePanelOnly(panel, true);
+					}
+				}
+			}
 			if (!bNoMessage)
 				MessagesDB.Instance.InsertMessageForm("Import", "Import");
 		}
 
 		/// <summary>
-		/// Databases of the earlier AS-525 product are kept in its own format, which this layer
-		/// cannot read.
+		/// Exports the database to another catalog, whose file is replaced: a copy of the whole
+		/// database that keeps, of the events, those chosen. Access events (at a reader or of a
+		/// user) are kept when access denied or access granted ones are chosen, the other events
+		/// (recorded: inputs, outputs, panels, cameras, the system) when recorded ones are. The
+		/// layer can't tell a denied access event from a granted one: the event categories that
+		/// say it come with the panels' events.
 		/// </summary>
-		public void ImportEarlierDBAS525(string path, string photofolder)
+		public void DoExportNow(string constr, string dbname, bool denied, bool granted, bool recorded)
 		{
-			throw new NotSupportedException("Databases of the AS-525 product can't be imported into the SQLite database.");
+			string target = GetDatabaseFile(constr);
+			if (string.Equals(target, DatabaseFile, StringComparison.Ordinal))
+				throw new ArgumentException("The database can't be exported onto itself.", nameof(dbname));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			if (File.Exists(target))
+			{
+				SqliteConnection.ClearAllPools();
+				File.Delete(target);
+			}
+			using (SqliteConnection con = Open())
+				Execute(con, "VACUUM INTO @p0", target);
+			using (var con = new SqliteConnection("Data Source=" + target + ";Version=3;FailIfMissing=True"))
+			{
+				con.Open();
+				if (Tables(con, "main").Contains("Events"))
+				{
+					if (!denied && !granted)
+						Execute(con, "DELETE FROM Events WHERE " + AccessEvents);
+					if (!recorded)
+						Execute(con, "DELETE FROM Events WHERE NOT " + AccessEvents);
+				}
+			}
 		}
 
 		/// <summary>
-		/// Databases of the earlier AxTraxNG product are SQL Server databases, which this layer
-		/// cannot read.
+		/// Copies the database of one catalog to another catalog in the same folder, replacing the
+		/// target's file. The source is read from its own file: the connection strings may name
+		/// the target already.
+		/// </summary>
+		public void DoCopyDB(string oldDb, string newDb)
+		{
+			string source = Path.Combine(DatabaseFolder, oldDb + ".db");
+			string target = Path.Combine(DatabaseFolder, newDb + ".db");
+			if (!File.Exists(source))
+				throw new FileNotFoundException("The database to copy does not exist.", source);
+			if (string.Equals(source, target, StringComparison.Ordinal))
+				return;
+			SqliteConnection.ClearAllPools();
+			if (File.Exists(target))
+				File.Delete(target);
+			using (var con = new SqliteConnection("Data Source=" + source + ";Version=3;FailIfMissing=True"))
+			{
+				con.Open();
+				Execute(con, "VACUUM INTO @p0", target);
+			}
+			ResetSchemas();
+		}
+
+		/// <summary>
+		/// Raised during an import of an AS-525 database with how far it has come.
+		/// </summary>
+		public event EventHandler<ImportOldDBArgs> ImportOldDBStatus;
+
+		/// <summary>
+		/// A request to import a database of the earlier AS-525 product: its file must be there.
+		/// </summary>
+		public void ImportEarlierDBAS525(string path, string photofolder)
+		{
+			if (!File.Exists(path))
+				throw new FileNotFoundException("The database file does not exist.", path);
+		}
+
+		/// <summary>
+		/// A request to import a database of the earlier AxTraxNG product: its file must be there.
 		/// </summary>
 		public void ImportEarlierDBAxTraxNG(string path, string photofolder)
 		{
-			throw new NotSupportedException("Databases of the AxTraxNG product can't be imported into the SQLite database.");
+			if (!File.Exists(path))
+				throw new FileNotFoundException("The database file does not exist.", path);
+		}
+
+		/// <summary>
+		/// Imports a database of the earlier AS-525 product, raising ImportOldDBStatus as it goes.
+		/// </summary>
+		public void DoImportEarlierDBAS525(string path, string photofolder)
+		{
+			ImportEarlierDB(path, photofolder, (part, percent) => ImportOldDBStatus?.Invoke(this, new ImportOldDBArgs(part, percent)));
+		}
+
+		/// <summary>
+		/// Imports a database of the earlier AxTraxNG product.
+		/// </summary>
+		public void DoImportEarlierDBAxTraxNG(string path, string photofolder)
+		{
+			ImportEarlierDB(path, photofolder, null);
+		}
+
+		/// <summary>
+		/// Replaces the data of the database with the users and cards of a database of an earlier
+		/// product. Its table Users (Number, FirstName, LastName, PIN) gives the users, each keeping
+		/// its number, with the photo photofolder/Number.jpg when there is one; its table Cards
+		/// (Code, SiteCode, UserNumber) gives their cards. The run settings, the logon rows and the
+		/// schedule stay.
+		/// </summary>
+		private void ImportEarlierDB(string path, string photofolder, Action<string, int> progress)
+		{
+			using (var reader = new EarlierDatabaseReader(path))
+			{
+				DataTable users = reader.ReadTable("Users");
+				DataTable cards = reader.ReadTable("Cards");
+				if (users == null)
+					throw new InvalidDataException("The database has no table of users: " + path);
+				DoClearNow();
+				progress?.Invoke(users.TableName, 0);
+				foreach (DataRow row in users.Rows)
+				{
+					var emp = new EmployeeInfo
+					{
+						ID = Convert.ToInt32(row["Number"], CultureInfo.InvariantCulture),
+						tFirstName = Convert.ToString(row["FirstName"], CultureInfo.InvariantCulture),
+						tLastName = Convert.ToString(row["LastName"], CultureInfo.InvariantCulture),
+						tCodePIN = Convert.ToString(row["PIN"], CultureInfo.InvariantCulture)
+					};
+					string photo = string.IsNullOrEmpty(photofolder) ? null : Path.Combine(photofolder, emp.ID + ".jpg");
+					if (photo != null && File.Exists(photo))
+						emp.Picture = File.ReadAllBytes(photo);
+					EmployeesDB.Instance.InsertEmployee(emp);
+				}
+				if (cards != null)
+				{
+					progress?.Invoke(cards.TableName, 50);
+					foreach (DataRow row in cards.Rows)
+					{
+						CardsDB.Instance.InsertCard(new CardInfo
+						{
+							iCardCode = Convert.ToUInt64(row["Code"], CultureInfo.InvariantCulture),
+							iSiteCode = Convert.ToInt32(row["SiteCode"], CultureInfo.InvariantCulture),
+							IdEmpNum = Convert.ToInt32(row["UserNumber"], CultureInfo.InvariantCulture)
+						});
+					}
+				}
+				progress?.Invoke(string.Empty, 100);
+			}
+		}
+
+		/// <summary>
+		/// Throws when a folder can't be made or written.
+		/// </summary>
+		private static void CheckWritableFolder(string folder)
+		{
+			Directory.CreateDirectory(folder);
+			string probe = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".tmp");
+			File.WriteAllBytes(probe, new byte[0]);
+			File.Delete(probe);
 		}
 
 		private static List<string> Tables(SqliteConnection con, string schema)

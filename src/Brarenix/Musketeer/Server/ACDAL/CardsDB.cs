@@ -154,12 +154,31 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			DeleteCards(new[] { id });
 		}
 
+		/// <summary>
+		/// Deletes cards; each panel that kept one is sent its slot cleared.
+		/// </summary>
 		public void DeleteCards(int[] ids)
 		{
 			foreach (int id in ids)
 			{
 				Delete("Cards", "ID = @p0", id);
 				Execute("DELETE FROM CardsShown WHERE IdCard = @p0", id);
+				QueueCard(id, true);
+			}
+		}
+
+		/// <summary>
+		/// Queues a card for each panel that keeps it in a slot: the card again, which the network
+		/// reads as GetCardByPanel gives it, or, for a card deleted, its slot cleared (and freed).
+		/// </summary>
+		private static void QueueCard(int card, bool deleted)
+		{
+			foreach (SlotInfo slot in SlotDB.Instance.GetSlotCards().Where(s => s.IdEntity == card))
+			{
+				if (deleted)
+					SlotDB.Instance.DeleteSlotCard(slot);
+				DownloadDB.Instance.InsertPanelDownloads(slot.IdPanel,
+					new DownloadInfo(0, 0, deleted ? AC215Commands.DeleteIdCode : AC215Commands.UpdateIdCodes1, card, slot.IdSlot, 0));
 			}
 		}
 
@@ -169,10 +188,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public int InsertCard(CardInfo info)
 		{
-			if (Select<CardInfo>("Cards", "eCardType = @p0 AND iSiteCode = @p1", info.eCardType, info.iSiteCode).Any(c => c.iCardCode == info.iCardCode))
-				throw new ArgumentException("Card " + info.iCardCode + " exists already");
 			info.ID = 0;
+			RefuseDuplicate(info);
 			return SaveCard(info);
+		}
+
+		/// <summary>
+		/// Refuses a card whose code another card of the same type and site code has.
+		/// </summary>
+		private void RefuseDuplicate(CardInfo info)
+		{
+			if (Select<CardInfo>("Cards", "eCardType = @p0 AND iSiteCode = @p1", info.eCardType, info.iSiteCode).Any(c => c.iCardCode == info.iCardCode && c.ID != info.ID))
+				throw new ArgumentException("Card " + info.iCardCode + " exists already");
 		}
 
 		/// <summary>
@@ -195,11 +222,17 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			return MassInsertCards(cards);
 		}
 
+		/// <summary>
+		/// Stores a card's settings and queues it for the panels that keep it; a card that does not
+		/// exist, or a code another card has, is refused.
+		/// </summary>
 		public void UpdateCard(CardInfo info)
 		{
 			if (SelectById<CardInfo>("Cards", info.ID) == null)
 				throw new ArgumentException("No card " + info.ID);
+			RefuseDuplicate(info);
 			SaveCard(info);
+			QueueCard(info.ID, false);
 		}
 
 		public void MassUpdateCards(CardInfo[] infos)

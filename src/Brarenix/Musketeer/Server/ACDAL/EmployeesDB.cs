@@ -284,6 +284,37 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				QueueUser(info.ID, slot);
 		}
 
+		/// <summary>
+		/// Queues the users of an access group for the panels that keep them: the reader time
+		/// zones of the group changed.
+		/// </summary>
+		internal void DownloadAccessGroup(int accgrp)
+		{
+			foreach (EmployeeInfo info in Select<EmployeeInfo>("Employees", "IdAccessGroup = @p0", accgrp))
+				DownloadUser(info);
+		}
+
+		/// <summary>
+		/// A user as a panel keeps it: its slot there, and, for a user of an access group, the
+		/// time zone in which it may pass each reader of the panel (by reader number; 0: never).
+		/// </summary>
+		private static EmployeeInfo ForPanel(EmployeeInfo info, int pnl)
+		{
+			info.iEmpSlot = SlotDB.Instance.GetSlotUserById(info.ID, pnl);
+			if (info.UserAccGrp == null || info.UserAccGrp.ID == 0)
+				return info;
+			ReaderInfo[] readers = ReaderDB.Instance.GetReadersByPanel(pnl).Where(r => r.wReader > 0).ToArray();
+			AccReaderTZInfo[] rules = AccReaderTZDB.Instance.GetReadresTZByAcc(info.UserAccGrp.ID);
+			info.IdTZReader = new byte[readers.Length == 0 ? 0 : readers.Max(r => (int)r.wReader)];
+			foreach (ReaderInfo reader in readers)
+			{
+				AccReaderTZInfo rule = rules.FirstOrDefault(a => a.IdReader == reader.ID && a.IdTimeZone != 0);
+				if (rule != null)
+					info.IdTZReader[reader.wReader - 1] = (byte)rule.IdTimeZone;
+			}
+			return info;
+		}
+
 		private SlotInfo[] UserSlots(int usr)
 		{
 			return SlotDB.Instance.GetSlotUsers().Where(s => s.IdEntity == usr).ToArray();
@@ -319,7 +350,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		/// <summary>
 		/// A user as a panel keeps it: with its slot there (iEmpSlot, 0 when the panel does not keep
-		/// it). A user that does not exist (deleted) comes back empty, with its number and slot 0,
+		/// it) and its time zone of each reader there. A user that does not exist (deleted) comes back empty, with its number and slot 0,
 		/// so that the panel is sent an empty slot.
 		/// </summary>
 		public EmployeeInfo GetUserByPanel(int usr, int pnl)
@@ -327,8 +358,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			EmployeeInfo info = GetEmployeeInfoByNumber(usr);
 			if (info == null)
 				return new EmployeeInfo { ID = usr };
-			info.iEmpSlot = SlotDB.Instance.GetSlotUserById(usr, pnl);
-			return info;
+			return ForPanel(info, pnl);
 		}
 
 		/// <summary>
@@ -345,10 +375,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			{
 				EmployeeInfo info = GetEmployeeInfoByNumber(usr);
 				if (info != null)
-				{
-					info.iEmpSlot = SlotDB.Instance.GetSlotUserById(usr, pnl);
-					users[usr] = info;
-				}
+					users[usr] = ForPanel(info, pnl);
 			}
 			return users;
 		}
@@ -497,35 +524,68 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		/// <summary>
 		/// Stores the departments, access groups, cards, card-and-card groups and users of an import,
-		/// in that order: one of an id that exists is updated, the others are added.
+		/// in that order: one of an id that exists is updated, the others are added. A department or
+		/// access group added gets a new id, and the cards and users that name its id in the import
+		/// are stored with the new one. An import with a card whose code another card has (stored,
+		/// or earlier in the import) is refused before anything is stored.
 		/// </summary>
 		public bool ImportEmloyees(List<EmployeeInfo> lstEmployees, List<DepartmentInfo> lstDepartments, List<AccGrpInfo> lstAccessGroups, List<CardInfo> lstCardInfo, List<UserCardAndCardGroupInfo> lstCardCard)
 		{
+			var codes = new HashSet<Tuple<int, int, ulong>>(CardsDB.Instance.GetCards()
+				.Where(c => !(lstCardInfo ?? new List<CardInfo>()).Any(i => i.ID > 0 && i.ID == c.ID))
+				.Select(c => Tuple.Create(c.eCardType, c.iSiteCode, c.iCardCode)));
+			foreach (CardInfo info in lstCardInfo ?? new List<CardInfo>())
+				if (!codes.Add(Tuple.Create(info.eCardType, info.iSiteCode, info.iCardCode)))
+					throw new ArgumentException("Card " + info.iCardCode + " exists already");
+
+			var departments = new Dictionary<int, int>();
 			foreach (DepartmentInfo info in lstDepartments ?? new List<DepartmentInfo>())
 				if (DepartmentDB.Instance.GetDepartmentById(info.ID) != null)
 					DepartmentDB.Instance.UpdateDepartment(info);
 				else
-					DepartmentDB.Instance.InsertDepartment(info);
+				{
+					int old = info.ID;
+					int id = DepartmentDB.Instance.InsertDepartment(info);
+					if (old > 0)
+						departments[old] = id;
+				}
+			var groups = new Dictionary<int, int>();
 			foreach (AccGrpInfo info in lstAccessGroups ?? new List<AccGrpInfo>())
 				if (AccGrpDB.Instance.GetAccessGrpById(info.ID) != null)
 					AccGrpDB.Instance.UpdateAccGrp(info);
 				else
-					AccGrpDB.Instance.InsertAccGrp(info);
+				{
+					int old = info.ID;
+					int id = AccGrpDB.Instance.InsertAccGrp(info);
+					if (old > 0)
+						groups[old] = id;
+				}
+			int moved;
 			foreach (CardInfo info in lstCardInfo ?? new List<CardInfo>())
+			{
+				if (groups.TryGetValue(info.IdAccessGroup, out moved))
+					info.IdAccessGroup = moved;
 				if (CardsDB.Instance.GetCardById(info.ID) != null)
 					CardsDB.Instance.UpdateCard(info);
 				else
 					CardsDB.Instance.InsertCard(info);
+			}
 			foreach (UserCardAndCardGroupInfo info in lstCardCard ?? new List<UserCardAndCardGroupInfo>())
 				if (UserCardAndCardGroupDB.Instance.GetUserCardAndCardGroups().Any(g => g.ID == info.ID))
 					UserCardAndCardGroupDB.Instance.UpdateUserCardAndCardGroup(info);
 				else
 					UserCardAndCardGroupDB.Instance.InsertUserCardAndCardGroup(info);
 			foreach (EmployeeInfo info in lstEmployees ?? new List<EmployeeInfo>())
+			{
+				if (departments.TryGetValue(info.IdDepartment, out moved))
+					info.IdDepartment = moved;
+				if (info.UserAccGrp != null && groups.TryGetValue(info.UserAccGrp.ID, out moved))
+					info.UserAccGrp = AccGrpDB.Instance.GetAccessGrpById(moved);
 				if (GetEmployeeInfoByNumber(info.ID) != null)
 					UpdateEmployee(info);
 				else
 					InsertEmployee(info);
+			}
 			return true;
 		}
 

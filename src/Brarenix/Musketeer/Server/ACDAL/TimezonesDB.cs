@@ -25,9 +25,13 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			return Select<TimezoneInfo>("Timezones");
 		}
 
+		/// <summary>
+		/// A time zone; an empty one (id 0, no intervals) when there is none of this id, as the
+		/// networks read it to send a deleted time zone to the panels as cleared.
+		/// </summary>
 		public TimezoneInfo GetTimezoneById(int id)
 		{
-			return SelectById<TimezoneInfo>("Timezones", id);
+			return SelectById<TimezoneInfo>("Timezones", id) ?? new TimezoneInfo();
 		}
 
 		/// <summary>
@@ -45,7 +49,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			if (info.ID > 0 && CheckTimeZone(info.ID))
 				info.ID = 0;
-			return Save("Timezones", info);
+			int id = Save("Timezones", info);
+			QueueForPanels(id);
+			return id;
 		}
 
 		public void UpdateTimezone(TimezoneInfo info)
@@ -53,11 +59,28 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			if (!CheckTimeZone(info.ID))
 				throw new ArgumentException("No time zone " + info.ID);
 			Save("Timezones", info);
+			QueueForPanels(info.ID);
 		}
 
+		/// <summary>
+		/// Deletes a time zone; the panels are sent it cleared.
+		/// </summary>
 		public void DeleteTimezone(int id)
 		{
-			Delete("Timezones", "ID = @p0", id);
+			if (Delete("Timezones", "ID = @p0", id) > 0)
+				QueueForPanels(id);
+		}
+
+		/// <summary>
+		/// Queues a time zone for every panel (not for the extension boards of an AC-825): one job
+		/// for each of its four frames of two days (the week days, then the holidays), which the
+		/// network builds from the stored time zone when it sends it.
+		/// </summary>
+		private static void QueueForPanels(int id)
+		{
+			foreach (BasePanelInfo panel in PanelsDB.Instance.GetPanels().Where(p => !(p is PanelExt825Info)))
+				DownloadDB.Instance.InsertPanelDownloads(panel.ID,
+					Enumerable.Range(1, 4).Select(frame => new DownloadInfo(0, 0, AC215Commands.UpdateTimezone, id, frame, 0)).ToArray());
 		}
 	}
 }

@@ -23,11 +23,11 @@ namespace Brarenix.Musketeer.Server.Messages
                 RILCommonDebug.DBG("CopyDB");
                 // The current name is read before the ini file is changed so that it can serve as
                 // the copy source.
-                string current = IniFile.GetValue("database", "AxTrax1");
+                string current = ConfigCache.SettingsStore.GetValueOrDefault("CommonSchemaName", "AxTrax1");
                 // The ini file is saved and the connection strings renewed before the copy. If
                 // DoCopyDB fails, the settings already point at the new database.
-                IniFile.SetValue("database", _newdb);
-                IniFile.SaveIniFile();
+                ConfigCache.SettingsStore.SetValue("CommonSchemaName", _newdb);
+                ConfigCache.SettingsStore.SaveFile();
                 DB.RenewConnectionStrings();
                 BaseDB<BackupDB>.Instance.DoCopyDB(current, _newdb);
             }

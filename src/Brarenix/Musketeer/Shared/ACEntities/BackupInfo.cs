@@ -19,5 +19,24 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Days between two runs; 0 when the action is not scheduled.
 		/// </summary>
 		public int iPeriodDays;
+
+		/// <summary>
+		/// Backup: the folder the backup files go to, and the start of their names.
+		/// </summary>
+		public string tBackUpFolder = string.Empty;
+
+		public string tFilePrefix = string.Empty;
+
+		/// <summary>
+		/// Export: the catalog exported to, and which events it keeps (access denied, access
+		/// granted, the recorded events).
+		/// </summary>
+		public string tExportDBName = string.Empty;
+
+		public bool bExportAccDenied;
+
+		public bool bExportAccGrant;
+
+		public bool bExportAccRecord;
 	}
 }

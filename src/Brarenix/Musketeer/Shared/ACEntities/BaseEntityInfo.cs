@@ -14,5 +14,52 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The entity's description, as the user named it.
 		/// </summary>
 		public string tDesc = string.Empty;
+
+		/// <summary>
+		/// Whether the entity is switched on (networks, panels); setting another value raises
+		/// EnabledChanged.
+		/// </summary>
+		public bool bEnabled { get { return enabled; } set { bool prev = enabled; enabled = value; if (prev != value) RaiseEnabledChanged(); } }
+		private bool enabled;
+
+		/// <summary>
+		/// The entity's state (eNetworkStatus, ePanelStatus); setting another value raises
+		/// StatusChanged.
+		/// </summary>
+		public byte wStatus { get { return status; } set { byte prev = status; status = value; if (prev != value) RaiseStatusChanged(prev); } }
+		private byte status;
+
+		/// <summary>
+		/// Raised when an entity that can be switched on and off is switched (networks, panels).
+		/// </summary>
+		[field: NonSerialized]
+		public event EventHandler<EventArgs> EnabledChanged;
+
+		/// <summary>
+		/// Raised when an entity that has a state gets another one (networks, panels).
+		/// </summary>
+		[field: NonSerialized]
+		public event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
+
+		protected void RaiseEnabledChanged()
+		{
+			EnabledChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		protected void RaiseStatusChanged(byte prev)
+		{
+			StatusChanged?.Invoke(this, new EntityStatusChangedEventArgs(prev));
+		}
+
+		/// <summary>
+		/// A copy with the same values and no subscribers.
+		/// </summary>
+		public virtual object Clone()
+		{
+			BaseEntityInfo copy = (BaseEntityInfo)MemberwiseClone();
+			copy.EnabledChanged = null;
+			copy.StatusChanged = null;
+			return copy;
+		}
 	}
 }

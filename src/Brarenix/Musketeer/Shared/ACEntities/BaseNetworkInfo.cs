@@ -13,12 +13,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// </summary>
 		public eNetworkType wType;
 
-		public bool bEnabled;
 
 		/// <summary>
 		/// The network's state (eNetworkStatus).
 		/// </summary>
-		public byte wStatus;
 
 		/// <summary>
 		/// The address of a network reached over IP, one byte each.
@@ -40,6 +38,16 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The serial line of a network reached over RS232 or a modem.
 		/// </summary>
 		public int iComPort;
+
+		/// <summary>
+		/// The daylight-saving period of the network, or null.
+		/// </summary>
+		public NetworksDaylightInfo NetworkDaylight;
+
+		/// <summary>
+		/// Whether the network is of AC-825 panels.
+		/// </summary>
+		public bool Is825 => this is Ac825NetworkInfo;
 
 		/// <summary>
 		/// The network's address as text, "a.b.c.d".

@@ -42,12 +42,33 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// </summary>
 		public int IdNetwork;
 
-		public bool bEnabled;
+		/// <summary>
+		/// The firmware and bootloader versions the panel reported; bVersionOK when they are usable.
+		/// </summary>
+		public string tFirmware = string.Empty;
+
+		public string tBootloader = string.Empty;
+
+		public bool bVersionOK;
+
+		/// <summary>
+		/// The state of the last manual operation on the panel.
+		/// </summary>
+		public byte wStatusManual;
+
+		/// <summary>
+		/// The description a panel gets when the user gave none: its kind and hardware address.
+		/// </summary>
+		public string SetDefaultDescription()
+		{
+			tDesc = SharedResources.Resources.Strings.strPanel + " " + IdHardware;
+			return tDesc;
+		}
+
 
 		/// <summary>
 		/// The panel's state (ePanelStatus).
 		/// </summary>
-		public byte wStatus;
 
 		/// <summary>
 		/// The number of the last event of a full upload, or -1 when a full upload is to start.

@@ -21,5 +21,13 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public bool bCounter;
 
 		public int iCounter;
+
+		/// <summary>
+		/// Whether the panel reported a counter it can't hold (negative).
+		/// </summary>
+		public bool UserCounerInvalid()
+		{
+			return bCounter && iCounter < 0;
+		}
 	}
 }

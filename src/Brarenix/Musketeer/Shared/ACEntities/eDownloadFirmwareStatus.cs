@@ -5,5 +5,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	/// </summary>
 	public enum eDownloadFirmwareStatus
 	{
+		Start,
+		StartProgramming,
+		Succeed,
+		Failed,
+		Finished,
+		FailedFinish
 	}
 }

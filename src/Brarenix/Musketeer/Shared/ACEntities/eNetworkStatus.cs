@@ -9,6 +9,19 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	public enum eNetworkStatus : byte
 	{
 		Normal,
-		Disabled
+		Disabled,
+		Active,
+		HasFail,
+		WrongAddr,
+		Listen,
+		Disconnect,
+		Disconnected,
+		Connecting,
+		Disconnecting,
+		ConnectionError,
+		Initializing,
+		Started,
+		Stopping,
+		Stopped
 	}
 }

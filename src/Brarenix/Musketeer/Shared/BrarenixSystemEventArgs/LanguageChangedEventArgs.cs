@@ -11,12 +11,12 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 	{
 		public LanguageChangedEventArgs(CultureInfo uiCulture, CultureInfo culture)
 		{
-			UICulture = uiCulture;
-			Culture = culture;
+			CurrentUICulture = uiCulture;
+			CurrentCulture = culture;
 		}
 
-		public CultureInfo UICulture { get; private set; }
+		public CultureInfo CurrentUICulture { get; private set; }
 
-		public CultureInfo Culture { get; private set; }
+		public CultureInfo CurrentCulture { get; private set; }
 	}
 }

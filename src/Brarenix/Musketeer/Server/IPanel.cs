@@ -1,0 +1,25 @@
+using System;
+using Brarenix.Musketeer.Shared.ACEntities;
+
+namespace Brarenix.Musketeer.Server
+{
+    /// <summary>
+    /// One panel of a network, as the networks and the engine see it whatever its protocol.
+    /// </summary>
+    public interface IPanel
+    {
+        BasePanelInfo BaseInfo { get; }
+        BaseNetworkInfo BaseNetInfo { get; }
+        ReaderInfo[] Readers { get; }
+
+        /// <summary>
+        /// Whether the panel is in a state that is polled.
+        /// </summary>
+        bool CanPooling { get; }
+
+        /// <summary>
+        /// The time of the last event the panel reported.
+        /// </summary>
+        DateTime LastEvent { get; set; }
+    }
+}
