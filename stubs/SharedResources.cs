@@ -113,6 +113,12 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
 		}
 	}
 
+	public static class EventStrings
+	{
+		public static string strAccessDenied { get { return "strAccessDenied"; } }
+		public static string strAccessGranted { get { return "strAccessGranted"; } }
+	}
+
 	public static class ErrorMessagesStrings
 	{
 		public static string errInvaldData { get { return "errInvaldData"; } }

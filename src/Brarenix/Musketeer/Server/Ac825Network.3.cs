@@ -2,26 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Management;
 using System.Threading;
 using Metrics;
-using Brarenix.Lenel.Network.ACStructures;
-using Brarenix.Musketeer.Server.Database.DBQueries;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
-using Brarenix.Musketeer.Server.Messages.Protocol515;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
-using Brarenix.Musketeer.Server.Messages.Protocol845;
-using Brarenix.Musketeer.Server.Messages.Protocol915;
-using Brarenix.Shared.Components.FirebirdWrapper;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
-using SimpleTCP;
 using File = System.IO.File;
-using Server.Messages;
-using Brarenix.Musketeer.Server.Messages.MessageQueue;
-using Brarenix.Musketeer.Server.Messages.Protocol000;
 
 namespace Brarenix.Musketeer.Server
 {

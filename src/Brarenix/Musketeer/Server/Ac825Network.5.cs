@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brarenix.Musketeer.Server.Interfaces;
 using Brarenix.Musketeer.Server.Messages;
-using Brarenix.Musketeer.Server.Messages.Extensions805from825;
 using Brarenix.Musketeer.Server.Messages.Protocol_825;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
-using Brarenix.Musketeer.Server.RILAC.Sleighs;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;

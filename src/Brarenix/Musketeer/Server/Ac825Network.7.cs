@@ -5,8 +5,6 @@ using System.Data;
 using System.Linq;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
-using Brarenix.Musketeer.Server.Messages.Protocol.Logs;
-using Brarenix.Musketeer.Server.Messages.Protocol.Status;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;
 using AC825Commands = Brarenix.Musketeer.Shared.ACEntities.AC215Commands;

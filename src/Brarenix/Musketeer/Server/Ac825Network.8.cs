@@ -5,7 +5,6 @@ using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.ACEntities.Filters;
 using Brarenix.Musketeer.Shared.RILShared;
 using BaseAc825ProtocolMessage = Brarenix.Musketeer.Server.Messages.Protocol825.BaseAc825ProtocolMessage;
 using RequestFirmwareMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestFirmwareMessage;

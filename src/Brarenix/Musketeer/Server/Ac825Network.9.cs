@@ -10,13 +10,10 @@ using Brarenix.Musketeer.Server.Messages;
 using System.Xml.Serialization;
 using Brarenix.Musketeer.Server.ACDAL;
 using Metrics;
-using Brarenix.Musketeer.Server.XML;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using System.Collections.Concurrent;
 using Microsoft.VisualBasic;
 using System.Windows.Forms;
-using Brarenix.Musketeer.Server.Messages.Protocol825.SD8000Messages;
-using Brarenix.Musketeer.Server.Messages.Protocol825.Advanced_Elevator;
 #endregion
 
 

@@ -161,6 +161,8 @@ namespace Brarenix.Musketeer.Server
             return Info;
         }
 
+        public override void LogPing() => LogPing(Info.IPAddress());
+
         public override void StartPooling()
         {
             //A couse not every interface is neccesery 
@@ -361,7 +363,7 @@ namespace Brarenix.Musketeer.Server
 
 
         //status that panel should get when network became active/not active
-        protected virtual Byte GetPanelStatus(TPanelInfo pnl, Boolean afterfirmware)
+        protected virtual Byte GetPanelStatus(TPanelInfo pnl, Boolean afterfirmware = false)
         {
             switch ((eNetworkStatus)Info.wStatus)
             {
@@ -871,7 +873,7 @@ namespace Brarenix.Musketeer.Server
         /// Updates the panel and the database for init, firmware and HEX-file messages.
         /// LinkedMessageFinished is raised whether or not pnl is null.
         /// </summary>
-        protected void RaiseLinkedMessageFinished(Boolean success, TMessage msg, TPanel pnl)
+        protected void RaiseLinkedMessageFinished(Boolean success, TMessage msg, TPanel pnl = null)
         {
             RILCommonDebug.DBG("osdpRaiseLinkedMessageFinished");
             if (pnl != null)

@@ -9,14 +9,10 @@ using Brarenix.Musketeer.Server.Messages.HlxProtocol;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using LinkedMessages2;
-using Upgrades;
-using PanelLinks;
-using BlockMessages;
 
 namespace Brarenix.Musketeer.Server
 {
-    public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInfo, ByteBuffer>
+    public sealed partial class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInfo, ByteBuffer>
     {
         /// <summary>
         /// The hlx time out to firmware updates.
@@ -35,7 +31,7 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// The current linked message
         /// </summary>
-        private ILinkedMessage bHlxUpgrade;
+        private HlxLinkedMessage bHlxUpgrade;
         /// <summary>
         /// The last message
         /// </summary>
@@ -199,7 +195,7 @@ namespace Brarenix.Musketeer.Server
             try
             {
                 // any communication is not allowed if the panel is locked
-                if (!Info.bEnabled || (!Info.IsVersionValid && !(msg is PanelInformationRequestMessage) && !(msg is FirmwareUpgradeMessage)))
+                if (!Info.bEnabled || (!Info.IsVersionValid && !(msg is PanelInformationRequestMessage) && !(msg is FullFirmwareUpgradeMessage)))
                 {
                     return false;
                 }
@@ -232,7 +228,7 @@ namespace Brarenix.Musketeer.Server
             try
             {
                 // any communication is not allowed if the panel is locked
-                if (!Info.bEnabled || (!Info.IsVersionValid && msgs.Any(msg => !(msg is PanelInformationRequestMessage) && !(msg is FirmwareUpgradeMessage))))
+                if (!Info.bEnabled || (!Info.IsVersionValid && msgs.Any(msg => !(msg is PanelInformationRequestMessage) && !(msg is FullFirmwareUpgradeMessage))))
                 {
                     return msgs;
                 }
@@ -458,10 +454,10 @@ namespace Brarenix.Musketeer.Server
                             // sequence, and what is sent is its next step.
                             bLastMessage = lstMessages[0];
                             bHlxUpgrade = null;
-                            if (bLastMessage is ILinkedMessage)
+                            if (bLastMessage is HlxLinkedMessage)
                             {
-                                bHlxUpgrade = (ILinkedMessage)bLastMessage;
-                                bLastMessage = bHlxUpgrade.GetNextMessage();
+                                bHlxUpgrade = (HlxLinkedMessage)bLastMessage;
+                                bLastMessage = bHlxUpgrade.PopLinkedMessage();
                                 // A linked message with no steps left is finished successfully and
                                 // removed without sending anything.
                                 if (bLastMessage == null)
@@ -502,7 +498,7 @@ namespace Brarenix.Musketeer.Server
                                     // queue after a successful send, so its next step is sent on
                                     // the next pass. Otherwise it is finished after this send and
                                     // removed.
-                                    if (!bHlxUpgrade.TestMode())
+                                    if (!bHlxUpgrade.HasMessages)
                                     {
                                         OnLinkedMessageFinished(true, bHlxUpgrade);
                                         lstMessages.RemoveAt(0);
@@ -637,7 +633,7 @@ namespace Brarenix.Musketeer.Server
                                 // The block request inherits the polled flag of the command that
                                 // caused it, so retries, logging and poll triggering follow the
                                 // original request.
-                                AddMessage(new BlockRequestMessage(Info.ID, Info.AuthCode.ToArray(), pckIndex, msgLastCommand.Pooling));
+                                AddMessage(new FullEventsLogRequestMessage(Info.ID, Info.AuthCode.ToArray(), pckIndex, msgLastCommand.Pooling));
                                 return;
                             }
                             break;
@@ -651,8 +647,8 @@ namespace Brarenix.Musketeer.Server
                             // The event log reply holds 8-byte records starting two bytes into the
                             // data, after the segment byte at offset 1. Each record is type,
                             // reporter, minute, hour, day low, day high, year offset and one more
-                            // byte. The loop stops when fewer than two bytes remain.
-                            for (int i = 2, b = 0; (i + 1) < end; i += 8, b++)
+                            // byte. The loop stops at the last whole record before the checksum.
+                            for (int i = 2, b = 0; (start + i + 8) < end; i += 8, b++)
                             {
                                 // An all-zero record is an empty slot. It still advances b, so the
                                 // event numbers of later records stay tied to their slot position.
@@ -799,18 +795,18 @@ namespace Brarenix.Musketeer.Server
                             //Negative acknowledge received
                             int packet = (buff[start] << 8) + buff[start + 1];
                             OnWrongBlockReceived(packet, msgLastCommand.Command);
-                            // After a NAK, a firmware upgrade or panel link sequence is rewound to
-                            // the block the panel asked for, so the next GetNextMessage resends
-                            // from there.
-                            if (bHlxUpgrade is FirmwareUpgradeMessage)
+                            // After a NAK, a firmware upgrade or file download queues the block
+                            // the panel asked for and then the refused message again, so the next
+                            // PopLinkedMessage resends them.
+                            if (bHlxUpgrade is FullFirmwareUpgradeMessage)
                             {
-                                ((FirmwareUpgradeMessage)bHlxUpgrade).SetLastMessage(bLastMessage);
-                                ((FirmwareUpgradeMessage)bHlxUpgrade).RestartFromBlock(packet);
+                                ((FullFirmwareUpgradeMessage)bHlxUpgrade).ReturnMessage(bLastMessage);
+                                ((FullFirmwareUpgradeMessage)bHlxUpgrade).RepeatMessage(packet - 1);
                             }
-                            else if (bHlxUpgrade is IPanelLinkedMessage)
+                            else if (bHlxUpgrade is FullDownloadFileMessage)
                             {
-                                ((IPanelLinkedMessage)bHlxUpgrade).SetLastMessage(bLastMessage);
-                                ((IPanelLinkedMessage)bHlxUpgrade).RestartFromBlock(packet);
+                                ((FullDownloadFileMessage)bHlxUpgrade).ReturnMessage(bLastMessage);
+                                ((FullDownloadFileMessage)bHlxUpgrade).RepeatMessage(packet - 1);
                             }
                             break;
                         case eHlxCommands.SYSTEM_BYPASS_REQUEST:
@@ -1529,13 +1525,13 @@ namespace Brarenix.Musketeer.Server
                 MoveFromBufferToQueue();
                 foreach (BaseHlxMessage msg in lstMessages.Where(msg => !msg.Pooling))
                 {
-                    if (msg is ILinkedMessage)
+                    if (msg is HlxLinkedMessage)
                     {
-                        DownloadsNum += ((ILinkedMessage)msg).PendingMessagesCount();
-                        if (msg is FirmwareUpgradeMessage)
+                        DownloadsNum += ((HlxLinkedMessage)msg).MessageNumber;
+                        if (msg is FullFirmwareUpgradeMessage)
                         {
-                            TotalUpgradeMessages += ((FirmwareUpgradeMessage)msg).TotalMessagesCount();
-                            UpgradeMessages += ((FirmwareUpgradeMessage)msg).PendingMessagesCount();
+                            TotalUpgradeMessages += ((FullFirmwareUpgradeMessage)msg).TotalMessageCount;
+                            UpgradeMessages += ((FullFirmwareUpgradeMessage)msg).MessageNumber;
                         }
                     }
                     else

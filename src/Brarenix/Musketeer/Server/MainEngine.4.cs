@@ -1,14 +1,8 @@
 using Brarenix.Musketeer.Server.ACDAL;
-using LPR_Server;
 using Brarenix.Musketeer.Server.Licensing;
-using Brarenix.Musketeer.Server.Messages.ToServerMessages;
-using Brarenix.Musketeer.Server.Panels.Crypto;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Server.UDP;
-using Brarenix.Musketeer.Server.Updates;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Server.Panels;
 using Brarenix.Musketeer.Server.Server_State;
 using System;
 using System.Collections.Generic;
@@ -23,7 +17,6 @@ using Brarenix.Musketeer.Server.Messages;
 using VitraxDat = Brarenix.Musketeer.Shared.VitraxLib.VitraxDat;
 using Brarenix.Musketeer.Shared.HikVisionLib;
 using Brarenix.Musketeer.Shared.DahuaCamera;
-using Structures;
 
 namespace Brarenix.Musketeer.Server
 {

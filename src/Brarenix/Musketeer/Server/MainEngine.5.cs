@@ -7,24 +7,15 @@ using Brarenix.Bio.Service;
 using Brarenix.Bio.SDK8000.Network;
 using Brarenix.Bio.SDK9000.Network;
 using Brarenix.Bio.Terminal;
-using Brarenix.Musketeer.LPR;
-using Brarenix.Musketeer.Packets;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.Services;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.HikVisionLib;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Shared.SystemRule;
 using Brarenix.Musketeer.Shared.VitraxLib;
 using Brarenix.Musketeer.Shared.DahuaCamera;
 using Metrics;
-using Brarenix.Musketeer.Server.Services.IniSettings;
-using Brarenix.Musketeer.Server.Services.TimeKeeperSync;
-using Brarenix.Musketeer.Shared.CSLog;
-using Brarenix.Reporting.Data.Extentions;
 using System.Text;
-using SharedResources;
 
 
 
@@ -140,7 +131,7 @@ namespace Brarenix.Musketeer.Server
             // are not observed. StopEngine catches its own errors.
             Task.Run(() => StopEngine()).ConfigureAwait(false);
         }
-        private void StopEngine()
+        internal void StopEngine()
         {
             try
             {

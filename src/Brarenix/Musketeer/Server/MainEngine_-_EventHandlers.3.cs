@@ -18,15 +18,8 @@ using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.SharedResources;
 using Brarenix.Musketeer.Shared.VitraxLib;
-using Brarenix.Musketeer.Shared.ACInterface;
 
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Server.Exceptions;
-using Brarenix.Musketeer.Shared.BusinessObjects;
-using Brarenix.Musketeer.Shared.DAL;
-using Brarenix.Musketeer.Server.Importing_Old_Version;
-using Brarenix.Musketeer.Server.Importing_Earlier_Version;
-using Brarenix.Musketeer.Shared.ApiCommunication.ApiServer;
 
 
 #endregion

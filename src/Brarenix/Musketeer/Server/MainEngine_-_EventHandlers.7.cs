@@ -9,40 +9,21 @@ using System.Security.Principal;
 using System.Data;
 
 
-using Brarenix.Musketeer.Reporting.Data;
 
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.SharedResources;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.SharedDataStructs;
 using Brarenix.Musketeer.Shared.VitraxLib;
-using Brarenix.Musketeer.Shared.SharedResources.HikVision;
-using Brarenix.Musketeer.Shared.NetRemote;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
-using Brarenix.Musketeer.Shared.UsersRelatedInfo;
-using Brarenix.Musketeer.Shared.NetRemote.Metrics;
 
 using Brarenix.Musketeer.Server.Licensing;
 using Brarenix.Musketeer.Server.Messages;
-using Brarenix.Musketeer.Server.Messages.Hardware;
-using Brarenix.Musketeer.Server.Messages.Database;
-using Brarenix.Musketeer.Server.Messages.AC;
-using Brarenix.Musketeer.Server.Messages.Database.DBEvents;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
-using Brarenix.Musketeer.Server.Messages.SET3xxProtocol;
-using Brarenix.Musketeer.Server.Messages.SET4xxProtocol;
-using Brarenix.Musketeer.Server.Messages.SET5xxProtocol;
-using Brarenix.Musketeer.Server.Messages.SETUniversalProtocol;
-using Brarenix.Musketeer.Server.Vitrax;
 
 
-using LPR_Client;
 
-using Brarenix.Musketeer.Extensions.HikVisionLib;
-using Brarenix.Musketeer.Extensions.DahuaCamera;
 
-using ACCSHardware;
 using System.Security.Cryptography;
 namespace Brarenix.Musketeer.Server
 {

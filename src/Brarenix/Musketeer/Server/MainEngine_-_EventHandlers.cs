@@ -4,7 +4,6 @@ using System.Linq;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Server_State;
-using Brarenix.Musketeer.Server.VerificationLPR;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;

@@ -13,48 +13,17 @@ using Brarenix.Musketeer.Shared.SharedResources;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using System.Globalization;
-using Brarenix.Musketeer.Server.XMLHandling;
 using uint16_t = System.UInt16;
 using System.Collections;
 using System.Xml.Serialization;
-using Brarenix.Musketeer.Shared.Utilities;
-using Brarenix.Musketeer.Shared.Telepass;
-using Brarenix.Musketeer.Server.Classes.Helpers;
-using Brarenix.Musketeer.Shared.RILShared.Messages;
-using Brarenix.Musketeer.Shared.RILShared.CardDecoders.HID;
-using Brarenix.Musketeer.Shared.RILShared.CardDecoders;
-using Brarenix.Musketeer.Shared.IFloors;
-using Brarenix.Musketeer.Server.Classes.Singelton;
-using Brarenix.Musketeer.Server.Classes.Helpers.CarParking;
-using Brarenix.Musketeer.Server.Network.Interface;
-using Musketeer.Peripherals.Generic.Interfaces;
-using Musketeer.Peripherals.Generic.Types;
-using Brarenix.Musketeer.Shared.ACEntities.QEntities;
-using Brarenix.Musketeer.Shared.ACEntities.ACEvents;
-using Musketeer.Peripherals.Helpers;
-using Brarenix.Musketeer.Shared.SharedResources.Resources2020;
-using Brarenix.Musketeer.Shared.Plugins.Core;
-using Brarenix.Musketeer.Shared.Plugins;
-using Brarenix.Musketeer.Shared.WebApi.Interface;
-using Brarenix.Musketeer.Server.Classes.CCIFHandling;
 
-using Brarenix.Musketeer.Server.Authentication;
 using System.ServiceModel;
-using Brarenix.Musketeer.Server.Common;
 using System.Data.Common;
 using System.Net.NetworkInformation;
 
-using BrarenixWS.RWSAc10;
 using System.Diagnostics.Eventing.Reader;
-using UsageGetFailureReason = BrarenixWS.RWSAc10.UsageGetFailureReason;
-using Brarenix.Musketeer.Server.Classes.WSPublisher;
 using Microsoft.Win32;
-using Brarenix.Musketeer.Server.Classes.ThreadMethodsHelper.Utils;
-using Brarenix.Musketeer.Server.Classes.SwitchStrategies;
-using Brarenix.Musketeer.Shared.ACEntities.Integration.Elkfort;
-using Brarenix.Musketeer.Server.Classes.AxOverIPNetwork.ConfigurationHandling;
 using System.Xml.Serialization.Configuration;
-using OSDPServerWrapper.Messages;
 using System.Threading.Tasks.Dataflow;
 
 namespace Brarenix.Musketeer.Server

@@ -1,17 +1,14 @@
 using System;
 using System.Linq;
 using System.Threading;
-using AccessControlConectionPopup;
 
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
-using Brarenix.Musketeer.Server.Messages.Protocol8000;
 
 using Brarenix.Musketeer.Shared.SharedResources;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 
-using Brarenix.Musketeer.Shared.Hikvision;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Bio.Core;
 using Brarenix.Musketeer.Shared.HikVisionLib;
@@ -22,7 +19,6 @@ using Brarenix.Bio.Data;
 using Brarenix.Bio.Data.Entities;
 using Brarenix.Bio.Data.Processing;
 
-using Async.Tasks;
 
 using Brarenix.Bio.SDK9000;
 using Brarenix.Bio.SDK9000.Network;

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Metrics;
-using Brarenix.Musketeer.Server.Database;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
 using Brarenix.Musketeer.Server.Messages.Protocol;
@@ -18,7 +17,6 @@ namespace Brarenix.Musketeer.Server
 {
     internal sealed partial class MainEngine
     {
-        public static readonly DateTime UP_TIME = DateTime.Now;
         #region Properties
 
         private Dictionary<int, HlxNetwork> dctHlxNetworks { get; set; }

@@ -12,7 +12,6 @@ using System.Data.SqlClient;
 using Brarenix.Musketeer.Shared.SharedResources;
 using System.Threading.Tasks;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
-using System.Threading.Tasks.Dataflow;
 using Metrics;
 
 namespace Brarenix.Musketeer.Server
@@ -412,7 +411,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				// A duplicate hardware ID is ignored, so the first registered panel wins.
 				if (dctPanels.ContainsKey(pi.IdHardware)) return;
-				Panel pnl = new Panel(pi, () => Info);
+				Panel pnl = new Panel(pi, () => itInfo);
 				// A panel loaded while still in Upgrade status is marked invalid firmware and
 				// disabled until it is checked.
 				if (pnl.Info.wStatus == (byte)ePanelStatus.Upgrade)

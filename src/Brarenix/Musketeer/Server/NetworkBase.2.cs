@@ -191,16 +191,16 @@ namespace Brarenix.Musketeer.Server
             try
             {
                 // The shared dictionary is cleared and refilled in place rather than replaced, so
-                // readers holding the reference from GetReaderFormats see the change. A null
+                // readers holding the reference from ReaderFormats see the change. A null
                 // argument leaves the cache empty.
-                GetReaderFormats().Clear();
+                ReaderFormats.Clear();
                 if (infos != null)
                 {
                     foreach (ReaderFormatInfo info in infos)
                     {
                         // Add throws on a duplicate ID; the catch below logs it, leaving the cache
                         // holding only the formats added before the duplicate.
-                        GetReaderFormats().Add(info.ID, info);
+                        ReaderFormats.Add(info.ID, info);
                     }
                 }
             }
@@ -210,7 +210,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal static void ReportInvalidUserCounter(UserStatusInfo userStatus, BasePanelInfo panel, int userId)
+        internal static void UserCounterCheck(UserStatusInfo userStatus, BasePanelInfo panel, int userId)
         {
             try
             {
@@ -235,7 +235,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal static Dictionary<int, ReaderFormatInfo> GetReaderFormats() => readerFormats;
+        internal static Dictionary<int, ReaderFormatInfo> ReaderFormats => readerFormats;
 
         private static void SetReaderFormats(Dictionary<int, ReaderFormatInfo> value) => readerFormats = value;
 

@@ -207,7 +207,21 @@ namespace Brarenix.Musketeer.Server
             Message = msg;
         }
 
+        /// <summary>
+        /// A message of another protocol (HlxNetwork); Message is null unless it is an AC one.
+        /// </summary>
+        internal TimeOutNowEventArgs(BaseProtocolMessage msg)
+        {
+            Message = msg as BaseAcProtocolMessage;
+            SentMessage = msg;
+        }
+
         internal BaseAcProtocolMessage Message { get; private set; }
+
+        /// <summary>
+        /// The message of any protocol, when the other constructor was used.
+        /// </summary>
+        internal BaseProtocolMessage SentMessage { get; private set; }
     }
 
     /// <summary>

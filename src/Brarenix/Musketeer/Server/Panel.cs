@@ -20,6 +20,17 @@ namespace Brarenix.Musketeer.Server
     private bool statusReported;
     private bool messagesRefreshNeeded;
 
+    internal bool Removed { private get; set; }
+
+    /// <summary>
+    /// Whether the network has cameras, and whether the panel's camera A or B records now.
+    /// </summary>
+    internal bool HasCamera { get; set; }
+
+    internal bool CameraARecordingNow { get; set; }
+
+    internal bool CameraBRecordingNow { get; set; }
+
     internal Panel(PanelInfo pi, GetNetInfo<NetworkInfo> getNetInfo)
       : base(pi, getNetInfo)
     {

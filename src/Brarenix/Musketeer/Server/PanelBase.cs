@@ -338,6 +338,39 @@ namespace Brarenix.Musketeer.Server {
         public DateTime LastEvent { get; set; }
 
         /// <summary>
+        /// Held by the network while it works on the panel (polling, removing).
+        /// </summary>
+        internal object PanelLock { get; } = new object();
+
+        /// <summary>
+        /// The message last sent to the panel.
+        /// </summary>
+        internal TMessage LastSentMessage { get; set; }
+
+        /// <summary>
+        /// The status bytes last reported as the panel's status.
+        /// </summary>
+        internal byte[] LastSavedStatus { get; set; }
+
+        /// <summary>
+        /// Whether the panel still waits for its init: an init message is in its queue.
+        /// </summary>
+        internal bool WaitInit() {
+            lock (this.objQueueLock) {
+                return this.GetInitPanelMessage() != null;
+            }
+        }
+
+        /// <summary>
+        /// Records the status bytes just reported and restarts the saving period.
+        /// </summary>
+        internal void StatusSaving(byte[] status) {
+            this.LastSavedStatus = (byte[])status?.Clone();
+            this.dLastSavingStatus = DateTime.Now;
+            this.bSaveStatusImmediately = false;
+        }
+
+        /// <summary>
         /// Get downloads status info.
         /// </summary>
         public DownloadsStatusInfo DownloadsStatusInfo {

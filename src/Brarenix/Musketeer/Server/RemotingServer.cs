@@ -116,7 +116,7 @@ namespace Brarenix.Musketeer.Server
             // null and no user details or picture are added.
             if (eventInfo.IdEmpNum > 0)
             {
-                userInfo = global::Brarenix.Musketeer.Server.DB.Instance.GetEmployeeByNumber(eventInfo.IdEmpNum, true);
+                userInfo = DB.Instance.GetEmployeeByNumber(eventInfo.IdEmpNum, true);
             }
 
             var emailSubject = string.Empty;
@@ -171,12 +171,12 @@ namespace Brarenix.Musketeer.Server
                 builder.AppendLine(Strings.strAccessGroup + ": " + userInfo.UserAccGrp.tDesc);
                 builder.AppendLine();
 
-                if (userInfo.imgBytes != null)
+                if (userInfo.Picture != null)
                 {
                     var attach = new EmailMessageAttachementInfo
                     {
                         Name = "User Picture",
-                        Data = userInfo.imgBytes,
+                        Data = userInfo.Picture,
                         AttachementType = EmailMessageAttachementType.Image,
                     };
                     attachements.Add(attach);
@@ -220,19 +220,19 @@ namespace Brarenix.Musketeer.Server
                 var panelMsg = "";
                 switch ((ePanelStatus)panelInfo.wStatus)
                 {
-                    case ePanelStatus.PsInactive:
+                    case ePanelStatus.Inactive:
                         panelMsg = Strings.strPanel + " " + Strings.strDisabled;
                         break;
-                    case ePanelStatus.PsNoResponse:
+                    case ePanelStatus.Failed:
                         panelMsg = Strings.strPanel + " " + Strings.strNotResponding;
                         break;
-                    case ePanelStatus.PsNotConnected:
+                    case ePanelStatus.Disconnected:
                         panelMsg = Strings.strNetwork + " " + Strings.strInactive;
                         break;
-                    case ePanelStatus.PsInitializeFailed:
+                    case ePanelStatus.FailedInit:
                         panelMsg = Strings.strPanel + " " + Strings.strInitializationFailed;
                         break;
-                    case ePanelStatus.PsActive:
+                    case ePanelStatus.Active:
                     default:
                         break;
                 }

@@ -2,7 +2,6 @@ using Hosting;
 using Licensing3;
 using Metrics;
 using Metrics.Reports;
-using PanelEvents;
 using Resources;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
@@ -29,8 +28,8 @@ namespace Brarenix.Musketeer.Server
         ServerRoot.stop = value;
         if (!ServerRoot.stop)
           return;
-        // Setting true notifies the event handler; setting false only clears the flag.
-        PanelEventHandler.GetInstance().RelayEntityEvent28(null, null);
+        // Setting true stops the engine; setting false only clears the flag.
+        MainEngine.Instance.StopEngine();
       }
     }
 
@@ -79,16 +78,16 @@ namespace Brarenix.Musketeer.Server
             System.Threading.Thread.Sleep(5000);
             while (true)
             {
-              PanelEventHandler.GetInstance().SetIsEnabled(ServerRoot.IsService);
-              PanelEventHandler.GetInstance().Start2();
+              MainEngine.Instance.IsService = ServerRoot.IsService;
+              MainEngine.Instance.StartEngine();
               // Blocks until the worker thread ends, whether by stop or by failure.
-              PanelEventHandler.GetInstance().GetWorkerThread().Join();
+              MainEngine.Instance.Engine.Join();
               // Unless a stop was requested, the loop releases the database connection, waits 20
               // s, forces a full collection with finalizers run before and after, then restarts
               // the handler.
               if (!ServerRoot.Stop)
               {
-                PanelEventHandler.GetInstance().ReleaseDatabaseConnection();
+                MainEngine.Instance.DoDbWork();
                 System.Threading.Thread.Sleep(20000);
                 GC.WaitForPendingFinalizers();
                 GC.Collect();

@@ -3,7 +3,6 @@ using Brarenix.Bio.Data;
 using Brarenix.Bio.Service;
 using Brarenix.Bio.Terminal;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.ACDAL.Bio;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using System;

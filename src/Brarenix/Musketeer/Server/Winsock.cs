@@ -13,6 +13,7 @@ namespace Brarenix.Musketeer.Server
         private readonly IPAddress address;
         private readonly int port;
         private readonly bool noDelay;
+        private readonly int receiveBufferSize;
         private TcpClient client;
         private NetworkStream stream;
 
@@ -25,9 +26,18 @@ namespace Brarenix.Musketeer.Server
             this.noDelay = noDelay;
         }
 
+        /// <param name="ip">The four bytes of the address.</param>
+        /// <param name="receiveBufferSize">The socket's receive buffer in bytes; each frame is sent at once.</param>
+        public Winsock(byte[] ip, int port, int receiveBufferSize) : this(ip, port, true)
+        {
+            this.receiveBufferSize = receiveBufferSize;
+        }
+
         protected override bool Open()
         {
             client = new TcpClient(AddressFamily.InterNetwork) { NoDelay = noDelay };
+            if (receiveBufferSize > 0)
+                client.ReceiveBufferSize = receiveBufferSize;
             IAsyncResult ar = client.BeginConnect(address, port, null, null);
             if (!ar.AsyncWaitHandle.WaitOne(ConnectTimeoutMs) || !client.Connected)
             {

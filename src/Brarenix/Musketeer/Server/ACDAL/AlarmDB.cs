@@ -24,7 +24,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			if (info == null)
 				throw new ArgumentNullException(nameof(info));
 			EventDB.Instance.SetAlarm(info);
-			var alarm = new AlarmInfo { Event = info, tPCName = tpc ?? string.Empty, dtAlarm = DateTime.Now, tDesc = info.tDesc };
+			var alarm = new AlarmInfo { EventInfo = info, tPCName = tpc ?? string.Empty, dtAlarm = DateTime.Now, tDesc = info.tDesc };
 			Save("Alarms", alarm, "IdEvent", info.ID, "tPCName", alarm.tPCName);
 			return alarm;
 		}

@@ -8,7 +8,7 @@ namespace Brarenix.Musketeer.Server.Messages
     internal sealed class ImportOldDbMessage : BaseDbMessage
     {
         #region C'tor / D'tor
-        public ImportOldDbMessage(string path, string photofolder, Remoting.RemotingServer server)
+        public ImportOldDbMessage(string path, string photofolder, RemotingServer server)
         {
             strPath = path;
             strPhotoFolder = photofolder;
@@ -20,7 +20,7 @@ namespace Brarenix.Musketeer.Server.Messages
         #region Data
         readonly string strPath;
         readonly string strPhotoFolder;
-        readonly Remoting.RemotingServer srvRemoting;
+        readonly RemotingServer srvRemoting;
         #endregion // Data
 
         #region BaseDBMessage

@@ -9,5 +9,12 @@ namespace Brarenix.Musketeer.Server.Messages
     {
         public BasePanelInfo Info { get; private set; }
         public bool GetCounters { get; private set; }
+
+        public InsertPanelMessage(BasePanelInfo info, bool getcounters)
+            : base(info.IdHardware)
+        {
+            Info = info;
+            GetCounters = getcounters;
+        }
     }
 }

@@ -8,5 +8,11 @@ namespace Brarenix.Musketeer.Server.Messages
     public sealed class UpdatePanelMessage : PanelMessage
     {
         public BasePanelInfo Info { get; private set; }
+
+        public UpdatePanelMessage(BasePanelInfo info)
+            : base(info.IdHardware)
+        {
+            Info = info;
+        }
     }
 }

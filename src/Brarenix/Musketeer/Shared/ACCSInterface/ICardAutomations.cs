@@ -1,9 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface ICardAutomations
 	{
+		[OperationContract]
+		CardAutomationInfo GetCardAutomationById(int id);
+
+		[OperationContract]
+		CardAutomationInfo[] GetCardAutomations();
+
+		[OperationContract]
+		CardAutomationInfo[] GetCardAutomationsWithCards(bool exceptShown);
+
+		[OperationContract]
+		void DeleteCardAutomation(int id);
+
+		[OperationContract]
+		int InsertCardAutomation(CardAutomationInfo info);
+
+		[OperationContract]
+		void UpdateCardAutomation(CardAutomationInfo info);
 	}
 }

@@ -1,9 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface IDepartment
 	{
+		[OperationContract]
+		DepartmentInfo[] GetDepartment(bool bVisitor);
+
+		[OperationContract]
+		DepartmentInfo GetDepartmentById(int id);
+
+		[OperationContract]
+		int[] GetDepartmentsWithCards();
+
+		[OperationContract]
+		void DeleteDepartment(int id);
+
+		[OperationContract]
+		int InsertDepartment(DepartmentInfo info);
+
+		[OperationContract]
+		void UpdateDepartment(DepartmentInfo info);
+
+		[OperationContract]
+		DepartmentInfo[] GetDepartmentsTAReport();
 	}
 }

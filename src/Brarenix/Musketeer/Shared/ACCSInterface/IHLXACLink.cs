@@ -1,9 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface IHLXACLink
 	{
+		[OperationContract]
+		HLXACLinkInfo[] GetHLXACLinkInfoByHlxPanel(int panelid);
+
+		[OperationContract]
+		HLXACLinkInfo[] GetHLXACLinkInfoByPanel(int panelid);
+
+		[OperationContract]
+		HLXACLinkInfo[] GetHLXACLinkInfos();
+
+		[OperationContract]
+		HLXACLinkInfo GetHLXACLinkInfoByID(int id);
+
+		[OperationContract]
+		HLXACLinkInfo InsertHLXACLinkInfo(HLXACLinkInfo info);
+
+		[OperationContract]
+		HLXACLinkInfo UpdateHLXACLinkInfo(HLXACLinkInfo info);
+
+		[OperationContract]
+		void DeleteHLXACLinkInfo(int id);
 	}
 }

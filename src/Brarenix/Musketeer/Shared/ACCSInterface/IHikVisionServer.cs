@@ -1,9 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface IHikVisionServer
 	{
+		[OperationContract]
+		HikVisionServerInfo[] GetHikVisionServers();
+
+		[OperationContract]
+		int GetHikVisionServersCount();
+
+		[OperationContract]
+		HikVisionServerInfo GetHikVisionServerById(int id);
+
+		[OperationContract]
+		void DeleteHikVisionServer(int camopid);
+
+		[OperationContract]
+		void UpdateHikVisionServer(HikVisionServerInfo info);
+
+		[OperationContract]
+		bool IsHikvisionAddressUnique(HikVisionServerInfo info);
+
+		[OperationContract]
+		HikVisionServerInfo InsertHikVisionServer(HikVisionServerInfo info);
+
+		[OperationContract]
+		int CanAddHikVisionServers();
 	}
 }

@@ -1,9 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface IInterlink
 	{
+		[OperationContract]
+		InterlinkInfo[] GetInterlinks();
+
+		[OperationContract]
+		InterlinkInfo GetInterlinkById(int id);
+
+		[OperationContract]
+		void DeleteInterlink(Int32 camopid);
+
+		[OperationContract]
+		void UpdateInterlink(InterlinkInfo info);
+
+		[OperationContract]
+		Int32 InsertInterlink(InterlinkInfo info);
 	}
 }

@@ -1,9 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface IOutputGroup
 	{
+		[OperationContract]
+		GroupInfo[] GetOutputGroup();
+
+		[OperationContract]
+		GroupInfo GetOutputGroupsByID(int id);
+
+		[OperationContract]
+		GroupInfo[] GetOutputGroupsByPanel(int pnl);
+
+		[OperationContract]
+		void DeleteOutputGroup(GroupInfo info);
+
+		[OperationContract]
+		int InsertOutputGroup(GroupInfo info);
+
+		[OperationContract]
+		void UpdateOutputGroup(GroupInfo info);
 	}
 }

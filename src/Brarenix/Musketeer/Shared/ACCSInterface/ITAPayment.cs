@@ -1,9 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface ITAPayment
 	{
+		[OperationContract]
+		TAPaymentInfo[] GetPayments();
+
+		[OperationContract]
+		TAPaymentInfo GetPaymentById(int IdPayment);
+
+		[OperationContract]
+		void DeletePayment(int info);
+
+		[OperationContract]
+		int InsertPayment(TAPaymentInfo info);
+
+		[OperationContract]
+		void UpdatePayment(TAPaymentInfo info);
 	}
 }

@@ -7,7 +7,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	/// blocks common to both.
 	/// </summary>
 	[Serializable]
-	public class AbstractHlxPanelInfo : BasePanelInfo
+	public partial class AbstractHlxPanelInfo : BasePanelInfo
 	{
 		/// <summary>
 		/// The authorization code; its two bytes open the data of every message sent to the panel.

@@ -8,7 +8,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public class AlarmInfo : BaseEntityInfo
 	{
-		public EventPanelInfo Event;
+		public EventPanelInfo EventInfo;
+
+		/// <summary>
+		/// The operator's remark on the alarm, if any (its text is tDesc).
+		/// </summary>
+		public BaseEntityInfo RemarkInfo;
 
 		/// <summary>
 		/// The computer the alarm is for, empty for every computer.

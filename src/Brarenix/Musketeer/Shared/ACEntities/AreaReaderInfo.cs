@@ -14,5 +14,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The panel the reader belongs to.
 		/// </summary>
 		public int IdPanel;
+
+		/// <summary>
+		/// Whether the reader is at an exit of the area (an entrance otherwise).
+		/// </summary>
+		public bool bExit;
 	}
 }

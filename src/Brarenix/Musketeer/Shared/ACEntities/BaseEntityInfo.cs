@@ -6,8 +6,28 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	/// Base of every entity the server keeps in its database and hands to clients and networks.
 	/// </summary>
 	[Serializable]
+	[System.Runtime.Serialization.KnownType(nameof(KnownEntityTypes))]
 	public class BaseEntityInfo
 	{
+		/// <summary>
+		/// Every public entity type, so that a WCF client of the facade receives the derived
+		/// entity where a contract declares its base.
+		/// </summary>
+		private static System.Collections.Generic.IEnumerable<Type> KnownEntityTypes()
+		{
+			foreach (Type type in typeof(BaseEntityInfo).Assembly.GetTypes())
+			{
+				if (type.IsPublic && !type.IsAbstract && !type.IsGenericTypeDefinition && type.IsSerializable
+					&& type != typeof(BaseEntityInfo) && typeof(BaseEntityInfo).IsAssignableFrom(type))
+					yield return type;
+			}
+		}
+
+		/// <summary>
+		/// The date that stands for "no date" (e.g. an HLX panel whose clock was never set).
+		/// </summary>
+		public static readonly DateTime DEFAULT_DATE = new DateTime(1900, 1, 1);
+
 		public int ID;
 
 		/// <summary>

@@ -79,5 +79,53 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The panel's clock as the panel last reported it.
 		/// </summary>
 		public DateTime dtPanelClock;
+
+		/// <summary>
+		/// The panel clock's offset from the server's, in ticks.
+		/// </summary>
+		public long lTimespanTicks;
+
+		/// <summary>
+		/// When the panel last reported its firmware.
+		/// </summary>
+		public DateTime dtLastDate;
+
+		/// <summary>
+		/// Whether a change of the panel also rebuilds its doors, readers, inputs and outputs.
+		/// </summary>
+		public bool bUpdateComponents;
+
+		/// <summary>
+		/// Panel configuration: event filter (0 none), antipassback time zone, low level alarm of
+		/// the USB storage, time zone of the panel's location, daylight saving, and how long
+		/// without communication before the panel acts alone.
+		/// </summary>
+		public byte wEventFilter;
+
+		public int IdTimezoneAntipass;
+
+		public int wUSBAlarmRange;
+
+		public int iTimeZoneLocation;
+
+		public bool bDayLight;
+
+		public DateTime dtCommunicationTimeout;
+
+		/// <summary>
+		/// An event number brought into the panel's range: past the largest number it starts
+		/// again from 1 (two bytes for the AC-215 family, three for the AC-825).
+		/// </summary>
+		public int ValidEventNum(int num)
+		{
+			return ValidEventNum(num, wACType);
+		}
+
+		public static int ValidEventNum(int num, eACType acType)
+		{
+			int max = acType >= eACType.AC_8250_25 && acType != eACType.AC_Unknown_255 ? 0xFFFFFF : ushort.MaxValue;
+			if (num < 1) return 1;
+			return (num - 1) % max + 1;
+		}
 	}
 }

@@ -39,5 +39,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Where the picture is stored.
 		/// </summary>
 		public string tSnapLocation = string.Empty;
+
+		/// <summary>
+		/// The picture itself, when the read that made this loaded it.
+		/// </summary>
+		public byte[] Snapshot;
 	}
 }

@@ -31,5 +31,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Whether the camera reads licence plates.
 		/// </summary>
 		public bool bLPREnabled;
+
+		/// <summary>
+		/// Whether the camera is recording now, as its server last reported.
+		/// </summary>
+		public bool bRecordStatus;
 	}
 }

@@ -45,5 +45,18 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The access group given with the card, 0 for none.
 		/// </summary>
 		public int IdAccessGroup;
+
+		public CardInfo()
+		{
+		}
+
+		/// <summary>
+		/// An empty code slot: the card slot to clear and the id of the download that clears it.
+		/// </summary>
+		public CardInfo(int idCardSlot, int id)
+		{
+			IdCardSlot = idCardSlot;
+			ID = id;
+		}
 	}
 }

@@ -40,6 +40,16 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte[] Picture;
 
 		/// <summary>
+		/// The user's department, as far as the read that made this filled it.
+		/// </summary>
+		public DepartmentInfo UserDepartment = new DepartmentInfo();
+
+		/// <summary>
+		/// Whether access events of this user are e-mailed (notifications of the *UserEmail kind).
+		/// </summary>
+		public bool bEmailNotifications;
+
+		/// <summary>
 		/// The user's department, 0 for none.
 		/// </summary>
 		public int IdDepartment;

@@ -84,6 +84,20 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public string tFullName = string.Empty;
 
 		/// <summary>
+		/// The link that an alarm event set off, when the engine found one.
+		/// </summary>
+		public LinksPanelInfo LinksInfo;
+
+		/// <summary>
+		/// The description of an event by its type, sub-type and source, as the numbers the panel
+		/// gave (the texts of these codes are resources that are not part of the project).
+		/// </summary>
+		public static string SetEventDescription(int type, int subType, int source)
+		{
+			return type + "/" + subType + "/" + source;
+		}
+
+		/// <summary>
 		/// Gives the event a name to show when it has none: its location.
 		/// </summary>
 		public void FillFullName()

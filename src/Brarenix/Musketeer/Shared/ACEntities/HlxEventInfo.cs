@@ -17,6 +17,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
 		public DateTime EventDate;
 
+		public eHlxEventType EventType;
+
 		/// <summary>
 		/// The zone, user or device that reported the event.
 		/// </summary>

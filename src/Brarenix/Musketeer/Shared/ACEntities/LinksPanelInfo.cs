@@ -31,6 +31,16 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public bool bGlobalOutput;
 
 		/// <summary>
+		/// Whether the link's global output is operated by hand.
+		/// </summary>
+		public bool bGlobalOutputManual;
+
+		/// <summary>
+		/// The kind of the link's source (wSource).
+		/// </summary>
+		public eLinkSorce eSourceType;
+
+		/// <summary>
 		/// The panel the link belongs to.
 		/// </summary>
 		public int IdPanel;
@@ -39,5 +49,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The number of the link's source (input, reader, output or group) on its panel.
 		/// </summary>
 		public byte wSource;
+
+		/// <summary>
+		/// Texts of the link as the alarm notifications show them: what the event is, its
+		/// destination, and how to handle it.
+		/// </summary>
+		public string tEventDesc = string.Empty;
+
+		public string DestinationDesc = string.Empty;
+
+		public string tHandleMsg = string.Empty;
 	}
 }

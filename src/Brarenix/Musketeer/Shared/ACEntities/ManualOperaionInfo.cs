@@ -32,5 +32,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// What the operation does.
 		/// </summary>
 		public eManual ManualType;
+
+		/// <summary>
+		/// The user slot whose antipassback is forgiven (ForgiveAntipassback).
+		/// </summary>
+		public int iUserSlot;
 	}
 }

@@ -16,6 +16,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Exporting,
 		Importing,
 		ImportingEarlierDB,
+		ImportingOldDB,
 		Clearing,
 		ClearingEvents,
 		Shrinking,

@@ -11,6 +11,16 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// <summary>
 		/// Erase every user and card of the panel.
 		/// </summary>
-		FORMAT_ALL
+		FORMAT_ALL,
+
+		/// <summary>
+		/// Operate inputs, outputs, readers or sounders of an AC-215 panel; forgive a user's
+		/// antipassback.
+		/// </summary>
+		Inputs,
+		Outputs,
+		Readers,
+		Sounders,
+		ForgiveAntipassback
 	}
 }

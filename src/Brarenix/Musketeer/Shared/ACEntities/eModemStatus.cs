@@ -5,5 +5,14 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	/// </summary>
 	public enum eModemStatus
 	{
+		StartInitializing,
+		Initialized,
+		InitalizationFailed,
+		StartConnecting,
+		Connected,
+		ConnectFailed,
+		StartDisconnecting,
+		Disconnected,
+		DisconnectFailed
 	}
 }

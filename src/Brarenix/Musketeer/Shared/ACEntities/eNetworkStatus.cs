@@ -22,6 +22,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Initializing,
 		Started,
 		Stopping,
-		Stopped
+		Stopped,
+
+		/// <summary>
+		/// Some enabled panels of the network failed (Error), or all of them (ErrorNotUsed).
+		/// </summary>
+		Error,
+		ErrorNotUsed
 	}
 }

@@ -247,7 +247,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         /// <param name="pnlid">The panel id</param>
         /// <param name="savecounter">Wether the panel canter value should be valid</param>
         /// <param name="afterfw">Wether the request was sent after Firmware upgrade</param>
-        public RequestFirmwareMessage(int id, int netid, int pnlid, bool savecounter, bool afterfw)
+        public RequestFirmwareMessage(int id, int netid, int pnlid, bool savecounter = false, bool afterfw = false)
             : base(id, netid, pnlid)
         {
             Command = AC215Commands.eRequestFirmwareCommand;

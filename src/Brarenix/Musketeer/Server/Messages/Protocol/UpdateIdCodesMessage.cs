@@ -153,5 +153,12 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         public Code(CardInfo info, ReaderFormatInfo formatInfo)
             : this(info, false, formatInfo)
         { }
+
+        /// <summary>
+        /// An emptied slot: the card's slot is sent with no user and an all 0xFF code.
+        /// </summary>
+        public Code(CardInfo info)
+            : this(info, true, null)
+        { }
     }
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace Brarenix.Musketeer.Server
+{
+    internal sealed partial class MainEngine
+    {
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+	/// <summary>
+	/// Where a camera event came from, stored as the event's iEventSource.
+	/// </summary>
+	public enum eEventLocation : byte
+	{
+		Dahua = 3,
+	}
+}
