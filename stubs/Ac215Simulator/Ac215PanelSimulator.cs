@@ -80,8 +80,8 @@ namespace Stubs.Ac215
 					int start = IndexOfStart();
 					if (start < 0) { if (pending.Count > 3) pending.RemoveRange(0, pending.Count - 3); break; }
 					pending.RemoveRange(0, start);
-					if (pending.Count < 12) break;
-					int end = 10 + pending[9];             // last payload byte
+					if (pending.Count < 11) break;
+					int end = 9 + pending[9];              // last payload byte: the length byte counts the command and the payload
 					if (pending.Count < end + 2) break;
 					int sum = 0;
 					for (int i = 4; i <= end; i++) sum += pending[i];
@@ -106,7 +106,7 @@ namespace Stubs.Ac215
 
 		private byte[] Answer(byte[] f)
 		{
-			var req = new SimRequest { PanelId = f[5], Command = f[10], Data = f.Skip(11).Take(f[9]).ToArray() };
+			var req = new SimRequest { PanelId = f[5], Command = f[10], Data = f.Skip(11).Take(Math.Max(0, f[9] - 1)).ToArray() };
 			Requests.Add(req);
 			RequestReceived?.Invoke(req);
 			SimPanel p;
@@ -119,7 +119,7 @@ namespace Stubs.Ac215
 			{
 				case RequestFirmware:
 					cmd = RequestFirmware + 0x81;
-					if (p.NoFirmware) { pl = new byte[9]; Ascii(p.Bootloader, pl, 0, 8); break; }
+					if (p.NoFirmware) { pl = new byte[8]; Ascii(p.Bootloader, pl, 0, 8); break; }
 					pl = new byte[36];
 					Ascii(p.Firmware, pl, 0, 16);
 					Ascii(p.Bootloader, pl, 16, 16);
@@ -189,7 +189,7 @@ namespace Stubs.Ac215
 			byte[] a = new byte[12 + pl.Length];
 			a[0] = a[1] = a[2] = 0xFF; a[3] = 0x55;
 			a[4] = f[6]; a[5] = f[7]; a[6] = f[4]; a[7] = f[5]; a[8] = f[8];
-			a[9] = (byte)pl.Length; a[10] = cmd;
+			a[9] = (byte)(pl.Length + 1); a[10] = cmd;
 			Array.Copy(pl, 0, a, 11, pl.Length);
 			int sum = 0;
 			for (int i = 4; i < a.Length - 1; i++) sum += a[i];

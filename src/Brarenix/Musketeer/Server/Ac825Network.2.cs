@@ -5,6 +5,14 @@ using System.Text;
 using System.Collections.Concurrent;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
+using FirmwareProgrammingMessage = Brarenix.Musketeer.Server.Messages.Protocol825.FirmwareProgrammingMessage;
+using InputManualMessage = Brarenix.Musketeer.Server.Messages.Protocol825.InputManualMessage;
+using OutputManualMessage = Brarenix.Musketeer.Server.Messages.Protocol825.OutputManualMessage;
+using RequestTimeDateMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestTimeDateMessage;
+using RequestUsersStatusMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestUsersStatusMessage;
+using SendSpecialRequestsMessage = Brarenix.Musketeer.Server.Messages.Protocol825.SendSpecialRequestsMessage;
+using SounderManualMessage = Brarenix.Musketeer.Server.Messages.Protocol825.SounderManualMessage;
+using UpdateTimeDateMessage = Brarenix.Musketeer.Server.Messages.Protocol825.UpdateTimeDateMessage;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
@@ -111,7 +119,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     case eEventCategory.Card:
                     case eEventCategory.CardMIFARE:
-                        emp_info = MainEngine.UserIDByCard(ref evnt_pnl, evnt, pan.BaseInfo, evnt[9] == 0, out card);
+                        emp_info = MainEngine.UserIDByCard(ref evnt_pnl, evnt, pan.BaseInfo, evnt[9] == 0, ref card);
                         // A card only yields a user when it is linked to an employee, is enabled,
                         // and the employee is not in the automatic group. Otherwise the reply
                         // carries no user data. This test reads emp_info.UserAccGrp whenever a
@@ -143,19 +151,19 @@ namespace Brarenix.Musketeer.Server
                 {
                     // The user is reloaded with panel-specific data, so that the slot is the one
                     // the panel knows. A slot of 0 leaves the default acknowledgement in place.
-                    emp_info = MainEngine.DB.GetUserByPanel(emp_info.ID, pan.Info.ID);
+                    emp_info = DB.Instance.GetUserByPanel(emp_info.ID, pan.Info.ID);
 
                     evnt_pnl.IdEmpNum = emp_info.ID;
                     if (emp_info.iEmpSlot > 0)
 					{
 						evnt_pnl.IdEmpSlot = emp_info.iEmpSlot;
-                        door = MainEngine.DB.GetDoorById(reader.IdDoor);
+                        door = DB.Instance.GetDoorById(reader.IdDoor);
 						LinksPanelInfo[] LinksInputs = DB.Instance.GetLinksPanelBySource(pan.Info.ID, (byte)(reader.wReader + (byte)eHardwareType.ACReader));
 
 						evnt_pnl.IdEmpSlot = emp_info.iEmpSlot;
 						byte[] interlockDoor = DB.Instance.GetDoorsByPanel(pan.Info.ID).FindAll(d => d.bInterlock).Select(d => d.wDoorNumber).ToArray();
 						byte[] antipassInReaders = DB.Instance.GetReadersByPanel(pan.Info.ID).FindAll(r => r.bAntipassEnabled).Select(r => r.wReader).ToArray();
-						BasePanelInfo master = MainEngine.DB.GetPanelsById(pan.Info.ID);
+						BasePanelInfo master = DB.Instance.GetPanelsById(pan.Info.ID);
 						byte bGlobalApbResault = (byte)0;
 						// The elapsed-time check and the global anti-passback lookup are nested
 						// ifs without braces, so the reader lookup only runs for events dated

@@ -7,8 +7,14 @@ using Metrics;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
+using DownloadDataBlockMessage = Brarenix.Musketeer.Server.Messages.Protocol825.DownloadDataBlockMessage;
+using FirmwareProgrammingMessage = Brarenix.Musketeer.Server.Messages.Protocol825.FirmwareProgrammingMessage;
+using LinkedMessage = Brarenix.Musketeer.Server.Messages.Protocol825.LinkedMessage;
+using RequestFirmwareMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestFirmwareMessage;
+using StartBootloaderProgramMessage = Brarenix.Musketeer.Server.Messages.Protocol825.StartBootloaderProgramMessage;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
+using static Brarenix.Musketeer.Shared.RILShared.RILCommonDebug;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using File = System.IO.File;
 

@@ -8,6 +8,7 @@ using System.Threading;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
+using RequestFirmwareMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestFirmwareMessage;
 using Brarenix.Musketeer.Server.Messages.Protocol_825;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;

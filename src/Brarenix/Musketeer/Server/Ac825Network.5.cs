@@ -1069,7 +1069,7 @@ namespace Brarenix.Musketeer.Server
 							// result of an extension firmware programming.
 							if (msgLastCommand.ExpectedResponse != AC215Commands.ExtFirmwareSecond)
 							{
-								SendMessage(new KeepAliveAckMessage(buff[pos + 9 + (buff.bEventByffer ? 6 : 0)], (int)TAccessNetworkStatuses.SHORT, Ac825PanelInfo.IdHardware825) { PanelType = (Messages.Protocol.PanelType)(buff[pos + 7] & 0x0F), PanelTypeAC825 = (Messages.Protocol.PanelTypeAC825)(buff[pos + 7] & 0x10) });
+								SendAnswer(new KeepAliveAckMessage(buff[pos + 9 + (buff.bEventByffer ? 6 : 0)], (int)TAccessNetworkStatuses.SHORT, Ac825PanelInfo.IdHardware825) { PanelType = (Messages.Protocol.PanelType)(buff[pos + 7] & 0x0F), PanelTypeAC825 = (Messages.Protocol.PanelTypeAC825)(buff[pos + 7] & 0x10) });
 							}
 							break;
 						case AC215Commands.Nack:

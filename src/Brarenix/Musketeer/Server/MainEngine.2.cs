@@ -4,6 +4,7 @@ using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.DahuaCamera;
 using Brarenix.Musketeer.Shared.HikVisionLib;
 using Brarenix.Musketeer.Shared.RILShared;
+using Brarenix.Musketeer.Server.Properties;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Shared.VitraxLib;

@@ -14,7 +14,6 @@ using System.Security.Permissions;
 using System.Threading;
 using Brarenix.Musketeer.Shared.VitraxLib;
 using Brarenix.Musketeer.Server.Messages;
-using VitraxDat = Brarenix.Musketeer.Shared.VitraxLib.VitraxDat;
 using Brarenix.Musketeer.Shared.HikVisionLib;
 using Brarenix.Musketeer.Shared.DahuaCamera;
 

@@ -16,13 +16,10 @@ using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.RILShared;
 
 using Brarenix.Bio.Data;
-using Brarenix.Bio.Data.Entities;
-using Brarenix.Bio.Data.Processing;
 
 
 using Brarenix.Bio.SDK9000;
 using Brarenix.Bio.SDK9000.Network;
-using Brarenix.Bio.SDK9000.Events;
 
 using Brarenix.Bio.SDK8000;
 

@@ -11,7 +11,6 @@ using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
-using Biometrics = Brarenix.Bio.Data.Bdb;
 
 namespace Brarenix.Musketeer.Server
 {

@@ -74,7 +74,7 @@ namespace Brarenix.Musketeer.Server
 
         protected bool bFastDownload;
 
-        protected TByteBuffer bufIn;
+        protected TByteBuffer bufIn = new TByteBuffer();
 
         protected string strNetworkName;
 

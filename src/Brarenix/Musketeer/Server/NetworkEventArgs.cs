@@ -230,7 +230,10 @@ namespace Brarenix.Musketeer.Server
     public enum TransportResponse
     {
         Ok,
-        Timeout
+        Timeout,
+        // The AC-825 network's names: connected, and a failure other than a time-out.
+        Connected = Ok,
+        ErrorOther
     }
 
     public sealed class TransportStateEventArgs : EventArgs

@@ -19,6 +19,11 @@ namespace Brarenix.Musketeer.Server.Messages
 		public bool Immediately { get; protected set; }
 
 		/// <summary>
+		/// Set for messages of which the queue keeps only one of a kind.
+		/// </summary>
+		public bool IsUnique { get; protected set; }
+
+		/// <summary>
 		/// When the message was made; with ExpirationTime it tells when an expirable message is
 		/// dropped unsent.
 		/// </summary>

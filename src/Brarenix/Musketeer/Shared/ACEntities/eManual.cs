@@ -21,6 +21,13 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Outputs,
 		Readers,
 		Sounders,
-		ForgiveAntipassback
+		ForgiveAntipassback,
+
+		/// <summary>
+		/// The names the AC-825 network uses for the same operations, and its special requests
+		/// (SendSpecialRequestsMessage).
+		/// </summary>
+		Input = Inputs, Ouput = Outputs, Reader = Readers, Sounder = Sounders, Forgive = ForgiveAntipassback,
+		SpecialRequests
 	}
 }

@@ -9,8 +9,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	public enum eNetworkStatus : byte
 	{
 		Normal,
-		Disabled,
+		// Active is 1: the AC-825 network writes 1 for a connected network (Ac825Network.SetNetworkConnected).
 		Active,
+		Disabled,
 		HasFail,
 		WrongAddr,
 		Listen,
@@ -28,6 +29,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Some enabled panels of the network failed (Error), or all of them (ErrorNotUsed).
 		/// </summary>
 		Error,
-		ErrorNotUsed
+		ErrorNotUsed,
+
+		/// <summary>
+		/// The names the AC-825 network uses.
+		/// </summary>
+		Enabled = Active, NetworkStatusConnected = Active, NetworkStatusConnect = Connecting,
+		NetworkStatusDisconnected = Disconnected, Failed = HasFail, Off = Stopped
 	}
 }

@@ -32,6 +32,13 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Failed,
 		Disconnected,
 		Ready,
-		NoPanel
+		NoPanel,
+
+		/// <summary>
+		/// AC-825 states: an AC-825 panel that runs is Normal (the network writes 1); while the
+		/// version of an extension is updated it is Upgrade. The others are its own.
+		/// </summary>
+		StatusNormal = Normal, StatusUpdatingVersion = Upgrade,
+		FW_programming, Program_Extensions, FirmwareVerifed, ConfigurationMode, NeedConfiguration, DownloadCards, DownloadTimeZones
 	}
 }

@@ -10,6 +10,18 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Running,
 		RunningErrors,
 		RightsError,
-		ServerError
+		ServerError,
+		ACCS_STATUS_ATTENTION,
+		ACCS_STATUS_IDENTIFY,
+		ACCS_STATUS_IDLE,
+		ACCS_STATUS_RECORDING,
+		AppExit,
+		Counter,
+		ErrorOccurred,
+		NEW_DBACTION,
+		OpenConnectionFailed,
+		PortAlreadyInUse,
+		SS_Message_Server_Online,
+		UnknownStatus,
 	}
 }

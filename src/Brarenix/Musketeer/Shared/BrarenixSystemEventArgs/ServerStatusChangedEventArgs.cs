@@ -15,7 +15,33 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 			MessageType = messageType;
 		}
 
+		public ServerStatusChangedEventArgs(eServerStatus status) : this(status, default(eWathcdogMessageType))
+		{
+		}
+
+		/// <summary>
+		/// A status about a database action (NEW_DBACTION: the action that starts).
+		/// </summary>
+		public ServerStatusChangedEventArgs(eServerStatus status, eDataBaseAction dbWork) : this(status, dbWork, default(eWathcdogMessageType))
+		{
+		}
+
+		public ServerStatusChangedEventArgs(eServerStatus status, eDataBaseAction dbWork, eWathcdogMessageType messageType) : this(status, messageType)
+		{
+			DbWork = dbWork;
+		}
+
 		public eServerStatus Status { get; private set; }
+
+		/// <summary>
+		/// The status, as the engine reads it.
+		/// </summary>
+		public eServerStatus ServerStatus => Status;
+
+		/// <summary>
+		/// The database action the status is about.
+		/// </summary>
+		public eDataBaseAction DbWork { get; private set; }
 
 		/// <summary>
 		/// The watchdog message that goes with the status, None or Undefined when there is none.

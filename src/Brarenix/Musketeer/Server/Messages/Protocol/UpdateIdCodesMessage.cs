@@ -72,7 +72,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
 
         internal readonly CardInfo Info;
 
-        internal Code(CardInfo info, bool delete, ReaderFormatInfo formatInfo)
+        internal Code(CardInfo info, bool delete, ReaderFormatInfo formatInfo = null)
         {
             Info = info;
 

@@ -1,0 +1,19 @@
+using System.Configuration;
+
+namespace Brarenix.Musketeer.Server.Properties
+{
+    /// <summary>
+    /// The server's application settings (the program's config file).
+    /// </summary>
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        public static Settings Default { get; } = (Settings)Synchronized(new Settings());
+
+        /// <summary>
+        /// Configuration mode: the engine lets clients configure panels without the usual checks.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("False")]
+        public bool ConfigModeEnable => (bool)this["ConfigModeEnable"];
+    }
+}

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Threading;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.ServiceReference1;
+using Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Brarenix.Musketeer.Shared.Net_Remoting;
+using ConfigCache;
+using Hosting;
+using Stubs;
+using Wcf_Service;
+using Xunit;
+
+namespace Server.Tests
+{
+	/// <summary>
+	/// The client API hosted as ServerRoot hosts it (HostingManager): the WCF services on the
+	/// endpoints of the server's config file, and the Remoting channel on a free port that the
+	/// test names in the settings.
+	/// </summary>
+	public sealed class HostingFixture : IDisposable
+	{
+		public static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+
+		public const string FacadeAddress = "http://127.0.0.1:48731/WCFCommService/";
+		public const string LprAddress = "net.tcp://127.0.0.1:48732/LprService";
+
+		public int RemotingPort { get; }
+
+		public HostingFixture()
+		{
+			RemotingPort = FreePort();
+			SettingsStore.SetValue("RemotingPort", RemotingPort.ToString());
+			HostingManager.GetInstance().StartHosting();
+		}
+
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// A WCF client of one facade contract.
+		/// </summary>
+		public static T Facade<T>()
+		{
+			var binding = new BasicHttpBinding { MaxReceivedMessageSize = 67108864, SendTimeout = Wait };
+			return new ChannelFactory<T>(binding, FacadeAddress).CreateChannel();
+		}
+
+		public void Dispose()
+		{
+			HostingManager.GetInstance().StopHosting();
+		}
+	}
+
+	[Collection("Database")]
+	public class ClientApiTests : IClassFixture<HostingFixture>
+	{
+		private readonly DatabaseFixture db;
+		private readonly HostingFixture hosting;
+
+		public ClientApiTests(DatabaseFixture db, HostingFixture hosting)
+		{
+			this.db = db;
+			this.hosting = hosting;
+		}
+
+		[Fact]
+		public void AWcfClientListsAddsAndChangesEntitiesAndAWrongPasswordIsRefused()
+		{
+			INetworks networks = HostingFixture.Facade<INetworks>();
+			BaseNetworkInfo net = networks.InsertNetwork(new NetworkInfo { tDesc = "Wcf net", wType = eNetworkType.SIP, bEnabled = true, wIp1 = 10, wIp4 = 9, iPort = 1009 });
+			Assert.IsType<NetworkInfo>(net);
+			net.tDesc = "Wcf lobby";
+			networks.UpdateNetwork(net);
+			Assert.Contains(networks.GetNetworks(), n => n.ID == net.ID && n.tDesc == "Wcf lobby");
+			Assert.Equal("Wcf lobby", db.DB.GetNetworkById(net.ID).tDesc);
+
+			IPanels panels = HostingFixture.Facade<IPanels>();
+			BasePanelInfo panel = panels.InsertPanel(new PanelInfo { tDesc = "Wcf panel", IdNetwork = net.ID, IdHardware = 1, wACType = eACType.eApc2Readers, bEnabled = true }, null, null, new PanelFilterInfo[0]);
+			panel.tDesc = "Wcf gate";
+			panels.UpdatePanel(panel, true, false);
+			Assert.Equal("Wcf gate", db.DB.GetPanelsById(panel.ID).tDesc);
+			Assert.Equal(new[] { panel.ID }, panels.GetPanelsByNet(net.ID).Select(p => p.ID));
+
+			ICards cards = HostingFixture.Facade<ICards>();
+			int card = cards.InsertCard(new CardInfo { iCardCode = 990001, iSiteCode = 99 });
+			CardInfo stored = cards.GetCardById(card);
+			stored.iSiteCode = 98;
+			cards.UpdateCard(stored);
+			Assert.Equal(98, db.DB.GetCardById(card).iSiteCode);
+
+			IOperator operators = HostingFixture.Facade<IOperator>();
+			int id = operators.InsertOperator(new OperatorInfo { tDesc = "Wcf guard", tPassword = "right" });
+			Assert.Equal(id, operators.CheckPassword("right", id).ID);
+			Assert.Null(operators.CheckPassword("wrong", id));
+		}
+
+		[Fact]
+		public void AFaultedHostIsRestartedByTheHealthCheckAndServesAgain()
+		{
+			var item = (HostedServiceItem)HostedItem(typeof(WCFCommService));
+			PropertyInfo hostProperty = typeof(HostedServiceItem).GetProperty("Host", BindingFlags.Instance | BindingFlags.NonPublic);
+			var host = (ServiceHost)hostProperty.GetValue(item);
+			Assert.Equal(CommunicationState.Opened, host.State);
+
+			// Faults the host as a broken channel stack would. Mono's ServiceHost then complains
+			// of its own OnFaulted, so the host is left faulted without its Faulted event: only
+			// the health check can see it.
+			try
+			{
+				typeof(CommunicationObject).GetMethod("Fault", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(host, null);
+			}
+			catch (TargetInvocationException)
+			{
+			}
+			Assert.Equal(CommunicationState.Faulted, host.State);
+
+			// One round of the health check that Wcf_Hosting's timer runs every 10 seconds.
+			typeof(Wcf_Hosting).GetMethod("MonitorServiceCallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Wcf_Hosting.Instance, new object[] { null });
+
+			var restarted = (ServiceHost)hostProperty.GetValue(item);
+			Assert.NotSame(host, restarted);
+			Assert.Equal(CommunicationState.Opened, restarted.State);
+			Assert.NotNull(HostingFixture.Facade<INetworks>().GetNetworks());
+		}
+
+		private static object HostedItem(Type service)
+		{
+			var items = (System.Collections.IEnumerable)typeof(Wcf_Hosting).GetProperty("HostedServices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Wcf_Hosting.Instance);
+			return items.Cast<object>().Single(i => (Type)i.GetType().GetProperty("ServiceType").GetValue(i) == service);
+		}
+
+		private sealed class LprCallback : ILprDataCallback
+		{
+			public readonly BlockingCollection<string[]> Plates = new BlockingCollection<string[]>();
+
+			public void OnCallBack(string[] args)
+			{
+				Plates.Add(args);
+			}
+
+			public void OnImageCallBack(byte[] args)
+			{
+			}
+
+			public void OnPlateFormatCallBack(string formatCode)
+			{
+			}
+		}
+
+		private static ILprData LprClient(LprCallback callback)
+		{
+			var binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = HostingFixture.Wait };
+			return new DuplexChannelFactory<ILprData>(new InstanceContext(callback), binding, HostingFixture.LprAddress).CreateChannel();
+		}
+
+		[Fact]
+		public void APlateReaderRegistersKeepsAliveAndItsPlatesReachTheProgramAndTheOtherClients()
+		{
+			var program = new BlockingCollection<LprDataEventArgs>();
+			EventHandler<LprDataEventArgs> onData = (s, e) => program.Add(e);
+			LprService.DataReceived += onData;
+			var viewer = new LprCallback();
+			ILprData viewerClient = LprClient(viewer);
+			ILprData reader = LprClient(new LprCallback());
+			try
+			{
+				viewerClient.RegisterClient("viewer");
+				reader.RegisterClient("gate camera");
+				reader.KeepSessionAlive();
+				reader.SendLPRData(new[] { "ABC123", "gate camera" });
+
+				Assert.True(program.TryTake(out LprDataEventArgs received, HostingFixture.Wait));
+				Assert.Equal("gate camera", received.ClientName);
+				Assert.Equal(new[] { "ABC123", "gate camera" }, received.Args);
+				Assert.True(viewer.Plates.TryTake(out string[] relayed, HostingFixture.Wait));
+				Assert.Equal("ABC123", relayed[0]);
+			}
+			finally
+			{
+				LprService.DataReceived -= onData;
+				((ICommunicationObject)reader).Abort();
+				((ICommunicationObject)viewerClient).Abort();
+			}
+		}
+
+		private sealed class RemotingClient : MarshalByRefObject, ICommClient
+		{
+			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
+
+			public void OnEvent(RemotingMessage message)
+			{
+				Messages.Add(message);
+			}
+
+			public override object InitializeLifetimeService()
+			{
+				return null;
+			}
+		}
+
+		private static TcpChannel clientChannel;
+
+		/// <summary>
+		/// The client's own channel, where the server calls it back.
+		/// </summary>
+		private static void EnsureClientChannel()
+		{
+			if (clientChannel != null)
+				return;
+			var props = new System.Collections.Hashtable { ["name"] = "test-client", ["port"] = 0, ["bindTo"] = "127.0.0.1", ["machineName"] = "127.0.0.1" };
+			var serverSinks = new BinaryServerFormatterSinkProvider { TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full };
+			clientChannel = new TcpChannel(props, new BinaryClientFormatterSinkProvider(), serverSinks);
+			ChannelServices.RegisterChannel(clientChannel, false);
+		}
+
+		[Fact]
+		public void ARemotingClientReceivesTheEventsFiredToIt()
+		{
+			EnsureClientChannel();
+			var server = (CommServer)Activator.GetObject(typeof(CommServer), "tcp://127.0.0.1:" + hosting.RemotingPort + "/" + CommServer.ObjectUri);
+			var client = new RemotingClient();
+			server.Register(client);
+			try
+			{
+				RemotingServer.Instance.FireAccessEvent(AC215Commands.EventsUpdate, new EventPanelInfo { ID = 7, iEventType = 20, tDesc = "Front door" });
+				RemotingServer.Instance.FirePanelStatusEvent(AC215Commands.DeviceStatusChanged, new PanelInfo { ID = 3, tDesc = "Main", wStatus = (byte)ePanelStatus.Disconnected });
+
+				Assert.True(client.Messages.TryTake(out RemotingMessage access, HostingFixture.Wait));
+				Assert.Equal(EventType.AccessEvent, access.EventType);
+				var accessArgs = (DeviceEventArgs)access.Args;
+				Assert.Equal(AC215Commands.EventsUpdate, accessArgs.Command);
+				Assert.Equal("Front door", accessArgs.EntityArr.Single().tDesc);
+
+				Assert.True(client.Messages.TryTake(out RemotingMessage status, HostingFixture.Wait));
+				Assert.Equal(EventType.PanelStatus, status.EventType);
+				Assert.Equal(3, ((DeviceEventArgs)status.Args).EntityArr.Single().ID);
+			}
+			finally
+			{
+				server.Unregister(client);
+			}
+		}
+
+		[Fact]
+		public void AnAccessEventSetUpForEmailSendsAMessageToTheMailServer()
+		{
+			using (var sink = new SmtpSink())
+			{
+				SettingsStore.SetValue("SmtpServer", "127.0.0.1");
+				SettingsStore.SetValue("SmtpPort", sink.Port.ToString());
+				SettingsStore.SetValue("NotificationEmails", "guard@localhost");
+				SettingsStore.SetValue("Notifications", "AccessEventNotification");
+				SettingsStore.SetValue("NotificationsEnabled", "true");
+				try
+				{
+					RemotingServer.Instance.FireAccessEvent(AC215Commands.EventsUpdate, new EventPanelInfo { ID = 8, iEventType = 20, tDesc = "Back door", dtEventReal = DateTime.Now });
+
+					SmtpSink.Message mail = sink.Take(HostingFixture.Wait);
+					Assert.NotNull(mail);
+					Assert.Equal(new[] { "guard@localhost" }, mail.To);
+					Assert.Contains("strAccessGranted - Back door", mail.Data);
+				}
+				finally
+				{
+					SettingsStore.SetValue("NotificationsEnabled", "false");
+				}
+			}
+		}
+	}
+}
