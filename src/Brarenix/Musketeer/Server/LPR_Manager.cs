@@ -21,9 +21,9 @@ namespace Brarenix.Musketeer.Server
             this._plateDetectorDictionary = new Dictionary<int, IPlateDetectionAgent>();
         }
 
-        internal event Action<int, int, int, BasePanelInfo> ActivateOutputRelay;
+        internal event Action<int, int, int, BasePanelInfo> OpenOutput;
 
-        internal void ProcessPlateList(IPlateDetectionAgent sender, PlateList e, EventDispatcher pushEvent)
+        internal void ProcessPlateList(IPlateDetectionAgent sender, PlateList e, RemotingServer pushEvent)
         {
 
             // The method does nothing when this check reports true. AddLuxLpr uses the opposite
@@ -139,7 +139,7 @@ namespace Brarenix.Musketeer.Server
                                     idTimeZone = cameraTz.First().IdTimeZone; // for the first camera in the list
                                 }
 
-                                bool hasAccessByTimeZone = DbCleanup.TimeZoneService.GetInstance().ChechIsInTimeZone(idTimeZone);
+                                bool hasAccessByTimeZone = TimezoneChecker.Instance.IsTimezoneNow(idTimeZone);
 
                                 if (hasAccessByTimeZone)
                                 {
@@ -178,7 +178,7 @@ namespace Brarenix.Musketeer.Server
                             {
                                 // A failing relay handler is logged and swallowed. The granted
                                 // event is still recorded and pushed.
-                                ActivateOutputRelay?.Invoke(lprOut.wOtputSlot, delaySec, delayReminder, panelInfo);
+                                OpenOutput?.Invoke(lprOut.wOtputSlot, delaySec, delayReminder, panelInfo);
                             }
                             catch (Exception ex)
                             {
@@ -232,7 +232,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal void LuxLpr(object sender, EventArgs e, EventDispatcher pushEvent)
+        internal void OnPlateDetected(object sender, EventArgs e, RemotingServer pushEvent)
         {
             /*
              * object sender = tag in listinfo (double click LPR hardware camera), 
@@ -298,7 +298,7 @@ namespace Brarenix.Musketeer.Server
             // Action separated from related. Lock out of thread 's not relevant. All logic and operation actions uses by separated thread.
             try
             {
-                _push(new Notifications.NotificationMessage(sender, args, StatusCodes.GenericEventKind.LprPlateRecognized));
+                _push(new BaseVideoMessage(sender, args, VideoOperation.LuxriotPlateDetected));
             }
             catch (Exception ex)
             {

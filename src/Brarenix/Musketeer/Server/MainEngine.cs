@@ -8,13 +8,13 @@ using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Server.Licensing;
 using Brarenix.Musketeer.Shared.RILShared;
-using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 
 
 
 namespace Brarenix.Musketeer.Server
 {
+    using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
     /// <summary>
     /// Access control main engine
     /// </summary>

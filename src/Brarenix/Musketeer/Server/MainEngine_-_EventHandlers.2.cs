@@ -4,6 +4,7 @@ using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
+using SendSpecialRequestsMessage = Brarenix.Musketeer.Server.Messages.Protocol825.SendSpecialRequestsMessage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +12,7 @@ using static Brarenix.Musketeer.Server.Server_State.SystemState;
 
 namespace Brarenix.Musketeer.Server
 {
+    using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
 	internal sealed partial class MainEngine : IDisposable
 	{
 		#region Event Handlers
@@ -152,7 +154,7 @@ namespace Brarenix.Musketeer.Server
 						// Get reader and output info, and build the event message
 						ReaderInfo reader = DB.Instance.GetReaderBySlot(forgiveAntipassbackMessage.Reader, panel.BaseInfo.ID);
 						int userId = DB.Instance.GetUserIdBySlot(forgiveAntipassbackMessage.UserSelection, panel.BaseInfo.ID);
-						EmployeeInfo emp = DB.Instance.GetEmployeeByNumber(userId);
+						EmployeeInfo emp = DB.Instance.GetEmployeeInfoByNumber(userId);
 
 						// Insert to db
 						DB.Instance.InsertMessageDownload(args.Received, Resources.Strings.strAntipassbackForgiveManually + " " + reader.tDesc,
@@ -380,14 +382,14 @@ namespace Brarenix.Musketeer.Server
 			try
 			{
 				IPanel panel = (IPanel)sender;
-				RILCommonDebug.DBG("OnFirmwareProgrammingStatus " + panel.BaseInfo.IdNetwork + "-" + panel.BaseInfo.IdHardware + " " + args.Status + " " + args.tProblem);
+				RILCommonDebug.DBG("OnFirmwareProgrammingStatus " + panel.BaseInfo.IdNetwork + "-" + panel.BaseInfo.IdHardware + " " + args.GetStatus() + " " + args.GetProblem());
 
 				string status = "";
 				string englishStatus = "";
 				string problem = "";
 				bool addToDB = true;
 
-				switch (args.Status)
+				switch (args.GetStatus())
 				{
 					case eDownloadFirmwareStatus.Start:
 						status = Resources.Strings.strStarted;
@@ -402,7 +404,7 @@ namespace Brarenix.Musketeer.Server
 					case eDownloadFirmwareStatus.FailedFinish:
 						status = Resources.Strings.strFailed;
 						englishStatus = Resources.Strings.GetEngByName("strFailed");
-						problem = args.tProblem;
+						problem = args.GetProblem();
 						// A failed finish is stored only when the panel's BaseInfo is a PanelInfo;
 						// Start and Finished are always stored, and other statuses store empty
 						// status text.

@@ -494,7 +494,7 @@ namespace Brarenix.Musketeer.Server
                         // under the Firmware folder next to the executing assembly. Longer values
                         // are passed through as the firmware content itself, so the string stays
                         // empty in this branch only when the load fails.
-                        if (args.Firmware.Length < 50) // a single file
+                        if (args.GetFirmware().Length < 50) // a single file
                         {
                             // that is the firmware path, too short to be file content
                             string assemblyPath = Assembly.GetExecutingAssembly().Location;
@@ -503,7 +503,7 @@ namespace Brarenix.Musketeer.Server
                             // folder whose name merely begins with "Firmware" from passing the
                             // prefix test.
                             string firmwareFolder = Path.GetFullPath(Path.GetDirectoryName(assemblyPath) + "\\Firmware\\");
-                            string filepath = Path.GetDirectoryName(assemblyPath) + "\\Firmware\\" + args.Firmware; // Default location "\Firmware\"
+                            string filepath = Path.GetDirectoryName(assemblyPath) + "\\Firmware\\" + args.GetFirmware(); // Default location "\Firmware\"
 
                             // The ".hex" extension is appended only when it is missing, so "v2"
                             // and "v2.hex" both resolve to "v2.hex". The check is case-sensitive,
@@ -537,15 +537,15 @@ namespace Brarenix.Musketeer.Server
                         // least one extension id is given. A null or empty ExtensionIds list
                         // upgrades the panel itself. The original firmware name is passed along
                         // for the extension path.
-                        if (info is Ac825PanelInfo && args.ExtensionIds?.Any() == true)
+                        if (info is Ac825PanelInfo && args.GetExtensionIds()?.Any() == true)
                         {
-                            var extensions = String.Join(",",args.ExtensionIds);
-                            RILCommonDebug.DBG($"Firmware Upgrade - Network:{info.IdNetwork} Panel:{info.IdHardware} FW {args.Firmware} upgrade of extensions - {extensions}");
-                            network.AddFirmwareUpgradeExtensions(info.IdHardware, firmware, args.ExtensionIds, args.Firmware);
+                            var extensions = String.Join(",",args.GetExtensionIds());
+                            RILCommonDebug.DBG($"Firmware Upgrade - Network:{info.IdNetwork} Panel:{info.IdHardware} FW {args.GetFirmware()} upgrade of extensions - {extensions}");
+                            network.AddFirmwareUpgradeExtensions(info.IdHardware, firmware, args.GetExtensionIds(), args.GetFirmware());
                         }
                         else
                         {
-                            RILCommonDebug.DBG($"Firmware Upgrade - Network:{info.IdNetwork} Panel:{info.IdHardware} FW {args.Firmware}");
+                            RILCommonDebug.DBG($"Firmware Upgrade - Network:{info.IdNetwork} Panel:{info.IdHardware} FW {args.GetFirmware()}");
                             network.AddFirmwareUpgrade(info.IdHardware, firmware);
                         }
                     }
@@ -577,7 +577,7 @@ namespace Brarenix.Musketeer.Server
                 // Each database job is stored in bdmDbWork and the engine is then stopped
                 // asynchronously. A second request that arrives before the stop completes replaces
                 // the pending job.
-                bdmDbWork = new BackupDbMessage(args.BackupPath, args.Periodic, args.FilePrefefix);
+                bdmDbWork = new BackupDbMessage(args.GetBackupPath(), args.GetIsPeriodic(), args.GetFilePrefix());
                 AsyncStopEngine();
 
                 // Only the backup handler sends the system status right after it requests the
@@ -629,7 +629,7 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.DBG("OnImport");
 
-                bdmDbWork = new ImportDbMessage(args.BackupPath, args.ConfigOnly, args.NoMessage, args.PreserveEventNumber);
+                bdmDbWork = new ImportDbMessage(args.GetPath(), args.GetConfigOnly(), args.GetNoMessage(), args.PreserveEventNumber);
                 AsyncStopEngine();
             }
             catch (Exception ex)
@@ -654,7 +654,7 @@ namespace Brarenix.Musketeer.Server
                 RILCommonDebug.DBG("OnImportOld");
 
                 // Only the old-version import receives ServerRemoting.
-                bdmDbWork = new ImportOldDbMessage(args.BackupPath, args.PhotoFolder, ServerRemoting);
+                bdmDbWork = new ImportOldDbMessage(args.GetBackupPath(), args.GetPhotoFolder(), ServerRemoting);
                 AsyncStopEngine();
             }
             catch (Exception ex)
@@ -678,7 +678,7 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.DBG("OnImportEarlier");
 
-                bdmDbWork = new ImportEarlierDbMessage(args.BackupPath, args.PhotoFolder);
+                bdmDbWork = new ImportEarlierDbMessage(args.GetBackupPath(), args.GetPhotoFolder());
                 AsyncStopEngine();
             }
             catch (Exception ex)
@@ -775,7 +775,7 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.DBG("OnCopyDB");
 
-                bdmDbWork = new CopyDBMessage(args.NewDB);
+                bdmDbWork = new CopyDBMessage(args.GetNewDatabase());
                 AsyncStopEngine();
             }
             catch (Exception ex)
@@ -794,7 +794,7 @@ namespace Brarenix.Musketeer.Server
 
                 // Events are cleared up to args.Until. Path and the Scheduled flag are passed to
                 // the job unchanged.
-                bdmDbWork = new ClearEventsDbMessage(args.Until, args.Path, args.Scheduled);
+                bdmDbWork = new ClearEventsDbMessage(args.GetUntil(), args.GetPath(), args.GetClearAll());
                 AsyncStopEngine();
             }
             catch (Exception ex)

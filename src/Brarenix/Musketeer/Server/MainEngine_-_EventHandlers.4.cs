@@ -507,7 +507,7 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
-                RILCommonDebug.DBG("OnLinkChanged " + args.Action, false, "OnLinkChanged", "S:\\AxTrax\\src\\Server\\Server\\MainEngine - EventHandlers.cs", 2812);
+                RILCommonDebug.DBG("OnLinkChanged " + args.GetAction(), false, "OnLinkChanged", "S:\\AxTrax\\src\\Server\\Server\\MainEngine - EventHandlers.cs", 2812);
 
                 // A link change whose entity is not LinksPanelInfo throws here and is logged, with
                 // no change made.
@@ -524,7 +524,7 @@ namespace Brarenix.Musketeer.Server
 
                     if (panel != null)
                     {
-                        switch (args.Action)
+                        switch (args.GetAction())
                         {
                             case EntityAction.Insert:
                                 // Only links flagged as global output, automatic or manual, are

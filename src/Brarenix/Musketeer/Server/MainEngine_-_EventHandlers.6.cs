@@ -23,6 +23,7 @@ using Brarenix.Bio.Data;
 
 namespace Brarenix.Musketeer.Server
 {
+    using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
     internal sealed partial class MainEngine
     {
         /// <summary>

@@ -11,6 +11,7 @@ using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 
 namespace Brarenix.Musketeer.Server
 {
+    using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
     sealed partial class MainEngine
     {
         #region Configuration mode

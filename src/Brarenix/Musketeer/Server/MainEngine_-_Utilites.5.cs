@@ -27,6 +27,7 @@ using Timer = System.Threading.Timer;
 
 namespace Brarenix.Musketeer.Server
 {
+    using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
    partial class MainEngine
    {
       /// <summary>

@@ -189,6 +189,7 @@ namespace Brarenix.Musketeer.Server
             {
             return configOnly;
             }
+        internal bool PreserveEventNumber { get; set; }
         internal bool GetNoMessage()
             {
             return noMessage;

@@ -131,7 +131,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				RILCommonDebug.ErrorLog(e);
 				can = false;
 			}
-			return new SqlRightsInfo { CanConnect = can, CanViewServerState = can, CanDoRestore = can, CanDoUpgrade = can, CanWork = can };
+			return new SqlRightsInfo { CanConnect = can, CanViewServerState = can, CanDoRestore = can, CanDoUpgrade = can, CanWork = can, CanDoBackup = can, IsSysAdmin = can };
 		}
 
 		/// <summary>

@@ -1,3 +1,6 @@
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Server.ACDAL
 {
 	/// <summary>
@@ -5,5 +8,29 @@ namespace Brarenix.Musketeer.Server.ACDAL
 	/// </summary>
 	public class DaCameraDB : BaseDB<DaCameraDB>
 	{
+		/// <summary>
+		/// A command for one camera (DahuaCommandEventArgs); the engine queues it and runs it.
+		/// </summary>
+		public event System.EventHandler DahuaCommand;
+
+		/// <summary>
+		/// A recording of a camera started or stopped: the event stored for it (EntityEventArgs).
+		/// </summary>
+		public event System.EventHandler<EntityEventArgs> DahuaRecording;
+
+		public DahuaCameraInfo GetDahuaCameraById(int id)
+		{
+			return SelectById<DahuaCameraInfo>(EntityTypeTable(typeof(DahuaCameraInfo)), id);
+		}
+
+		/// <summary>
+		/// Stores the event of a recording started or stopped and tells the engine of it.
+		/// </summary>
+		public EventPanelInfo InsertEventDahuaRecording(EventPanelInfo info)
+		{
+			info = EventDB.Instance.InsertEvent(info);
+			DahuaRecording?.Invoke(this, new EntityEventArgs(info));
+			return info;
+		}
 	}
 }

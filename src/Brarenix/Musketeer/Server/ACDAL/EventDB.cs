@@ -199,6 +199,17 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// <summary>
 		/// The date of a panel's last event, or EventPanelInfo.UNKNOWN_DATE when it has none.
 		/// </summary>
+		/// <summary>
+		/// Deletes the events stored twice (a panel may send an event again when its
+		/// acknowledgement was lost): of the events with the same time, panel, reader, user and
+		/// type, the first stored is kept. Returns how many were deleted.
+		/// </summary>
+		public int ClearDuplicateEvents()
+		{
+			return Execute("DELETE FROM Events WHERE ID NOT IN (SELECT MIN(ID) FROM Events " +
+				"GROUP BY dtEventReal, IdPanel, IdReader, IdEmpNum, iEventType)");
+		}
+
 		public DateTime GetDateOfLastEvent(int pnlid)
 		{
 			object ticks = Scalar("SELECT MAX(dtEventReal) FROM Events WHERE IdPanel = @p0", pnlid);

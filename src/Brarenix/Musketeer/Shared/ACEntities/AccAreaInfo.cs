@@ -35,5 +35,14 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The readers at the area's entrances and exits.
 		/// </summary>
 		public AreaReaderInfo[] AreaReaders = new AreaReaderInfo[0];
+
+		/// <summary>
+		/// Whether the car park counts each user group apart.
+		/// </summary>
+		public bool bCarParkingByGroup;
+
+		public string tDescCarParking = string.Empty;
+
+		public UserGroupCarParkingInfo[] UserGroupCarParkings = new UserGroupCarParkingInfo[0];
 	}
 }

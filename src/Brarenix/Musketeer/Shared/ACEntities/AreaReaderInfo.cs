@@ -19,5 +19,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Whether the reader is at an exit of the area (an entrance otherwise).
 		/// </summary>
 		public bool bExit;
+
+		public int IdAccessArea;
 	}
 }

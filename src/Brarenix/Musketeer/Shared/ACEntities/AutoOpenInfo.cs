@@ -9,5 +9,16 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	public class AutoOpenInfo : BaseEntityInfo
 	{
 		public int IdEmployee;
+
+		public int OutputGroupID;
+
+		public int[] Readers = new int[0];
+
+		public int TimezoneID;
+
+		/// <summary>
+		/// How long the outputs stay open.
+		/// </summary>
+		public DateTime dtTimer;
 	}
 }

@@ -81,5 +81,21 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 			copy.StatusChanged = null;
 			return copy;
 		}
+
+		/// <summary>
+		/// The value of a byte of two BCD digits, e.g. 0x45 gives 45.
+		/// </summary>
+		public static int FromBcd(byte value)
+		{
+			return (value >> 4) * 10 + (value & 0x0F);
+		}
+
+		/// <summary>
+		/// The sources of events the server makes itself (EventPanelInfo.iEventSource).
+		/// </summary>
+		public enum eSVRType : byte
+		{
+			RDS = 1
+		}
 	}
 }

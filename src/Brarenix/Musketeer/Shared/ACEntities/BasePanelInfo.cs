@@ -9,6 +9,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	public class BasePanelInfo : BaseEntityInfo
 	{
 		/// <summary>
+		/// The main panel of an AC-825 network (not one of its extensions).
+		/// </summary>
+		public bool Is825 => this is Ac825PanelInfo;
+
+		/// <summary>
 		/// The panel's address on its network.
 		/// </summary>
 		public int IdHardware;
@@ -127,5 +132,20 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 			if (num < 1) return 1;
 			return (num - 1) % max + 1;
 		}
+
+		/// <summary>
+		/// The sounder state the panel reported (0..7).
+		/// </summary>
+		public byte wSounder;
+
+		/// <summary>
+		/// 128 while the sounder is under manual control, else 0.
+		/// </summary>
+		public byte wSounderManual;
+
+		/// <summary>
+		/// The inputs of the panel.
+		/// </summary>
+		public InOutInfo[] Inputs = new InOutInfo[0];
 	}
 }

@@ -36,5 +36,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Whether the camera is recording now, as its server last reported.
 		/// </summary>
 		public bool bRecordStatus;
+
+		/// <summary>
+		/// The delay before a plate reader opens the gate, in seconds with tenths.
+		/// </summary>
+		public double dOpenGateDelay;
 	}
 }

@@ -58,5 +58,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 			IdCardSlot = idCardSlot;
 			ID = id;
 		}
+
+		/// <summary>
+		/// When the card was last saved.
+		/// </summary>
+		public DateTime dtSaved;
+
+		/// <summary>
+		/// The credential type (eCardType).
+		/// </summary>
+		public byte CredentialType;
 	}
 }

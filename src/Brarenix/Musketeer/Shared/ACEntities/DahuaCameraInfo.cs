@@ -8,5 +8,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public class DahuaCameraInfo : BaseEntityInfo
 	{
+
+		public bool IsMotionDetection;
 	}
 }

@@ -56,5 +56,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte wStatus;
 
 		public byte wStatusManual;
+
+		public eCameraType eCameraType;
+
+		public int iCamera;
+
+		public DateTime dtVitraxRecording;
 	}
 }

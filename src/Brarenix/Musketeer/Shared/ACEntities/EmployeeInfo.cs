@@ -96,5 +96,17 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte DualAuthenticationImmunityTimezone;
 
 		public bool DualAuthenticationTimezoneIsEnabled;
+
+		/// <summary>
+		/// The area whose exit readers end a visitor's visit.
+		/// </summary>
+		public int iVisitorEnableArea;
+
+		/// <summary>
+		/// What ends a visitor's access when the visit ends.
+		/// </summary>
+		public eVisitorDisable eVisitorDisable;
+
+		public CardInfo[] UserCards = new CardInfo[0];
 	}
 }

@@ -13,6 +13,23 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// </summary>
 		public static readonly DateTime UNKNOWN_DATE = new DateTime(1900, 1, 1);
 
+		/// <summary>
+		/// Whether an event of this category (eEventCategory) is an access request an AC-825 panel
+		/// in configuration mode asks the server to decide: a card or a PIN presented.
+		/// </summary>
+		public static bool IsConfigurationModeEvent(int eventType)
+		{
+			switch ((eEventCategory)eventType)
+			{
+				case eEventCategory.Card:
+				case eEventCategory.CardMIFARE:
+				case eEventCategory.Keypad:
+					return true;
+				default:
+					return false;
+			}
+		}
+
 		public int IdNetwork;
 
 		public int IdPanel;
@@ -104,6 +121,72 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		{
 			if (string.IsNullOrEmpty(tFullName))
 				tFullName = tDesc ?? string.Empty;
+		}
+
+		/// <summary>
+		/// The reader of the event, when it has one.
+		/// </summary>
+		public ReaderInfo ReaderInfo;
+
+		/// <summary>
+		/// The door of the event, when it has one.
+		/// </summary>
+		public DoorInfo Door;
+
+		/// <summary>
+		/// The snapshot taken for the event by its camera.
+		/// </summary>
+		public CameraSnapshotsInfo CameraSnapshot;
+
+		/// <summary>
+		/// The user group of a car-park event.
+		/// </summary>
+		public byte wCarParkingSubGroup;
+
+		/// <summary>
+		/// The colour of the user, for the clients.
+		/// </summary>
+		public int cColor;
+
+		/// <summary>
+		/// The biometric terminal of the event.
+		/// </summary>
+		public int IdTerminal;
+
+		/// <summary>
+		/// Whether the event is an access denial (its category, iEventType, is one of the denied ones).
+		/// </summary>
+		public bool IsAccessDeniedEvent()
+		{
+			switch ((eEventCategory)iEventType)
+			{
+				case eEventCategory.AccessUnauthorized:
+				case eEventCategory.AccessDeniedExitCarPark:
+				case eEventCategory.AccessDeniedExitReader:
+				case eEventCategory.AccessDeniedUnknown:
+				case eEventCategory.CanvasCardAccessDenied:
+				case eEventCategory.EC_ACCESS_DENIED:
+				case eEventCategory.PINUnAuthorized:
+					return true;
+				default:
+					return false;
+			}
+		}
+
+		/// <summary>
+		/// The input of a relay-off event: its event source numbers the input from 1.
+		/// </summary>
+		public static int InputSlotByEventSource(int source)
+		{
+			return source;
+		}
+
+		/// <summary>
+		/// The output of a relay-on event: its event source numbers the output from 1.
+		/// </summary>
+		public static int OutputSlotByEventSource(int source)
+		{
+			return source;
 		}
 	}
 }

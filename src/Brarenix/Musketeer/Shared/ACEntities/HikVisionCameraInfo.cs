@@ -21,5 +21,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public bool bEnabled;
 
 		public byte wStatus;
+
+		public bool bMotionDetector;
 	}
 }

@@ -32,5 +32,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte wStatus;
 
 		public byte wStatusManual;
+
+		/// <summary>
+		/// 1 while the panel reports the input armed.
+		/// </summary>
+		public byte wInputArmed;
+
+		/// <summary>
+		/// The door the input belongs to, looked up before the status goes to the clients.
+		/// </summary>
+		public int DoorId;
 	}
 }

@@ -8,5 +8,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public class InputLprInfo : BaseEntityInfo
 	{
+
+		public int PanelId;
+
+		/// <summary>
+		/// The input's slot on its panel.
+		/// </summary>
+		public byte wOtputSlot;
 	}
 }

@@ -16,5 +16,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The output's number on its panel.
 		/// </summary>
 		public int OutputNum;
+
+		/// <summary>
+		/// The output's slot on its panel.
+		/// </summary>
+		public int wOtputSlot;
 	}
 }

@@ -59,5 +59,23 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public string DestinationDesc = string.Empty;
 
 		public string tHandleMsg = string.Empty;
+
+		/// <summary>
+		/// Set while a global output is held closed by a manual operation.
+		/// </summary>
+		public bool bGlobalOutputManualClosed;
+
+		/// <summary>
+		/// The next command of a toggling link: close when true, else open.
+		/// </summary>
+		public bool ToggleClose;
+
+		public eCameraType eCameraType;
+
+		public int iCamera;
+
+		public eCameraPopupOption eCameraPopupOption;
+
+		public DateTime dtVitraxRecording;
 	}
 }

@@ -37,5 +37,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The user slot whose antipassback is forgiven (ForgiveAntipassback).
 		/// </summary>
 		public int iUserSlot;
+
+		/// <summary>
+		/// The user (employee id) whose antipassback is forgiven.
+		/// </summary>
+		public int UserID;
 	}
 }

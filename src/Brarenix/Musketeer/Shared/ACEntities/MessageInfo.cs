@@ -48,5 +48,43 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public int IdUser;
 
 		public bool bSucceed = true;
+
+		public MessageInfo()
+		{
+		}
+
+		/// <summary>
+		/// A message of now about a panel (0 for none).
+		/// </summary>
+		public MessageInfo(string tEvent, string tEventEng, int IdPanel, bool bSucceed, string tDetails, string tDetailsEng, string tLocation, string tOperator)
+		{
+			this.dtDate = DateTime.Now;
+			this.tEvent = tEvent;
+			this.tEventEng = tEventEng;
+			this.IdPanel = IdPanel;
+			this.bSucceed = bSucceed;
+			this.tDetails = tDetails;
+			this.tDetailsEng = tDetailsEng;
+			this.tLocation = tLocation;
+			this.tOperator = tOperator;
+		}
+
+		/// <summary>
+		/// A message of now about an entity.
+		/// </summary>
+		public MessageInfo(string tEvent, string tEventEng, string tEntity, string tEntityEng, string tDetails, string tDetailsEng, int IdPanel, string tLocation, int IdUser, string tOperator)
+		{
+			this.dtDate = DateTime.Now;
+			this.tEvent = tEvent;
+			this.tEventEng = tEventEng;
+			this.tEntity = tEntity;
+			this.tEntityEng = tEntityEng;
+			this.tDetails = tDetails;
+			this.tDetailsEng = tDetailsEng;
+			this.IdPanel = IdPanel;
+			this.tLocation = tLocation;
+			this.IdUser = IdUser;
+			this.tOperator = tOperator;
+		}
 	}
 }

@@ -78,5 +78,24 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte wStatus;
 
 		public byte wStatusManual;
+
+		public eCameraType eCameraType;
+
+		public int iCamera;
+
+		/// <summary>
+		/// How long the camera records for an event of the reader.
+		/// </summary>
+		public DateTime dtVitraxRecording;
+
+		/// <summary>
+		/// What the clients do with the camera on an event: 1 live view, 2 popup window.
+		/// </summary>
+		public byte iCameraOption;
+
+		/// <summary>
+		/// The reader type of the second technology of a dual reader.
+		/// </summary>
+		public byte eReader2;
 	}
 }

@@ -70,5 +70,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		{
 			return iVersionServerCurrent + "." + iVersionDBCurrent;
 		}
+
+		/// <summary>
+		/// Whether the TimeKeeper synchronisation runs.
+		/// </summary>
+		public bool bTimeKeeper;
 	}
 }

@@ -21,10 +21,20 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// </summary>
 		public bool CanWork;
 
+		/// <summary>
+		/// Whether the login may back the database up (and clear old events).
+		/// </summary>
+		public bool CanDoBackup;
+
+		/// <summary>
+		/// Whether the login administers the database server (needed to export).
+		/// </summary>
+		public bool IsSysAdmin;
+
 		public override string ToString()
 		{
 			return "CanConnect=" + CanConnect + ", CanViewServerState=" + CanViewServerState + ", CanDoRestore=" + CanDoRestore +
-				", CanDoUpgrade=" + CanDoUpgrade + ", CanWork=" + CanWork;
+				", CanDoUpgrade=" + CanDoUpgrade + ", CanWork=" + CanWork + ", CanDoBackup=" + CanDoBackup + ", IsSysAdmin=" + IsSysAdmin;
 		}
 	}
 }

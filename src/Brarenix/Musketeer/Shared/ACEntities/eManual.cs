@@ -28,6 +28,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// (SendSpecialRequestsMessage).
 		/// </summary>
 		Input = Inputs, Ouput = Outputs, Reader = Readers, Sounder = Sounders, Forgive = ForgiveAntipassback,
-		SpecialRequests
+		SpecialRequests,
+
+		// Output operations the engine makes itself (auto-open, plate readers, HLX links).
+		FORCE_OPEN_OUTPUT = Outputs, MANUAL_OPEN_DOOR = Outputs, OpenDoor = Outputs, SetActionState = Outputs
 	}
 }

@@ -12,6 +12,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		Critical_LackOfRights,
 		Critical_ServerInterfaceIsNotRunning,
 		Critical_DbStructureIsOld_missin_rights,
-		Critical_SqlUserDoesNotHaveEnoughRightToStartTheApplication
+		Critical_SqlUserDoesNotHaveEnoughRightToStartTheApplication,
+		NO_RIGHT_TO_BACKUP_7,
+		NO_EXPORT_RIGHTS_8
 	}
 }
