@@ -1,10 +1,11 @@
 // Stand-in for the HikVision camera library (namespace Brarenix.Musketeer.Shared.HikVisionLib): a
 // camera object per HikVision channel (motion detection, live view, recording, clock) and the
-// settings that name the files recordings go to. There is no camera here: the object logs in when
-// made, records every command the program sends (Commands), reports recording through its status
-// event, and raises the other events when the device side (the methods marked so below) tells it
-// to. The camera record it carries is the program's entity type (HikVisionCameraInfo), which this
-// project cannot name: it is held as dynamic and handed back as it came.
+// settings that name the files recordings and snapshots go to. There is no camera here: the object
+// logs in when made, records every command the program sends (Commands), reports recording through
+// its status event, takes as a snapshot the picture the device side gives it, and raises the other
+// events when the device side (the methods marked so below) tells it to. The camera record it
+// carries is the program's entity type (HikVisionCameraInfo), which this project cannot name: it is
+// held as dynamic and handed back as it came.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,8 @@ namespace Brarenix.Musketeer.Shared.HikVisionLib
         private static readonly List<HikVisionCameraObject> instances = new List<HikVisionCameraObject>();
         private readonly object sync = new object();
         private readonly List<string> commands = new List<string>();
+        private TimeSpan clockOffset;
+        private byte[] picture;
 
         /// <summary>Makes the camera's object and logs in to it.</summary>
         public HikVisionCameraObject(object info)
@@ -71,6 +74,33 @@ namespace Brarenix.Musketeer.Shared.HikVisionLib
             LiveViewStarted = true;
         }
 
+        /// <summary>
+        /// Opens the camera's stream with no window (what a snapshot needs); false when the camera
+        /// cannot be reached.
+        /// </summary>
+        public bool StartBackgroundLiveView()
+        {
+            Record("StartBackgroundLiveView");
+            LiveViewStarted = IsConnected;
+            return LiveViewStarted;
+        }
+
+        /// <summary>
+        /// Stores the picture of the running live view in the file named and returns it; null when
+        /// no live view runs or the camera gives no picture.
+        /// </summary>
+        public byte[] SnapshotNow(string filePath)
+        {
+            Record("SnapshotNow " + filePath);
+            byte[] snap;
+            lock (sync) snap = picture;
+            if (!IsConnected || !LiveViewStarted || snap == null)
+                return null;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
+            File.WriteAllBytes(filePath, snap);
+            return (byte[])snap.Clone();
+        }
+
         public void StopLiveView()
         {
             Record("StopLiveView");
@@ -97,6 +127,13 @@ namespace Brarenix.Musketeer.Shared.HikVisionLib
         public void SetDateTime(DateTime time)
         {
             Record("SetDateTime " + time.ToString("yyyy-MM-dd HH:mm:ss"));
+            clockOffset = time - DateTime.Now;
+        }
+
+        /// <summary>The camera's clock.</summary>
+        public DateTime GetDateTime()
+        {
+            return DateTime.Now + clockOffset;
         }
 
         public void Dispose()
@@ -119,6 +156,12 @@ namespace Brarenix.Musketeer.Shared.HikVisionLib
         public static HikVisionCameraObject[] Instances
         {
             get { lock (instances) return instances.ToArray(); }
+        }
+
+        /// <summary>Device side: the picture the camera sees now (null: none).</summary>
+        public void SimulatePicture(byte[] image)
+        {
+            lock (sync) picture = image;
         }
 
         /// <summary>Device side: the camera drops the connection.</summary>
@@ -179,6 +222,19 @@ namespace Brarenix.Musketeer.Shared.HikVisionLib
 
         /// <summary>The folder of the recordings.</summary>
         public string RecordFolder { get; set; } = Path.Combine(Path.GetTempPath(), "VideoRecords");
+
+        /// <summary>The folder of the snapshots.</summary>
+        public string SnapshotFolder { get; set; } = Path.Combine(Path.GetTempPath(), "VideoSnapshots");
+
+        /// <summary>
+        /// A new file for a snapshot of this camera (a camera record of the program): the camera's
+        /// kind and id and the time, in SnapshotFolder.
+        /// </summary>
+        public string GetSnapShotFilePath(object camera)
+        {
+            dynamic info = camera;
+            return Path.Combine(SnapshotFolder, string.Format("{0}_{1}_{2:yyyyMMdd_HHmmss_fff}.jpg", camera.GetType().Name, (int)info.ID, DateTime.Now));
+        }
 
         /// <summary>
         /// A new file for a recording of this camera (a camera record of the program): the

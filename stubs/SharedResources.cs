@@ -81,6 +81,7 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
 		public static string strResetPanelManual { get { return "strResetPanelManual"; } }
 		public static string strReupload_all_events_from_panel_memory { get { return "strReupload_all_events_from_panel_memory"; } }
 		public static string strSD_Card_does_NOT_exist { get { return "strSD_Card_does_NOT_exist"; } }
+		public static string strSave_current_snapshot { get { return "strSave_current_snapshot"; } }
 		public static string strSendLogMessage { get { return "strSendLogMessage"; } }
 		public static string strServer { get { return "strServer"; } }
 		public static string strSounderManual { get { return "strSounderManual"; } }
@@ -117,13 +118,18 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
 	{
 		public static string strAccessDenied { get { return "strAccessDenied"; } }
 		public static string strAccessGranted { get { return "strAccessGranted"; } }
+		public static string strPage_address { get { return "strPage_address"; } }
+		public static string strErrorID { get { return "strErrorID"; } }
 	}
 
 	public static class ErrorMessagesStrings
 	{
 		public static string errInvaldData { get { return "errInvaldData"; } }
 		public static string strPanel_configuration_mismatch { get { return "strPanel_configuration_mismatch"; } }
+		public static string strPanel_configuration_does_not_match_the_database_configuration { get { return "strPanel_configuration_does_not_match_the_database_configuration"; } }
 		public static string strProgrammingFailed { get { return "strProgrammingFailed"; } }
+		public static string strPanel_Server_Enforce_Open { get { return "strPanel_Server_Enforce_Open"; } }
+		public static string strSD_failure { get { return "strSD_failure"; } }
 
 		/// <summary>
 		/// The English text of a resource by its name: its token, the name.
@@ -131,6 +137,28 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
 		public static string GetEngByName(string name)
 		{
 			return name;
+		}
+	}
+}
+
+namespace Brarenix.Musketeer.Shared.SharedResources
+{
+	/// <summary>
+	/// The translated names of the values of an enum, from the resource library's XML list named
+	/// listName. Stand-in: a value's name is its token, the list's name and the value.
+	/// </summary>
+	public sealed class XmlEnumerator
+	{
+		private readonly string listName;
+
+		public XmlEnumerator(string listName)
+		{
+			this.listName = listName;
+		}
+
+		public string ValueByEnum(int value)
+		{
+			return listName + "." + value;
 		}
 	}
 }

@@ -1,13 +1,17 @@
 // Stand-in for the ViTrax video-server library (namespace Brarenix.Musketeer.Shared.VitraxLib): a
 // server object that holds the cameras of one ViTrax server and reports connection, motion and
 // recording. There is no video server here: the object records every command the program sends
-// (Commands) and raises its events when the device side (the methods marked so below) tells it to.
+// (Commands), reports the recordings it starts and stops through its status event, takes as a
+// snapshot the picture the device side gives a camera, and raises its other events when the device
+// side (the methods marked so below) tells it to.
 // The server and camera records it carries are the program's entity types (ViTraxServerInfo,
 // CameraViTraxInfo), which this project cannot name: they are held as dynamic and handed back as
 // they came.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 
 namespace Brarenix.Musketeer.Shared.VitraxLib
 {
@@ -100,6 +104,12 @@ namespace Brarenix.Musketeer.Shared.VitraxLib
             lock (sync) commands.Add(command);
         }
 
+        /// <summary>Reports a camera's recording as started or stopped by this server.</summary>
+        internal void ReportRecordStatus(object cameraInfo, bool recording)
+        {
+            RecordStatus?.Invoke(this, new RecordStatusEventArgs(cameraInfo, recording, string.Empty, DateTime.Now));
+        }
+
         private void SetCameras(IEnumerable<object> cameraInfos)
         {
             var list = (cameraInfos ?? Enumerable.Empty<object>()).Select(c => new VitraxCameraObject(this, c)).ToList();
@@ -170,6 +180,89 @@ namespace Brarenix.Musketeer.Shared.VitraxLib
         public void UpdateCameraTime()
         {
             server.Record("UpdateCameraTime " + (string)Info.tCameraIdent);
+        }
+
+        /// <summary>
+        /// Whether the camera records only at full rate, so a panel may start its recording but not
+        /// turn a running one into a time-lapse one (a setting of the camera on its server).
+        /// </summary>
+        public bool RecordingWithoutTimelapse { get; set; }
+
+        /// <summary>Whether the camera is recording now.</summary>
+        public bool Recording
+        {
+            get { lock (sync) return recording; }
+        }
+
+        /// <summary>
+        /// Records for the length the time of day of <paramref name="length"/> gives (a date of the
+        /// program with a time, e.g. 1900-01-01 00:00:30 for 30 seconds; none: until stopped). The
+        /// server reports the start, and the stop when the length has passed.
+        /// </summary>
+        public void StartRecord(DateTime length)
+        {
+            server.Record("StartRecord " + (string)Info.tCameraIdent + " " + length.TimeOfDay);
+            if (!server.Connected)
+                return;
+            SetRecordingState(true, length.TimeOfDay);
+        }
+
+        /// <summary>
+        /// Starts or stops the recording a panel's output drives; false when the server cannot be
+        /// reached. The server reports a change.
+        /// </summary>
+        public bool SetRecording(bool record, int panelId)
+        {
+            server.Record("SetRecording " + (string)Info.tCameraIdent + " " + (record ? "on" : "off") + " " + panelId);
+            if (!server.Connected)
+                return false;
+            SetRecordingState(record, TimeSpan.Zero);
+            return true;
+        }
+
+        /// <summary>
+        /// Stores the camera's present picture in the file named and returns it; null when the server
+        /// cannot be reached or the camera gives no picture.
+        /// </summary>
+        public byte[] SnapshotNow(string filePath)
+        {
+            server.Record("SnapshotNow " + (string)Info.tCameraIdent + " " + filePath);
+            byte[] snap;
+            lock (sync) snap = picture;
+            if (!server.Connected || snap == null)
+                return null;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
+            File.WriteAllBytes(filePath, snap);
+            return (byte[])snap.Clone();
+        }
+
+        private readonly object sync = new object();
+        private bool recording;
+        private byte[] picture;
+        private Timer recordTimer;
+
+        private void SetRecordingState(bool record, TimeSpan length)
+        {
+            bool changed;
+            lock (sync)
+            {
+                changed = recording != record;
+                recording = record;
+                recordTimer?.Dispose();
+                recordTimer = null;
+                if (record && length > TimeSpan.Zero)
+                    recordTimer = new Timer(_ => SetRecordingState(false, TimeSpan.Zero), null, length, Timeout.InfiniteTimeSpan);
+            }
+            if (changed)
+                server.ReportRecordStatus((object)Info, record);
+        }
+
+        // ---- Device side ----
+
+        /// <summary>Device side: the picture the camera sees now (null: none).</summary>
+        public void SimulatePicture(byte[] image)
+        {
+            lock (sync) picture = image;
         }
     }
 

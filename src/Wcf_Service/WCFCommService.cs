@@ -21,6 +21,15 @@ namespace Wcf_Service
 	public class WCFCommService : IACComm
 	{
 		/// <summary>
+		/// Whether a client is connected: the calls are per call, so a client counts as connected
+		/// while it is registered for the server's events (RemotingServer).
+		/// </summary>
+		public static bool AnyClientConnected
+		{
+			get { return Brarenix.Musketeer.Server.RemotingServer.Instance.ClientCount > 0; }
+		}
+
+		/// <summary>
 		/// The facade as the contract T. Before the database is made there is none, and the call
 		/// comes back to the client as a fault.
 		/// </summary>

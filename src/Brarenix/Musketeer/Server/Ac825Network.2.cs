@@ -161,8 +161,8 @@ namespace Brarenix.Musketeer.Server
 						LinksPanelInfo[] LinksInputs = DB.Instance.GetLinksPanelBySource(pan.Info.ID, (byte)(reader.wReader + (byte)eHardwareType.ACReader));
 
 						evnt_pnl.IdEmpSlot = emp_info.iEmpSlot;
-						byte[] interlockDoor = DB.Instance.GetDoorsByPanel(pan.Info.ID).FindAll(d => d.bInterlock).Select(d => d.wDoorNumber).ToArray();
-						byte[] antipassInReaders = DB.Instance.GetReadersByPanel(pan.Info.ID).FindAll(r => r.bAntipassEnabled).Select(r => r.wReader).ToArray();
+						byte[] interlockDoor = DB.Instance.GetDoorsByPanel(pan.Info.ID).Where(d => d.bInterlock).Select(d => (byte)d.wDoorNumber).ToArray();
+						byte[] antipassInReaders = DB.Instance.GetReadersByPanel(pan.Info.ID).Where(r => r.bAntipassEnabled).Select(r => (byte)r.wReader).ToArray();
 						BasePanelInfo master = DB.Instance.GetPanelsById(pan.Info.ID);
 						byte bGlobalApbResault = (byte)0;
 						// The elapsed-time check and the global anti-passback lookup are nested
@@ -170,7 +170,7 @@ namespace Brarenix.Musketeer.Server
 						// after the panel's time offset has been subtracted and the result is
 						// later than UP_TIME.
 						if (evnt_pnl.dtEventReal - new TimeSpan(pan.BaseInfo.lTimespanTicks) > MainEngine.UP_TIME)
-						if (pan.GlobalAntipasUsersInReader(emp_info.iEmpSlot, reader.wReader))
+						if (pan.IsSlotBlocked(emp_info.iEmpSlot, reader.wReader))
 						{
 								// Reader numbers are 1-based here, so reader 1 maps to index 0 of
 								// the list returned for the panel.

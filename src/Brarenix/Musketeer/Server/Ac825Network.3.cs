@@ -11,6 +11,7 @@ using DownloadDataBlockMessage = Brarenix.Musketeer.Server.Messages.Protocol825.
 using FirmwareProgrammingMessage = Brarenix.Musketeer.Server.Messages.Protocol825.FirmwareProgrammingMessage;
 using LinkedMessage = Brarenix.Musketeer.Server.Messages.Protocol825.LinkedMessage;
 using RequestFirmwareMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestFirmwareMessage;
+using InitPanelMessage = Brarenix.Musketeer.Server.Messages.Protocol825.InitPanelMessage;
 using StartBootloaderProgramMessage = Brarenix.Musketeer.Server.Messages.Protocol825.StartBootloaderProgramMessage;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
@@ -82,7 +83,7 @@ namespace Brarenix.Musketeer.Server
             }
             catch (Exception exc)
             {
-                ErrorLog(exc);
+                RILCommonDebug.ErrorLog(exc);
             }
         }
 
@@ -139,7 +140,7 @@ namespace Brarenix.Musketeer.Server
                 DBG($"Ac825Network {Info.ID} connection failed!");
                 if (tryconnect > 10)
                 {
-                    if (Info.bEnabled && Info.Panels != null && Info.wStatus != (byte)eNetworkStatus.NetworkStatusDisconnected)
+                    if (Info.bEnabled && Panels != null && Info.wStatus != (byte)eNetworkStatus.NetworkStatusDisconnected)
                         RaiseNetworkFailed();
 
                     Info.wStatus = (byte)eNetworkStatus.NetworkStatusDisconnected;
@@ -152,7 +153,7 @@ namespace Brarenix.Musketeer.Server
             }
             catch (Exception exc)
             {
-                ErrorLog(exc);
+                RILCommonDebug.ErrorLog(exc);
             }
         }
 
@@ -621,19 +622,19 @@ namespace Brarenix.Musketeer.Server
                             }
                             catch (Exception ex)
                             {
-                                ErrorLog(ex);
+                                RILCommonDebug.ErrorLog(ex);
                             }
                         }
                     }
                     catch (Exception exc)
                     {
-                        ErrorLog(exc);
+                        RILCommonDebug.ErrorLog(exc);
                     }
                 }
             }
             catch (Exception exc)
             {
-                ErrorLog(exc);
+                RILCommonDebug.ErrorLog(exc);
             }
         }
 
@@ -664,7 +665,7 @@ namespace Brarenix.Musketeer.Server
             }
             catch (Exception exc)
             {
-                ErrorLog(exc);
+                RILCommonDebug.ErrorLog(exc);
             }
         }
 
@@ -678,7 +679,7 @@ namespace Brarenix.Musketeer.Server
             }
             catch (Exception exc)
             {
-                ErrorLog(exc);
+                RILCommonDebug.ErrorLog(exc);
             }
 
             base.StopPooling(sync);

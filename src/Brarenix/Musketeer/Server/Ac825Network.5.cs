@@ -770,7 +770,7 @@ namespace Brarenix.Musketeer.Server
                             {
                                 PanelExt825Info extInfo = new PanelExt825Info { IdHardware = iPanelId, IdNetwork = Info.ID };
                                 extInfo.SetDefaultDescription();
-                                pext = new Ac825Panel(extInfo, () => Info);
+                                pext = new Ac825Panel(extInfo, () => (Ac825NetworkInfo)Info);
                             }
 
 							string title = "", resultMsg = "";

@@ -45,7 +45,7 @@ internal sealed partial class Ac825Network : AcNetworkBase<Messages.Protocol825.
         // Only panels with a positive ID are updated or saved.
         if (tmpPanel.Info.ID > 0)
         {
-            dctPanels[tmpPanel.Info.IdHardware].Info.wStatus = (byte)(bActive ? Shared.ACEntities.PanelInfoBase.ePanelStatus.iepsActive : Shared.ACEntities.PanelInfoBase.ePanelStatus.iepsWaitingForApproval);
+            dctPanels[tmpPanel.Info.IdHardware].Info.wStatus = (byte)(bActive ? Shared.ACEntities.Panel_Status.Running : Shared.ACEntities.Panel_Status.AC825ExtensionNeedUpgrade);
 
             if (bActive)
             {

@@ -7,6 +7,7 @@ using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using FullUpdateReaderMessage = Brarenix.Musketeer.Server.Messages.Protocol825.FullUpdateReaderMessage;
+using InitPanelMessage = Brarenix.Musketeer.Server.Messages.Protocol825.InitPanelMessage;
 using RequestFirmwareMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestFirmwareMessage;
 using RequestTimeDateMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestTimeDateMessage;
 using RequestUsersStatusMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestUsersStatusMessage;
@@ -75,7 +76,7 @@ namespace Brarenix.Musketeer.Server
                         // Firmware requests are made only for Ac825PanelInfo panels. Any other
                         // type gets no message.
                         if (panelInfo is Ac825PanelInfo)
-                            return new RequestFirmwareMessage(info.ID, info.IdNetwork, panelInfo.IdHardware);
+                            return new RequestFirmwareMessage(info.ID, info.IdNetwork, panelInfo.IdHardware, false, false);
                         return null;
                     case AC825Commands.CMD_GET_PANEL_TIME_DATE:
                         return new RequestTimeDateMessage(info.ID, info.IdNetwork, panelInfo.IdHardware);
@@ -88,7 +89,7 @@ namespace Brarenix.Musketeer.Server
                         // in dctPanels or the indexer throws and the job yields null.
                         if (panelInfo.IdHardware != Ac825PanelInfo.IdHardware825)
                         {
-                            RequestFirmwareMessage firmwareRequestMessage = new RequestFirmwareMessage(0, info.IdNetwork, Ac825PanelInfo.IdHardware825)
+                            RequestFirmwareMessage firmwareRequestMessage = new RequestFirmwareMessage(0, info.IdNetwork, Ac825PanelInfo.IdHardware825, false, false)
                                                                                 {
                                                                                     Priority = (short)(initPanelMessage.Priority + 1),
 

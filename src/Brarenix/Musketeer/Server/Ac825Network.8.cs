@@ -347,7 +347,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        protected override byte GetPanelStatus(BasePanelInfo pnl, bool afterfirmware)
+        protected override byte GetPanelStatus(BasePanelInfo pnl, bool afterfirmware = false)
         {
             switch ((eNetworkStatus)Info.wStatus)
             {
@@ -440,7 +440,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        internal void InsertPanel(BasePanelInfo pnl, bool getcounters)
+        internal void InsertPanel(BasePanelInfo pnl, bool getcounters = false)
         {
             try
             {

@@ -452,7 +452,7 @@ namespace Brarenix.Musketeer.Server
 				hasDownloadMessage = true;
 			}
 
-            return m != null && base.AddMessage(m);
+            return m != null && AddMessage(m);
         }
         //------------------------------------
         public override bool AddMessages(DownloadInfo[] dwns)
@@ -476,7 +476,7 @@ namespace Brarenix.Musketeer.Server
 				AddConfigurationModeAC825(true);
 			}
 
-			var rms = base.AddMessages(ms);
+			var rms = AddMessages(ms);
             RILCommonDebug.DBG($"Messages left to add: #{rms.Length}");
             // Success means every created message was accepted. One rejected message makes the
             // whole call return false.
@@ -494,7 +494,7 @@ namespace Brarenix.Musketeer.Server
 					RILCommonDebug.DBG("osdpadd FW request");
 					// send download info.
 					MoveFromBuffer();
-					return base.AddMessage(
+					return AddMessage(
 						new RequestFirmwareMessage(0, Info.ID, pnlid, false, false, true, false, false)
 						{
 							PanelType = isdouble ? Messages.Protocol.PanelType.Ac825Double : Messages.Protocol.PanelType.Ac8251,
@@ -514,7 +514,7 @@ namespace Brarenix.Musketeer.Server
 				RILCommonDebug.DBG("osdpadd manual FW request");
 				// send download info.
 				MoveFromBuffer();
-				return base.AddMessage(
+				return AddMessage(
 					new SearchExtensionManualMessage(0, Info.ID, pnlid)
 				);
 			}
@@ -543,7 +543,7 @@ namespace Brarenix.Musketeer.Server
 				// excluded.
 				rd[i] = acc.AreaReaders.Any((r) => r.IdReader == p.Readers[i].ID && !r.bExit);
 			}
-			return base.AddMessage(new FullAreaMessage(0, Info.ID, pnlid, subgrp, rd, full));
+			return AddMessage(new FullAreaMessage(0, Info.ID, pnlid, subgrp, rd, full));
 		}
 		#endregion
 

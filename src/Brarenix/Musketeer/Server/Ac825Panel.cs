@@ -6,6 +6,7 @@ using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using FirmwareProgrammingMessage = Brarenix.Musketeer.Server.Messages.Protocol825.FirmwareProgrammingMessage;
 using LinkedMessage = Brarenix.Musketeer.Server.Messages.Protocol825.LinkedMessage;
+using InitPanelMessage = Brarenix.Musketeer.Server.Messages.Protocol825.InitPanelMessage;
 using RequestFirmwareMessage = Brarenix.Musketeer.Server.Messages.Protocol825.RequestFirmwareMessage;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
@@ -234,7 +235,7 @@ namespace Brarenix.Musketeer.Server
         internal override void CalculateMessages()
         {
             UpgradeMessages = 0;
-            TotalUpgradeMessages = 0;
+            SetPendingUpgradeCount(0);
             DownloadsNum = 0;
 
             lock (objQueueLock)
@@ -249,7 +250,7 @@ namespace Brarenix.Musketeer.Server
                     {
                         if (msg is FirmwareProgrammingMessage firmwareProgrammingMessage)
                         {
-                            TotalUpgradeMessages += firmwareProgrammingMessage.TotalMessageCount;
+                            SetPendingUpgradeCount(TotalUpgradeMessages + firmwareProgrammingMessage.TotalMessageCount);
                             UpgradeMessages += firmwareProgrammingMessage.MessageNumber;
                         }
                         else
@@ -286,6 +287,27 @@ namespace Brarenix.Musketeer.Server
 
         internal bool Removed { private get; set; }
         #endregion Properties
+
+        #region Configuration mode
+        /// <summary>
+        /// The number of queued messages other than the configuration-mode command.
+        /// </summary>
+        internal int CountWithoutConfigurationMode()
+        {
+            return ListOfMessages.Count(m => !(m is ConfigurationModeAC825Message));
+        }
+
+        /// <summary>
+        /// Drops the queued configuration-mode commands.
+        /// </summary>
+        internal void DeleteConfigurationModeAC825Message()
+        {
+            foreach (BaseAc825ProtocolMessage msg in ListOfMessages.Where(m => m is ConfigurationModeAC825Message))
+            {
+                Delete(msg);
+            }
+        }
+        #endregion Configuration mode
 
     }
 

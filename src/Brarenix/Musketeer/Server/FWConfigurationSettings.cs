@@ -39,6 +39,46 @@ namespace Brarenix.Musketeer.Server
 			return IsVersionText(version);
 		}
 
+		/// <summary>
+		/// The first AC-825 firmware whose firmware answer carries the processor type (payload offset
+		/// 32) and the SD card state (payload offset 132); Ac825Network reads the number as
+		/// "ac825v20_945" gives 20945.
+		/// </summary>
+		internal const int FirstAC825FirmwareWithSDCardStatus = 20945;
+
+		/// <summary>
+		/// Whether an AC-825 bootloader version is usable.
+		/// </summary>
+		internal static bool BootloadersValidationAC825(string version)
+		{
+			return IsVersionText(version);
+		}
+
+		/// <summary>
+		/// Whether an AC-825 firmware version is usable.
+		/// </summary>
+		internal static bool FirmwaresValidationAC825(string version)
+		{
+			return IsVersionText(version);
+		}
+
+		/// <summary>
+		/// Whether the firmware version of an AC-805 extension is usable.
+		/// </summary>
+		internal static bool FirmwaresValidationAC805(string version)
+		{
+			return IsVersionText(version);
+		}
+
+		/// <summary>
+		/// Whether an AC-825 panel with this firmware reports its SD card state.
+		/// </summary>
+		internal static bool SDCardStatusFWValidationAC825(string version)
+		{
+			int number;
+			return IsVersionText(version) && int.TryParse(version.Replace("ac825v", "").Replace("_", ""), out number) && number >= FirstAC825FirmwareWithSDCardStatus;
+		}
+
 		private static bool IsVersionText(string version)
 		{
 			return !string.IsNullOrEmpty(version) && version.All(c => c >= 0x20 && c < 0x7F) && version.Any(char.IsDigit);

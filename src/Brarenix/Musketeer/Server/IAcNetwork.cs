@@ -34,6 +34,10 @@ namespace Brarenix.Musketeer.Server
         event EventHandler<PanelFailedEventArgs> PanelFailed;
         event EventHandler<Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs> PanelFailCanceled;
         event EventHandler<StatusChangedEventArgs> PanelStatusChanged;
+        /// <summary>
+        /// The network's own status changed (eNetworkStatus).
+        /// </summary>
+        event EventHandler<StatusChangedEventArgs> StatusChanged;
         event EventHandler<TimeOutNowEventArgs> TimeOutNow;
         event EventHandler<TransportStateEventArgs> TransportState;
         event EventHandler<Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.FullUploadEventArgs> FullUploadStatus;
@@ -74,10 +78,10 @@ namespace Brarenix.Musketeer.Server
         bool AddMessages(DownloadInfo[] dwn);
         bool AddFirmwareRequest(int pnlid, bool isdouble, eACType eACType);
         bool AddSearchExtensionManualRequset(int pnlid);
-        bool AddUpdateTime(int pnlid, bool automatic);
+        bool AddUpdateTime(int pnlid, bool automatic = false);
         bool AddRequestTime(int pnlid);
         bool AddManualOperation(ManualOperaionInfo manual, int pnlid);
-        bool AddRequestUserStatus(int pnlid, int[] usrs, bool savetodb);
+        bool AddRequestUserStatus(int pnlid, int[] usrs, bool savetodb = false);
         bool AddFullAreaMessage(int pnlid, byte subgrp, bool full, AccAreaInfo acc);
         bool AddFirmwareUpgrade(int pnlid, string firmware);
         /// <summary>

@@ -21,5 +21,18 @@ namespace Brarenix.Musketeer.Server
         /// The time of the last event the panel reported.
         /// </summary>
         DateTime LastEvent { get; set; }
+
+        InOutInfo[] Inputs { get; }
+        InOutInfo[] Outputs { get; }
+        DoorInfo[] Doors { get; }
+        System.Collections.Generic.Dictionary<int, LinksPanelInfo> GlobalLinks { get; }
+
+        /// <summary>
+        /// Re-read the panel's doors, inputs, readers or outputs from the database.
+        /// </summary>
+        void UpdateDoors();
+        void UpdateInputs();
+        void UpdateReaders();
+        void UpdateOutputs();
     }
 }

@@ -81,7 +81,7 @@ namespace Brarenix.Musketeer.Server
                 severityTask.Reset();
                 int seqNumber = 0;
                 int controllerId = 1;
-                bool isAdded = network.AddMessage(new GetLogSeverityMessage(seqNumber, network.Info.ID, controllerId));
+                bool isAdded = network.AddMessage(new GetLogSeverityMessage(seqNumber, network.Info.ID, controllerId, 0));
 
                 if (severityTask.Wait(3000)) return severityTask.Data;
             }

@@ -91,6 +91,27 @@ namespace Brarenix.Musketeer.Server
         public event EventHandler TimerTick;
 
         /// <summary>
+        /// Raised after the engine handled a panel's status change (OnPanelStatusChanged), with the
+        /// panel and its previous status.
+        /// </summary>
+        public event EventHandler<StatusChangedEventArgs> PanelStatusChanged;
+
+        /// <summary>
+        /// Tells the engine's own listeners of a panel status change; a listener's error is logged.
+        /// </summary>
+        private void Fire(StatusChangedEventArgs args)
+        {
+            try
+            {
+                PanelStatusChanged?.Invoke(this, args);
+            }
+            catch (Exception ex)
+            {
+                RILCommonDebug.ErrorLog(ex);
+            }
+        }
+
+        /// <summary>
         /// The facade, as the networks call it through the engine.
         /// </summary>
         internal static ServerDatabase DB => ServerDatabase.Instance;
@@ -154,8 +175,8 @@ namespace Brarenix.Musketeer.Server
             eServerStatus status = eServerStatus.Running;
             try
             {
-                if (NetworksManager.Instance.GetNetworks().Any(n => n.BaseNetInfo.wStatus != (ushort)eNetworkStatus.MainRun) ||
-                    dctHlxNetworks.Values.Any(h => h.Info.wStatus != (ushort)eHlxStatus.MainStatusRun))
+                if (NetworksManager.Instance.GetNetworks().Any(n => IsNetworkInError((eNetworkStatus)n.Info.wStatus)) ||
+                    dctHlxNetworks.Values.Any(h => h.Info.wStatus != (ushort)eHlxStatus.Running && h.Info.wStatus != (ushort)eHlxStatus.Disabled))
                 {
                     status = eServerStatus.RunningErrors;
                 }
@@ -166,6 +187,27 @@ namespace Brarenix.Musketeer.Server
             }
             SystemState.ServerStatus = status;
             return status;
+        }
+
+        /// <summary>
+        /// The network states that mean the network does not work as configured.
+        /// </summary>
+        private static bool IsNetworkInError(eNetworkStatus status)
+        {
+            switch (status)
+            {
+                case eNetworkStatus.HasFail:
+                case eNetworkStatus.WrongAddr:
+                case eNetworkStatus.Disconnected:
+                case eNetworkStatus.ConnectionError:
+                case eNetworkStatus.Error:
+                case eNetworkStatus.ErrorNotUsed:
+                case eNetworkStatus.PORT_ALREADY_IN_USE:
+                case eNetworkStatus.PORT_ALREADY_IN_USE_BY_OTHER_DEVICE:
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         /// <summary>

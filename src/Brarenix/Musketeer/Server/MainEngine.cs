@@ -457,7 +457,7 @@ namespace Brarenix.Musketeer.Server
                     }
                     else if (info is Ac825NetworkInfo net825Info)
                     {
-                        this._networkManagment.AddNetwork(net825Info, bNotAnAddWizard: false);
+                        this._networkManagment.AddNetwork(net825Info, init: false);
                     }
                 }
                 // License limits are checked after all networks are registered, since the check

@@ -67,7 +67,7 @@ namespace Brarenix.Musketeer.Server
 						// and a short message only touches the first inputs.
 						for (int i = 0; i < inputManualMessage.Operations.Length && i < panel.Inputs.Length; i++)
 						{
-							if (inputManualMessage.Operations[i] != eManualOperationType.NoChange)
+							if ((eManualOperationType)inputManualMessage.Operations[i] != eManualOperationType.NoChange)
 							{
 								InOutInfo info = panel.Inputs[i];
 								arrInputManual.Add(info);
@@ -91,7 +91,7 @@ namespace Brarenix.Musketeer.Server
 
 						for (int i = 0; i < outputManualMessage.Operations.Length && i < arrPanelOutputsDoors.Length; i++)
 						{
-							if (outputManualMessage.Operations[i].OpType != eManualOperationType.NoChange)
+							if ((eManualOperationType)outputManualMessage.Operations[i].OpType != eManualOperationType.NoChange)
 							{
 								InOutInfo info = arrPanelOutputsDoors[i];
 								arrOutputManual.Add(info);
@@ -116,7 +116,7 @@ namespace Brarenix.Musketeer.Server
 						// outputs.
 						for (int i = 0; i < readerManualMessage.Operations.Length && i < panel.Readers.Length; i++)
 						{
-							if (readerManualMessage.Operations[i] != eReaderOperationType.NormalActivity)
+							if ((eReaderOperationType)readerManualMessage.Operations[i] != eReaderOperationType.NormalActivity)
 							{
 								ReaderInfo info = panel.Readers[i];
 								arrReaderManual.Add(info);
@@ -240,7 +240,7 @@ namespace Brarenix.Musketeer.Server
 				DB.Instance.UpdatePanelStatus(panel);
 
 				// Fire event
-				Fire(new StatusChangedEventArgs(panel, args.fullLog));
+				Fire(new StatusChangedEventArgs(panel, args.PrevStatus));
 
 				ServerRemoting.FirePanelStatusEvent(AC215Commands.DeviceStatusChanged, panel);
 

@@ -494,9 +494,9 @@ namespace Brarenix.Musketeer.Server
 
                 // The database is written only when the DB version or the firmware version differs
                 // from the previous state, which avoids a write on every information packet.
-                if (args.Entity.fDBVersion != args.PreviousState.fDBVersion || args.Entity.tFWVersion != args.PreviousState.tFWVersion)
+                if (((AbstractHlxPanelInfo)args.Entity).fDBVersion != args.PreviousState.fDBVersion || ((AbstractHlxPanelInfo)args.Entity).tFWVersion != args.PreviousState.tFWVersion)
                 {
-                    DB.Instance.UpdateHlxPanelInfoVersion(args.Entity);
+                    DB.Instance.UpdateHlxPanelInfoVersion((AbstractHlxPanelInfo)args.Entity);
                 }
 
                 ServerRemoting.FireHlxPanelInformationReceived(args);

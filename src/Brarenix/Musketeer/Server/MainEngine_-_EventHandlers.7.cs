@@ -252,7 +252,7 @@ namespace Brarenix.Musketeer.Server
 
                 // The timeout forwarded to clients carries only the command and the network id of
                 // the message that timed out.
-                ServerRemoting.FireHlxTimeOutNow(new HlxTimeoutEventArgs(((BaseHlxMessage)args.Message).Command, args.Message.NetworkId));
+                ServerRemoting.FireHlxTimeOutNow(new HlxTimeoutEventArgs(((BaseHlxMessage)args.SentMessage).Command, args.SentMessage.NetworkId));
             }
             catch (Exception ex)
             {

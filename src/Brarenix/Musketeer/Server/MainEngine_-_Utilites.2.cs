@@ -172,7 +172,7 @@ namespace Brarenix.Musketeer.Server
 
                 eEventCategory peCategory = (eEventCategory)evnt_pnl.iEventType;
 
-                switch (evnt_pnl.iEventType)
+                switch ((UInt16)evnt_pnl.iEventType)
                 {
                     // Card, door and PC-access events mean the panel is operating normally, so
                     // configuration mode is cleared for the network.

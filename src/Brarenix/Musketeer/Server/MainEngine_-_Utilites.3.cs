@@ -104,7 +104,7 @@ namespace Brarenix.Musketeer.Server
 
                 // The decoded card is replaced by the stored card and may become null when it is
                 // not in the database; callers receive that through the ref parameter.
-                card = DB.Instance.GetCardByCodes(card.iCardCode, card.iSiteCode, card.eCardType, card.iFacilityCodeSecond, card.iIssueNumber);
+                card = DB.Instance.GetCardByCodes(card.iCardCode, card.iSiteCode, (byte)card.eCardType, card.iFacilityCodeSecond, card.iIssueNumber);
                 if (card != null && card.IdEmpNum > 0)
                 {
                     evnt_pnl.IdEmpNum = card.IdEmpNum;

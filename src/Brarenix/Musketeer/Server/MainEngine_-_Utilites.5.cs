@@ -24,6 +24,7 @@ using Brarenix.Bio.SDK9000.Network;
 using Brarenix.Bio.SDK8000;
 
 using Timer = System.Threading.Timer;
+using SendSpecialRequestsMessage = Brarenix.Musketeer.Server.Messages.Protocol825.SendSpecialRequestsMessage;
 
 namespace Brarenix.Musketeer.Server
 {
@@ -38,7 +39,7 @@ namespace Brarenix.Musketeer.Server
       {
          // for all links whith source in     
          foreach (LinksPanelInfo link in pnl.GlobalLinks.Values.Where(link => link.eSourceType == eLinkSorce.eLinkSource_InOut &&
-            link.wSource - eLinkSource.FIRST_INPUT == input.IdInOut && // and source is the same
+            link.wSource - (int)eLinkSource.FIRST_INPUT == input.IdInOut && // and source is the same
             link.eDestinationType == eLinkDestination.eLinkDest_Panel && // and destination is panel
             TimezoneChecker.Instance.IsTimezoneNow(link.IdTimeZone)))  // and current link is applicable
          {

@@ -189,7 +189,7 @@ namespace Brarenix.Musketeer.Server
                                             }
                                             else
                                             {
-                                                var licensePlate = WiegandToLicensePlateConverter.ConvertWiegandToLicensePlate(eventArgs.IdReader, eventArgs.iCardCode);
+                                                var licensePlate = WiegandToLicensePlateConverter.ConvertWiegandToLicensePlate(eventArgs.IdReader, (long)eventArgs.iCardCode);
                                                 if (!string.IsNullOrEmpty(licensePlate))
                                                 {
                                                     var cardType = NetworkBase.CredentialTypes[5].tDesc;

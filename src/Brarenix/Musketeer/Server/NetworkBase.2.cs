@@ -240,6 +240,28 @@ namespace Brarenix.Musketeer.Server
         private static void SetReaderFormats(Dictionary<int, ReaderFormatInfo> value) => readerFormats = value;
 
         /// <summary>
+        /// The credential types by id, as UpdateCredentialTypes last loaded them.
+        /// </summary>
+        internal static Dictionary<int, CredentialTypeInfo> CredentialTypes { get; } = new Dictionary<int, CredentialTypeInfo>();
+
+        public static void UpdateCredentialTypes(IEnumerable<CredentialTypeInfo> infos)
+        {
+            lock (CredentialTypes)
+            {
+                CredentialTypes.Clear();
+                if (infos != null)
+                    foreach (CredentialTypeInfo info in infos)
+                        CredentialTypes[info.ID] = info;
+            }
+        }
+
+        /// <summary>
+        /// Whether the SD-card events (type 160) have a meter of their own, so the Total meter
+        /// leaves them out. Off: they count in Total.
+        /// </summary>
+        internal static bool MetricsIncludeSDCardType { get; set; }
+
+        /// <summary>
         /// Carries the parity flag of one tick; it is set only through the constructor.
         /// </summary>
         protected class NetworkTimerEventArgs : EventArgs
@@ -275,7 +297,8 @@ namespace Brarenix.Musketeer.Server
             RealTimeClock = 15,
             CardCode = 16,
             AnswerFirmwareAck = 17,
-            DownloadHEXfileAC825Extensions = 18
+            DownloadHEXfileAC825Extensions = 18,
+            MCU_Type = 19
         }
     }
 }

@@ -265,15 +265,13 @@ namespace Brarenix.Musketeer.Server
     /// <summary>
     /// A panel answered a challenge with its password.
     /// </summary>
-    public sealed class PanelPasswordEventArgs : EventArgs
+    public sealed class PanelPasswordEventArgs : AnswerAck80EventArgs
     {
-        internal PanelPasswordEventArgs(BaseAcProtocolMessage msg, string password)
+        internal PanelPasswordEventArgs(BaseAcProtocolMessage msg, string password) : base(msg)
         {
-            Message = msg;
             Password = password;
         }
 
-        internal BaseAcProtocolMessage Message { get; private set; }
         public string Password { get; private set; }
     }
 }

@@ -181,7 +181,7 @@ namespace Brarenix.Musketeer.Server
                         {
                             Network network = NetworksManager.Instance.GetNetwork(info.IdNetwork) as Network;
                             if (network != null)
-                                network.InsertPanel((PanelInfo)info);
+                                network.InsertPanel((PanelInfo)info, false);
                         }
                         else if (info is Ac825PanelInfo || info is PanelExt825Info)
                         {
@@ -746,7 +746,7 @@ namespace Brarenix.Musketeer.Server
         /// Sends one full-area message per distinct panel that owns a reader of the area. Panels
         /// that no registered network holds are skipped.
         /// </summary>
-        internal void SendFullAreaMessage(AccAreaInfo acc, byte subgrp, bool full)
+        internal void SendFullAreaMessage(AccAreaInfo acc, byte subgrp, bool full = false)
         {
             RILShared.RILCommonDebug.DBG("SendFullAreaMessage " + acc.tDescCarParking + " " + subgrp + " " + full);
             int[] pnlids = acc.AreaReaders.Select(r => r.IdPanel).Distinct().ToArray();

@@ -86,7 +86,7 @@ namespace Brarenix.Musketeer.Server
                 return RILCommonDebug.GetCallerFunction(1) != RILCommonDebug.GetCallerFunction(2) ? GetEmployeeInfoByNumber(empnum) : null;
             }
         }
-        public EmployeeInfo GetEmployeeByNumber(int empnum,bool pic)
+        public EmployeeInfo GetEmployeeByNumber(int empnum,bool pic = false)
         {
             EnsureReadyAndTrack("GetEmployeeByNumber");
             try

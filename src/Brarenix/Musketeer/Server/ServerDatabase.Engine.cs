@@ -272,6 +272,19 @@ namespace Brarenix.Musketeer.Server
 
 		#endregion
 
+		#region Messages
+
+		/// <summary>
+		/// Writes a system message of the server about an entity, with one description for both
+		/// languages and no panel.
+		/// </summary>
+		public void InsertMessageForm(string action, string actioneng, string entitiy, string entitiyeng, string desc)
+		{
+			InsertMessageForm(action, actioneng, entitiy, entitiyeng, desc, desc, 0);
+		}
+
+		#endregion
+
 		#region Cameras
 
 		/// <summary>

@@ -66,6 +66,8 @@ namespace Brarenix.Musketeer.Server
         {
           // Naming the main thread makes its entries identifiable in logs.
           System.Threading.Thread.CurrentThread.Name = CryptoHelper.LookupString(89382);
+          // Ctrl+C (SIGINT) at the console stops the server cleanly instead of killing it.
+          Console.CancelKeyPress += (sender, e) => { e.Cancel = true; ServerRoot.Stop = true; };
           try
           {
             RILCommonDebug.DBG(CryptoHelper.LookupString(89394) + PortListner.GetLocalIP() + CryptoHelper.LookupString(89460), false, CryptoHelper.LookupString(89276), CryptoHelper.LookupString(89288));

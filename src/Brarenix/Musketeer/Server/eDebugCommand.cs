@@ -5,5 +5,6 @@ namespace Brarenix.Musketeer.Server
 	/// </summary>
 	public enum eDebugCommand
 	{
+		ChangeBaudrate
 	}
 }

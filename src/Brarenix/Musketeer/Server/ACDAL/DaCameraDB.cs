@@ -18,6 +18,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public event System.EventHandler<EntityEventArgs> DahuaRecording;
 
+		/// <summary>
+		/// Deletes the stored events of a camera.
+		/// </summary>
+		public void DeleteCameraEvents(int id)
+		{
+			EventDB.Instance.DeleteCameraEvents(id, (byte)eEventLocation.Dahua);
+		}
+
 		public DahuaCameraInfo GetDahuaCameraById(int id)
 		{
 			return SelectById<DahuaCameraInfo>(EntityTypeTable(typeof(DahuaCameraInfo)), id);

@@ -170,6 +170,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
+		/// Deletes the events of a camera from one source (eEventLocation): camera ids of different
+		/// kinds overlap, and the source tells them apart.
+		/// </summary>
+		public void DeleteCameraEvents(int cameraId, byte source)
+		{
+			int[] ids = Query(r => (EventPanelInfo)Deserialize((byte[])r["Data"]), "SELECT Data FROM Events WHERE CameraId = @p0", cameraId)
+				.Where(e => e.iEventSource == source).Select(e => e.ID).ToArray();
+			foreach (int id in ids)
+				Delete("Events", "ID = @p0", id);
+		}
+
+		/// <summary>
 		/// Deletes the events dated before dt, or every event when hasdate is false.
 		/// </summary>
 		public void DeleteEvent(bool hasdate, DateTime dt)

@@ -14,5 +14,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			return GetFreeID<InterlockGroupInfo>();
 		}
+
+		public InterlockGroupInfo[] GetInterlockGroups()
+		{
+			return Select<InterlockGroupInfo>(EntityTypeTable(typeof(InterlockGroupInfo)));
+		}
+
+		/// <summary>
+		/// The interlock group of this id, or null.
+		/// </summary>
+		public InterlockGroupInfo GetInterlockGroupByID(int id)
+		{
+			return SelectById<InterlockGroupInfo>(EntityTypeTable(typeof(InterlockGroupInfo)), id);
+		}
 	}
 }

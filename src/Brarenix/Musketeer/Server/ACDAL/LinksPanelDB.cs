@@ -30,9 +30,25 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			return SelectById<LinksPanelInfo>("LinksPanel", id);
 		}
 
+		/// <summary>
+		/// The links of a panel whose source is the code source.
+		/// </summary>
+		public LinksPanelInfo[] GetLinksPanelBySource(int idPanel, byte source)
+		{
+			return Select<LinksPanelInfo>("LinksPanel", "IdPanel = @p0", idPanel).Where(l => l.wSource == source).ToArray();
+		}
+
+		/// <summary>
+		/// Stores a changed link.
+		/// </summary>
+		public void UpdateLinksPanel(LinksPanelInfo info)
+		{
+			Save("LinksPanel", info, "IdPanel", info.IdPanel);
+		}
+
 		private LinksPanelInfo[] GetAlarms(int iSource, int iEvent, int iPanel)
 		{
-			return Select<LinksPanelInfo>("LinksPanel", "IdPanel = @p0", iPanel).Where(l => l.bAlarm && l.wSource == iSource && l.eEvent == iEvent).ToArray();
+			return Select<LinksPanelInfo>("LinksPanel", "IdPanel = @p0", iPanel).Where(l => l.bAlarm && l.wSource == iSource && (int)l.eEvent == iEvent).ToArray();
 		}
 
 		/// <summary>

@@ -49,6 +49,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			if (info.ID > 0 && CheckTimeZone(info.ID))
 				info.ID = 0;
+			// Ids 1 and 2 are "never" and "always", which TimezoneChecker answers without a row:
+			// a stored zone starts at 3.
+			if (info.ID <= 0)
+				info.ID = Math.Max(3, Convert.ToInt32(Scalar("SELECT IFNULL(MAX(ID), 0) + 1 FROM Timezones")));
 			int id = Save("Timezones", info);
 			QueueForPanels(id);
 			return id;

@@ -12,12 +12,20 @@ namespace Brarenix.Musketeer.Server.ACDAL
 	{
 		protected override string[] Schema
 		{
-			get { return new[] { EntityTable("VehicleAccessGroups") }; }
+			get { return new[] { EntityTable("VehicleAccessGroups"), EntityTable("VehicleAccessGrpCameraTZ", "IdAccessGroup INTEGER NOT NULL") }; }
 		}
 
 		public override int GetFreeID()
 		{
 			return FreeId("VehicleAccessGroups");
+		}
+
+		/// <summary>
+		/// The cameras and time zones of a vehicle access group, by id.
+		/// </summary>
+		public VehicleAccessGrpCameraTZInfo[] GetCameraTZByAcc(int idAccessGroup)
+		{
+			return Select<VehicleAccessGrpCameraTZInfo>("VehicleAccessGrpCameraTZ", "IdAccessGroup = @p0", idAccessGroup);
 		}
 	}
 }

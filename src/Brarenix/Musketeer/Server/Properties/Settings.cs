@@ -15,5 +15,13 @@ namespace Brarenix.Musketeer.Server.Properties
         [ApplicationScopedSetting]
         [DefaultSettingValue("False")]
         public bool ConfigModeEnable => (bool)this["ConfigModeEnable"];
+
+        /// <summary>
+        /// How long an AC-825 panel stays in configuration mode without the server (the byte its
+        /// configuration carries); Ac825Network falls back to 15 when the setting can't be read.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("15")]
+        public byte ConfigModeTimeout => (byte)this["ConfigModeTimeout"];
     }
 }

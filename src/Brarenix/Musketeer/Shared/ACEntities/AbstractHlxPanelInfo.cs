@@ -43,5 +43,18 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		{
 			return (byte)((value << 4) | (value >> 4));
 		}
+
+		/// <summary>
+		/// The model of the panel as it reports itself (PanelInformation).
+		/// </summary>
+		public eHLXPanelType eHLXPanelType;
+
+		/// <summary>
+		/// The reason the panel gave for an answer other than ACK, as the message details show it.
+		/// </summary>
+		public string HlxAcknowledgeResponse(eHlxAcknowledgeResponse response)
+		{
+			return response.ToString();
+		}
 	}
 }

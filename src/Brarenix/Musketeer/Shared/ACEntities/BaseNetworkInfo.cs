@@ -69,5 +69,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Whether the network is kept from the lists of clients (GetNetworks).
 		/// </summary>
 		public bool bHidden;
+
+		/// <summary>
+		/// When a dial-up network last connected; NOT_CONNECTED while it is not connected.
+		/// </summary>
+		public DateTime dtConnected = NOT_CONNECTED;
+		public static readonly DateTime NOT_CONNECTED = DateTime.MinValue;
 	}
 }

@@ -147,5 +147,26 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The inputs of the panel.
 		/// </summary>
 		public InOutInfo[] Inputs = new InOutInfo[0];
+
+		/// <summary>
+		/// The panel's outputs in slot order, as a manual output operation addresses them: an output that
+		/// opens a door is named by the door (a copy of the output with the door's description).
+		/// </summary>
+		public InOutInfo[] PanelOutputsAndDoorArrray(InOutInfo[] outputs, DoorInfo[] doors)
+		{
+			var result = new InOutInfo[outputs == null ? 0 : outputs.Length];
+			for (int i = 0; i < result.Length; i++)
+			{
+				InOutInfo output = outputs[i];
+				DoorInfo door = doors == null ? null : Array.Find(doors, d => d != null && output != null && d.IdOutput == output.ID);
+				if (door != null)
+				{
+					output = (InOutInfo)output.Clone();
+					output.tDesc = door.tDesc;
+				}
+				result[i] = output;
+			}
+			return result;
+		}
 	}
 }

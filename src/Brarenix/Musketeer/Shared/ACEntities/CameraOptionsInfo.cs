@@ -19,5 +19,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The client PC the options are for.
 		/// </summary>
 		public string tPcName = string.Empty;
+
+		/// <summary>
+		/// Whether the client pops the camera up on motion, and whether it shows live video there (else a
+		/// snapshot).
+		/// </summary>
+		public bool bPopupMotion;
+		public bool bLiveVideo;
 	}
 }

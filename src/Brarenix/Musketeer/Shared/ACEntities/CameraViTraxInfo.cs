@@ -41,5 +41,23 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The delay before a plate reader opens the gate, in seconds with tenths.
 		/// </summary>
 		public double dOpenGateDelay;
+
+		/// <summary>
+		/// The camera's name on its ViTrax server.
+		/// </summary>
+		public string tCameraIdent = string.Empty;
+
+		/// <summary>
+		/// Whether a snapshot is taken when the camera sees motion.
+		/// </summary>
+		public bool bMotionSnapshot;
+
+		/// <summary>
+		/// The camera's events' source (iEventSource): the channel of its network.
+		/// </summary>
+		public byte GetEventSource()
+		{
+			return (byte)(bChanelB ? eEventLocation.ViTraxChannelB : eEventLocation.ViTraxChannelA);
+		}
 	}
 }

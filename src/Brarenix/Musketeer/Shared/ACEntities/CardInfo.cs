@@ -68,5 +68,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The credential type (eCardType).
 		/// </summary>
 		public byte CredentialType;
+
+		/// <summary>
+		/// Whether card numbers are shown in hexadecimal; the engine sets it from the settings.
+		/// </summary>
+		public static bool HexValue;
 	}
 }

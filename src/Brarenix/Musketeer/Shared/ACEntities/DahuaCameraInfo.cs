@@ -10,5 +10,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	{
 
 		public bool IsMotionDetection;
+
+		/// <summary>
+		/// The camera's channel on its recorder.
+		/// </summary>
+		public int Channel;
+
+		/// <summary>
+		/// Whether a snapshot is taken when the camera sees motion.
+		/// </summary>
+		public bool SaveSnapshot;
 	}
 }

@@ -62,5 +62,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public int iCamera;
 
 		public DateTime dtVitraxRecording;
+
+		/// <summary>
+		/// What the clients do with the camera when the door opens: 1 live view (when a warning
+		/// of the door has popups), 2 popup window.
+		/// </summary>
+		public byte iCameraOption;
 	}
 }

@@ -14,5 +14,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The client computer that shows the warning.
 		/// </summary>
 		public string tPCName = string.Empty;
+
+		/// <summary>
+		/// Whether the warning pops up on the client computer.
+		/// </summary>
+		public bool bPopupEnabled;
 	}
 }

@@ -134,6 +134,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public DoorInfo Door;
 
 		/// <summary>
+		/// The warnings set up for the door of the event.
+		/// </summary>
+		public DoorWarningInfo[] DoorWarnings;
+
+		/// <summary>
 		/// The snapshot taken for the event by its camera.
 		/// </summary>
 		public CameraSnapshotsInfo CameraSnapshot;
@@ -167,9 +172,37 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 				case eEventCategory.CanvasCardAccessDenied:
 				case eEventCategory.EC_ACCESS_DENIED:
 				case eEventCategory.PINUnAuthorized:
+				case (eEventCategory)eEventTypeDenied.AccessDeniedVehicle:
 					return true;
 				default:
 					return false;
+			}
+		}
+
+		/// <summary>
+		/// Whether the event is an access event: a granted access or a denial.
+		/// </summary>
+		public bool IsAccessEvent()
+		{
+			switch ((eEventCategory)iEventType)
+			{
+				case eEventCategory.AccessAuthorized:
+				case eEventCategory.AccessAuthorizedWithoutCard:
+				case eEventCategory.AccessGranted:
+				case eEventCategory.AccessPINAuthorized:
+				case eEventCategory.ECAccess:
+				case eEventCategory.ECAccess_Recorded:
+				case eEventCategory.ECAccess_WithOutVideoRecord:
+				case eEventCategory.ECPinAccess:
+				case eEventCategory.ECPinAccessWithoutSlot:
+				case eEventCategory.ECPinAccessWithoutSlotGAndFReq:
+				case eEventCategory.EC_CARPARKING_GRANTED:
+				case eEventCategory.EC_CARPARKING_GRANTED_FULL:
+				case eEventCategory.EC_CREDENTIAL_GRANTED:
+				case eEventCategory.EC_REQUEST_POINT_GRANTED:
+					return true;
+				default:
+					return IsAccessDeniedEvent();
 			}
 		}
 

@@ -23,5 +23,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public byte wStatus;
 
 		public bool bMotionDetector;
+
+		/// <summary>
+		/// Whether a snapshot is taken when the camera sees motion.
+		/// </summary>
+		public bool bMotionSnapshot;
 	}
 }

@@ -19,5 +19,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		public int IdPanel;
 
 		public string tPCName = string.Empty;
+
+		/// <summary>
+		/// Whether the link activates the camera on the PC.
+		/// </summary>
+		public bool bCamera;
 	}
 }

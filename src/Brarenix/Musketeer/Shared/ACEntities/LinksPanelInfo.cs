@@ -12,9 +12,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
 		public int iPriority;
 
-		public byte eEvent;
+		public eEventType eEvent;
 
-		public byte eDestinationType;
+		public eLinkDestination eDestinationType;
 
 		public byte wDestination;
 

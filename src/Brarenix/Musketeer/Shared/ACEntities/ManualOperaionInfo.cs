@@ -42,5 +42,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The user (employee id) whose antipassback is forgiven.
 		/// </summary>
 		public int UserID;
+
+		/// <summary>
+		/// The panel of the operation (a mass operation names each panel here).
+		/// </summary>
+		public int IdPanel;
 	}
 }

@@ -56,5 +56,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Whether the network is reached through a modem.
 		/// </summary>
 		public bool IsModemNetwork => wType == eNetworkType.Modem;
+
+		/// <summary>
+		/// The id of the network the server dials a panel through for a phone call of its own; the
+		/// database never gives it to a network.
+		/// </summary>
+		public const int PHONE_NETWORK = -1;
 	}
 }

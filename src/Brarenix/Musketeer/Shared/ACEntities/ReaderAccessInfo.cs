@@ -14,5 +14,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The workstation.
 		/// </summary>
 		public string tPCName = string.Empty;
+
+		/// <summary>
+		/// Whether a client pops the reader's camera up on its events.
+		/// </summary>
+		public bool bPopupEnabled;
 	}
 }

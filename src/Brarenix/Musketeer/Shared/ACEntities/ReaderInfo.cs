@@ -97,5 +97,20 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The reader type of the second technology of a dual reader.
 		/// </summary>
 		public byte eReader2;
+
+		/// <summary>
+		/// Whether the camera of the reader acts on granted access events.
+		/// </summary>
+		public bool bCameraGranted;
+
+		/// <summary>
+		/// Whether the camera of the reader acts on recorded (type 25) and on other denied access
+		/// events, and on logged car-park passages.
+		/// </summary>
+		public bool bCameraRecorded;
+
+		public bool bCameraDenied;
+
+		public bool bCameraLogged;
 	}
 }

@@ -75,5 +75,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// Whether the TimeKeeper synchronisation runs.
 		/// </summary>
 		public bool bTimeKeeper;
+
+		/// <summary>
+		/// Whether card numbers are shown in hexadecimal (CardInfo.HexValue).
+		/// </summary>
+		public bool bHEXACardsPresentation;
 	}
 }

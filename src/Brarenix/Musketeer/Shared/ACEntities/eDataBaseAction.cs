@@ -21,6 +21,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		ClearingEvents,
 		Shrinking,
 		Copying,
-		Restart
+		Restart,
+		Disconnected
 	}
 }

@@ -5,6 +5,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	/// </summary>
 	public enum eEventLocation : byte
 	{
+		ViTraxChannelA = 0,
+		ViTraxChannelB = 1,
+		HikVision = 2,
 		Dahua = 3,
 	}
 }

@@ -5,5 +5,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	/// </summary>
 	public enum eHikVisionCommand
 	{
+		StartMotionDetect,
+		StopMotionDetect,
+		StartRecord,
+		StopRecord
 	}
 }

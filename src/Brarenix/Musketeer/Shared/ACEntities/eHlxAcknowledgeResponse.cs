@@ -12,6 +12,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		WrongAuthorizationCode,
 		WrongData,
 		Busy,
-		NotSupported
+		NotSupported,
+		ACK = OK
 	}
 }

@@ -8,5 +8,22 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public enum eHlxActions
 	{
+		// Read from the panel (ServerDatabase.SendRequest).
+		PathwayInformation,
+		FullPanelInformation,
+		ZoneInformation,
+		EnrollingInformation,
+		SecurityConfiguration,
+		CommunicationConfiguration,
+		AutomationConfiguration,
+		MessagesConfiguration,
+
+		// Written to the panel (ServerDatabase.SendUpdate).
+		DownloadInfo,
+		EnrollingDownload,
+		SecurityInfoDownload,
+		CommDownload,
+		AutomationConfig,
+		MessagesConfig
 	}
 }

@@ -31,6 +31,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		SpecialRequests,
 
 		// Output operations the engine makes itself (auto-open, plate readers, HLX links).
-		FORCE_OPEN_OUTPUT = Outputs, MANUAL_OPEN_DOOR = Outputs, OpenDoor = Outputs, SetActionState = Outputs
+		OutPut = Outputs, FORCE_OPEN_OUTPUT = Outputs, MANUAL_OPEN_DOOR = Outputs, OpenDoor = Outputs, SetActionState = Outputs
 	}
 }

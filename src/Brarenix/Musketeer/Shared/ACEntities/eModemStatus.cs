@@ -13,6 +13,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		ConnectFailed,
 		StartDisconnecting,
 		Disconnected,
-		DisconnectFailed
+		DisconnectFailed,
+		Hangup,
+		ResetModem
 	}
 }

@@ -35,6 +35,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// The names the AC-825 network uses.
 		/// </summary>
 		Enabled = Active, NetworkStatusConnected = Active, NetworkStatusConnect = Connecting,
-		NetworkStatusDisconnected = Disconnected, Failed = HasFail, Off = Stopped
+		NetworkStatusDisconnected = Disconnected, Failed = HasFail, Off = Stopped,
+		/// <summary>
+		/// The names the engine uses; the port conflicts are their own.
+		/// </summary>
+		ConnectionOpened = Active, ConnectionNotOpen = Disconnected, ErrorOpeningSocket = ConnectionError, NetworkDisabled = Disabled,
+		PORT_ALREADY_IN_USE = ErrorNotUsed + 1, PORT_ALREADY_IN_USE_BY_OTHER_DEVICE
 	}
 }

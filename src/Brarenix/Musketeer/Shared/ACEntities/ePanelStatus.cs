@@ -39,6 +39,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// version of an extension is updated it is Upgrade. The others are its own.
 		/// </summary>
 		StatusNormal = Normal, StatusUpdatingVersion = Upgrade,
-		FW_programming, Program_Extensions, FirmwareVerifed, ConfigurationMode, NeedConfiguration, DownloadCards, DownloadTimeZones
+		FW_programming, Program_Extensions, FirmwareVerifed, ConfigurationMode, NeedConfiguration, DownloadCards, DownloadTimeZones,
+		// The states of a change of the panel the engine follows.
+		Detected, ChangeStarted, ChangePending, FactoryReset
 	}
 }

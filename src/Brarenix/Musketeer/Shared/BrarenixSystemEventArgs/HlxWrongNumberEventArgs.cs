@@ -27,5 +27,10 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 		public eHlxCommands Command { get; private set; }
 
 		public int ID { get; private set; }
+
+		/// <summary>
+		/// The block the panel asked for (Number).
+		/// </summary>
+		public int BlockNumber { get { return Number; } }
 	}
 }

@@ -24,5 +24,15 @@ namespace Brarenix.Musketeer.Shared.BrarenixSystemEventArgs
 			this.ent = ent;
 			this.id = id;
 		}
+
+		/// <summary>
+		/// The message written (ent), or null when the event is of another kind.
+		/// </summary>
+		public MessageInfo Message { get { return ent as MessageInfo; } }
+
+		/// <summary>
+		/// When the message was written.
+		/// </summary>
+		public DateTime Date { get { return Message != null ? Message.dtDate : DateTime.MinValue; } }
 	}
 }

@@ -46,6 +46,28 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
         }
 
         /// <summary>
+        /// Checks the hardware code an AC-825 answer reports for a panel and sets the panel's model
+        /// from it: for the AC-825 itself the low bits of its type byte, 0 to 3 for AC_8250_25 to
+        /// AC_8265_28; for an extension the low nibble of its record, 1 to 4 for Ext_AC825_D to
+        /// Ext_AC825_P (PanelTypeAC825). Any other code leaves the model and fails. The AC-825
+        /// reports no IO/DO board, so board is not read.
+        /// </summary>
+        public override bool ValidUploadDataHardware(int hard, int board, BasePanelInfo panUpl)
+        {
+            if (panUpl is PanelExt825Info)
+            {
+                if (hard < (int)PanelTypeAC825.Ext825_D805 || hard > (int)PanelTypeAC825.Ext825_P805)
+                    return false;
+                panUpl.wACType = (eACType)((int)eACType.Ext_AC825_D + hard - (int)PanelTypeAC825.Ext825_D805);
+                return true;
+            }
+            if (hard < 0 || hard > eACType.AC_8265_28 - eACType.AC_8250_25)
+                return false;
+            panUpl.wACType = (eACType)((int)eACType.AC_8250_25 + hard);
+            return true;
+        }
+
+        /// <summary>
         /// The run ticket the frame is sent under. Null sends it under the base key.
         /// </summary>
         public byte[] Ticket { get; set; }
@@ -106,10 +128,10 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             {
                 if (offset + 10 > Data.Length)
                     break;
-                Data[offset] = link.eEvent;
+                Data[offset] = (byte)link.eEvent;
                 if (!link.bGlobalOutput || link.eOperation == eOperationLink.APB)
                 {
-                    Data[offset + 1] = link.eDestinationType;
+                    Data[offset + 1] = (byte)link.eDestinationType;
                     Data[offset + 2] = link.wDestination;
                     Data[offset + 3] = (byte)link.eOperation;
                 }
