@@ -69,6 +69,9 @@ namespace Stubs.Ac215
 
 		public SimRequest[] Received(byte cmd) { lock (sync) return Requests.Where(r => r.Command == cmd).ToArray(); }
 
+		/// <summary>Every request received so far (a copy: Requests grows while the server polls).</summary>
+		public SimRequest[] Received() { lock (sync) return Requests.ToArray(); }
+
 		public byte[] Feed(byte[] data, int count)
 		{
 			var output = new List<byte>();

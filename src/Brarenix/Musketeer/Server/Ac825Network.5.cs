@@ -1071,6 +1071,8 @@ namespace Brarenix.Musketeer.Server
 							{
 								SendAnswer(new KeepAliveAckMessage(buff[pos + 9 + (buff.bEventByffer ? 6 : 0)], (int)TAccessNetworkStatuses.SHORT, Ac825PanelInfo.IdHardware825) { PanelType = (Messages.Protocol.PanelType)(buff[pos + 7] & 0x0F), PanelTypeAC825 = (Messages.Protocol.PanelTypeAC825)(buff[pos + 7] & 0x10) });
 							}
+							if (buff.IsMainBuffer && msgLastCommand.ExpectedResponse == AC215Commands.KeepAlive)
+								p?.Delete(msgLastCommand);
 							break;
 						case AC215Commands.Nack:
 							string resp = null;

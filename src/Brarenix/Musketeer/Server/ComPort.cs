@@ -94,7 +94,7 @@ namespace Brarenix.Musketeer.Server
         /// </summary>
         private sealed class RawLine
         {
-            private const int O_RDWR = 2, O_NOCTTY = 0x100, POLLIN = 1, TCSANOW = 0;
+            private const int O_RDWR = 2, O_NOCTTY = 0x100, POLLIN = 1, TCSANOW = 0, EINTR = 4;
             private int fd;
 
             [StructLayout(LayoutKind.Sequential)]
@@ -144,6 +144,8 @@ namespace Brarenix.Musketeer.Server
                 while (length > 0)
                 {
                     int n = (int)write(fd, rest, (IntPtr)length);
+                    if (n < 0 && Marshal.GetLastWin32Error() == EINTR)
+                        continue;
                     if (n < 0)
                         throw new IOException("write failed, errno " + Marshal.GetLastWin32Error());
                     length -= n;
@@ -164,11 +166,16 @@ namespace Brarenix.Musketeer.Server
             {
                 var p = new PollFd { fd = fd, events = POLLIN };
                 int r = poll(ref p, 1, timeout);
+                // The runtime's signals (e.g. the collector's) interrupt a wait: none read yet.
+                if (r < 0 && Marshal.GetLastWin32Error() == EINTR)
+                    return 0;
                 if (fd < 0 || r < 0)
                     return -1;
                 if (r == 0)
                     return 0;
                 int n = (int)read(fd, buffer, (IntPtr)buffer.Length);
+                if (n < 0 && Marshal.GetLastWin32Error() == EINTR)
+                    return 0;
                 return n > 0 ? n : -1;
             }
         }

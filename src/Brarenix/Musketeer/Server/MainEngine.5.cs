@@ -366,6 +366,7 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
+                BioBootstrapService.BioBootstrap();
                 ITerminalsManager service = BioServiceLocator.Instance.Resolve<ITerminalsManager>();
                 service.Start();
             }

@@ -49,6 +49,17 @@ namespace Brarenix.Musketeer.Server
         }
 
         /// <summary>
+        /// The panel's number of an event: its 2 or 3 bytes, most significant first (0 for none).
+        /// </summary>
+        internal static int EventNumber(byte[] evntNum)
+        {
+            int num = 0;
+            foreach (byte b in evntNum ?? new byte[0])
+                num = (num << 8) | b;
+            return num;
+        }
+
+        /// <summary>
         /// The meter that counts the panel's events: the panel's name (empty: the event is not
         /// counted).
         /// </summary>

@@ -121,6 +121,8 @@ namespace Brarenix.Musketeer.Server
             ServerRemoting = RemotingServer.Instance;
             dctHlxNetworks = new Dictionary<int, HlxNetwork>();
             tmrMainEngine = new System.Threading.Timer(OnMainEngineTimer, null, Timeout.Infinite, Timeout.Infinite);
+            // Plates sent through LprService reach the engine only while it works (Push).
+            Wcf_Service.LprService.DataReceived += AddLprServiceData;
         }
 
         public void Dispose()

@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Brarenix.Musketeer.LPR_Server;
+using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.DahuaCamera;
 using Brarenix.Musketeer.Shared.HikVisionLib;
+using Brarenix.Musketeer.Shared.PushSDK;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Shared.VitraxLib;
+using Wcf_Service;
 
 namespace Brarenix.Musketeer.Server
 {
@@ -402,6 +407,65 @@ namespace Brarenix.Musketeer.Server
             }
 
             ServerRemoting.FireMotionStatus(new MotionStatusReceivedEventArgs(camera, bStart, opts, eventInfo, snapshotInfo));
+        }
+
+        #endregion
+
+        #region Plate readers of LprService
+
+        /// <summary>
+        /// The plate-code format a plate reader last sent through LprService.
+        /// </summary>
+        private string strLprServicePlateCode;
+
+        /// <summary>
+        /// What a plate reader sent through LprService (LprService.DataReceived): plate data
+        /// (camera name, plate, and the time of recognition, now when left out) goes to the LPR
+        /// manager as a plate the camera's agent recognised; a plate-code format is kept for the
+        /// plates after it.
+        /// </summary>
+        private void AddLprServiceData(object sender, LprDataEventArgs args)
+        {
+            try
+            {
+                if (args.FormatCode != null)
+                    strLprServicePlateCode = args.FormatCode;
+                if (args.Args == null || args.Args.Length < 2)
+                    return;
+
+                CameraViTraxInfo camera = DB.Instance.GetCamerasLPR()?.FirstOrDefault(cam => cam.tDesc == args.Args[0]);
+                if (camera == null)
+                {
+                    RILCommonDebug.DBG("LprService: no plate camera " + args.Args[0]);
+                    return;
+                }
+                DateTime dtRecognized;
+                if (args.Args.Length < 3 || !DateTime.TryParse(args.Args[2], CultureInfo.InvariantCulture, DateTimeStyles.None, out dtRecognized))
+                    dtRecognized = DateTime.Now;
+
+                Push(new BaseVideoMessage(new LprServiceAgent { Info = camera, PlateCode = strLprServicePlateCode },
+                    new PlateList(new[] { new PlateData(args.Args[0], args.Args[1], dtRecognized) }), VideoOperation.LuxriotPlateDetected));
+            }
+            catch (Exception exp)
+            {
+                RILCommonDebug.ErrorLog(exp);
+            }
+        }
+
+        /// <summary>
+        /// The camera a plate reader of LprService named, as the sender of its plates.
+        /// </summary>
+        private sealed class LprServiceAgent : IPlateDetectionAgent
+        {
+            public dynamic Info { get; set; }
+
+            public string PlateCode { get; set; }
+
+            public event EventHandler RecognizedPlateEvent { add { } remove { } }
+
+            public void Close()
+            {
+            }
         }
 
         #endregion

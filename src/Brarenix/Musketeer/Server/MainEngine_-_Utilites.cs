@@ -45,6 +45,7 @@ namespace Brarenix.Musketeer.Server
                     return null;
 
                 eventArgs = NormalizeEventArgsByEventCategory(pnl, evnt, eventArgs);
+                eventArgs.iEventNum = EventNumber(evntNum);
 
                 ConfigurationModeEventsCheck(pnl, eventArgs, configurationMode);
                 var monitorType = MonitorType(pnl, eventArgs);

@@ -40,6 +40,7 @@ namespace Brarenix.Musketeer.Server
 		private ModemCommand mcmCommand = ModemCommand.Nothing;
 		private DateTime dLastCheckFirmware;
 		private bool haveCheckFirmware = false;
+		private int noEventsCount;
 		private readonly TimeSpan CHECK_FIRMWARE_PERIOD = new TimeSpan(0, 5, 0);
 		private Metrics.MetricsContext MetricsContext { get; }
 
@@ -788,7 +789,6 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				int noEventsCount = 0;
 				if (!Enabled)
 				{
 					BeforeThreadStop(mcmCommand);
@@ -1179,6 +1179,7 @@ namespace Brarenix.Musketeer.Server
 				RILCommonDebug.DBG("Thread stop " + Info.ID);
 				// Cleanup
 				ManualModem = false;
+				noEventsCount = 0;
 				if (IsModemNetwork)
 				{
 					switch (mcm)

@@ -72,7 +72,7 @@ namespace Brarenix.Musketeer.Server
 				try
 				{
 					EventHandler<EntityEventArgs> handler = owner.EventInserted;
-					handler?.Invoke(owner, new EntityEventArgs(info, info.ID));
+					handler?.Invoke(owner, new EntityEventArgs(info, info.ID) { entArr = new BaseEntityInfo[] { info } });
 				}
 				catch (Exception e)
 				{

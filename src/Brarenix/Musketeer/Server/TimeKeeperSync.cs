@@ -7,9 +7,11 @@ namespace Brarenix.Musketeer.Server
 {
     /// <summary>
     /// Synchronisation of access events with the TimeKeeper attendance database
-    /// (RunInfo.bTimeKeeper). This piece holds the running status the engine starts, stops and
-    /// reports to clients; the transfer of events itself belongs to the TimeKeeper integration
-    /// and is not part of this build, so the sync never reports itself ready.
+    /// (RunInfo.bTimeKeeper): the running status the engine starts, stops and reports to clients.
+    /// It runs only while the TimeKeeper database (ACDAL.TimeKeeperDB, a catalog of its own) exists
+    /// and holds the synchronisation's tables; while it runs, the engine hands it access events
+    /// (DB.TKInsertEvent). A start without that database is logged and leaves it disabled; a
+    /// restart (DoRestartSyncronization, after ImportToTimeKeeper made the database) checks again.
     /// </summary>
     internal sealed class TimeKeeperSync
     {
@@ -27,11 +29,24 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// True when events can be handed to the TimeKeeper database.
         /// </summary>
-        public bool IsReadyToSync => false;
+        public bool IsReadyToSync => RunningStatus == eTKStatus.Running;
 
         public void Start()
         {
-            SetStatus(eTKStatus.Running);
+            bool bReady = false;
+            try
+            {
+                bReady = DB.Instance.IsTimeKeeperDBExists() && DB.Instance.IsTimeKeeperDBValid();
+            }
+            catch (Exception ex)
+            {
+                RILCommonDebug.ErrorLog(ex);
+            }
+            if (!bReady)
+            {
+                RILCommonDebug.DBG("TimeKeeperSync: the TimeKeeper database does not exist or lacks its tables");
+            }
+            SetStatus(bReady ? eTKStatus.Running : eTKStatus.Disabled);
         }
 
         public void Stop()
