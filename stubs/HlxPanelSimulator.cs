@@ -10,6 +10,10 @@
 // It keeps what it is sent (configuration, clock, arm state, bypassed zones, firmware image and files) and answers
 // with it. Start by hand (a TCP port on 127.0.0.1, 0 for any; model 20 or 40):
 //   mcs -d:HLX_SIMULATOR_MAIN -out:/tmp/hlxsim.exe stubs/HlxPanelSimulator.cs && mono /tmp/hlxsim.exe 5021 40
+// It can also sit on a serial line: the panel's end of a pseudo-terminal pair (socat pty,raw,echo=0,link=A
+// pty,raw,echo=0,link=B), the server opening the other end. A pseudo-terminal carries bytes at any speed, so the
+// panel reads the speed the server set its end to (Linux termios) and, like a UART at another speed, loses every
+// byte sent at a speed other than its own (Baudrate; ChangeBoudrateMessage changes it after the acknowledge).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,6 +21,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Stubs
@@ -26,6 +31,8 @@ namespace Stubs
 		private readonly TcpListener listener;
 		private readonly Thread acceptThread;
 		private readonly List<TcpClient> clients = new List<TcpClient>();
+		private readonly FileStream line;
+		private readonly string serverEnd;
 		private readonly object stateLock = new object();
 		private volatile bool stopped;
 		private bool nakSent;
@@ -47,9 +54,26 @@ namespace Stubs
 			acceptThread.Start();
 		}
 
+		/// <param name="device">the panel's end of a pseudo-terminal pair</param>
+		/// <param name="serverEnd">the end the server opens, whose speed the line runs at</param>
+		/// <param name="baudrate">the panel's speed</param>
+		/// <param name="model">20 or 40</param>
+		public HlxPanelSimulator(string device, string serverEnd, int baudrate, int model = 40)
+		{
+			Model = model;
+			Baudrate = baudrate;
+			RestoreDefaults();
+			this.serverEnd = serverEnd;
+			line = new FileStream(device, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+			new Thread(() => Serve(line)) { IsBackground = true, Name = "HLX panel simulator line" }.Start();
+		}
+
+		/// <summary>
+		/// The TCP port (0 on a serial line).
+		/// </summary>
 		public int Port
 		{
-			get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+			get { return listener == null ? 0 : ((IPEndPoint)listener.LocalEndpoint).Port; }
 		}
 
 		#region Panel state
@@ -174,7 +198,7 @@ namespace Stubs
 		}
 
 		/// <summary>
-		/// Reads frames from a link (a TCP connection, or a serial line bridged to it) and answers each.
+		/// Reads frames from a link (a TCP connection, or the panel's end of a serial line) and answers each.
 		/// </summary>
 		private void Serve(Stream stream)
 		{
@@ -186,12 +210,18 @@ namespace Stubs
 				{
 					int n = stream.Read(buffer, 0, buffer.Length);
 					if (n <= 0) return;
+					// On a serial line, bytes sent at another speed than the panel's are lost.
+					if (serverEnd != null && LineSpeed(serverEnd) != Baudrate) continue;
 					input.AddRange(buffer.Take(n));
 					byte[] frame;
 					while ((frame = TakeFrame(input)) != null)
 					{
 						byte[] answer = Answer(frame);
-						if (answer != null) stream.Write(answer, 0, answer.Length);
+						if (answer != null)
+						{
+							stream.Write(answer, 0, answer.Length);
+							stream.Flush();
+						}
 					}
 				}
 			}
@@ -240,6 +270,40 @@ namespace Stubs
 			data.CopyTo(frame, 11);
 			frame[frame.Length - 1] = (byte)frame.Skip(4).Take(frame.Length - 5).Sum(b => b);
 			return frame;
+		}
+
+		[DllImport("libc", SetLastError = true)] private static extern int open(string path, int flags);
+		[DllImport("libc")] private static extern int close(int fd);
+		[DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
+		[DllImport("libc")] private static extern uint cfgetospeed(byte[] termios);
+
+		/// <summary>
+		/// The speed a serial line (Linux termios) sends at, in bits a second; 0 if it can't be read.
+		/// </summary>
+		private static int LineSpeed(string device)
+		{
+			int fd = open(device, 2 | 0x100 | 0x800);   // O_RDWR | O_NOCTTY | O_NONBLOCK
+			if (fd < 0) return 0;
+			try
+			{
+				var termios = new byte[256];
+				if (tcgetattr(fd, termios) != 0) return 0;
+				switch (cfgetospeed(termios))
+				{
+					case 11: return 2400;
+					case 12: return 4800;
+					case 13: return 9600;
+					case 14: return 19200;
+					case 15: return 38400;
+					case 0x1001: return 57600;
+					case 0x1002: return 115200;
+					default: return 0;
+				}
+			}
+			finally
+			{
+				close(fd);
+			}
 		}
 
 		#endregion
@@ -475,7 +539,8 @@ namespace Stubs
 		public void Dispose()
 		{
 			stopped = true;
-			listener.Stop();
+			if (listener != null) listener.Stop();
+			if (line != null) line.Dispose();
 			lock (clients)
 			{
 				foreach (TcpClient client in clients) client.Close();

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using ConfigCache;
 using Stubs;
 using Xunit;
 
@@ -283,7 +285,7 @@ namespace Server.Tests
 		public void BaudrateSearchTriesEverySpeedAndFailsWhenNoPanelAnswers()
 		{
 			// A panel on serial line 99 of this computer, which has no such line: every candidate speed fails to
-			// open. (Mono's SerialPort can't open a pseudo-terminal, so no simulated panel is on a serial line.)
+			// open.
 			var info = new HLX40PanelInfo
 			{
 				ID = Interlocked.Increment(ref nextId),
@@ -306,6 +308,60 @@ namespace Server.Tests
 			Assert.Equal(0, failed.Baudrate);
 			// The speed is left at the last one tried.
 			Assert.Equal(AbstractHlxPanelInfo.BAUDRATES.Last(), network.Info.iSpeed);
+		}
+
+		[Fact]
+		public void BaudrateSearchFindsThePanelOnItsSerialLine()
+		{
+			// A pseudo-terminal pair from socat: DIR/COM7 the server's end (setting SerialDevices names DIR), DIR/panel
+			// the simulator's. The panel runs at 9600 while the server keeps 38400 for it (a lost speed change).
+			string dir = Path.Combine(Path.GetTempPath(), "hlx-serial-" + Process.GetCurrentProcess().Id);
+			Directory.CreateDirectory(dir);
+			string oldDevices = SettingsStore.GetValueOrDefault("SerialDevices", "/dev");
+			using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={dir}/COM7 pty,raw,echo=0,link={dir}/panel") { UseShellExecute = false }))
+			{
+				try
+				{
+					var made = Stopwatch.StartNew();
+					while (!(File.Exists(dir + "/COM7") && File.Exists(dir + "/panel")) && made.ElapsedMilliseconds < 5000) Thread.Sleep(20);
+					Assert.True(File.Exists(dir + "/COM7") && File.Exists(dir + "/panel"), "socat made no pseudo-terminals");
+					SettingsStore.SetValue("SerialDevices", dir);
+					using (var serial = new HlxPanelSimulator(dir + "/panel", dir + "/COM7", 9600))
+					{
+						var info = new HLX40PanelInfo
+						{
+							ID = Interlocked.Increment(ref nextId),
+							AuthCode = new byte[] { 0x12, 0x34 },
+							wType = eHlxNetworkType.Serial,
+							iPort = 7,
+							iSpeed = 38400,
+							bEnabled = true
+						};
+						network = Listen(new HlxNetwork(info));
+						network.StartSearchBaudrate();
+						network.StartPooling();
+
+						Assert.Equal(eBaudrateSearchStatus.searching, Next<HlxSearchStatusEventArgs>("SearchStatusChanged").Status);
+						var found = Next<HlxSearchStatusEventArgs>("SearchStatusChanged");
+						Assert.Equal(eBaudrateSearchStatus.found, found.Status);
+						Assert.Equal(9600, found.Baudrate);
+						Assert.Equal(info.ID, found.ID);
+						Assert.Equal(9600, network.Info.iSpeed);
+
+						// The line stays open at the speed found, and the panel answers there.
+						Assert.True(network.AddMessage(new SystemStatusRequestMessage(info.ID, Auth)));
+						Assert.NotNull(Next<HLXDeviceEventArgs>("SystemStatusReceived"));
+						network.Enabled = false;
+					}
+				}
+				finally
+				{
+					SettingsStore.SetValue("SerialDevices", oldDevices);
+					try { socat.Kill(); } catch (InvalidOperationException) { }
+					socat.WaitForExit(2000);
+					try { Directory.Delete(dir, true); } catch (IOException) { }
+				}
+			}
 		}
 
 		[Fact]

@@ -533,7 +533,7 @@ namespace Brarenix.Musketeer.Server
                         BasePanelInfo[] arrPnl = DB.Instance.GetPanelsByNet(item.Info.ID);
                         if (arrPnl != null)
                         {
-                            allReaders += arrPnl.Select(pnl => DB.Instance.GetReadersByPanel(pnl.ID)).Count();
+                            allReaders += arrPnl.Sum(pnl => DB.Instance.GetReadersByPanel(pnl.ID).Length);
                         }
                     }
                     catch (System.InvalidOperationException opExc)

@@ -137,6 +137,7 @@ namespace Brarenix.Musketeer.Server
             {
                 // The handler is subscribed before the properties below are read, so every
                 // database component they create raises InstanceCreated.
+                BaseDB.InstanceCreated -= new EventHandler(OnDatabaseInstanceCreated);
                 BaseDB.InstanceCreated += new EventHandler(OnDatabaseInstanceCreated);
                 //This is just a trick of creating all database control instances
                 DaServerDB ds = Instance.DahuaServer;

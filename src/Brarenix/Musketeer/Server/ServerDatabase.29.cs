@@ -280,6 +280,7 @@ namespace Brarenix.Musketeer.Server
 			try
 			{
 				EnsureReadyAndTrack(CryptoHelper.LookupString(44234));
+				m_debugCommandEvent?.Invoke(this, new DebugCommandEventArgs(cmd, param));
 			}
 			catch (Exception ex)
 			{

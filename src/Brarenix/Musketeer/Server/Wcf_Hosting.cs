@@ -72,6 +72,9 @@ namespace Brarenix.Musketeer.Server
                 // filled then.
                 Host.Faulted += OnHostFaulted;
                 Host.Open();
+                // Mono's net.tcp listener leaves an ambient transaction on the opening thread; later
+                // database work on that thread would join it.
+                System.Transactions.Transaction.Current = null;
                 foreach (var dispatcher in Host.ChannelDispatchers)
                 {
                     dispatcher.Listener.Faulted += OnChannelListenerFaulted;

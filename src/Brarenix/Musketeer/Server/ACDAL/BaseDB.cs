@@ -102,12 +102,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			try
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(file));
-				var con = new SqliteConnection("Data Source=" + file + ";Version=3;BusyTimeout=5000");
+				// A file made anew (first use, or deleted since) has none of the classes' tables.
+				bool existed = File.Exists(file);
+				var con = new SqliteConnection("Data Source=" + file + ";Version=3;BusyTimeout=5000;Enlist=N");
 				con.Open();
 				string key = file + "|" + GetType().FullName;
 				bool create;
 				lock (createdSchemas)
-					create = !createdSchemas.Contains(key) || !File.Exists(file);
+				{
+					if (!existed)
+						createdSchemas.RemoveWhere(k => k.StartsWith(file + "|", StringComparison.Ordinal));
+					create = !createdSchemas.Contains(key);
+				}
 				if (create)
 				{
 					foreach (string ddl in Schema)

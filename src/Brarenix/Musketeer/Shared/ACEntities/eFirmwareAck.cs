@@ -8,6 +8,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public enum eFirmwareAck : byte
 	{
+		// The block was programmed (the panel's normal answer).
+		Ok = 0,
 		AddrFlashFailed = 1,
 		BadAddress,
 		BadChecksum,

@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Brarenix.Musketeer.Shared.Net_Remoting;
+using Hosting;
+using Stubs;
+using Stubs.Ac215;
+using Xunit;
+
+namespace Server.Tests
+{
+	/// <summary>
+	/// Issue 10: the engine as the program runs it (ServerRoot.Main, MainEngine.StartEngine and
+	/// StopEngine), with its networks and HLX panels stored in the database and the panel
+	/// simulators on 127.0.0.1. Behind the licence check (the fixture's design-time context);
+	/// Intellilock still reports no licence, so panels with readers are disabled at start (the
+	/// program's unlicensed behaviour): the panels here are models without readers of their own.
+	/// </summary>
+	[Collection("Database")]
+	public sealed class EngineTests : IDisposable
+	{
+		private readonly DatabaseFixture db;
+
+		public EngineTests(DatabaseFixture db)
+		{
+			this.db = db;
+			RemoveNetworks();
+		}
+
+		private static bool Wait(Func<bool> cond, int ms = 8000)
+		{
+			var sw = Stopwatch.StartNew();
+			while (sw.ElapsedMilliseconds < ms)
+			{
+				if (cond()) return true;
+				Thread.Sleep(50);
+			}
+			return cond();
+		}
+
+		/// <summary>
+		/// Networks and HLX panels of earlier tests are taken out of the database, so the engine
+		/// loads only this test's.
+		/// </summary>
+		private void RemoveNetworks()
+		{
+			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
+				db.DB.DeleteNetwork(net.ID);
+			foreach (AbstractHlxPanelInfo hlx in db.DB.GetHlxPanelInfos() ?? new AbstractHlxPanelInfo[0])
+				db.DB.DeleteHlxPanelInfo(hlx.ID);
+		}
+
+		/// <summary>
+		/// An AC-215 network of type SIP to the simulator with one relay panel (no readers) at
+		/// address 1, stored through the facade as a client stores it; its configuration is then
+		/// pending in the download table.
+		/// </summary>
+		private PanelInfo Ac215(Ac215PanelSimulator sim, out NetworkInfo net)
+		{
+			net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
+			var panel = new PanelInfo { tDesc = "Relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays };
+			return (PanelInfo)db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
+		}
+
+		private int Pending(int panelId)
+		{
+			return db.DB.GetDownloads("").Count(d => d.IdPanel == panelId);
+		}
+
+		/// <summary>
+		/// Two free ports side by side on 127.0.0.1: the AC-825 panel's and the server's listener
+		/// for it (+1).
+		/// </summary>
+		private static int FreePortPair()
+		{
+			for (int i = 0; i < 50; i++)
+			{
+				var l = new TcpListener(IPAddress.Loopback, 0);
+				l.Start();
+				int p = ((IPEndPoint)l.LocalEndpoint).Port;
+				l.Stop();
+				try
+				{
+					var l2 = new TcpListener(IPAddress.Loopback, p + 1);
+					l2.Start();
+					l2.Stop();
+					return p;
+				}
+				catch (SocketException)
+				{
+				}
+			}
+			throw new InvalidOperationException("no free port pair");
+		}
+
+		/// <summary>
+		/// An AC-825 network to the simulator with its main panel (its readers are on extension
+		/// boards, so it has none of its own), stored through the facade.
+		/// </summary>
+		private BasePanelInfo Ac825(Ac825PanelSimulator sim, out Ac825NetworkInfo net)
+		{
+			net = (Ac825NetworkInfo)db.DB.InsertNetwork(new Ac825NetworkInfo { tDesc = "AC-825 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
+			var panel = new Ac825PanelInfo { tDesc = "AC-825", IdNetwork = net.ID, IdHardware = Ac825PanelInfo.IdHardware825, bEnabled = true, bVersionOK = true, bDoublePanel = true,
+				tFirmware = "ac825v20_945", tBootloader = "BL825v01", wACType = eACType.AC_8250_25 };
+			return db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
+		}
+
+		/// <summary>
+		/// Starts the engine as ServerRoot.Main does (without the hosting) and waits until the
+		/// network is connected and the configuration pending for its panel has been sent.
+		/// </summary>
+		private static IAcNetwork Started(int networkId, Func<bool> sent)
+		{
+			Assert.True(Wait(() => NetworksManager.Instance.IsNetworkExist(networkId)), "network " + networkId + " not loaded");
+			IAcNetwork network = NetworksManager.Instance.GetNetwork(networkId);
+			Assert.True(Wait(() => network.Connected, 10000), "network " + networkId + " not connected");
+			Assert.True(Wait(sent, 10000), "configuration of network " + networkId + " not sent");
+			return network;
+		}
+
+		public void Dispose()
+		{
+			// StopEngine blocks the database and clears its event handlers: started again for
+			// the next tests, as the fixture started it.
+			db.Start();
+			RemoveNetworks();
+		}
+
+		[Fact]
+		public void Job1_MainStartsTheNetworksHlxPanelsDownloadsAndHostingAndReturnsOnStop()
+		{
+			using (var sim = new Ac215PanelSimulator())
+			using (var hlx = new HlxPanelSimulator())
+			{
+				sim.Network.Add(1);
+				sim.Start();
+				PanelInfo panel = Ac215(sim, out NetworkInfo net);
+				Assert.True(Pending(panel.ID) > 0);
+				int hlxId = db.DB.InsertHlxPanelInfo(new HLX40PanelInfo
+				{
+					tDesc = "Alarm", AuthCode = new byte[] { 0x12, 0x34 }, wType = eHlxNetworkType.IP,
+					wIp = new byte[] { 127, 0, 0, 1 }, iPort = hlx.Port, bEnabled = true
+				});
+
+				var main = new Thread(ServerRoot.Main) { IsBackground = true };
+				main.Start();
+				try
+				{
+					// Networks and HLX panels loaded from the database and started; the pending
+					// configuration sent and acknowledged; hosting started.
+					Assert.True(Wait(() => NetworksManager.Instance.IsNetworkExist(net.ID), 9000), "network not loaded");
+					IAcNetwork network = NetworksManager.Instance.GetNetwork(net.ID);
+					Assert.True(Wait(() => network.Connected), "network not connected");
+					Assert.True(Wait(() => Pending(panel.ID) == 0), "downloads still pending: " + string.Join(",", sim.Network.Requests));
+					Assert.True(Wait(() => hlx.Commands.Count > 0), "HLX panel not polled");
+					Assert.True(HostingManager.GetInstance().IsHosting());
+				}
+				finally
+				{
+					ServerRoot.Stop = true;
+				}
+				// Stop: Main returns, everything stopped.
+				Assert.True(main.Join(8000), "Main did not return");
+				Assert.False(ServerRoot.Stop);
+				Assert.Empty(NetworksManager.Instance.GetNetworks());
+				Assert.False(HostingManager.GetInstance().IsHosting());
+				Assert.True(ServerDatabase.DbBlocked);
+				db.DB.DeleteHlxPanelInfo(hlxId);
+			}
+		}
+
+		[Fact]
+		public void Job2_AConfigurationChangeThroughTheFacadeReachesTheAc215AndAc825Panels()
+		{
+			int port = FreePortPair();
+			using (var sim215 = new Ac215PanelSimulator())
+			using (var sim825 = new Ac825PanelSimulator(port))
+			{
+				sim215.Network.Add(1);
+				sim215.Start();
+				sim825.Start();
+				PanelInfo p215 = Ac215(sim215, out NetworkInfo n215);
+				BasePanelInfo p825 = Ac825(sim825, out Ac825NetworkInfo n825);
+				MainEngine.Instance.StartEngine();
+				try
+				{
+					Started(n215.ID, () => Pending(p215.ID) == 0);
+					Started(n825.ID, () => Pending(p825.ID) == 0);
+					int before215 = sim215.Network.Received((byte)AC215Commands.UPDATETIMEZONE).Length;
+					sim825.Configuration.TryRemove((byte)AC215Commands.UpdateTimezone, out _);
+
+					// A new time zone (Monday 07:00-12:00), stored as a client stores it.
+					var tz = new TimezoneInfo { tDesc = "Mornings" };
+					tz.arrDays.Add(new TimezoneDayInfo { eDay = 1, tStart = new DateTime(2000, 1, 1, 7, 0, 0), tEnd = new DateTime(2000, 1, 1, 12, 0, 0) });
+					tz.ID = db.DB.InsertTimezone(tz);
+
+					Assert.True(Wait(() => sim215.Network.Received((byte)AC215Commands.UPDATETIMEZONE).Length > before215), "AC-215 panel got no time zone");
+					byte[] frame1 = sim215.Network.Received((byte)AC215Commands.UPDATETIMEZONE).Skip(before215).First(r => r.Data[0] == 1).Data;
+					Assert.Equal((byte)(tz.ID - 1), frame1[1]);
+					Assert.Equal(new byte[] { 7, 0, 12, 0 }, frame1.Skip(66).Take(4).ToArray());
+					Assert.True(Wait(() => sim825.Configuration.ContainsKey((byte)AC215Commands.UpdateTimezone)), "AC-825 panel got no time zone");
+					// Acknowledged by both, the rows leave the queue.
+					Assert.True(Wait(() => Pending(p215.ID) == 0 && Pending(p825.ID) == 0), "rows left");
+					db.DB.DeleteTimezone(tz.ID);
+				}
+				finally
+				{
+					MainEngine.Instance.StopEngine();
+				}
+			}
+		}
+
+		private sealed class Client : ICommClient
+		{
+			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
+
+			public void OnEvent(RemotingMessage message)
+			{
+				Messages.Add(message);
+			}
+		}
+
+		[Fact]
+		public void Job3_APanelEventIsStoredWithItsNumberAndSentToClients()
+		{
+			using (var sim = new Ac215PanelSimulator())
+			{
+				SimPanel sp = sim.Network.Add(1);
+				sp.EventNum = 0;                        // a new panel: its first event is number 1
+				sim.Start();
+				PanelInfo panel = Ac215(sim, out NetworkInfo net);
+				var client = new Client();
+				RemotingServer.Instance.Register(client);
+				MainEngine.Instance.StartEngine();
+				try
+				{
+					Started(net.ID, () => Pending(panel.ID) == 0);
+					// Input 1 of the panel on (type 51, its source the input), five seconds ago.
+					DateTime at = DateTime.Now.AddSeconds(-5);
+					int y = at.Year - 2000;
+					byte[] ev = { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, 51, 0x00, 0x01, 0, 0, 0, 0, 0, 0, 0, 0 };
+					lock (sim.Network) sp.Events.Enqueue(ev);
+
+					RemotingMessage msg = null;
+					Assert.True(Wait(() => client.Messages.TryTake(out msg) && msg.Args is DeviceEventArgs d && d.EntityArr != null && d.EntityArr.OfType<EventPanelInfo>().Any(e => e.IdPanel == panel.ID)), "no event sent to the client");
+					EventPanelInfo sent = ((DeviceEventArgs)msg.Args).EntityArr.OfType<EventPanelInfo>().Single();
+					Assert.Equal(51, sent.iEventType);
+					Assert.Equal(1, sent.iEventNum);
+					EventPanelInfo stored = db.DB.GetEventsAll(at.AddMinutes(-2), DateTime.Now.AddMinutes(1)).SingleOrDefault(e => e.IdPanel == panel.ID && e.iEventType == 51);
+					Assert.NotNull(stored);
+					Assert.Equal(1, stored.iEventNum);
+				}
+				finally
+				{
+					MainEngine.Instance.StopEngine();
+					RemotingServer.Instance.Unregister(client);
+				}
+			}
+		}
+	}
+}
