@@ -1,5 +1,5 @@
-// Stand-in for the readers of the databases of the server's earlier products (AS-525 and
-// AxTraxNG), which the server imports (BackupDB.DoImportEarlierDBAS525 / DoImportEarlierDBAxTraxNG).
+// Stand-in for the readers of the databases of the server's two earlier formats, which the
+// server imports (BackupDB.DoImportEarlierDBAS525 / DoImportEarlierDBAxTraxNG).
 // Those databases are kept in formats of their own that no package served here reads. This
 // stand-in reads a database of either product kept as a DataSet XML file (DataSet.WriteXml with
 // its schema): one table per table of the earlier database, with its columns and rows. The

@@ -584,7 +584,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// A request to import a database of the earlier AxTraxNG product: its file must be there.
+		/// A request to import a database of the earlier product of the second format (ImportEarlierDBAxTraxNG): its file must be there.
 		/// </summary>
 		public void ImportEarlierDBAxTraxNG(string path, string photofolder)
 		{
@@ -601,7 +601,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// Imports a database of the earlier AxTraxNG product.
+		/// Imports a database of the earlier product of the second format (ImportEarlierDBAxTraxNG).
 		/// </summary>
 		public void DoImportEarlierDBAxTraxNG(string path, string photofolder)
 		{
