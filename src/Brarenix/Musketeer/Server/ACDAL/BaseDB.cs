@@ -257,7 +257,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			return Execute("DELETE FROM " + table + " WHERE " + where, values);
 		}
 
-		private static int NextId(SqliteConnection con, string table)
+		protected static int NextId(SqliteConnection con, string table)
 		{
 			using (SqliteCommand cmd = Command(con, "SELECT IFNULL(MAX(ID), 0) + 1 FROM " + table, new object[0]))
 				return Convert.ToInt32(cmd.ExecuteScalar());

@@ -66,9 +66,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				Execute(con, "BEGIN IMMEDIATE");
 				try
 				{
-					int next;
-					using (var cmd = Command(con, "SELECT IFNULL(MAX(ID), 0) + 1 FROM Events", new object[0]))
-						next = Convert.ToInt32(cmd.ExecuteScalar());
+					int next = NextId(con, "Events");
 					foreach (EventPanelInfo info in evnts)
 					{
 						if (info.ID <= 0)

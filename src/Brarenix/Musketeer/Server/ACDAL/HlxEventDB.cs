@@ -67,9 +67,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				Execute(con, "BEGIN IMMEDIATE");
 				try
 				{
-					int next;
-					using (SqliteCommand cmd = Command(con, "SELECT IFNULL(MAX(ID), 0) + 1 FROM HlxEvents", new object[0]))
-						next = Convert.ToInt32(cmd.ExecuteScalar());
+					int next = NextId(con, "HlxEvents");
 					foreach (HlxEventInfo info in infos)
 					{
 						object known;

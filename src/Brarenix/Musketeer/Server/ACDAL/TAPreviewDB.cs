@@ -88,9 +88,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				Execute(con, "BEGIN IMMEDIATE");
 				try
 				{
-					int next;
-					using (SqliteCommand cmd = Command(con, "SELECT IFNULL(MAX(ID), 0) + 1 FROM TAPreviews", new object[0]))
-						next = Convert.ToInt32(cmd.ExecuteScalar());
+					int next = NextId(con, "TAPreviews");
 					foreach (TAPreviewInfo info in previews)
 					{
 						if (info.ID <= 0)

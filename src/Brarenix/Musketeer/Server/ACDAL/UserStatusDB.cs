@@ -50,8 +50,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 					des.ID = Convert.ToInt32(id);
 				else
 				{
-					using (SqliteCommand next = Command(con, "SELECT IFNULL(MAX(ID), 0) + 1 FROM UserStatus", new object[0]))
-						des.ID = Convert.ToInt32(next.ExecuteScalar());
+					des.ID = NextId(con, "UserStatus");
 				}
 			}
 			Execute(con, "INSERT OR REPLACE INTO UserStatus (ID, PanelId, IdEmp, Data) VALUES (@p0, @p1, @p2, @p3)", des.ID, des.PanelId, des.IdEmp, Serialize(des));
