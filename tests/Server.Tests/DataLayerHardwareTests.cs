@@ -105,7 +105,8 @@ namespace Server.Tests
 				DB.DeleteEventFilter(panel.ID, "Desk");
 				Assert.Empty(DB.GetEventFilters("Desk"));
 
-				// Deleting the input and the panel removes what hangs on them, their jobs too.
+				// Deleting the input and the panel removes what hangs on them, their jobs and links too.
+				DB.UpdateLinksPanel(new LinksPanelInfo { IdPanel = panel.ID, bAlarm = true, wSource = 1 });
 				DB.DeleteInput(1, panel.ID);
 				Assert.Empty(DB.GetInputsByPanel(panel.ID));
 				DB.DeletePanel(panel);
@@ -113,6 +114,7 @@ namespace Server.Tests
 				Assert.Empty(DB.GetDoorsByPanel(panel.ID));
 				Assert.Empty(DB.GetReadersByPanel(panel.ID));
 				Assert.Empty(DB.GetDownloadsByNetwork(net.ID));
+				Assert.DoesNotContain(DB.GetLinksPanel(), l => l.IdPanel == panel.ID);
 
 				// Deleting the network removes its daylight settings.
 				DB.DeleteNetwork(net.ID);

@@ -130,13 +130,15 @@ namespace Server.Tests
 
 			/// <summary>
 			/// Starts the engine with MainEngine.StartEngine, or with ServerRoot.Main (viaMain:
-			/// the whole start, which also names the product the messages are signed with).
+			/// the whole start, which also names the product the messages are signed with);
+			/// stored stores what the engine is to load with the panel.
 			/// </summary>
-			public Running(EngineJobs4To8Tests t, bool viaMain = false)
+			public Running(EngineJobs4To8Tests t, bool viaMain = false, Action<PanelInfo> stored = null)
 			{
 				SimPanel = Sim.Network.Add(1);
 				Sim.Start();
 				Panel = t.Ac215(Sim, out Net);
+				stored?.Invoke(Panel);
 				RemotingServer.Instance.Register(Client);
 				if (viaMain)
 				{
@@ -178,6 +180,51 @@ namespace Server.Tests
 			// the next tests, as the fixture started it.
 			db.Start();
 			RemoveNetworks();
+		}
+
+		[Fact]
+		public void Job3_AnInputLinkOpensItsOutputGroupAndItsAlarmReachesClients()
+		{
+			// A link of input 1 closed: it copies the input's state to output group 5 (relay 2)
+			// and raises an alarm.
+			using (var r = new Running(this, stored: panel =>
+			{
+				db.DB.InsertOutputPanel(new InOutPanelInfo { IdPanel = panel.ID, IdInOut = 2, IdInOutGroup = 5 });
+				db.DB.UpdateLinksPanel(new LinksPanelInfo { IdPanel = panel.ID, bEnabled = true, bAlarm = true, bGlobalOutput = true, tEventDesc = "Input 1 closed",
+					eSourceType = eLinkSorce.eLinkSource_InOut, wSource = 1, eEvent = eEventType.eEvent_InputClosed, IdTimeZone = 2 /* always */,
+					eDestinationType = eLinkDestination.eLinkDest_Panel, wDestination = 5, eOperation = eOperationLink.eOperation_CopySatus });
+			}))
+			{
+				// The panel (new: its first event is number 1) reports input 1 closed (type 51,
+				// source the input), then the alarm of the link (type 99, sub-type the link's event).
+				r.SimPanel.EventNum = 0;
+				DateTime at = DateTime.Now;
+				int y = at.Year - 2000;
+				Func<byte, byte, byte[]> ev = (type, sub) => new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, type, sub, 0x01, 0, 0, 0, 0, 0, 0, 0, 0 };
+				lock (r.Sim.Network)
+				{
+					r.SimPanel.Events.Enqueue(ev(51, 0));
+					r.SimPanel.Events.Enqueue(ev(99, (byte)eEventType.eEvent_InputClosed));
+				}
+
+				// Relay 2 (bytes 4 to 7 of the operation) opened (3), which the client is told; and
+				// the alarm sent to the client.
+				Assert.True(Wait(() => r.Sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[4] == 3)), "output group not opened");
+				RemotingMessage alarm = null, opened = null;
+				r.Client.Next(m =>
+				{
+					var d = m.Args as DeviceEventArgs;
+					if (d?.Command == AC215Commands.AC_NewAlarms) alarm = m;
+					if (d?.Command == AC215Commands.OutputManual) opened = m;
+					return alarm != null && opened != null;
+				});
+				Assert.True(opened != null, "no output operation to the client: " + string.Join("; ", r.Client.Seen));
+				Assert.Equal("Relay 2", ((DeviceEventArgs)opened.Args).EntityArr.Single().tDesc);
+				Assert.True(alarm != null, "no alarm: " + string.Join("; ", r.Client.Seen));
+				var info = (AlarmInfo)((DeviceEventArgs)alarm.Args).EntityArr.Single();
+				Assert.Equal("Input 1 closed", info.EventInfo.tFullName);
+				Assert.Contains(db.DB.GetEventsAlarms(at.AddMinutes(-1), DateTime.Now.AddMinutes(1)), e => e.ID == info.EventInfo.ID);
+			}
 		}
 
 		[Fact]
@@ -316,6 +363,7 @@ namespace Server.Tests
 				RemotingMessage done = r.Client.Next(m => progress(m) && ((SystemEventArgs)m.Args).Message.tEventEng != started);
 				Assert.True(done != null, "no result: " + string.Join("; ", r.Client.Seen));
 				Assert.Equal(started, ((SystemEventArgs)start.Args).Message.tEventEng);
+				Assert.Equal(Brarenix.Musketeer.Shared.SharedResources.Resources.Strings.GetEngByName("strComplete"), ((SystemEventArgs)done.Args).Message.tEventEng);
 			}
 		}
 	}

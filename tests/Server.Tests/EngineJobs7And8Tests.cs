@@ -182,7 +182,8 @@ namespace Server.Tests
 				db.DB.ModemConnecting(net);
 				Assert.True(Wait(() => got("ATDT5551238"), 15000), "no dial at the modem: " + commands());
 				Assert.True(Wait(() => panels.Received(Ac215Panels.RequestEvents).Length > 0), "panel not polled through the modem");
-				RemotingMessage status = client.Next(m => m.EventType == EventType.ModemCommandStatus && ((EntityEventArgs)m.Args).id == net.ID);
+				RemotingMessage status = client.Next(m => m.EventType == EventType.ModemCommandStatus && ((EntityEventArgs)m.Args).id == net.ID &&
+					((EntityEventArgs)m.Args).ent.wStatus == (byte)eModemStatus.Connected);
 				Assert.True(status != null, "no modem status to the client: " + string.Join("; ", client.Seen));
 
 				int before; lock (modem.Commands) before = modem.Commands.Count;

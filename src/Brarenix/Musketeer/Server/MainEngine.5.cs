@@ -286,6 +286,7 @@ namespace Brarenix.Musketeer.Server
             {
                 // Runs last, so that database events can no longer reach the engine after
                 // everything has stopped.
+                RemoveDBEventHandlers();
                 DB.Instance.ClearAllEventHandlers();
             }
             catch (Exception ex)

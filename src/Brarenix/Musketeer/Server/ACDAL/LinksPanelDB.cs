@@ -46,6 +46,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			Save("LinksPanel", info, "IdPanel", info.IdPanel);
 		}
 
+		/// <summary>
+		/// Deletes the links of a deleted panel.
+		/// </summary>
+		internal void DeleteLinksPanelByPanel(int idPanel)
+		{
+			Delete("LinksPanel", "IdPanel = @p0", idPanel);
+		}
+
 		private LinksPanelInfo[] GetAlarms(int iSource, int iEvent, int iPanel)
 		{
 			return Select<LinksPanelInfo>("LinksPanel", "IdPanel = @p0", iPanel).Where(l => l.bAlarm && l.wSource == iSource && (int)l.eEvent == iEvent).ToArray();
@@ -68,11 +76,12 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// The link that raises an alarm on an event (its panel, type and source), or null.
+		/// The link that raises an alarm event: of its panel and source, whose event is the alarm's
+		/// sub-type; or null.
 		/// </summary>
 		public LinksPanelInfo GetLinkPanelByAlarmEvent(EventPanelInfo info)
 		{
-			return GetAlarms(info.iEventSource, info.iEventType, info.IdPanel).FirstOrDefault();
+			return GetAlarms(info.iEventSource, info.iEventSubType, info.IdPanel).FirstOrDefault();
 		}
 	}
 }

@@ -325,6 +325,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			OutputDB.Instance.DeleteOutputByPanel(info.ID);
 			InputPanelDB.Instance.DeleteInputPanelByPanel(info.ID);
 			OutputPanelDB.Instance.DeleteOutputPanelByPanel(info.ID);
+			LinksPanelDB.Instance.DeleteLinksPanelByPanel(info.ID);
 			PanelFilterDB.Instance.DeleteFilterByPanel(info.ID);
 			DownloadDB.Instance.DeleteDownloadByPanel(info.ID);
 			Delete("Panels", "ID = @p0", info.ID);

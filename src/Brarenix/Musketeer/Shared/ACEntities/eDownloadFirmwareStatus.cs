@@ -9,7 +9,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		StartProgramming,
 		Succeed,
 		Failed,
-		Finished,
-		FailedFinish
+		// The names the engine gives the end of the programming (the networks raise Succeed or
+		// Failed).
+		Finished = Succeed,
+		FailedFinish = Failed
 	}
 }

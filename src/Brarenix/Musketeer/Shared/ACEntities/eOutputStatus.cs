@@ -1,11 +1,12 @@
 namespace Brarenix.Musketeer.Shared.ACEntities
 {
 	/// <summary>
-	/// eOutputStatus: the values the server uses (this build's own numbering).
+	/// eOutputStatus: the command a link sends to its outputs (MainEngine.OnInputStatusChanged:
+	/// 0 no change, 1 close, 3 open).
 	/// </summary>
 	public enum eOutputStatus
 	{
-		eOutputStatus_Close = 0,
-		eOutputStatus_Open = 1,
+		eOutputStatus_Close = 1,
+		eOutputStatus_Open = 3,
 	}
 }

@@ -287,7 +287,8 @@ namespace Brarenix.Musketeer.Shared.Net_Remoting
 
 		public void FireModemCommandStatus(eModemStatus status, int networkId)
 		{
-			Fire(EventType.ModemCommandStatus, new EntityEventArgs((BaseEntityInfo)null, networkId));
+			// The network's id, with the modem status as the entity's status.
+			Fire(EventType.ModemCommandStatus, new EntityEventArgs(new BaseEntityInfo { ID = networkId, wStatus = (byte)status }, networkId));
 		}
 
 		public void FireImportOldDBStatus(ImportOldDBArgs args)
