@@ -12,6 +12,7 @@ using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 using Brarenix.Musketeer.Shared.Net_Remoting;
 using Brarenix.Musketeer.Shared.VitraxLib;
+using Stubs.Ac215;
 using Wcf_Service;
 using Xunit;
 
@@ -108,6 +109,44 @@ namespace Server.Tests
 			return server;
 		}
 
+		private static bool Until(Func<bool> cond)
+		{
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (!cond() && DateTime.Now < end)
+				System.Threading.Thread.Sleep(50);
+			return cond();
+		}
+
+		/// <summary>
+		/// An AC-215 network to the panel simulator with one relay panel (no readers) and its
+		/// inputs and outputs 1 and 2, stored through the facade; stored adds what the engine is to
+		/// load with it. The engine is started and the panel's configuration sent.
+		/// </summary>
+		private PanelInfo StartWithPanel(Ac215PanelSimulator sim, Action<PanelInfo> stored = null)
+		{
+			sim.Network.Add(1).EventNum = 0;       // a new panel: its first event is number 1
+			sim.Start();
+			var net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
+			var panel = (PanelInfo)db.DB.InsertPanel(new PanelInfo { tDesc = "Relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays },
+				new bool[8], new bool[8], new PanelFilterInfo[0]);
+			for (int i = 1; i <= 2; i++)
+			{
+				db.DB.InsertOutput(new InOutInfo { IdPanel = panel.ID, IdInOut = i, tDesc = "Relay " + i });
+				db.DB.InsertInput(new InOutInfo { IdPanel = panel.ID, IdInOut = i, tDesc = "Input " + i });
+			}
+			stored?.Invoke(panel);
+			StartEngine();
+			Assert.True(Until(() => NetworksManager.Instance.IsNetworkExist(net.ID) && NetworksManager.Instance.GetNetwork(net.ID).Connected), "network not connected");
+			Assert.True(Until(() => !db.DB.GetDownloads("").Any(d => d.IdPanel == panel.ID)), "configuration not sent");
+			return panel;
+		}
+
+		private void RemoveNetworks()
+		{
+			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
+				db.DB.DeleteNetwork(net.ID);
+		}
+
 		private static VitraxServerObject LoadedServer(int id)
 		{
 			return VitraxServerObject.Instances.LastOrDefault(s => (int)s.Info.ID == id);
@@ -149,36 +188,96 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_APlateFromTheAgentOrLprServiceIsLookedUpAmongVehiclesAndWritesItsEvent()
+		public void Job1_AnAlarmLinkedToACameraTakesItsSnapshotForThePopupOrStartsARecording()
+		{
+			ViTraxServerInfo server = AddVitraxServer("Video 2");
+			CameraViTraxInfo camera = db.DB.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Door camera", ServerVitraxId = server.ID, tCameraIdent = "cam-door" });
+			RemoveNetworks();
+			using (var sim = new Ac215PanelSimulator())
+			try
+			{
+				// Input 1 closed raises an alarm with the camera's snapshot, input 2 opened one
+				// with a 30-second recording.
+				StartWithPanel(sim, panel =>
+				{
+					foreach (var link in new[] { new { Source = 1, Event = eEventType.eEvent_InputClosed, Option = eCameraPopupOption.eCameraPopupSnapshot },
+						new { Source = 2, Event = eEventType.eEvent_InputOpened, Option = eCameraPopupOption.eCameraPopupVideoRecording } })
+						db.DB.UpdateLinksPanel(new LinksPanelInfo { IdPanel = panel.ID, bEnabled = true, bAlarm = true, wSource = (byte)link.Source, eEvent = link.Event, tEventDesc = "Alarm " + link.Source,
+							eCameraType = eCameraType.Vitrax, iCamera = camera.ID, eCameraPopupOption = link.Option, dtVitraxRecording = new DateTime(1900, 1, 1, 0, 0, 30) });
+				});
+				VitraxServerObject loaded = LoadedServer(server.ID);
+				byte[] picture = { 0xFF, 0xD8, 4, 0xFF, 0xD9 };
+				loaded[camera.ID].SimulatePicture(picture);
+
+				DateTime at = DateTime.Now;
+				int y = at.Year - 2000;
+				Func<eEventType, byte, byte[]> alarm = (ev, source) => new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, 99, (byte)ev, source, 0, 0, 0, 0, 0, 0, 0, 0 };
+				lock (sim.Network)
+				{
+					sim.Network.Panels[1].Events.Enqueue(alarm(eEventType.eEvent_InputClosed, 1));
+					sim.Network.Panels[1].Events.Enqueue(alarm(eEventType.eEvent_InputOpened, 2));
+				}
+
+				DeviceEventArgs popup = client.Take<DeviceEventArgs>(EventType.Alarm);
+				Assert.NotNull(popup);
+				EventPanelInfo snapped = ((AlarmInfo)popup.EntityArr.Single()).EventInfo;
+				Assert.Equal("Alarm 1", snapped.tFullName);
+				Assert.Equal(camera.ID, snapped.CameraId);
+				Assert.Equal(picture, snapped.CameraSnapshot.Snapshot);
+				Assert.NotNull(client.Take<DeviceEventArgs>(EventType.Alarm));
+				Assert.Contains("StartRecord cam-door 00:00:30", loaded.Commands);
+				Assert.NotNull(client.Take<RecordStatusReceivedEventArgs>(EventType.RecordStatus, r => r.Recording));
+			}
+			finally
+			{
+				RemoveNetworks();
+			}
+		}
+
+		[Fact]
+		public void Job2_APlateFromTheAgentOrLprServiceIsLookedUpAmongVehiclesOpensItsOutputAndWritesItsEvent()
 		{
 			ViTraxServerInfo server = AddVitraxServer("Plates");
 			CameraViTraxInfo camera = db.DB.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Gate LPR", ServerVitraxId = server.ID, tCameraIdent = "lpr-1", bLPREnabled = true, dOpenGateDelay = 2.5 });
-			db.DB.InsertLPROutput(new[] { new LPROutputInfo { LPRCameraId = camera.ID, PanelId = 1, wOtputSlot = 2 } });
 			db.DB.InsertVehicle(new VehicleInfo { tPlateNumber = "ABC123", AccessGroup = (int)eSpecialAccesGroup.AlwaysOpen });
+			RemoveNetworks();
+			using (var sim = new Ac215PanelSimulator())
+			try
+			{
+				// The camera's gates: relays 1 and 2 of a panel.
+				StartWithPanel(sim, panel => db.DB.InsertLPROutput(new[] { new LPROutputInfo { LPRCameraId = camera.ID, PanelId = panel.ID, wOtputSlot = 1 },
+					new LPROutputInfo { LPRCameraId = camera.ID, PanelId = panel.ID, wOtputSlot = 2 } }));
 
-			StartEngine();
+				DetectionAgentNetw agent = DetectionAgentNetw.Instances.LastOrDefault(a => (int)a.Info.ID == camera.ID);
+				Assert.NotNull(agent);
 
-			DetectionAgentNetw agent = DetectionAgentNetw.Instances.LastOrDefault(a => (int)a.Info.ID == camera.ID);
-			Assert.NotNull(agent);
+				// A known vehicle of an always-open group: granted.
+				agent.SimulatePlate("Gate LPR", "ABC123", DateTime.Now);
+				DeviceEventArgs granted = client.Take<DeviceEventArgs>(EventType.AccessEvent);
+				Assert.NotNull(granted);
+				var grantedEvent = (EventPanelInfo)granted.EntityArr.Single();
+				Assert.Equal((byte)eEventTypeGranted.AccessGrantedVehicle, grantedEvent.iEventType);
+				Assert.Equal("ABC123", grantedEvent.tFullName);
+				Assert.Equal(camera.ID, grantedEvent.CameraId);
+				Assert.True(grantedEvent.ID > 0);
+				// Both gates opened for the camera's delay, 2.5 s (relay n: bytes 4n - 4 to 4n - 1),
+				// and the one read wrote one event: the next is the denied plate's.
+				Assert.True(Until(() => sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[0] == 2 && f.Data[3] == 2)), "gate 1 not opened");
+				Assert.True(Until(() => sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[4] == 2 && f.Data[7] == 2)), "gate 2 not opened");
 
-			// A known vehicle of an always-open group: granted.
-			agent.SimulatePlate("Gate LPR", "ABC123", DateTime.Now);
-			DeviceEventArgs granted = client.Take<DeviceEventArgs>(EventType.AccessEvent);
-			Assert.NotNull(granted);
-			var grantedEvent = (EventPanelInfo)granted.EntityArr.Single();
-			Assert.Equal((byte)eEventTypeGranted.AccessGrantedVehicle, grantedEvent.iEventType);
-			Assert.Equal("ABC123", grantedEvent.tFullName);
-			Assert.Equal(camera.ID, grantedEvent.CameraId);
-			Assert.True(grantedEvent.ID > 0);
-
-			// A plate no vehicle has, sent by a plate reader through LprService: denied.
-			new LprService().SendLPRData(new[] { "Gate LPR", "ZZZ999" });
-			DeviceEventArgs denied = client.Take<DeviceEventArgs>(EventType.AccessEvent);
-			Assert.NotNull(denied);
-			var deniedEvent = (EventPanelInfo)denied.EntityArr.Single();
-			Assert.Equal((byte)eEventTypeDenied.AccessDeniedVehicle, deniedEvent.iEventType);
-			Assert.Equal((byte)eEventDetailsAccessDenied.SubReasonNoEntitesFound, deniedEvent.iEventSubType);
-			Assert.Equal("ZZZ999", deniedEvent.tFullName);
+				// A plate no vehicle has, sent by a plate reader through LprService: denied.
+				new LprService().SendLPRData(new[] { "Gate LPR", "ZZZ999" });
+				DeviceEventArgs denied = client.Take<DeviceEventArgs>(EventType.AccessEvent);
+				Assert.NotNull(denied);
+				var deniedEvent = (EventPanelInfo)denied.EntityArr.Single();
+				Assert.Equal((byte)eEventTypeDenied.AccessDeniedVehicle, deniedEvent.iEventType);
+				Assert.Equal((byte)eEventDetailsAccessDenied.SubReasonNoEntitesFound, deniedEvent.iEventSubType);
+				Assert.Equal("ZZZ999", deniedEvent.tFullName);
+			}
+			finally
+			{
+				RemoveNetworks();
+			}
 		}
 
 		[Fact]
@@ -201,7 +300,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_ARestartOfTheSynchronisationAfterTheImportToTimeKeeperRunsItAndTellsTheClients()
+		public void Job4_ARestartOfTheSynchronisationRunsItAfterTheImportToTimeKeeperAndStopsItWithoutTheDatabaseTellingTheClients()
 		{
 			StartEngine();
 
@@ -212,6 +311,23 @@ namespace Server.Tests
 			Assert.NotNull(status);
 			Assert.Equal(eTKStatus.Disabled, status.PrevStatus);
 			Assert.Equal(eTKStatus.Running, status.CurStatus);
+
+			// A TimeKeeper database that does not exist: the client asking is told so, and a
+			// restart stops the synchronisation, which the clients are told.
+			string before = Brarenix.Musketeer.Server.ACDAL.TimeKeeperDB.TimeKeeperConnectionString;
+			Brarenix.Musketeer.Server.ACDAL.TimeKeeperDB.TimeKeeperConnectionString = "Data Source=" + Path.GetTempPath() + ";Initial Catalog=" + Guid.NewGuid().ToString("N");
+			try
+			{
+				Assert.False(db.DB.IsTimeKeeperDBExists());
+				db.DB.RestartSyncronization();
+				status = client.Take<TKStatusChangedEventArgs>(EventType.TKStatusChanged);
+				Assert.NotNull(status);
+				Assert.Equal(eTKStatus.Disabled, status.CurStatus);
+			}
+			finally
+			{
+				Brarenix.Musketeer.Server.ACDAL.TimeKeeperDB.TimeKeeperConnectionString = before;
+			}
 		}
 	}
 }
