@@ -23,40 +23,9 @@ namespace Server.Tests
 	/// driven through the IAcNetwork members NetworkManagement and MainEngine use.
 	/// </summary>
 	[Collection("Database")]
-	public class Ac825NetworkTests
+	public class Ac825NetworkTests : NetworkTestsBase
 	{
-		private readonly DatabaseFixture db;
-		public Ac825NetworkTests(DatabaseFixture db) { this.db = db; }
-
-		private static bool Wait(Func<bool> cond, int ms = 8000)
-		{
-			var sw = Stopwatch.StartNew();
-			while (sw.ElapsedMilliseconds < ms) { if (cond()) return true; Thread.Sleep(50); }
-			return cond();
-		}
-
-		/// <summary>
-		/// Two free ports side by side on 127.0.0.1: the panel's and the server's listener (+1).
-		/// </summary>
-		private static int FreePortPair()
-		{
-			for (int i = 0; i < 50; i++)
-			{
-				var l = new TcpListener(IPAddress.Loopback, 0);
-				l.Start();
-				int p = ((IPEndPoint)l.LocalEndpoint).Port;
-				l.Stop();
-				try
-				{
-					var l2 = new TcpListener(IPAddress.Loopback, p + 1);
-					l2.Start();
-					l2.Stop();
-					return p;
-				}
-				catch (SocketException) { }
-			}
-			throw new InvalidOperationException("no free port pair");
-		}
+		public Ac825NetworkTests(DatabaseFixture db) : base(db) { }
 
 		private static Ac825PanelInfo NewPanel() =>
 			new Ac825PanelInfo { tDesc = "ac825", IdHardware = Ac825PanelInfo.IdHardware825, bEnabled = true, bVersionOK = true, bDoublePanel = true,

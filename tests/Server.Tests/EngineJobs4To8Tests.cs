@@ -20,97 +20,11 @@ namespace Server.Tests
 	/// with readers are disabled by the unlicensed reader limit.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineJobs4To8Tests : IDisposable
+	public sealed class EngineJobs4To8Tests : NetworkTestsBase, IDisposable
 	{
-		private readonly DatabaseFixture db;
-
-		public EngineJobs4To8Tests(DatabaseFixture db)
+		public EngineJobs4To8Tests(DatabaseFixture db) : base(db)
 		{
-			this.db = db;
 			RemoveNetworks();
-		}
-
-		private static bool Wait(Func<bool> cond, int ms = 8000)
-		{
-			var sw = Stopwatch.StartNew();
-			while (sw.ElapsedMilliseconds < ms)
-			{
-				if (cond()) return true;
-				Thread.Sleep(50);
-			}
-			return cond();
-		}
-
-		private void RemoveNetworks()
-		{
-			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
-				db.DB.DeleteNetwork(net.ID);
-			foreach (AbstractHlxPanelInfo hlx in db.DB.GetHlxPanelInfos() ?? new AbstractHlxPanelInfo[0])
-				db.DB.DeleteHlxPanelInfo(hlx.ID);
-		}
-
-		/// <summary>
-		/// An AC-215 network to the simulator with one relay panel at address 1, stored through
-		/// the facade as a client stores it.
-		/// </summary>
-		private PanelInfo Ac215(Ac215PanelSimulator sim, out NetworkInfo net)
-		{
-			net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
-			var panel = new PanelInfo { tDesc = "Relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays };
-			panel = (PanelInfo)db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
-			// Its two relays and two inputs, named as a client names them.
-			for (int i = 1; i <= 2; i++)
-			{
-				db.DB.InsertOutput(new InOutInfo { IdPanel = panel.ID, IdInOut = i, tDesc = "Relay " + i });
-				db.DB.InsertInput(new InOutInfo { IdPanel = panel.ID, IdInOut = i, tDesc = "Input " + i });
-			}
-			return panel;
-		}
-
-		private int Pending(int panelId)
-		{
-			return db.DB.GetDownloads("").Count(d => d.IdPanel == panelId);
-		}
-
-		private sealed class Client : ICommClient
-		{
-			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
-
-			public void OnEvent(RemotingMessage message)
-			{
-				Messages.Add(message);
-			}
-
-			/// <summary>
-			/// Waits for a message that matches (others are dropped).
-			/// </summary>
-			public RemotingMessage Next(Func<RemotingMessage, bool> match, int ms = 8000)
-			{
-				var sw = Stopwatch.StartNew();
-				RemotingMessage m;
-				while (sw.ElapsedMilliseconds < ms)
-				{
-					if (Messages.TryTake(out m, 100))
-					{
-						if (match(m))
-							return m;
-						Seen.Add(m.EventType + " " + Describe(m.Args));
-					}
-				}
-				return null;
-			}
-
-			/// <summary>
-			/// The messages passed over by Next, for the failure text.
-			/// </summary>
-			public readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
-
-			private static string Describe(EventArgs a)
-			{
-				if (a is DeviceEventArgs d) return d.Command + " " + d.EntityArr?.Length;
-				if (a is SystemEventArgs s) return s.Message?.tEvent + " panel " + s.Message?.IdPanel;
-				return a?.GetType().Name;
-			}
 		}
 
 		/// <summary>
@@ -137,7 +51,9 @@ namespace Server.Tests
 			{
 				SimPanel = Sim.Network.Add(1);
 				Sim.Start();
-				Panel = t.Ac215(Sim, out Net);
+				Net = t.Ac215Network(Sim);
+				Panel = t.Ac215Panel(Net);
+				t.InputsAndOutputs(Panel);
 				stored?.Invoke(Panel);
 				RemotingServer.Instance.Register(Client);
 				if (viaMain)

@@ -23,13 +23,10 @@ namespace Server.Tests
 	/// reader limit.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineJobs7And8Tests : IDisposable
+	public sealed class EngineJobs7And8Tests : NetworkTestsBase, IDisposable
 	{
-		private readonly DatabaseFixture db;
-
-		public EngineJobs7And8Tests(DatabaseFixture db)
+		public EngineJobs7And8Tests(DatabaseFixture db) : base(db)
 		{
-			this.db = db;
 			RemoveNetworks();
 		}
 
@@ -39,56 +36,6 @@ namespace Server.Tests
 			// the fixture started it.
 			db.Start();
 			RemoveNetworks();
-		}
-
-		private static bool Wait(Func<bool> cond, int ms = 8000)
-		{
-			var sw = Stopwatch.StartNew();
-			while (sw.ElapsedMilliseconds < ms)
-			{
-				if (cond()) return true;
-				Thread.Sleep(50);
-			}
-			return cond();
-		}
-
-		private void RemoveNetworks()
-		{
-			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
-				db.DB.DeleteNetwork(net.ID);
-		}
-
-		private PanelInfo RelayPanel(NetworkInfo net)
-		{
-			var panel = new PanelInfo { tDesc = "Relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays };
-			return (PanelInfo)db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
-		}
-
-		private sealed class Client : ICommClient
-		{
-			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
-			public readonly List<string> Seen = new List<string>();
-
-			public void OnEvent(RemotingMessage message)
-			{
-				Messages.Add(message);
-			}
-
-			public RemotingMessage Next(Func<RemotingMessage, bool> match, int ms = 8000)
-			{
-				var sw = Stopwatch.StartNew();
-				RemotingMessage m;
-				while (sw.ElapsedMilliseconds < ms)
-				{
-					if (Messages.TryTake(out m, 100))
-					{
-						if (match(m))
-							return m;
-						Seen.Add(m.EventType + " " + m.Args?.GetType().Name);
-					}
-				}
-				return null;
-			}
 		}
 
 		[Fact]
@@ -105,8 +52,8 @@ namespace Server.Tests
 			{
 				SimPanel simPanel = sim.Network.Add(1);
 				sim.Start();
-				var net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
-				PanelInfo panel = RelayPanel(net);
+				NetworkInfo net = Ac215Network(sim);
+				PanelInfo panel = Ac215Panel(net);
 				RemotingServer.Instance.Register(client);
 				MainEngine.Instance.StartEngine();
 				started = true;
@@ -172,7 +119,7 @@ namespace Server.Tests
 				// A modem network with no dial window: it dials only when asked.
 				var net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "Modem net", wType = eNetworkType.Modem, iComPort = 7, bEnabled = true,
 					tNetModDialStr = "ATDT", tNumPCModem = "5551238", wModDisc = 0 });
-				PanelInfo panel = RelayPanel(net);
+				PanelInfo panel = Ac215Panel(net);
 				db.DB.DeleteDownloadByPanel(panel.ID);
 				RemotingServer.Instance.Register(client);
 				MainEngine.Instance.StartEngine();

@@ -27,85 +27,11 @@ namespace Server.Tests
 	/// check (the fixture's design-time context), and stops it at its end.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineJobs9To12Tests : IDisposable
+	public sealed class EngineJobs9To12Tests : NetworkTestsBase, IDisposable
 	{
-		private readonly DatabaseFixture db;
-
-		public EngineJobs9To12Tests(DatabaseFixture db)
+		public EngineJobs9To12Tests(DatabaseFixture db) : base(db)
 		{
-			this.db = db;
 			RemoveNetworks();
-		}
-
-		private static bool Wait(Func<bool> cond, int ms = 8000)
-		{
-			var sw = Stopwatch.StartNew();
-			while (sw.ElapsedMilliseconds < ms)
-			{
-				if (cond()) return true;
-				Thread.Sleep(50);
-			}
-			return cond();
-		}
-
-		private void RemoveNetworks()
-		{
-			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
-				db.DB.DeleteNetwork(net.ID);
-			foreach (AbstractHlxPanelInfo hlx in db.DB.GetHlxPanelInfos() ?? new AbstractHlxPanelInfo[0])
-				db.DB.DeleteHlxPanelInfo(hlx.ID);
-		}
-
-		/// <summary>
-		/// An AC-215 network of type SIP to the simulator, stored through the facade.
-		/// </summary>
-		private NetworkInfo Ac215Network(Ac215PanelSimulator sim)
-		{
-			return (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
-		}
-
-		private PanelInfo Ac215Panel(NetworkInfo net, int address, eACType model, string desc)
-		{
-			var panel = new PanelInfo { tDesc = desc, IdNetwork = net.ID, IdHardware = address, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = model };
-			return (PanelInfo)db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
-		}
-
-		private int Pending(int panelId)
-		{
-			return db.DB.GetDownloads("").Count(d => d.IdPanel == panelId);
-		}
-
-		private static IAcNetwork Started(int networkId, Func<bool> sent)
-		{
-			Assert.True(Wait(() => NetworksManager.Instance.IsNetworkExist(networkId)), "network " + networkId + " not loaded");
-			IAcNetwork network = NetworksManager.Instance.GetNetwork(networkId);
-			Assert.True(Wait(() => network.Connected, 10000), "network " + networkId + " not connected");
-			Assert.True(Wait(sent, 10000), "configuration of network " + networkId + " not sent");
-			return network;
-		}
-
-		private sealed class Client : ICommClient
-		{
-			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
-
-			public void OnEvent(RemotingMessage message)
-			{
-				Messages.Add(message);
-			}
-
-			/// <summary>
-			/// Waits for a message that matches, dropping the others.
-			/// </summary>
-			public RemotingMessage Next(Func<RemotingMessage, bool> match, int ms = 8000)
-			{
-				var sw = Stopwatch.StartNew();
-				while (sw.ElapsedMilliseconds < ms)
-				{
-					if (Messages.TryTake(out RemotingMessage m, 100) && match(m))
-						return m;
-				}
-				return null;
-			}
 		}
 
 		private static bool IsDbEvent(RemotingMessage m, eDataBaseAction action)
@@ -130,7 +56,7 @@ namespace Server.Tests
 				sim.Network.Add(1);
 				sim.Start();
 				NetworkInfo net = Ac215Network(sim);
-				PanelInfo panel = Ac215Panel(net, 1, eACType.eApc2Relays, "Relays");
+				PanelInfo panel = Ac215Panel(net);
 				int hlxId = db.DB.InsertHlxPanelInfo(new HLX40PanelInfo
 				{
 					tDesc = "Alarm", AuthCode = new byte[] { 0x12, 0x34 }, wType = eHlxNetworkType.IP,
@@ -198,7 +124,7 @@ namespace Server.Tests
 				sim.Network.Add(1);
 				sim.Start();
 				NetworkInfo net = Ac215Network(sim);
-				PanelInfo panel = Ac215Panel(net, 1, eACType.eApc2Relays, "Relays");
+				PanelInfo panel = Ac215Panel(net);
 				string archive = Path.Combine(db.Folder, "archive-" + Guid.NewGuid().ToString("N"));
 				var client = new Client();
 				RemotingServer.Instance.Register(client);
@@ -233,7 +159,7 @@ namespace Server.Tests
 				sim.Network.Add(1);
 				sim.Start();
 				NetworkInfo net = Ac215Network(sim);
-				PanelInfo panel = Ac215Panel(net, 1, eACType.eApc2Relays, "Relays");
+				PanelInfo panel = Ac215Panel(net);
 				// Clearing old events every day, due a minute ago.
 				db.DB.UpdateBackup(new BackupInfo { eDataBaseAction = eDataBaseAction.ClearOldEvents, iPeriodDays = 1, dtDataBaseAction = DateTime.Now.AddMinutes(-1) });
 				var client = new Client();
@@ -271,7 +197,7 @@ namespace Server.Tests
 				sim.Network.Add(2);
 				sim.Start();
 				NetworkInfo net = Ac215Network(sim);
-				PanelInfo relays = Ac215Panel(net, 1, eACType.eApc2Relays, "Relays");
+				PanelInfo relays = Ac215Panel(net);
 				PanelInfo doors = Ac215Panel(net, 2, eACType.eApc2Readers, "Doors");
 				Assert.Equal(2, db.DB.GetReadersByPanel(doors.ID).Length);
 				HikVisionServerInfo server = db.DB.InsertHikVisionServer(new HikVisionServerInfo { tDesc = "NVR" });
@@ -305,7 +231,7 @@ namespace Server.Tests
 				sim.Network.Add(1);
 				sim.Start();
 				NetworkInfo net = Ac215Network(sim);
-				PanelInfo relays = Ac215Panel(net, 1, eACType.eApc2Relays, "Relays");
+				PanelInfo relays = Ac215Panel(net);
 				DateTime from = DateTime.Now.AddSeconds(-1);
 				MainEngine.Instance.StartEngine();
 				try
@@ -349,7 +275,7 @@ namespace Server.Tests
 				sim.Network.Add(1);
 				sim.Start();
 				NetworkInfo net = Ac215Network(sim);
-				PanelInfo panel = Ac215Panel(net, 1, eACType.eApc2Relays, "Relays");
+				PanelInfo panel = Ac215Panel(net);
 				int hlxId = db.DB.InsertHlxPanelInfo(new HLX40PanelInfo
 				{
 					tDesc = "Alarm", AuthCode = new byte[] { 0x12, 0x34 }, wType = eHlxNetworkType.IP,

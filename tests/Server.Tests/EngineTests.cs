@@ -24,80 +24,20 @@ namespace Server.Tests
 	/// program's unlicensed behaviour): the panels here are models without readers of their own.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineTests : IDisposable
+	public sealed class EngineTests : NetworkTestsBase, IDisposable
 	{
-		private readonly DatabaseFixture db;
-
-		public EngineTests(DatabaseFixture db)
+		public EngineTests(DatabaseFixture db) : base(db)
 		{
-			this.db = db;
 			RemoveNetworks();
 		}
 
-		private static bool Wait(Func<bool> cond, int ms = 8000)
-		{
-			var sw = Stopwatch.StartNew();
-			while (sw.ElapsedMilliseconds < ms)
-			{
-				if (cond()) return true;
-				Thread.Sleep(50);
-			}
-			return cond();
-		}
-
 		/// <summary>
-		/// Networks and HLX panels of earlier tests are taken out of the database, so the engine
-		/// loads only this test's.
-		/// </summary>
-		private void RemoveNetworks()
-		{
-			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
-				db.DB.DeleteNetwork(net.ID);
-			foreach (AbstractHlxPanelInfo hlx in db.DB.GetHlxPanelInfos() ?? new AbstractHlxPanelInfo[0])
-				db.DB.DeleteHlxPanelInfo(hlx.ID);
-		}
-
-		/// <summary>
-		/// An AC-215 network of type SIP to the simulator with one relay panel (no readers) at
-		/// address 1, stored through the facade as a client stores it; its configuration is then
-		/// pending in the download table.
+		/// An AC-215 network to the simulator with one relay panel at address 1.
 		/// </summary>
 		private PanelInfo Ac215(Ac215PanelSimulator sim, out NetworkInfo net)
 		{
-			net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
-			var panel = new PanelInfo { tDesc = "Relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays };
-			return (PanelInfo)db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
-		}
-
-		private int Pending(int panelId)
-		{
-			return db.DB.GetDownloads("").Count(d => d.IdPanel == panelId);
-		}
-
-		/// <summary>
-		/// Two free ports side by side on 127.0.0.1: the AC-825 panel's and the server's listener
-		/// for it (+1).
-		/// </summary>
-		private static int FreePortPair()
-		{
-			for (int i = 0; i < 50; i++)
-			{
-				var l = new TcpListener(IPAddress.Loopback, 0);
-				l.Start();
-				int p = ((IPEndPoint)l.LocalEndpoint).Port;
-				l.Stop();
-				try
-				{
-					var l2 = new TcpListener(IPAddress.Loopback, p + 1);
-					l2.Start();
-					l2.Stop();
-					return p;
-				}
-				catch (SocketException)
-				{
-				}
-			}
-			throw new InvalidOperationException("no free port pair");
+			net = Ac215Network(sim);
+			return Ac215Panel(net);
 		}
 
 		/// <summary>
@@ -110,19 +50,6 @@ namespace Server.Tests
 			var panel = new Ac825PanelInfo { tDesc = "AC-825", IdNetwork = net.ID, IdHardware = Ac825PanelInfo.IdHardware825, bEnabled = true, bVersionOK = true, bDoublePanel = true,
 				tFirmware = "ac825v20_945", tBootloader = "BL825v01", wACType = eACType.AC_8250_25 };
 			return db.DB.InsertPanel(panel, new bool[8], new bool[8], new PanelFilterInfo[0]);
-		}
-
-		/// <summary>
-		/// Starts the engine as ServerRoot.Main does (without the hosting) and waits until the
-		/// network is connected and the configuration pending for its panel has been sent.
-		/// </summary>
-		private static IAcNetwork Started(int networkId, Func<bool> sent)
-		{
-			Assert.True(Wait(() => NetworksManager.Instance.IsNetworkExist(networkId)), "network " + networkId + " not loaded");
-			IAcNetwork network = NetworksManager.Instance.GetNetwork(networkId);
-			Assert.True(Wait(() => network.Connected, 10000), "network " + networkId + " not connected");
-			Assert.True(Wait(sent, 10000), "configuration of network " + networkId + " not sent");
-			return network;
 		}
 
 		public void Dispose()
@@ -214,16 +141,6 @@ namespace Server.Tests
 				{
 					MainEngine.Instance.StopEngine();
 				}
-			}
-		}
-
-		private sealed class Client : ICommClient
-		{
-			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
-
-			public void OnEvent(RemotingMessage message)
-			{
-				Messages.Add(message);
 			}
 		}
 

@@ -24,17 +24,13 @@ namespace Server.Tests
 	/// with the vendor stand-ins of stubs/, and a client registered for the events it pushes.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class VideoLprBioTests : IDisposable
+	public sealed class VideoLprBioTests : NetworkTestsBase, IDisposable
 	{
-		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
-
-		private readonly DatabaseFixture db;
 		private readonly Client client = new Client();
 		private bool started;
 
-		public VideoLprBioTests(DatabaseFixture db)
+		public VideoLprBioTests(DatabaseFixture db) : base(db)
 		{
-			this.db = db;
 			// What ServerRoot.Main sets before it starts the engine.
 			if (ServerRoot.CompanySolution == null)
 				typeof(ServerRoot).GetProperty("CompanySolution").SetValue(null, new CompanySolutionInfo());
@@ -50,31 +46,6 @@ namespace Server.Tests
 			// as the fixture started it, for the tests after these.
 			ServerDatabase.DbBlocked = false;
 			db.DB.RegisterDBEvents();
-		}
-
-		private sealed class Client : MarshalByRefObject, ICommClient
-		{
-			public readonly BlockingCollection<RemotingMessage> Messages = new BlockingCollection<RemotingMessage>();
-
-			public void OnEvent(RemotingMessage message)
-			{
-				Messages.Add(message);
-			}
-
-			/// <summary>
-			/// The first message of this type (others are passed over), or null after the wait.
-			/// </summary>
-			public TArgs Take<TArgs>(EventType type, Func<TArgs, bool> match = null) where TArgs : EventArgs
-			{
-				DateTime end = DateTime.Now + Wait;
-				RemotingMessage m;
-				while (Messages.TryTake(out m, end - DateTime.Now > TimeSpan.Zero ? end - DateTime.Now : TimeSpan.Zero))
-				{
-					if (m.EventType == type && m.Args is TArgs args && (match == null || match(args)))
-						return args;
-				}
-				return null;
-			}
 		}
 
 		private void StartEngine()
@@ -109,14 +80,6 @@ namespace Server.Tests
 			return server;
 		}
 
-		private static bool Until(Func<bool> cond)
-		{
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (!cond() && DateTime.Now < end)
-				System.Threading.Thread.Sleep(50);
-			return cond();
-		}
-
 		/// <summary>
 		/// An AC-215 network to the panel simulator with one relay panel (no readers) and its
 		/// inputs and outputs 1 and 2, stored through the facade; stored adds what the engine is to
@@ -126,25 +89,13 @@ namespace Server.Tests
 		{
 			sim.Network.Add(1).EventNum = 0;       // a new panel: its first event is number 1
 			sim.Start();
-			var net = (NetworkInfo)db.DB.InsertNetwork(new NetworkInfo { tDesc = "AC-215 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
-			var panel = (PanelInfo)db.DB.InsertPanel(new PanelInfo { tDesc = "Relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays },
-				new bool[8], new bool[8], new PanelFilterInfo[0]);
-			for (int i = 1; i <= 2; i++)
-			{
-				db.DB.InsertOutput(new InOutInfo { IdPanel = panel.ID, IdInOut = i, tDesc = "Relay " + i });
-				db.DB.InsertInput(new InOutInfo { IdPanel = panel.ID, IdInOut = i, tDesc = "Input " + i });
-			}
+			NetworkInfo net = Ac215Network(sim);
+			PanelInfo panel = Ac215Panel(net);
+			InputsAndOutputs(panel);
 			stored?.Invoke(panel);
 			StartEngine();
-			Assert.True(Until(() => NetworksManager.Instance.IsNetworkExist(net.ID) && NetworksManager.Instance.GetNetwork(net.ID).Connected), "network not connected");
-			Assert.True(Until(() => !db.DB.GetDownloads("").Any(d => d.IdPanel == panel.ID)), "configuration not sent");
+			Started(net.ID, () => Pending(panel.ID) == 0);
 			return panel;
-		}
-
-		private void RemoveNetworks()
-		{
-			foreach (BaseNetworkInfo net in db.DB.GetNetworks() ?? new BaseNetworkInfo[0])
-				db.DB.DeleteNetwork(net.ID);
 		}
 
 		private static VitraxServerObject LoadedServer(int id)
@@ -262,8 +213,8 @@ namespace Server.Tests
 				Assert.True(grantedEvent.ID > 0);
 				// Both gates opened for the camera's delay, 2.5 s (relay n: bytes 4n - 4 to 4n - 1),
 				// and the one read wrote one event: the next is the denied plate's.
-				Assert.True(Until(() => sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[0] == 2 && f.Data[3] == 2)), "gate 1 not opened");
-				Assert.True(Until(() => sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[4] == 2 && f.Data[7] == 2)), "gate 2 not opened");
+				Assert.True(Wait(() => sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[0] == 2 && f.Data[3] == 2)), "gate 1 not opened");
+				Assert.True(Wait(() => sim.Network.Received((byte)AC215Commands.OutputManual).Any(f => f.Data[4] == 2 && f.Data[7] == 2)), "gate 2 not opened");
 
 				// A plate no vehicle has, sent by a plate reader through LprService: denied.
 				new LprService().SendLPRData(new[] { "Gate LPR", "ZZZ999" });
