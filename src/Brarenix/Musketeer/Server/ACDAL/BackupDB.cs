@@ -468,8 +468,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				Execute(con, "ATTACH DATABASE @p0 AS src", tBakPath);
 				try
 				{
-					Execute(con, "BEGIN IMMEDIATE");
-					try
+					InTransaction(con, () =>
 					{
 						foreach (string table in Tables(con, "src").Where(t => !ConfigOnly || !NotConfiguration.Contains(t)))
 						{
@@ -481,13 +480,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 							Execute(con, "DELETE FROM main." + table);
 							Execute(con, "INSERT INTO main." + table + " SELECT * FROM src." + table);
 						}
-						Execute(con, "COMMIT");
-					}
-					catch
-					{
-						Execute(con, "ROLLBACK");
-						throw;
-					}
+					});
 				}
 				finally
 				{

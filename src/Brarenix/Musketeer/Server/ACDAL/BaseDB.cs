@@ -147,6 +147,25 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				return cmd.ExecuteNonQuery();
 		}
 
+		/// <summary>
+		/// Runs work on the open connection in one transaction: all of it or, on an error, none
+		/// (the error is thrown on).
+		/// </summary>
+		protected static void InTransaction(SqliteConnection con, Action work)
+		{
+			Execute(con, "BEGIN IMMEDIATE");
+			try
+			{
+				work();
+				Execute(con, "COMMIT");
+			}
+			catch
+			{
+				Execute(con, "ROLLBACK");
+				throw;
+			}
+		}
+
 		protected int Execute(string sql, params object[] values)
 		{
 			using (SqliteConnection con = Open())

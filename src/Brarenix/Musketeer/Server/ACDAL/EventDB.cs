@@ -63,25 +63,25 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				throw new ArgumentNullException(nameof(evnts));
 			using (var con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
 				try
 				{
-					int next = NextId(con, "Events");
-					foreach (EventPanelInfo info in evnts)
+					InTransaction(con, () =>
 					{
-						if (info.ID <= 0)
-							info.ID = next++;
-						else if (info.ID >= next)
-							next = info.ID + 1;
-						if (info.dtEventUpload == EventPanelInfo.UNKNOWN_DATE)
-							info.dtEventUpload = DateTime.Now;
-						Execute(con, InsertSql, Values(info));
-					}
-					Execute(con, "COMMIT");
+						int next = NextId(con, "Events");
+						foreach (EventPanelInfo info in evnts)
+						{
+							if (info.ID <= 0)
+								info.ID = next++;
+							else if (info.ID >= next)
+								next = info.ID + 1;
+							if (info.dtEventUpload == EventPanelInfo.UNKNOWN_DATE)
+								info.dtEventUpload = DateTime.Now;
+							Execute(con, InsertSql, Values(info));
+						}
+					});
 				}
 				catch
 				{
-					Execute(con, "ROLLBACK");
 					foreach (EventPanelInfo info in evnts)
 						if (info != null)
 							info.ID = 0;

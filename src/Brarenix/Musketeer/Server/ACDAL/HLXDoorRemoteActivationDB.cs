@@ -60,8 +60,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					int next = NextId(con, "HLXDoorRemoteActivations");
 					foreach (HLXDoorRemoteActivationInfo info in infos)
@@ -70,13 +69,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						Execute(con, "INSERT INTO HLXDoorRemoteActivations (ID, HLXId, DoorId, Data) VALUES (@p0, @p1, @p2, @p3)",
 							info.ID, info.HLXId, info.DoorId, Serialize(info));
 					}
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 		}
 

@@ -64,8 +64,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				throw new ArgumentNullException(nameof(infos));
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					int next = NextId(con, "HlxEvents");
 					foreach (HlxEventInfo info in infos)
@@ -84,13 +83,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						Execute(con, "INSERT INTO HlxEvents (ID, PanelId, EventNum, EventDate, Data) VALUES (@p0, @p1, @p2, @p3, @p4)",
 							info.ID, info.PanelId, info.EventNum, info.EventDate.Ticks, Serialize(info));
 					}
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 			return infos;
 		}

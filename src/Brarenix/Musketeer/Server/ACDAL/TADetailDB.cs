@@ -46,8 +46,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					int next = NextId(con, "TADetails");
 					foreach (TADetailsInfo info in details)
@@ -55,13 +54,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						info.ID = next++;
 						Execute(con, "INSERT INTO TADetails (ID, IdPreview, Data) VALUES (@p0, @p1, @p2)", info.ID, info.IdPreview, Serialize(info));
 					}
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 		}
 

@@ -85,8 +85,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					int next = NextId(con, "TAPreviews");
 					foreach (TAPreviewInfo info in previews)
@@ -96,13 +95,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						Execute(con, "INSERT OR REPLACE INTO TAPreviews (ID, IdReport, IdUser, dtDate, bAbsent, Data) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
 							info.ID, info.IdReport, info.IdUser, info.dtDate.Ticks, info.bAbsent ? 1 : 0, Serialize(info));
 					}
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 		}
 

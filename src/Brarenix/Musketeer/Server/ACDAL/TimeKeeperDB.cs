@@ -126,8 +126,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			EventPanelInfo[] events = bEx && !bNoData ? EventDB.Instance.GetEventsAccess(DateTime.MinValue, DateTime.MaxValue, -1) : new EventPanelInfo[0];
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					foreach (string table in Tables)
 						Execute(con, "DELETE FROM " + table);
@@ -135,13 +134,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						Write(con, row.Item1, row.Item2, row.Item3);
 					foreach (EventPanelInfo evt in events)
 						WriteEvent(con, evt, evt.IdEmpNum, 0);
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 			return true;
 		}
@@ -181,12 +174,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		private T[] Take<T>(string table, SyncState state)
 		{
+			var result = new List<T>();
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
-					var result = new List<T>();
 					using (SqliteCommand cmd = Command(con, "SELECT Data FROM " + table + " WHERE iSync = @p0 ORDER BY ID", new object[] { (int)state }))
 					using (SqliteDataReader r = cmd.ExecuteReader())
 						while (r.Read())
@@ -195,15 +187,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						Execute(con, "DELETE FROM " + table + " WHERE iSync = @p0", (int)state);
 					else
 						Execute(con, "UPDATE " + table + " SET iSync = @p1 WHERE iSync = @p0", (int)state, (int)SyncState.InSync);
-					Execute(con, "COMMIT");
-					return result.ToArray();
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
+			return result.ToArray();
 		}
 
 		/// <summary>

@@ -79,8 +79,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			todelete = todelete ?? new UserFieldInfo[0];
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					var ids = new HashSet<long>();
 					using (SqliteCommand cmd = Command(con, "SELECT ID FROM UserFields", new object[0]))
@@ -105,13 +104,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						ids.Add(info.ID);
 						Execute(con, "INSERT INTO UserFields (ID, Data) VALUES (@p0, @p1)", info.ID, Serialize(info));
 					}
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 			foreach (UserFieldInfo info in todelete)
 			{

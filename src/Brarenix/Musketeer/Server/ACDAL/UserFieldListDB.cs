@@ -57,8 +57,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				throw new ArgumentException("No user field " + missing.IdField);
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					int next = NextId(con, "UserFieldLists");
 					foreach (UserFieldListInfo info in infos)
@@ -66,13 +65,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 						info.ID = next++;
 						Execute(con, "INSERT INTO UserFieldLists (ID, IdField, Data) VALUES (@p0, @p1, @p2)", info.ID, info.IdField, Serialize(info));
 					}
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 			return infos;
 		}

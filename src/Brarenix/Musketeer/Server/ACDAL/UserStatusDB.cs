@@ -77,18 +77,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			using (SqliteConnection con = Open())
 			{
-				Execute(con, "BEGIN IMMEDIATE");
-				try
+				InTransaction(con, () =>
 				{
 					foreach (UserStatusInfo info in des)
 						Write(con, info);
-					Execute(con, "COMMIT");
-				}
-				catch
-				{
-					Execute(con, "ROLLBACK");
-					throw;
-				}
+				});
 			}
 		}
 
