@@ -286,8 +286,8 @@ namespace Brarenix.Musketeer.Server
             {
                 // Runs last, so that database events can no longer reach the engine after
                 // everything has stopped.
-                RemoveDBEventHandlers();
                 DB.Instance.ClearAllEventHandlers();
+                RemoveDBEventHandlers();
             }
             catch (Exception ex)
             {
