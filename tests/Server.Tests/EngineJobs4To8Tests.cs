@@ -115,12 +115,10 @@ namespace Server.Tests
 				// source the input), then the alarm of the link (type 99, sub-type the link's event).
 				r.SimPanel.EventNum = 0;
 				DateTime at = DateTime.Now;
-				int y = at.Year - 2000;
-				Func<byte, byte, byte[]> ev = (type, sub) => new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, type, sub, 0x01, 0, 0, 0, 0, 0, 0, 0, 0 };
 				lock (r.Sim.Network)
 				{
-					r.SimPanel.Events.Enqueue(ev(51, 0));
-					r.SimPanel.Events.Enqueue(ev(99, (byte)eEventType.eEvent_InputClosed));
+					r.SimPanel.Events.Enqueue(Ac215Event(at, 51, 0, 1));
+					r.SimPanel.Events.Enqueue(Ac215Event(at, 99, (byte)eEventType.eEvent_InputClosed, 1));
 				}
 
 				// Relay 2 (bytes 4 to 7 of the operation) opened (3), which the client is told; and

@@ -161,8 +161,7 @@ namespace Server.Tests
 					Started(net.ID, () => Pending(panel.ID) == 0);
 					// Input 1 of the panel on (type 51, its source the input), five seconds ago.
 					DateTime at = DateTime.Now.AddSeconds(-5);
-					int y = at.Year - 2000;
-					byte[] ev = { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, 51, 0x00, 0x01, 0, 0, 0, 0, 0, 0, 0, 0 };
+					byte[] ev = Ac215Event(at, 51, 0, 1);
 					lock (sim.Network) sp.Events.Enqueue(ev);
 
 					RemotingMessage msg = null;

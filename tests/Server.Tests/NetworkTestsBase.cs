@@ -84,6 +84,15 @@ namespace Server.Tests
 			}
 		}
 
+		/// <summary>
+		/// A 16-byte AC-215 event record as a panel keeps it: its time, type, sub-type and source.
+		/// </summary>
+		protected static byte[] Ac215Event(DateTime at, byte type, byte subType, byte source)
+		{
+			int y = at.Year - 2000;
+			return new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, type, subType, source, 0, 0, 0, 0, 0, 0, 0, 0 };
+		}
+
 		protected int Pending(int panelId)
 		{
 			return db.DB.GetDownloads("").Count(d => d.IdPanel == panelId);

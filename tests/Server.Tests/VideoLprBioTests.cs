@@ -161,12 +161,10 @@ namespace Server.Tests
 				loaded[camera.ID].SimulatePicture(picture);
 
 				DateTime at = DateTime.Now;
-				int y = at.Year - 2000;
-				Func<eEventType, byte, byte[]> alarm = (ev, source) => new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, 99, (byte)ev, source, 0, 0, 0, 0, 0, 0, 0, 0 };
 				lock (sim.Network)
 				{
-					sim.Network.Panels[1].Events.Enqueue(alarm(eEventType.eEvent_InputClosed, 1));
-					sim.Network.Panels[1].Events.Enqueue(alarm(eEventType.eEvent_InputOpened, 2));
+					sim.Network.Panels[1].Events.Enqueue(Ac215Event(at, 99, (byte)eEventType.eEvent_InputClosed, 1));
+					sim.Network.Panels[1].Events.Enqueue(Ac215Event(at, 99, (byte)eEventType.eEvent_InputOpened, 2));
 				}
 
 				DeviceEventArgs popup = client.Take<DeviceEventArgs>(EventType.Alarm);
