@@ -20,6 +20,7 @@ using Brarenix.Musketeer.Shared.Net_Remoting;
 using ConfigCache;
 using Hosting;
 using Stubs;
+using Stubs.Ac215;
 using Wcf_Service;
 using Xunit;
 
@@ -71,15 +72,33 @@ namespace Server.Tests
 	}
 
 	[Collection("Database")]
-	public class ClientApiTests : IClassFixture<HostingFixture>
+	public class ClientApiTests : NetworkTestsBase, IClassFixture<HostingFixture>
 	{
-		private readonly DatabaseFixture db;
 		private readonly HostingFixture hosting;
 
-		public ClientApiTests(DatabaseFixture db, HostingFixture hosting)
+		public ClientApiTests(DatabaseFixture db, HostingFixture hosting) : base(db)
 		{
-			this.db = db;
 			this.hosting = hosting;
+		}
+
+		/// <summary>
+		/// Runs the engine (MainEngine.StartEngine) with what the client stored before, then stops
+		/// it; StopEngine blocks the database and clears its handlers, so the database is started
+		/// again as the fixture started it.
+		/// </summary>
+		private void WithEngine(Action run)
+		{
+			MainEngine.Instance.StartEngine();
+			try
+			{
+				run();
+			}
+			finally
+			{
+				MainEngine.Instance.StopEngine();
+				db.Start();
+				RemoveNetworks();
+			}
 		}
 
 		[Fact]
@@ -111,6 +130,127 @@ namespace Server.Tests
 			int id = operators.InsertOperator(new OperatorInfo { tDesc = "Wcf guard", tPassword = "right" });
 			Assert.Equal(id, operators.CheckPassword("right", id).ID);
 			Assert.Null(operators.CheckPassword("wrong", id));
+		}
+
+		[Fact]
+		public void AClientAddsAnHlxPanelSendsItBackWithAChangedSettingAndRestoresItsDefaults()
+		{
+			RemoveNetworks();
+			using (var sim = new HlxPanelSimulator())
+			{
+				IHlxPanel hlxPanels = HostingFixture.Facade<IHlxPanel>();
+				int id = hlxPanels.InsertHlxPanelInfo(new HLX40PanelInfo
+				{
+					tDesc = "Wcf alarm", AuthCode = new byte[] { 0x12, 0x34 }, wType = eHlxNetworkType.IP,
+					wIp = new byte[] { 127, 0, 0, 1 }, iPort = sim.Port, bEnabled = true
+				});
+				WithEngine(() =>
+				{
+					// Read back once the engine has the panel's version (else the panel is locked).
+					Assert.True(Wait(() => hlxPanels.GetHlxPanelInfos().Single(p => p.ID == id).IsVersionValid), "HLX panel not started");
+					var panel = (HLX40PanelInfo)hlxPanels.GetHlxPanelInfos().Single(p => p.ID == id);
+					Assert.Equal("Wcf alarm", panel.tDesc);
+
+					// Its settings: the delays, and the enrolment, whose devices section is changed.
+					Assert.Equal(id, HostingFixture.Facade<IHlxDelays>().GetHlxDelaysInfo(id).ID);
+					IHlxEnrollment enrollments = HostingFixture.Facade<IHlxEnrollment>();
+					HlxEnrollmentInfo enrollment = enrollments.GetHlxEnrollmentInfo(id);
+					enrollment.Devices = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+					enrollments.UpdateHlxEnrollmentInfo(enrollment);
+					Assert.Equal(enrollment.Devices, enrollments.GetHlxEnrollmentInfo(id).Devices);
+
+					// The panel as received (no controller model), with the changed enrolment.
+					panel.enrollmentInfo = enrollments.GetHlxEnrollmentInfo(id);
+					IHlxEvent requests = HostingFixture.Facade<IHlxEvent>();
+					requests.SendUpdate(panel, new[] { eHlxActions.EnrollingDownload });
+					Assert.True(Wait(() => sim.Enrollment[2].SequenceEqual(enrollment.Devices)), "enrolment not sent");
+
+					requests.RestoreDefaultSettings(id, eHlxDefault.Level1);
+					Assert.True(Wait(() => sim.RestoreCount == 1), "defaults not restored");
+					Assert.Equal(1, sim.LastDefaultLevel);
+				});
+			}
+		}
+
+		[Fact]
+		public void AClientSetsAndAsksThePanelsTimeAUsersStatusAMassOperationAndDefinesALinkThePanelHolds()
+		{
+			RemoveNetworks();
+			using (var sim = new Ac215PanelSimulator())
+			{
+				SimPanel simPanel = sim.Network.Add(1);
+				sim.Start();
+				BaseNetworkInfo net = HostingFixture.Facade<INetworks>().InsertNetwork(new NetworkInfo { tDesc = "Wcf AC-215", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
+				IPanels panels = HostingFixture.Facade<IPanels>();
+				BasePanelInfo panel = panels.InsertPanel(new PanelInfo { tDesc = "Wcf relays", IdNetwork = net.ID, IdHardware = 1, bEnabled = true, bVersionOK = true, tFirmware = "AC215 5.10", wACType = eACType.eApc2Relays },
+					new bool[8], new bool[8], new PanelFilterInfo[0]);
+				// Its inputs 1 and 2, new as a client makes them (no function given).
+				IInput inputs = HostingFixture.Facade<IInput>();
+				inputs.InsertInput(new InOutInfo { IdPanel = panel.ID, IdInOut = 1, tDesc = "Wcf input 1" });
+				inputs.InsertInput(new InOutInfo { IdPanel = panel.ID, IdInOut = 2, tDesc = "Wcf input 2" });
+				int user = HostingFixture.Facade<IEmployees>().InsertEmployee(new EmployeeInfo { tFirstName = "Wcf user" });
+				HostingFixture.Facade<ISlot>().InsertSlotUser(new SlotInfo { IdPanel = panel.ID, IdSlot = 5, IdEntity = user });
+
+				WithEngine(() =>
+				{
+					IAcNetwork network = Started(net.ID, () => Pending(panel.ID) == 0);
+					BasePanelInfo[] them = { panel };
+					panels.UpdatePanelsTimeDate(them, TimeSpan.FromHours(1));
+					Assert.True(Wait(() => Math.Abs((simPanel.ClockOffset - TimeSpan.FromHours(1)).TotalSeconds) < 3), "time not set");
+					panels.RequestPanelsTimeDate(them);
+					Assert.True(Wait(() => sim.Network.Received(Ac215Panels.RequestTime).Length > 0), "time not asked for");
+					panels.RequestUsersStatus(them, user);
+					Assert.True(Wait(() => sim.Network.Received(Ac215Panels.UsersStatus).Any(r => r.Data[0] == 0 && r.Data[1] == 5)), "user status not asked for");
+					panels.MassManualOperaionPanels(new[] { new ManualOperaionInfo { ManualType = eManual.Inputs, arrId = new[] { 1, 2 }, iType = 1, IdPanel = panel.ID } });
+					Assert.True(Wait(() => sim.Network.Received((byte)AC215Commands.InputManual).Length > 0), "no input operation at the panel");
+
+					// A global link of input 1: the engine's panel holds it as it is defined,
+					// changed and deleted.
+					ILinksPanel links = HostingFixture.Facade<ILinksPanel>();
+					var link = new LinksPanelInfo { IdPanel = panel.ID, bEnabled = true, bGlobalOutput = true, eSourceType = eLinkSorce.eLinkSource_InOut, wSource = 1,
+						eEvent = eEventType.eEvent_InputClosed, IdTimeZone = 2, eDestinationType = eLinkDestination.eLinkDest_Panel, wDestination = 5, eOperation = eOperationLink.eOperation_CopySatus };
+					link.ID = links.InsertLinksPanel(link);
+					Dictionary<int, LinksPanelInfo> held = network[1].GlobalLinks;
+					Assert.True(Wait(() => held.ContainsKey(link.ID)), "link not held");
+					link.wDestination = 6;
+					links.UpdateLinksPanel(link);
+					Assert.True(Wait(() => held[link.ID].wDestination == 6), "change not held");
+					Assert.Equal(6, links.GetLinksPanelById(link.ID).wDestination);
+					links.DeleteLinksPanel(link.ID);
+					Assert.True(Wait(() => !held.ContainsKey(link.ID)), "deleted link still held");
+				});
+			}
+		}
+
+		[Fact]
+		public void AClientTestsAnAc825PanelSearchesItsExtensionsAndSetsAndReadsItsLogLevel()
+		{
+			RemoveNetworks();
+			using (var sim = new Ac825PanelSimulator(FreePortPair()))
+			{
+				sim.Start();
+				BaseNetworkInfo net = HostingFixture.Facade<INetworks>().InsertNetwork(new Ac825NetworkInfo { tDesc = "Wcf AC-825", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
+				IPanels panels = HostingFixture.Facade<IPanels>();
+				BasePanelInfo panel = panels.InsertPanel(new Ac825PanelInfo { tDesc = "Wcf AC-825", IdNetwork = net.ID, IdHardware = Ac825PanelInfo.IdHardware825, bEnabled = true, bVersionOK = true,
+					bDoublePanel = true, tFirmware = "ac825v20_945", tBootloader = "BL825v01", wACType = eACType.AC_8250_25 }, new bool[8], new bool[8], new PanelFilterInfo[0]);
+
+				WithEngine(() =>
+				{
+					Started(net.ID, () => Pending(panel.ID) == 0);
+					while (sim.Received.TryTake(out _))
+					{
+					}
+					panels.TestPanel(panel);
+					Assert.NotNull(sim.WaitFor((byte)AC215Commands.eRequestFirmwareCommand, TimeSpan.FromSeconds(8)));
+					panels.SearchExtensionManual(panel);
+					Assert.NotNull(sim.WaitFor((byte)AC215Commands.SEARCH_NEW_EXTENSIONS, TimeSpan.FromSeconds(8)));
+
+					IPanelLogSeverity log = HostingFixture.Facade<IPanelLogSeverity>();
+					Assert.True(log.SetLogSeverity(net.ID, eEmbeddedLogSeverity.Info));
+					Assert.True(Wait(() => sim.LogSeverity == (byte)eEmbeddedLogSeverity.Info), "level not set");
+					Assert.Equal(eEmbeddedLogSeverity.Info, log.GetLogSeverity(net.ID));
+				});
+			}
 		}
 
 		[Fact]

@@ -8,7 +8,8 @@ using Brarenix.Musketeer.Shared.RILShared;
 namespace Brarenix.Musketeer.Server
 {
 	/// <summary>
-	/// Members of the facade that the AC-825 network (Ac825Network) calls.
+	/// Members of the facade that the AC-825 network (Ac825Network) calls, and the log level of
+	/// its panel that clients read and set.
 	/// </summary>
 	public sealed partial class ServerDatabase
 	{
@@ -125,6 +126,22 @@ namespace Brarenix.Musketeer.Server
 			{
 				RILCommonDebug.ErrorLog(e);
 			}
+		}
+
+		/// <summary>
+		/// The level of the embedded log of an AC-825 network's panel, read from it (LogSeverity).
+		/// </summary>
+		eEmbeddedLogSeverity Shared.ACCSInterface.IPanelLogSeverity.GetLogSeverity(int networkId)
+		{
+			return LogSeverity.Instance.GetLogSeverity(networkId);
+		}
+
+		/// <summary>
+		/// Sets the level of the embedded log of an AC-825 network's panel (LogSeverity).
+		/// </summary>
+		bool Shared.ACCSInterface.IPanelLogSeverity.SetLogSeverity(int networkId, eEmbeddedLogSeverity severity)
+		{
+			return LogSeverity.Instance.SetLogSeverity(networkId, severity);
 		}
 	}
 }

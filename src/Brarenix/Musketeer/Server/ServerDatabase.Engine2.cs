@@ -54,11 +54,13 @@ namespace Brarenix.Musketeer.Server
 		}
 
 		/// <summary>
-		/// Stores a changed link (e.g. its manual-closed mark).
+		/// Stores a changed link (e.g. its manual-closed mark); the engine's panel takes it
+		/// (LinkChanged, Update).
 		/// </summary>
 		public void UpdateLinksPanel(LinksPanelInfo info)
 		{
 			LinksPanelDB.Instance.UpdateLinksPanel(info);
+			Raise(m_linkNeedsHandeling, new LinkChangedEventArgs(info, EntityAction.Update));
 		}
 	}
 }

@@ -10,7 +10,8 @@ namespace Brarenix.Musketeer.Server
 	/// <summary>
 	/// The hardware members of the facade that the other pieces and the networks call and no piece
 	/// holds: the backing delegates of the door and panel-test events, the metrics step of
-	/// DeletePanel, and the reads and the plain panel update the networks use.
+	/// DeletePanel, the reads and the plain panel update the networks use, the panel test and
+	/// extension search a client asks for, and the links a client writes.
 	/// </summary>
 	public sealed partial class ServerDatabase
 	{
@@ -47,6 +48,26 @@ namespace Brarenix.Musketeer.Server
 		public void UpdatePanel(BasePanelInfo info)
 		{
 			UpdatePanel(info, false, true);
+		}
+
+		/// <summary>
+		/// Asks a panel to test its connection: the engine asks it for its firmware (PanelTest).
+		/// </summary>
+		/// <param name="info">The panel, as the client has it</param>
+		public void TestPanel(BasePanelInfo info)
+		{
+			EnsureReadyAndTrack(nameof(TestPanel));
+			PanelsDB.Instance.TestPanel(info);
+		}
+
+		/// <summary>
+		/// Asks an AC-825 panel to search its extensions (_evSearchExtnsionManual).
+		/// </summary>
+		/// <param name="info">The panel, as the client has it</param>
+		public void SearchExtensionManual(BasePanelInfo info)
+		{
+			EnsureReadyAndTrack(nameof(SearchExtensionManual));
+			PanelsDB.Instance.SearchExtensionManual(info);
 		}
 
 		#endregion
@@ -107,6 +128,33 @@ namespace Brarenix.Musketeer.Server
 				RILCommonDebug.ErrorLog(ex, true, nameof(GetLinksPanelById), nameof(ServerDatabase), 0);
 				return RILCommonDebug.GetCallerFunction(1) != RILCommonDebug.GetCallerFunction(2) ? GetLinksPanelById(id) : null;
 			}
+		}
+
+		/// <summary>
+		/// Stores a new link of a panel; the engine's panel takes it (LinkChanged, Insert)
+		/// </summary>
+		/// <param name="info">The link</param>
+		/// <returns>The link's ID</returns>
+		public int InsertLinksPanel(LinksPanelInfo info)
+		{
+			EnsureReadyAndTrack(nameof(InsertLinksPanel));
+			LinksPanelDB.Instance.UpdateLinksPanel(info);
+			Raise(m_linkNeedsHandeling, new LinkChangedEventArgs(info, EntityAction.Insert));
+			return info.ID;
+		}
+
+		/// <summary>
+		/// Deletes a link of a panel; the engine's panel drops it (LinkChanged, Delete)
+		/// </summary>
+		/// <param name="id">Link ID</param>
+		public void DeleteLinksPanel(int id)
+		{
+			EnsureReadyAndTrack(nameof(DeleteLinksPanel));
+			LinksPanelInfo stored = LinksPanelDB.Instance.GetLinksPanelById(id);
+			if (stored == null)
+				return;
+			LinksPanelDB.Instance.DeleteLinksPanel(id);
+			Raise(m_linkNeedsHandeling, new LinkChangedEventArgs(stored, EntityAction.Delete));
 		}
 
 		#endregion

@@ -46,6 +46,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			Save("LinksPanel", info, "IdPanel", info.IdPanel);
 		}
 
+		public void DeleteLinksPanel(int id)
+		{
+			Delete("LinksPanel", "ID = @p0", id);
+		}
+
 		/// <summary>
 		/// Deletes the links of a deleted panel.
 		/// </summary>

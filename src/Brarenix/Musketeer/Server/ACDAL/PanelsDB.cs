@@ -439,6 +439,22 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
+		/// Asks a panel, as a client gives it, to test its connection (PanelTested).
+		/// </summary>
+		public void TestPanel(BasePanelInfo info)
+		{
+			PanelTested?.Invoke(this, new EntityEventArgs(info));
+		}
+
+		/// <summary>
+		/// Asks a panel, as a client gives it, to search its extensions (_evManualExtensionSearch).
+		/// </summary>
+		public void SearchExtensionManual(BasePanelInfo info)
+		{
+			_evManualExtensionSearch?.Invoke(this, new EntityEventArgs(info));
+		}
+
+		/// <summary>
 		/// A panel was operated by hand (doors, outputs) from a client.
 		/// </summary>
 		public event EventHandler<EntityEventArgs> PanelManualOperate;

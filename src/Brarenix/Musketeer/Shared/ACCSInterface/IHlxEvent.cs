@@ -41,5 +41,20 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 
 		[OperationContract]
 		void SendSystemStatus(int hlxid, TimeSpan ts);
+
+		[OperationContract]
+		HlxEventInfo[] GetHlxEvents();
+
+		[OperationContract]
+		HlxEventInfo GetHlxEvent(int id);
+
+		[OperationContract]
+		HlxEventInfo[] GetHlxEventsByDate(DateTime dtFrom, DateTime dtTo);
+
+		[OperationContract]
+		HlxEventInfo[] GetHlxEventsByPanel(int pnlid);
+
+		[OperationContract]
+		HlxEventInfo[] InsertHlxEvent(HlxEventInfo[] infos);
 	}
 }

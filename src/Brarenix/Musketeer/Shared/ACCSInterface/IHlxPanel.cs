@@ -1,9 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.ServiceModel;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Server.Licensing;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+
 namespace Brarenix.Musketeer.Shared.ACCSInterface
 {
 	/// <summary>
 	/// A client contract of the server's database facade; ServerDatabase implements it.
 	/// </summary>
+	[ServiceContract]
 	public interface IHlxPanel
 	{
+		[OperationContract]
+		AbstractHlxPanelInfo[] GetHlxPanelInfos();
+
+		[OperationContract]
+		int InsertHlxPanelInfo(AbstractHlxPanelInfo info);
+
+		[OperationContract]
+		void DeleteHlxPanelInfo(int id);
 	}
 }

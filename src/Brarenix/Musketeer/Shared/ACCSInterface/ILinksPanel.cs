@@ -23,5 +23,14 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 
 		[OperationContract]
 		LinksPanelInfo GetLinksPanelById(int id);
+
+		[OperationContract]
+		int InsertLinksPanel(LinksPanelInfo info);
+
+		[OperationContract]
+		void UpdateLinksPanel(LinksPanelInfo info);
+
+		[OperationContract]
+		void DeleteLinksPanel(int id);
 	}
 }

@@ -128,5 +128,23 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 
 		[OperationContract]
 		InOutInfo[] GetInputsByPanel(int pnlid);
+
+		[OperationContract]
+		void UpdatePanelsTimeDate(BasePanelInfo[] panels, TimeSpan diffWithServer);
+
+		[OperationContract]
+		void RequestPanelsTimeDate(BasePanelInfo[] panels);
+
+		[OperationContract]
+		void RequestUsersStatus(BasePanelInfo[] panels, int userId);
+
+		[OperationContract]
+		void MassManualOperaionPanels(ManualOperaionInfo[] operations);
+
+		[OperationContract]
+		void TestPanel(BasePanelInfo info);
+
+		[OperationContract]
+		void SearchExtensionManual(BasePanelInfo info);
 	}
 }

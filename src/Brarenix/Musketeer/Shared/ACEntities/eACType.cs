@@ -8,6 +8,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public enum eACType : byte
 	{
+		/// <summary>
+		/// No controller model: the model of an HLX alarm panel.
+		/// </summary>
+		eNone = 0,
 		eApc2Readers = 1,
 		eApc2ReadersKeypad_IO2,
 		eApc2ReadersKeypad_IODO,

@@ -8,6 +8,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	[Serializable]
 	public enum eInputFunction : byte
 	{
+		/// <summary>
+		/// No function given: a new input.
+		/// </summary>
+		None = 0,
 		EMRResetButton = 1,
 		PhysicalTamper,
 		DownloadKit,
