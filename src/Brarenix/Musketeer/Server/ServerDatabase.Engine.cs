@@ -347,24 +347,9 @@ namespace Brarenix.Musketeer.Server
 		}
 
 		/// <summary>
-		/// The scheduled reports.
+		/// The reports written on a schedule (the reporting library).
 		/// </summary>
-		public ScheduledReporting Reporting { get; } = new ScheduledReporting();
-
-		/// <summary>
-		/// The reports the server writes on a schedule. The data layer holds no report schedule,
-		/// so no report is ever due.
-		/// </summary>
-		public sealed class ScheduledReporting
-		{
-			/// <summary>
-			/// Writes the reports that are due; returns the file written, or null when none was.
-			/// </summary>
-			public string GetScheduledReports()
-			{
-				return null;
-			}
-		}
+		public ReportingDAL.ScheduledReporting Reporting { get; } = new ReportingDAL.ScheduledReporting();
 
 		#endregion
 	}

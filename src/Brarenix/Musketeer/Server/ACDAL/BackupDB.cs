@@ -281,18 +281,33 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// Writes the schedule of an action (one row per action) and raises BackupUpdated.
+		/// Writes the schedule of an action (one row per action) and raises BackupUpdated with
+		/// the action written (ent) and the whole schedule as GetNextDataBaseActions gives it
+		/// (entArr).
 		/// </summary>
 		public void UpdateBackup(BackupInfo info)
 		{
 			BackupInfo current = GetBackup(info.eDataBaseAction);
 			info.ID = current != null ? current.ID : 0;
 			Save("Backups", info, "iAction", (int)info.eDataBaseAction);
-			BackupUpdated?.Invoke(this, new EntityEventArgs(info, info.ID));
+			BackupUpdated?.Invoke(this, new EntityEventArgs(GetNextDataBaseActions(), info.ID) { ent = info });
 		}
 
 		/// <summary>
-		/// The scheduled actions (those with a period), soonest first.
+		/// Moves a scheduled action on as it begins to run, whether or not it succeeds: it is next
+		/// due one period (iPeriodDays) from now. A run on request moves it on too.
+		/// </summary>
+		private void Ran(eDataBaseAction act)
+		{
+			BackupInfo info = GetBackup(act);
+			if (info == null || info.iPeriodDays <= 0)
+				return;
+			info.dtDataBaseAction = DateTime.Now.AddDays(info.iPeriodDays);
+			UpdateBackup(info);
+		}
+
+		/// <summary>
+		/// The scheduled actions (those with a period), soonest first, each when it is next due.
 		/// </summary>
 		public BackupInfo[] GetNextDataBaseActions()
 		{
@@ -322,6 +337,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public string DoBackupNow(string tBackupPath, string filepref)
 		{
+			Ran(eDataBaseAction.Backup);
 			Directory.CreateDirectory(tBackupPath);
 			string target = Path.Combine(tBackupPath, filepref + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture) + ".db");
 			if (File.Exists(target))
@@ -400,6 +416,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		public void LimitPanelEventsAndMessages()
 		{
 			BackupInfo schedule = GetBackup(eDataBaseAction.ClearOldEvents);
+			Ran(eDataBaseAction.ClearOldEvents);
 			if (schedule != null && schedule.iPeriodDays > 0)
 				ClearPanelEventsAndMessages(DateTime.Now.AddDays(-schedule.iPeriodDays), null);
 		}
@@ -514,6 +531,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public void DoExportNow(string constr, string dbname, bool denied, bool granted, bool recorded)
 		{
+			Ran(eDataBaseAction.DbExport);
 			string target = GetDatabaseFile(constr);
 			if (string.Equals(target, DatabaseFile, StringComparison.Ordinal))
 				throw new ArgumentException("The database can't be exported onto itself.", nameof(dbname));

@@ -67,6 +67,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			get { return new string[0]; }
 		}
 
+		/// <summary>
+		/// Puts in the rows that a database holds from the start in this class's tables, where
+		/// they are missing; run after Schema.
+		/// </summary>
+		protected virtual void Seed(SqliteConnection con)
+		{
+		}
+
 		protected static void Register(BaseDB db)
 		{
 			lock (instances)
@@ -118,6 +126,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				{
 					foreach (string ddl in Schema)
 						Execute(con, ddl);
+					Seed(con);
 					lock (createdSchemas)
 						createdSchemas.Add(key);
 				}

@@ -6,11 +6,11 @@ using Brarenix.Musketeer.Shared.ACEntities;
 namespace Brarenix.Musketeer.Server.ACDAL
 {
 	/// <summary>
-	/// The events the panels, cameras and licence-plate readers report. Dates, the panel, reader, user and camera and the alarm mark are real columns, so that events can be read and deleted by date and kind.
+	/// The events the panels, cameras and licence-plate readers report. Dates, the panel, reader, user and camera, the alarm mark and what tells a panel's events apart (type, sub-type, source, number) are real columns, so that events can be read and deleted by date and kind.
 	/// </summary>
 	public class EventDB : BaseDB<EventDB>
 	{
-		private const string Columns = "ID, dtEventReal, IdPanel, IdReader, IdEmpNum, CameraId, iEventType, bAlarm, Data";
+		private const string Columns = "ID, dtEventReal, IdPanel, IdReader, IdEmpNum, CameraId, iEventType, bAlarm, iEventSubType, iEventSource, iEventNum, Data";
 
 		/// <summary>
 		/// Access events: those at a reader or of a user.
@@ -25,7 +25,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				{
 					"CREATE TABLE IF NOT EXISTS Events (ID INTEGER PRIMARY KEY, dtEventReal INTEGER NOT NULL, IdPanel INTEGER NOT NULL, " +
 						"IdReader INTEGER NOT NULL, IdEmpNum INTEGER NOT NULL, CameraId INTEGER NOT NULL, iEventType INTEGER NOT NULL, " +
-						"bAlarm INTEGER NOT NULL, Data BLOB NOT NULL)",
+						"bAlarm INTEGER NOT NULL, iEventSubType INTEGER NOT NULL, iEventSource INTEGER NOT NULL, iEventNum INTEGER NOT NULL, Data BLOB NOT NULL)",
 					"CREATE INDEX IF NOT EXISTS IX_Events_dtEventReal ON Events (dtEventReal)",
 					"CREATE INDEX IF NOT EXISTS IX_Events_IdPanel ON Events (IdPanel, dtEventReal)"
 				};
@@ -37,12 +37,12 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		private static object[] Values(EventPanelInfo info)
 		{
-			return new object[] { info.ID, info.dtEventReal.Ticks, info.IdPanel, info.IdReader, info.IdEmpNum, info.CameraId, (int)info.iEventType, info.bAlarm ? 1 : 0, Serialize(info) };
+			return new object[] { info.ID, info.dtEventReal.Ticks, info.IdPanel, info.IdReader, info.IdEmpNum, info.CameraId, (int)info.iEventType, info.bAlarm ? 1 : 0, (int)info.iEventSubType, (int)info.iEventSource, info.iEventNum, Serialize(info) };
 		}
 
 		private static string InsertSql
 		{
-			get { return "INSERT OR REPLACE INTO Events (" + Columns + ") VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)"; }
+			get { return "INSERT OR REPLACE INTO Events (" + Columns + ") VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)"; }
 		}
 
 		/// <summary>
@@ -211,13 +211,13 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		/// <summary>
 		/// Deletes the events stored twice (a panel may send an event again when its
-		/// acknowledgement was lost): of the events with the same time, panel, reader, user and
-		/// type, the first stored is kept. Returns how many were deleted.
+		/// acknowledgement was lost): of the events with the same time, panel, reader, user, type,
+		/// sub-type, source and number, the first stored is kept. Returns how many were deleted.
 		/// </summary>
 		public int ClearDuplicateEvents()
 		{
 			return Execute("DELETE FROM Events WHERE ID NOT IN (SELECT MIN(ID) FROM Events " +
-				"GROUP BY dtEventReal, IdPanel, IdReader, IdEmpNum, iEventType)");
+				"GROUP BY dtEventReal, IdPanel, IdReader, IdEmpNum, iEventType, iEventSubType, iEventSource, iEventNum)");
 		}
 
 		public DateTime GetDateOfLastEvent(int pnlid)

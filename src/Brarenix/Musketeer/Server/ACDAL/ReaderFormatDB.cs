@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Mono.Data.Sqlite;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
 
@@ -14,6 +16,21 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		protected override string[] Schema
 		{
 			get { return new[] { EntityTable("ReaderFormats") }; }
+		}
+
+		/// <summary>
+		/// The format of each card type (eCardType), under the type's number, by which the
+		/// networks look up the format of a card they send. In its plainest form: the card's code
+		/// as it is, its 8 bytes all data bits (one rule of 64 'D').
+		/// </summary>
+		protected override void Seed(SqliteConnection con)
+		{
+			foreach (eCardType type in Enum.GetValues(typeof(eCardType)))
+			{
+				var format = new ReaderFormatInfo { ID = (int)type, tDesc = type.ToString(), wNumberOfBytes = 8 };
+				format.Rules = new[] { new ReaderRuleDataInfo { wByte = Encoding.ASCII.GetBytes(new string('D', 64)) } };
+				Execute(con, "INSERT OR IGNORE INTO ReaderFormats (ID, Data) VALUES (@p0, @p1)", format.ID, Serialize(format));
+			}
 		}
 
 		public override int GetFreeID()
