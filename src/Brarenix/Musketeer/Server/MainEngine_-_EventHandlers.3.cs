@@ -502,8 +502,8 @@ namespace Brarenix.Musketeer.Server
                             // path, with a trailing separator. The separator keeps a sibling
                             // folder whose name merely begins with "Firmware" from passing the
                             // prefix test.
-                            string firmwareFolder = Path.GetFullPath(Path.GetDirectoryName(assemblyPath) + "\\Firmware\\");
-                            string filepath = Path.GetDirectoryName(assemblyPath) + "\\Firmware\\" + args.GetFirmware(); // Default location "\Firmware\"
+                            string firmwareFolder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(assemblyPath), "Firmware") + Path.DirectorySeparatorChar);
+                            string filepath = firmwareFolder + args.GetFirmware(); // Default location "Firmware" beside the program
 
                             // The ".hex" extension is appended only when it is missing, so "v2"
                             // and "v2.hex" both resolve to "v2.hex". The check is case-sensitive,
@@ -529,19 +529,21 @@ namespace Brarenix.Musketeer.Server
                                 return;
                             }
                         }
+                        else
+                            firmware = args.GetFirmware();
 
                         var network = NetworksManager.Instance.GetNetwork(info.IdNetwork);
                         if (network == null) return;
 
                         // Extension upgrades are queued only for Ac825 panels and only when at
                         // least one extension id is given. A null or empty ExtensionIds list
-                        // upgrades the panel itself. The original firmware name is passed along
-                        // for the extension path.
+                        // upgrades the panel itself. The client's firmware version is passed
+                        // along for the extension path.
                         if (info is Ac825PanelInfo && args.GetExtensionIds()?.Any() == true)
                         {
                             var extensions = String.Join(",",args.GetExtensionIds());
                             RILCommonDebug.DBG($"Firmware Upgrade - Network:{info.IdNetwork} Panel:{info.IdHardware} FW {args.GetFirmware()} upgrade of extensions - {extensions}");
-                            network.AddFirmwareUpgradeExtensions(info.IdHardware, firmware, args.GetExtensionIds(), args.GetFirmware());
+                            network.AddFirmwareUpgradeExtensions(info.IdHardware, firmware, args.GetExtensionIds(), args.GetFirmwareVersion());
                         }
                         else
                         {

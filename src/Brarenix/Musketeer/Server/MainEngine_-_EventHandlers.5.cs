@@ -145,7 +145,7 @@ namespace Brarenix.Musketeer.Server
                     // GetFullPath normalises the folder so the prefix test below compares like
                     // with like. The trailing separator stops a sibling folder such as "Firmware2"
                     // from matching the prefix.
-                    string firmwareFolder = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(apppath) + @"\Firmware\");
+                    string firmwareFolder = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(apppath), "Firmware") + System.IO.Path.DirectorySeparatorChar);
                     string filepath = System.IO.Path.GetFullPath(firmwareFolder + e.FirmwareFile);
                     // The requested file name is resolved against the firmware folder. Only a path
                     // that stays inside that folder and exists is read. A name that climbs out of

@@ -204,10 +204,12 @@ namespace Brarenix.Musketeer.Server
 
 					if (msg is FirmwareProgrammingMessage)
 					{
+						// Enabling a disabled panel starts its initialisation (OnPanelEnabledChanged):
+						// done first, so that the clearing drops it and the panel stays in Upgrade.
+						pel.Info.bEnabled = true;
 						pel.Clear(true);
 						pel.Info.tFirmware = "";
 						pel.Info.wStatus = (byte)ePanelStatus.Upgrade;
-						pel.Info.bEnabled = true;
 					}
 					else if (!pel.Info.bEnabled && !(msg is RequestFirmwareMessage) && !(msg is InitPanelMessage)) return false;
 					pel.Push(msg);
@@ -254,10 +256,10 @@ namespace Brarenix.Musketeer.Server
 						// Clear panel if firmware is programming.
 						if (msgsByPanel.Any(msg => msg is FirmwareProgrammingMessage))
 						{
+							pel.Info.bEnabled = true;
 							pel.Clear(true);
 							pel.Info.tFirmware = "";
 							pel.Info.wStatus = (byte)ePanelStatus.Upgrade;
-							pel.Info.bEnabled = true;
 						}
 
 						// Filter messages for the disabled panel.

@@ -13,8 +13,8 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             this.Command = AC215Commands.cmdSetInputsConfigurations;
             this.ExpectedResponse = AC215Commands.rspInputConfigsResult;
             // There are 16 inputs with eight bytes each, then a spare byte and the preset. Input 2
-            // starts at offset 16.
-            this.Data = new byte[1 + 16 * 8];
+            // starts at offset 8.
+            this.Data = new byte[16 * 8 + 2];
             this.Infos = infos.Cast<BaseEntityInfo>().ToArray<BaseEntityInfo>();
 
             for (int i = 0; i < infos.Length; i++)
