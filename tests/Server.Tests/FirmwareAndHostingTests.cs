@@ -1,10 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
 using System.Text;
+using System.Threading;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.Net_Remoting;
+using Resources;
 using Stubs;
 using Stubs.Ac215;
 using Xunit;
@@ -106,6 +114,8 @@ namespace Server.Tests
 					MainEngine.Instance.StopEngine();
 					File.Delete(hexFile);
 					File.Delete(hlxFile);
+					if (!Directory.EnumerateFileSystemEntries(FirmwareFolder).Any())
+						Directory.Delete(FirmwareFolder);
 				}
 			}
 		}
@@ -230,6 +240,84 @@ namespace Server.Tests
 				{
 					MainEngine.Instance.StopEngine();
 				}
+			}
+		}
+
+		/// <summary>
+		/// The program started in an application domain of its own, whose statics begin empty as
+		/// in a new process (the settings file not read yet, nothing hosted): behind the licence
+		/// check in a design-time context (GUIDE decision 3), ServerRoot.Main on its own thread.
+		/// </summary>
+		private sealed class Program : MarshalByRefObject
+		{
+			private sealed class DesignTimeContext : LicenseContext
+			{
+				public override LicenseUsageMode UsageMode { get { return LicenseUsageMode.Designtime; } }
+			}
+
+			private Thread main;
+
+			public void Start()
+			{
+				LicenseManager.CurrentContext = new DesignTimeContext();
+				main = new Thread(ServerRoot.Main) { IsBackground = true };
+				main.Start();
+			}
+
+			public int Clients
+			{
+				get { return RemotingServer.Instance.ClientCount; }
+			}
+
+			/// <summary>
+			/// Stops the program once its engine runs (a stop before that is not waited for by
+			/// Main's start), as Ctrl+C does; true when Main returned.
+			/// </summary>
+			public bool Stop()
+			{
+				Wait(() => MainEngine.Instance.Engine?.IsAlive == true, 10000);
+				ServerRoot.Stop = true;
+				return main.Join(8000);
+			}
+		}
+
+		[Fact]
+		public void Job4_StartedThroughMainTheRemotingChannelListensOnThePortOfTheSettingsFile()
+		{
+			// The settings file beside the program, as ServerDatabase reads it: this run's
+			// database and a Remoting port of its own.
+			string file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ServerDatabase).Assembly.CodeBase).LocalPath), CryptoHelper.LookupString(16872));
+			string before = File.Exists(file) ? File.ReadAllText(file) : null;
+			int port = HostingFixture.FreePort();
+			File.WriteAllLines(file, File.ReadAllLines(db.SettingsFile).Concat(new[] { "RemotingPort=" + port }));
+			AppDomain domain = AppDomain.CreateDomain("Program", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				var program = (Program)domain.CreateInstanceAndUnwrap(typeof(Program).Assembly.FullName, typeof(Program).FullName);
+				program.Start();
+				try
+				{
+					if (ChannelServices.GetChannel("firmware-tests") == null)
+						ChannelServices.RegisterChannel(new TcpClientChannel("firmware-tests", null), false);
+					var server = (CommServer)Activator.GetObject(typeof(CommServer), "tcp://127.0.0.1:" + port + "/" + CommServer.ObjectUri);
+					var client = new Client();
+					Assert.True(Wait(() =>
+					{
+						try { server.Register(client); return true; }
+						catch (RemotingException) { return false; }
+						catch (SocketException) { return false; }
+					}, 10000), "nothing listens on port " + port);
+					Assert.Equal(1, program.Clients);
+				}
+				finally
+				{
+					Assert.True(program.Stop(), "Main did not return");
+				}
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				if (before == null) File.Delete(file); else File.WriteAllText(file, before);
 			}
 		}
 	}

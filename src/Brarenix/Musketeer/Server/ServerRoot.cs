@@ -74,6 +74,9 @@ namespace Brarenix.Musketeer.Server
             // Metrics are written to a text file every minute, along with application performance
             // counters.
             PerformanceCountersConfigExtensions.WithAppCounters(Metric.Config.WithReporting((Action<MetricsReports>) (report => report.WithTextFileReport(CryptoHelper.LookupString(94606), TimeSpan.FromMinutes(1.0)))), CryptoHelper.LookupString(89494));
+            // The database's static constructor reads the settings file, whose RemotingPort the
+            // hosting listens on: run before the hosting starts.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ServerDatabase).TypeHandle);
             // Hosting starts in the background; the 5 s sleep gives it time before the event loop
             // starts.
             Task.Run(new Action(() => ServerRoot.StartHosting())).ConfigureAwait(false);
