@@ -776,5 +776,8 @@ namespace Wcf_Service
 		void IViTraxServer.DeleteCameraViTraxByVitraxServer(int ServerVitraxId) => Facade<IViTraxServer>().DeleteCameraViTraxByVitraxServer(ServerVitraxId);
 		ViTraxServerInfo[] IViTraxServer.GetTraxServers() => Facade<IViTraxServer>().GetTraxServers();
 		ViTraxServerInfo IViTraxServer.GetTraxServerByID(int id) => Facade<IViTraxServer>().GetTraxServerByID(id);
+		ViTraxServerInfo IViTraxServer.InsertTraxServer(ViTraxServerInfo info) => Facade<IViTraxServer>().InsertTraxServer(info);
+		void IViTraxServer.UpdateTraxServer(ViTraxServerInfo info) => Facade<IViTraxServer>().UpdateTraxServer(info);
+		void IViTraxServer.DeleteTraxServer(int id) => Facade<IViTraxServer>().DeleteTraxServer(id);
 	}
 }

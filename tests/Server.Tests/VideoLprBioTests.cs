@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
 using Brarenix.Bio.Data;
 using Brarenix.Bio.Terminal;
 using Brarenix.Musketeer.LPR_Server;
@@ -54,30 +53,9 @@ namespace Server.Tests
 			MainEngine.Instance.StartEngine();
 		}
 
-		/// <summary>
-		/// A configuration row of a table that no facade member writes (a ViTrax server), stored the
-		/// way the data layer stores its entities.
-		/// </summary>
-		private void StoreRow(string table, BaseEntityInfo info)
-		{
-			using (var stream = new MemoryStream())
-			{
-				new BinaryFormatter().Serialize(stream, info);
-				db.QueryFile("INSERT OR REPLACE INTO " + table + " (ID, Data) VALUES (@p0, @p1)", info.ID, stream.ToArray());
-			}
-		}
-
-		private static int NextId(string table, DatabaseFixture db)
-		{
-			return Convert.ToInt32(db.QueryFile("SELECT IFNULL(MAX(ID), 0) + 1 FROM " + table));
-		}
-
 		private ViTraxServerInfo AddVitraxServer(string name)
 		{
-			db.DB.GetTraxServers(); // makes the table
-			var server = new ViTraxServerInfo { ID = NextId("ViTraxServers", db), tDesc = name };
-			StoreRow("ViTraxServers", server);
-			return server;
+			return db.DB.InsertTraxServer(new ViTraxServerInfo { tDesc = name });
 		}
 
 		/// <summary>

@@ -30,5 +30,21 @@ namespace Brarenix.Musketeer.Server
                 RILCommonDebug.ErrorLog(ex, true, MODULE_NAME, Tracer.TAG);
             }
         }
+
+        /// <summary>
+        /// Set by StopPooling: the polling thread ends at its next pass (StartPooling clears it).
+        /// </summary>
+        private volatile bool bStopPooling;
+
+        /// <summary>
+        /// Stops polling (the engine's RemoveHlxNetwork, StopNetwork, a disabled panel): the network
+        /// timer no longer wakes the polling thread, and the thread is woken once to end.
+        /// </summary>
+        public override void StopPooling(bool sync)
+        {
+            StopTimerLoop();
+            bStopPooling = true;
+            arePooling.Set();
+        }
     }
 }

@@ -174,6 +174,7 @@ namespace Brarenix.Musketeer.Server
                         case ThreadState.Unstarted: break;
                         default: CreatePoolingThread(); break;
                     }
+                    bStopPooling = false;
                     trdPooling.Start();
                     StartTimerLoop();
                     // The first request asks for panel information, which also settles whether the
@@ -406,9 +407,10 @@ namespace Brarenix.Musketeer.Server
                         }
                         continue;
                     }
-                    // Disabling the network ends the thread. This check comes after the search
-                    // branch, so a running search continues while the network is disabled.
-                    if (!Enabled)
+                    // Disabling the network or stopping its polling ends the thread. This check
+                    // comes after the search branch, so a running search continues while the
+                    // network is disabled.
+                    if (!Enabled || bStopPooling)
                     {
                         return;
                     }

@@ -230,18 +230,70 @@ namespace Brarenix.Musketeer.Server
         #endregion Server status
 
         /// <summary>
-        /// Entities changed in the database go out to the clients.
+        /// Entities changed in the database reach the running engine (networks and panels through
+        /// NetworkManagement, HLX panels and HikVision cameras through the engine's own methods) and
+        /// go out to the clients.
         /// </summary>
         private void OnEntitiesChanged(object sender, EntitiesChangedEventArgs args)
         {
             try
             {
                 RILCommonDebug.DBG("OnEntitiesChanged " + args.Type + " " + args.Action);
+                foreach (BaseEntityInfo info in args.Entities ?? new BaseEntityInfo[0])
+                {
+                    try
+                    {
+                        OnEntityChanged(info, args.Type, args.Action);
+                    }
+                    catch (Exception ex)
+                    {
+                        RILCommonDebug.ErrorLog(ex);
+                    }
+                }
                 ServerRemoting.FireEntitiesChanged(args);
             }
             catch (Exception ex)
             {
                 RILCommonDebug.ErrorLog(ex);
+            }
+        }
+
+        private void OnEntityChanged(BaseEntityInfo info, EntityType type, EntityAction action)
+        {
+            switch (type)
+            {
+                case EntityType.Network:
+                    if (action == EntityAction.Insert)
+                        _networkManagment.OnNetworkInserted((BaseNetworkInfo)info);
+                    else if (action == EntityAction.Update)
+                        _networkManagment.OnNetworkUpdated((BaseNetworkInfo)info);
+                    else
+                        _networkManagment.OnNetworkDeleted((BaseNetworkInfo)info);
+                    break;
+                case EntityType.Panel:
+                    if (action == EntityAction.Insert)
+                        _networkManagment.OnPanelInserted((BasePanelInfo)info);
+                    else if (action == EntityAction.Update)
+                        _networkManagment.OnPanelUpdated((BasePanelInfo)info);
+                    else
+                        _networkManagment.OnPanelDeleted((BasePanelInfo)info);
+                    break;
+                case EntityType.HlxPanel:
+                    // As UpdateHlxNetworks loads them at the start.
+                    if (action == EntityAction.Insert && !dctHlxNetworks.ContainsKey(info.ID))
+                        AddHlxNetwork((AbstractHlxPanelInfo)info).StartPooling();
+                    else if (action == EntityAction.Delete)
+                        RemoveHlxNetwork(info.ID);
+                    break;
+                case EntityType.HikVisionCamera:
+                    // A changed camera is logged in again with its new settings; the licence's
+                    // channels are counted by UpdateHikVisionCameras.
+                    if (action != EntityAction.Insert)
+                        lock (objHikVisionLock)
+                            RemoveHikVisionCamera(info.ID);
+                    if (action != EntityAction.Delete)
+                        UpdateHikVisionCameras();
+                    break;
             }
         }
     }

@@ -57,6 +57,55 @@ namespace Brarenix.Musketeer.Server
 		}
 
 		/// <summary>
+		/// Stores a new ViTrax video server and tells the engine (VitraxServerInserted); returns it
+		/// with its id, or null when the insert failed.
+		/// </summary>
+		public ViTraxServerInfo InsertTraxServer(ViTraxServerInfo info)
+		{
+			EnsureReadyAndTrack();
+			try
+			{
+				ViTraxServerDB.Instance.InsertTraxServer(info);
+				Raise(vitraxServerInsertedHandler, new EntityEventArgs(info, info.ID));
+				return info;
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true);
+				return null;
+			}
+		}
+
+		public void UpdateTraxServer(ViTraxServerInfo info)
+		{
+			EnsureReadyAndTrack();
+			try
+			{
+				ViTraxServerDB.Instance.UpdateTraxServer(info);
+				Raise(vitraxServerUpdatedHandler, new EntityEventArgs(info, info.ID));
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true);
+			}
+		}
+
+		public void DeleteTraxServer(int id)
+		{
+			EnsureReadyAndTrack();
+			try
+			{
+				ViTraxServerInfo info = ViTraxServerDB.Instance.GetTraxServerById(id);
+				ViTraxServerDB.Instance.DeleteTraxServer(id);
+				Raise(vitraxServerDeletedHandler, new EntityEventArgs(info, id));
+			}
+			catch (Exception ex)
+			{
+				RILCommonDebug.ErrorLog(ex, true);
+			}
+		}
+
+		/// <summary>
 		/// The options of a ViTrax camera, for every PC.
 		/// </summary>
 		public CameraOptionsInfo[] GetCameraOptionsByCamera(int camid)

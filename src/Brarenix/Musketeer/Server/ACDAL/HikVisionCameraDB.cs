@@ -61,7 +61,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		public int InsertHikVisionCamera(HikVisionCameraInfo info)
 		{
 			info.ID = 0;
-			return Save("HikVisionCameras", info, "IdHikVisionServer", info.IdHikVisionServer);
+			Save("HikVisionCameras", info, "IdHikVisionServer", info.IdHikVisionServer);
+			Changed(info, EntityAction.Insert);
+			return info.ID;
 		}
 
 		public void UpdateHikVisionCamera(HikVisionCameraInfo info)
@@ -69,11 +71,20 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			if (GetHikVisionCameraById(info.ID) == null)
 				throw new ArgumentException("No HikVision camera " + info.ID);
 			Save("HikVisionCameras", info, "IdHikVisionServer", info.IdHikVisionServer);
+			Changed(info, EntityAction.Update);
 		}
 
 		public void DeleteHikVisionCamera(int id)
 		{
+			HikVisionCameraInfo info = GetHikVisionCameraById(id);
 			Delete("HikVisionCameras", "ID = @p0", id);
+			if (info != null)
+				Changed(info, EntityAction.Delete);
+		}
+
+		private void Changed(HikVisionCameraInfo info, EntityAction action)
+		{
+			OnEntityChanged(new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HikVisionCamera, action));
 		}
 	}
 }

@@ -26,5 +26,27 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			return SelectById<ViTraxServerInfo>("ViTraxServers", id);
 		}
+
+		/// <summary>
+		/// Stores a new server (the next free id) and returns it with its id.
+		/// </summary>
+		public ViTraxServerInfo InsertTraxServer(ViTraxServerInfo info)
+		{
+			info.ID = 0;
+			Save("ViTraxServers", info);
+			return info;
+		}
+
+		public void UpdateTraxServer(ViTraxServerInfo info)
+		{
+			if (GetTraxServerById(info.ID) == null)
+				throw new System.ArgumentException("No ViTrax server " + info.ID);
+			Save("ViTraxServers", info);
+		}
+
+		public void DeleteTraxServer(int id)
+		{
+			Delete("ViTraxServers", "ID = @p0", id);
+		}
 	}
 }

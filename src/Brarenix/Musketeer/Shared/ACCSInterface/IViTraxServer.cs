@@ -50,5 +50,14 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 
 		[OperationContract]
 		ViTraxServerInfo GetTraxServerByID(int id);
+
+		[OperationContract]
+		ViTraxServerInfo InsertTraxServer(ViTraxServerInfo info);
+
+		[OperationContract]
+		void UpdateTraxServer(ViTraxServerInfo info);
+
+		[OperationContract]
+		void DeleteTraxServer(int id);
 	}
 }

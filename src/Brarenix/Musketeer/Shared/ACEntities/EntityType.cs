@@ -22,6 +22,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		/// <summary>
 		/// The settings of an HLX panel (auto-arming, automation, central station, communication).
 		/// </summary>
-		HlxSettings
+		HlxSettings,
+
+		HlxPanel,
+		HikVisionCamera
 	}
 }

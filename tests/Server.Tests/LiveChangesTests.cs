@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Brarenix.Musketeer.Server;
+using Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.VitraxLib;
+using Stubs;
+using Stubs.Ac215;
+using Xunit;
+
+namespace Server.Tests
+{
+	/// <summary>
+	/// Issue 15: what a client adds, changes or deletes through the facade while the engine runs
+	/// (started as EngineTests starts it, behind the licence check) reaches the running networks,
+	/// HLX panels and video servers.
+	/// </summary>
+	[Collection("Database")]
+	public sealed class LiveChangesTests : NetworkTestsBase, IDisposable
+	{
+		public LiveChangesTests(DatabaseFixture db) : base(db)
+		{
+			RemoveNetworks();
+			MainEngine.Instance.StartEngine();
+		}
+
+		public void Dispose()
+		{
+			MainEngine.Instance.StopEngine();
+			// StopEngine blocks the database and clears its event handlers: started again for
+			// the next tests, as the fixture started it.
+			db.Start();
+			RemoveNetworks();
+		}
+
+		/// <summary>
+		/// Whether a count of what a device received stops growing: the same over two seconds.
+		/// </summary>
+		private static bool Stops(Func<int> count)
+		{
+			return Wait(() =>
+			{
+				int before = count();
+				Thread.Sleep(2000);
+				return count() == before;
+			}, 12000);
+		}
+
+		private static int Polls(Ac215PanelSimulator sim, int address)
+		{
+			return sim.Network.Received().Count(r => r.PanelId == address);
+		}
+
+		[Fact]
+		public void Job1_ANetworkAndPanelsAddedAfterTheStartAreConfiguredAndPolledUntilDisabledAndDeleted()
+		{
+			using (var sim = new Ac215PanelSimulator())
+			{
+				sim.Network.Add(1);
+				sim.Network.Add(2);
+				sim.Start();
+				// Added after the start (and its reader check), as a client adds them: the panel at
+				// address 1 has readers of its own.
+				NetworkInfo net = Ac215Network(sim);
+				PanelInfo doors = Ac215Panel(net, 1, eACType.eApc2Readers, "Doors");
+				PanelInfo relays = Ac215Panel(net, 2);
+				Assert.Equal(2, db.DB.GetReadersByPanel(doors.ID).Length);
+				IAcNetwork network = Started(net.ID, () => Pending(doors.ID) == 0 && Pending(relays.ID) == 0);
+				Assert.True(Wait(() => Polls(sim, 1) > 0 && Polls(sim, 2) > 0), "panels not polled");
+
+				// The panel with readers disabled: it is no longer polled, the other one is.
+				doors.bEnabled = false;
+				db.DB.UpdatePanel(doors, null, null, null);
+				Assert.True(Wait(() => !network[1].BaseInfo.bEnabled), "panel not disabled in the network");
+				Assert.True(Stops(() => Polls(sim, 1)), "disabled panel still polled");
+				int relayPolls = Polls(sim, 2);
+				Assert.True(Wait(() => Polls(sim, 2) > relayPolls), "other panel no longer polled");
+
+				// The network deleted: gone from the engine, nothing more reaches the panels.
+				db.DB.DeleteNetwork(net.ID);
+				Assert.True(Wait(() => !NetworksManager.Instance.IsNetworkExist(net.ID)), "network not removed");
+				Assert.True(Stops(() => sim.Network.Received().Length), "deleted network still polled");
+			}
+		}
+
+		[Fact]
+		public void Job2_AnHlxPanelAddedAfterTheStartIsPolledUntilDeleted()
+		{
+			using (var hlx = new HlxPanelSimulator())
+			{
+				int id = db.DB.InsertHlxPanelInfo(new HLX40PanelInfo
+				{
+					tDesc = "Alarm", AuthCode = new byte[] { 0x12, 0x34 }, wType = eHlxNetworkType.IP,
+					wIp = new byte[] { 127, 0, 0, 1 }, iPort = hlx.Port, bEnabled = true, bPooling = true
+				});
+				Assert.True(Wait(() => hlx.Commands.Count > 0), "HLX panel not polled");
+
+				db.DB.DeleteHlxPanelInfo(id);
+				Assert.True(Stops(() => hlx.Commands.Count), "deleted HLX panel still polled");
+			}
+		}
+
+		[Fact]
+		public void Job3_AVitraxServerAddedThroughTheFacadeConnectsWithItsCameraUntilDeleted()
+		{
+			IViTraxServer client = db.DB;
+			ViTraxServerInfo server = client.InsertTraxServer(new ViTraxServerInfo { tDesc = "Video" });
+			CameraViTraxInfo camera = client.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Hall", ServerVitraxId = server.ID, tCameraIdent = "cam-hall" });
+
+			VitraxServerObject loaded = null;
+			Assert.True(Wait(() => (loaded = VitraxServerObject.Instances.LastOrDefault(s => (int)s.Info.ID == server.ID)) != null && loaded[camera.ID] != null),
+				"server or camera not loaded");
+			Assert.True(loaded.Connected);
+			Assert.Contains("Connect", loaded.Commands);
+
+			client.DeleteCameraViTrax(camera.ID);
+			client.DeleteTraxServer(server.ID);
+			Assert.True(Wait(() => !loaded.Connected), "deleted server still connected");
+			Assert.Contains("Dispose", loaded.Commands);
+			Assert.Null(client.GetTraxServerByID(server.ID));
+		}
+	}
+}
