@@ -248,6 +248,7 @@ namespace Wcf_Service
 		EmployeeInfo[] IEmployees.GetEmployeesByDep(int IdDep) => Facade<IEmployees>().GetEmployeesByDep(IdDep);
 		IEnumerable<EmployeeInfo> IEmployees.GetEmployeesByDownloadId(int dwn, int pnl) => Facade<IEmployees>().GetEmployeesByDownloadId(dwn, pnl);
 		AutoOpenInfo IEmployees.GetAutoOpenByEmployee(int empid) => Facade<IEmployees>().GetAutoOpenByEmployee(empid);
+		void IEmployees.UpdateAutoOpen(AutoOpenInfo info) => Facade<IEmployees>().UpdateAutoOpen(info);
 		DataSet IEmployees.GetEmployeesDSForExport() => Facade<IEmployees>().GetEmployeesDSForExport();
 		void IEmployees.DeleteEmployee(int id) => Facade<IEmployees>().DeleteEmployee(id);
 		int IEmployees.InsertEmployee(EmployeeInfo info) => Facade<IEmployees>().InsertEmployee(info);

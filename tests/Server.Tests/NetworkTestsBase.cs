@@ -85,12 +85,15 @@ namespace Server.Tests
 		}
 
 		/// <summary>
-		/// A 16-byte AC-215 event record as a panel keeps it: its time, type, sub-type and source.
+		/// A 16-byte AC-215 event record as a panel keeps it: its time, type, sub-type and source,
+		/// then its data (bytes 8-15: a card's code, or a user's and a card's slot).
 		/// </summary>
-		protected static byte[] Ac215Event(DateTime at, byte type, byte subType, byte source)
+		protected static byte[] Ac215Event(DateTime at, byte type, byte subType, byte source, params byte[] data)
 		{
 			int y = at.Year - 2000;
-			return new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, type, subType, source, 0, 0, 0, 0, 0, 0, 0, 0 };
+			var ev = new byte[] { (byte)(((y & 0x70) << 1) | at.Day), (byte)((at.Month << 4) | (y & 0x0F)), (byte)at.Second, (byte)at.Minute, (byte)at.Hour, type, subType, source, 0, 0, 0, 0, 0, 0, 0, 0 };
+			Array.Copy(data, 0, ev, 8, data.Length);
+			return ev;
 		}
 
 		protected int Pending(int panelId)

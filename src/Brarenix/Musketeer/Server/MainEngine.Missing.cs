@@ -231,8 +231,8 @@ namespace Brarenix.Musketeer.Server
 
         /// <summary>
         /// Entities changed in the database reach the running engine (networks and panels through
-        /// NetworkManagement, HLX panels and HikVision cameras through the engine's own methods) and
-        /// go out to the clients.
+        /// NetworkManagement, HLX panels, HikVision cameras and car parks through the engine's own
+        /// methods) and go out to the clients.
         /// </summary>
         private void OnEntitiesChanged(object sender, EntitiesChangedEventArgs args)
         {
@@ -293,6 +293,10 @@ namespace Brarenix.Musketeer.Server
                             RemoveHikVisionCamera(info.ID);
                     if (action != EntityAction.Delete)
                         UpdateHikVisionCameras();
+                    break;
+                case EntityType.AccessArea:
+                    // Car parks as UpdateCarParkings loads them at the start.
+                    UpdateCarParkings();
                     break;
             }
         }

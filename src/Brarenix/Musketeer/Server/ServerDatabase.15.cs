@@ -198,6 +198,23 @@ namespace Brarenix.Musketeer.Server {
 
 		#endregion
 
+		#region UpdateAutoOpen
+
+		/// <summary>
+		/// Stores the auto open of a user (info.IdEmployee), which GetAutoOpenByEmployee reads.
+		/// </summary>
+		public void UpdateAutoOpen(AutoOpenInfo info) {
+			EnsureReadyAndTrack("UpdateAutoOpen");
+			try {
+				BaseDB<AutoOpenDB>.Instance.UpdateAutoOpen(info);
+			}
+			catch (Exception exc) {
+				RILCommonDebug.ErrorLog(exc, true, "UpdateAutoOpen");
+			}
+		}
+
+		#endregion
+
 		#region GetFreeEmpCompanySecond
 
 		public int GetFreeEmpCompanySecond() {

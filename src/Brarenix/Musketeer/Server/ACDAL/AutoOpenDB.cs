@@ -23,5 +23,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		{
 			return Select<AutoOpenInfo>("AutoOpen", "IdEmployee = @p0", empid).FirstOrDefault();
 		}
+
+		/// <summary>
+		/// Stores the auto open of a user (IdEmployee), in place of the one stored before.
+		/// </summary>
+		public void UpdateAutoOpen(AutoOpenInfo info)
+		{
+			info.ID = GetAutoOpenByEmployee(info.IdEmployee)?.ID ?? 0;
+			Save("AutoOpen", info, "IdEmployee", info.IdEmployee);
+		}
 	}
 }

@@ -131,9 +131,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
-		/// The card a panel keeps in a card slot, with its slots, or null.
+		/// The card a panel keeps in a card slot, with its slots, or null: the slot first, as the
+		/// engine asks it.
 		/// </summary>
-		public CardInfo GetCardByPanelAndSlot(int pnlid, int slot)
+		public CardInfo GetCardByPanelAndSlot(int slot, int pnlid)
 		{
 			int id = SlotDB.Instance.GetCardIdBySlot(slot, pnlid);
 			return id == 0 ? null : GetCardByPanel(id, pnlid);

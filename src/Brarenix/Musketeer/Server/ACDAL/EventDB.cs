@@ -192,8 +192,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		/// <summary>
 		/// Where on its panel an event happened. The event is placed on the panel (its id, and its
-		/// description when the event has none yet); no entity of the panel is known for the
-		/// source here, so the result is null.
+		/// description when the event has none yet). A source above 32 is a reader of the panel,
+		/// 33 its reader 1 (as the AC-825 event acknowledgement counts them): the event is placed
+		/// at it and named by it, and the reader is the result; for other sources it is null.
 		/// </summary>
 		public BaseEntityInfo EventLocation(byte evnts, int pnl, ref EventPanelInfo evnt_pnl, string pnlDesc)
 		{
@@ -201,9 +202,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
 				evnt_pnl = new EventPanelInfo();
 			evnt_pnl.IdPanel = pnl;
 			evnt_pnl.iEventSource = evnts;
+			ReaderInfo reader = evnts > 32 ? ReaderDB.Instance.GetReaderBySlot((byte)(evnts - 32), pnl) : null;
+			if (reader != null)
+			{
+				evnt_pnl.IdReader = reader.ID;
+				evnt_pnl.ReaderInfo = reader;
+			}
 			if (string.IsNullOrWhiteSpace(evnt_pnl.tDesc))
-				evnt_pnl.tDesc = pnlDesc ?? string.Empty;
-			return null;
+				evnt_pnl.tDesc = reader?.tDesc ?? pnlDesc ?? string.Empty;
+			return reader;
 		}
 
 		/// <summary>

@@ -315,7 +315,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		/// <summary>
 		/// Deletes a panel with its doors, readers, inputs, outputs, their group rows, its event
-		/// filter and its pending jobs.
+		/// filter, its pending jobs and its slots.
 		/// </summary>
 		public void DeletePanel(BasePanelInfo info)
 		{
@@ -328,6 +328,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			LinksPanelDB.Instance.DeleteLinksPanelByPanel(info.ID);
 			PanelFilterDB.Instance.DeleteFilterByPanel(info.ID);
 			DownloadDB.Instance.DeleteDownloadByPanel(info.ID);
+			SlotDB.Instance.DeleteSlotsByPanel(info.ID);
 			Delete("Panels", "ID = @p0", info.ID);
 			Changed(EntityAction.Delete, info);
 		}

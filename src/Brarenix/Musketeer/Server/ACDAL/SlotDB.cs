@@ -107,6 +107,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			Remove("SlotUsers", info);
 		}
 
+		/// <summary>
+		/// Frees every slot of a panel (deleted: a new panel may get its id).
+		/// </summary>
+		internal void DeleteSlotsByPanel(int pnlid)
+		{
+			Execute("DELETE FROM SlotCards WHERE IdPanel = @p0", pnlid);
+			Execute("DELETE FROM SlotUsers WHERE IdPanel = @p0", pnlid);
+		}
+
 		public bool InsertSlotCard(SlotInfo info)
 		{
 			return Insert("SlotCards", info);

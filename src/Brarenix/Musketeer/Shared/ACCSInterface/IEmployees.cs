@@ -85,6 +85,9 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 		AutoOpenInfo GetAutoOpenByEmployee(int empid);
 
 		[OperationContract]
+		void UpdateAutoOpen(AutoOpenInfo info);
+
+		[OperationContract]
 		DataSet GetEmployeesDSForExport();
 
 		[OperationContract]

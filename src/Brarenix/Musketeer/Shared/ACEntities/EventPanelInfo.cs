@@ -186,7 +186,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 		{
 			switch ((eEventCategory)iEventType)
 			{
-				case eEventCategory.AccessAuthorized:
 				case eEventCategory.AccessAuthorizedWithoutCard:
 				case eEventCategory.AccessGranted:
 				case eEventCategory.AccessPINAuthorized:

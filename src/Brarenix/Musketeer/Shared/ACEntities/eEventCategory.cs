@@ -13,7 +13,10 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 	{
 		AccessArmingFailed1 = 208,
 		AccessArmingFailed2 = 209,
-		AccessAuthorized = 210,
+		/// <summary>
+		/// A card granted (17), whose user's and card's slots in the panel EventUser reads.
+		/// </summary>
+		AccessAuthorized = EC_CREDENTIAL_GRANTED,
 		AccessAuthorizedWithoutCard = 211,
 		AccessDeniedExitCarPark = 212,
 		AccessDeniedExitReader = 213,
