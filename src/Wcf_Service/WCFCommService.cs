@@ -120,6 +120,7 @@ namespace Wcf_Service
 		void ICameraSnapshots.InsertCameraSnapshots(CameraSnapshotsInfo info) => Facade<ICameraSnapshots>().InsertCameraSnapshots(info);
 		EventPanelInfo[] ICameraViTrax.GetEventsCameras(DateTime from, DateTime to, int limit) => Facade<ICameraViTrax>().GetEventsCameras(from, to, limit);
 		int ICameraViTrax.CanAddDahuaCameras() => Facade<ICameraViTrax>().CanAddDahuaCameras();
+		void ICameraViTrax.SendDahuaCommand(DahuaCameraInfo info, eDahuaCommand cmd, TimeSpan dur) => Facade<ICameraViTrax>().SendDahuaCommand(info, cmd, dur);
 		CameraViTraxInfo[] ICameraViTrax.GetCameraViTraxs() => Facade<ICameraViTrax>().GetCameraViTraxs();
 		bool ICameraViTrax.IfFreeCamerasExist() => Facade<ICameraViTrax>().IfFreeCamerasExist();
 		int ICameraViTrax.GetCamerasLPRCount() => Facade<ICameraViTrax>().GetCamerasLPRCount();
@@ -336,6 +337,7 @@ namespace Wcf_Service
 		void IHikVisionCamera.UpdateHikVisionCamera(HikVisionCameraInfo info) => Facade<IHikVisionCamera>().UpdateHikVisionCamera(info);
 		int IHikVisionCamera.InsertHikVisionCamera(HikVisionCameraInfo info) => Facade<IHikVisionCamera>().InsertHikVisionCamera(info);
 		int IHikVisionCamera.CanAddHikVisionCameras() => Facade<IHikVisionCamera>().CanAddHikVisionCameras();
+		void IHikVisionCamera.SendHikVisionCommand(HikVisionCameraInfo info, eHikVisionCommand cmd, TimeSpan dur) => Facade<IHikVisionCamera>().SendHikVisionCommand(info, cmd, dur);
 		HikVisionServerInfo[] IHikVisionServer.GetHikVisionServers() => Facade<IHikVisionServer>().GetHikVisionServers();
 		int IHikVisionServer.GetHikVisionServersCount() => Facade<IHikVisionServer>().GetHikVisionServersCount();
 		HikVisionServerInfo IHikVisionServer.GetHikVisionServerById(int id) => Facade<IHikVisionServer>().GetHikVisionServerById(id);

@@ -112,5 +112,22 @@ namespace Brarenix.Musketeer.Server
 		{
 			return GetCameraOptionsByCamera(camid, eCameraType.Vitrax);
 		}
+
+		/// <summary>
+		/// A client's command to a HikVision camera (motion detection on or off, recording): the
+		/// engine runs it (HikVisionCommand).
+		/// </summary>
+		public void SendHikVisionCommand(HikVisionCameraInfo info, eHikVisionCommand cmd, TimeSpan dur)
+		{
+			Raise(m_hikVisionCommandPollerEvent, new HikVisionCommandEventArgs(info, cmd, dur));
+		}
+
+		/// <summary>
+		/// A client's command to a Dahua camera: the engine runs it (DahuaCamera.DahuaCommand).
+		/// </summary>
+		public void SendDahuaCommand(DahuaCameraInfo info, eDahuaCommand cmd, TimeSpan dur)
+		{
+			DaCameraDB.Instance.SendDahuaCommand(new DahuaCommandEventArgs(info, cmd, dur));
+		}
 	}
 }

@@ -26,6 +26,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			EventDB.Instance.DeleteCameraEvents(id, (byte)eEventLocation.Dahua);
 		}
 
+		/// <summary>
+		/// Hands a client's command to the engine (DahuaCommand).
+		/// </summary>
+		public void SendDahuaCommand(DahuaCommandEventArgs args)
+		{
+			DahuaCommand?.Invoke(this, args);
+		}
+
 		public DahuaCameraInfo GetDahuaCameraById(int id)
 		{
 			return SelectById<DahuaCameraInfo>(EntityTypeTable(typeof(DahuaCameraInfo)), id);

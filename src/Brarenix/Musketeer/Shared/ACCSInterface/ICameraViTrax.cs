@@ -22,6 +22,9 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 		int CanAddDahuaCameras();
 
 		[OperationContract]
+		void SendDahuaCommand(DahuaCameraInfo info, eDahuaCommand cmd, TimeSpan dur);
+
+		[OperationContract]
 		CameraViTraxInfo[] GetCameraViTraxs();
 
 		[OperationContract]

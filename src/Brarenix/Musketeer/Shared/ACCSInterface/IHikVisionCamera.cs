@@ -44,5 +44,8 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
 
 		[OperationContract]
 		int CanAddHikVisionCameras();
+
+		[OperationContract]
+		void SendHikVisionCommand(HikVisionCameraInfo info, eHikVisionCommand cmd, TimeSpan dur);
 	}
 }
