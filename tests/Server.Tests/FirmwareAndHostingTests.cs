@@ -316,7 +316,8 @@ namespace Server.Tests
 			}
 			finally
 			{
-				AppDomain.Unload(domain);
+				// The domain is not unloaded: Mono's unload aborts its threads and can crash the
+				// test host; the stopped program in it holds no port.
 				if (before == null) File.Delete(file); else File.WriteAllText(file, before);
 			}
 		}

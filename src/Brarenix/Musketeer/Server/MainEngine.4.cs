@@ -141,6 +141,9 @@ namespace Brarenix.Musketeer.Server
             _networkManagment = new NetworkManagement(this, ServerRemoting);
             dctHlxNetworks = new Dictionary<Int32, HlxNetwork>();
             dctCarParkings = new Dictionary<Int32, AccAreaInfo>();
+            // Messages still queued from before a restart concern what is dropped here (a network
+            // deleted then would remove the one loaded now under its id).
+            MessagesQueue.TryReceiveAll(out _);
             try
             {
                 dctVitrax = new Dictionary<int, VitraxServerObject>();
