@@ -20,8 +20,14 @@ namespace Server.Tests
 	{
 		private readonly Ac215PanelSimulator sim = new Ac215PanelSimulator();
 
+		/// <summary>
+		/// The last event stored before this test (panel ids are reused by later tests).
+		/// </summary>
+		private readonly int lastEvent;
+
 		public AccessAtReadersTests(DatabaseFixture db) : base(db)
 		{
+			lastEvent = db.DB.GetEventsAll(DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)).Select(e => e.ID).DefaultIfEmpty().Max();
 			RemoveNetworks();
 			MainEngine.Instance.StartEngine();
 		}
@@ -82,7 +88,7 @@ namespace Server.Tests
 		private EventPanelInfo Stored(PanelInfo panel, byte type)
 		{
 			EventPanelInfo found = null;
-			Wait(() => (found = db.DB.GetEventsAll(DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1)).FirstOrDefault(e => e.IdPanel == panel.ID && e.iEventType == type)) != null);
+			Wait(() => (found = db.DB.GetEventsAll(DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1)).FirstOrDefault(e => e.ID > lastEvent && e.IdPanel == panel.ID && e.iEventType == type)) != null);
 			return found;
 		}
 
