@@ -109,9 +109,8 @@ namespace Server.Tests
 			CameraViTraxInfo camera = client.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Hall", ServerVitraxId = server.ID, tCameraIdent = "cam-hall" });
 
 			VitraxServerObject loaded = null;
-			Assert.True(Wait(() => (loaded = VitraxServerObject.Instances.LastOrDefault(s => (int)s.Info.ID == server.ID)) != null && loaded[camera.ID] != null),
-				"server or camera not loaded");
-			Assert.True(loaded.Connected);
+			Assert.True(Wait(() => (loaded = VitraxServerObject.Instances.LastOrDefault(s => (int)s.Info.ID == server.ID)) != null && loaded[camera.ID] != null && loaded.Connected),
+				"server or camera not loaded, or not connected");
 			Assert.Contains("Connect", loaded.Commands);
 
 			client.DeleteCameraViTrax(camera.ID);
