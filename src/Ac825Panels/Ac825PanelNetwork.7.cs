@@ -228,7 +228,7 @@ namespace Ac825Panels
                             // with 0 meaning no stored row. This runs even when panel is null.
                             if (msgLastCommand.ExpectedResponse == AC215Commands.ACK)
                             {
-                                panel.FAllBmkOBH(msgLastCommand);
+                                if (panel != null) panel.FAllBmkOBH(msgLastCommand);
                                 if (msgLastCommand.MessageId != 0)
                                 {
                                     ServerDatabase.Instance.DeleteDownload(msgLastCommand.MessageId);
@@ -280,13 +280,13 @@ namespace Ac825Panels
                                     }
                                 }
 
-                                // Called for every non-empty slot, including unknown users with
+                                // Called for every non-empty slot of a known controller, including unknown users with
                                 // IdEmp 0 and slots with no counter.
-                                NetworkBase.ReportInvalidUserCounter(mes, panel.Info, mes.IdEmp);
+                                if (panel != null) NetworkBase.ReportInvalidUserCounter(mes, panel.Info, mes.IdEmp);
                             }
                             // The cast assumes this reply only answers a DownloadExemptMessage.
                             RaiseAnswerUsersStatus(panel, msgLastCommand, users.ToArray(), ((DownloadExemptMessage)msgLastCommand).oSxW1PyqM2());
-                            if (msgLastCommand.ExpectedResponse == AC215Commands.CURRENTPANELUSERS)
+                            if (msgLastCommand.ExpectedResponse == AC215Commands.CURRENTPANELUSERS && panel != null)
                             {
                                 panel.FAllBmkOBH(msgLastCommand);
                             }
@@ -1110,7 +1110,7 @@ namespace Ac825Panels
                             {
                                 RILShared.RILCommonDebug.DBG("Panel.Info.wStatus=(int)NetworkStatuses.NONE");
                             }
-                            if (panel.Info.wStatus != (int)NetworkStatuses.FIREMWAREINPROGRESS
+                            if (panel != null && panel.Info.wStatus != (int)NetworkStatuses.FIREMWAREINPROGRESS
                                 && panel.Info.wStatus != (int)NetworkStatuses.FIRMWAREINPROGRESS
                                 && panel.Info.wStatus != (int)NetworkStatuses.NOLICENSES
                                 && panel.Info.wStatus != (int)NetworkStatuses.LOCKEDBYUSER)
