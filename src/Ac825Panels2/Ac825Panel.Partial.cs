@@ -54,6 +54,11 @@ namespace Ac825Panels2
                 if (Resources.CryptoHelper.IsEnabled(148))
                 {
                     Brarenix.Musketeer.Shared.ACEntities.BasePanelInfo basePanelInfo = this.pliInfo;
+                    if (basePanelInfo != null)
+                    {
+                        basePanelInfo.EnabledChanged -= this.OnEnabledChanged;
+                        basePanelInfo.StatusChanged -= this.OnStatusChanged;
+                    }
                     this.pliInfo = value;
                     // Handlers are attached to the new info before the old and new values are
                     // compared, so the calls below reach the same handlers as later events.
