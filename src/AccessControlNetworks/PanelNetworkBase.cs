@@ -906,9 +906,9 @@ namespace AccessControlNetworks
                         break;
                     }
                 case AC215Commands.SetSystemProgramming:
-                    // SetSystemProgramming is only handled for 825 panel and extension info. The
-                    // message is cast to GatedMessage with no type check.
-                    if (pnl.Info is Ac825PanelInfo || pnl.Info is PanelExt825Info)
+                    // SetSystemProgramming is only handled for 825 panel and extension info, and
+                    // only when the message is a GatedMessage.
+                    if ((pnl.Info is Ac825PanelInfo || pnl.Info is PanelExt825Info) && msg is AckMessages.GatedMessage)
                     {
                         if (((AckMessages.GatedMessage)(object)msg).JNfWh8i2uy())
                         {
