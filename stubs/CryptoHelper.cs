@@ -143,7 +143,7 @@ namespace Resources
             { 1248, false },      // CopyDatabaseTask.cs, Execute: returns at once when true
             { 1252, false },      // ImportOldDatabaseTask.cs, Execute: returns at once when true
             { 1268, false },      // HandlerNoDataMessages.cs, CheckResponse: returns at once when true
-            { 1448, false },      // UpdateTimeDateMessage.cs, Data getter: true rebuilds Data from default(DateTime) on every read
+            { 1448, false },      // UpdateTimeDateMessage.cs, Data getter: true rebuilds Data from the clock on every read
         };
 
         /// <summary>

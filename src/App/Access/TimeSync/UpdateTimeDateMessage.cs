@@ -18,7 +18,7 @@ namespace App.Access.TimeSync
         {
             get
             {
-                DateTime time = default(DateTime);
+                DateTime time = DateTime.Now + timeOffset;
                 bool rebuild = Resources.CryptoHelper.IsEnabled(1448);
                 if (!rebuild && base.Data == null)
                 {
