@@ -71,7 +71,10 @@ namespace Brarenix.Musketeer.Server
 			if ( !dctPanels.ContainsKey(pnlid)) return false;
 			// The time message always targets the AC825 hardware panel, whatever pnlid is passed.
 			// The pnlid only gates the call through the ContainsKey check.
-			return AddMessage(new UpdateTimeDateMessage(0, Info.ID, Ac825PanelInfo.IdHardware825, new TimeSpan(dctPanels[(int)Ac825PanelInfo.IdHardware825].Info.lTimespanTicks), automatic));
+			TimeSpan ts = new TimeSpan(dctPanels[(int)Ac825PanelInfo.IdHardware825].Info.lTimespanTicks);
+			if (Info.NetworkDaylight != null)
+				ts = ts.Add(Info.NetworkDaylight.GetTimespan());
+			return AddMessage(new UpdateTimeDateMessage(0, Info.ID, Ac825PanelInfo.IdHardware825, ts, automatic));
 		}
 
 		public override bool AddRequestTime(int pnlid)
