@@ -1195,7 +1195,10 @@ namespace Brarenix.Musketeer.Server
 							break;
 						case AC215Commands.GetTheLOGSeverity:
 							byte severity_019 = buff[j];
-							p.Delete(msgLastCommand);
+							if (msgLastCommand.ExpectedResponse == AC215Commands.GetTheLOGSeverity)
+							{
+								p.Delete(msgLastCommand);
+							}
 							eEmbeddedLogSeverity Emb_severity = eEmbeddedLogSeverity.Info;
 							// Severity values that are not defined fall back to Info.
 							if (Enum.IsDefined(typeof(eEmbeddedLogSeverity), severity_019))
