@@ -367,6 +367,7 @@ namespace Brarenix.Musketeer.Server
         {
             switch ((eNetworkStatus)Info.wStatus)
             {
+                case eNetworkStatus.Stopped:
                 case eNetworkStatus.Started:
                 case eNetworkStatus.Stopping:
                     {
