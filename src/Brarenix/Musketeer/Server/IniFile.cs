@@ -57,6 +57,8 @@ namespace Brarenix.Musketeer.Server
                                 string key = line.Remove(i).Trim();
                                 string value = line.Substring(i + 1, line.Length - i - 1).Trim();
                                 Values[key] = value;
+                                if (!Categories.ContainsKey(currentInCategory))
+                                    Categories[currentInCategory] = new HashSet<string>();
                                 Categories[currentInCategory].Add(key);
                             }
                         }
