@@ -153,7 +153,7 @@ namespace Brarenix.Musketeer.Server
                                 // This camera check runs after the time-zone check and overrides
                                 // it. Access is denied with the error subtype unless the first
                                 // time-zone entry belongs to the camera that read the plate.
-                                if (cameraTz.First().IdLPRCamera != ((BaseEntityInfo)lprCam).ID)
+                                if (cameraTz.Length == 0 || cameraTz.First().IdLPRCamera != ((BaseEntityInfo)lprCam).ID)
                                 {
                                     subType = eEventDetailsAccessDenied.SubReasonERROR;
 
@@ -312,9 +312,9 @@ namespace Brarenix.Musketeer.Server
             RILCommonDebug.DBG("RemoveLuxLpr()", false, "RemoveLuxLpr()", "LPR_Manager", 264);
             if (_plateDetectorDictionary.ContainsKey(id))
             {
-                // Only the last remaining agent is closed and unsubscribed. Earlier agents are
-                // just dropped from the dictionary.
-                if (_plateDetectorDictionary.Count == 1) // after switch off LPR option 
+                // Every removed agent is closed and unsubscribed before it is dropped from the
+                // dictionary.
+                if (_plateDetectorDictionary[id] != null) // after switch off LPR option 
                 {
                     var clear = _plateDetectorDictionary[id];
                     clear.Close();
