@@ -133,8 +133,13 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
-                // The dictionary is emptied without disposing the server objects or detaching
-                // their handlers, so earlier connections are not closed here.
+                // Existing server objects are detached and disposed before the dictionary is
+                // emptied, so earlier connections are closed here.
+                foreach (VitraxServerObject srv in dctVitrax.Values)
+                {
+                    RemoveVitraxEventHandlers(srv);
+                    srv.Dispose();
+                }
                 dctVitrax.Clear();
                 ViTraxServerInfo[] vitraxSrvs = DB.Instance.GetTraxServers();
                 if (vitraxSrvs != null)
