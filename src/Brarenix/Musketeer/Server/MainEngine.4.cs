@@ -101,8 +101,8 @@ namespace Brarenix.Musketeer.Server
         /// <summary>
         /// Connects the database, builds the empty network, car park and camera containers, hooks
         /// status and watchdog events and starts the engine timer. An exception at any step is
-        /// logged and the remaining steps are skipped, leaving tksSync unset, which StartEngine
-        /// later subscribes to.
+        /// logged and the remaining steps are skipped, leaving tksSync unset; StartEngine then
+        /// creates it before subscribing.
         /// </summary>
         internal void InitEngine()
         {
@@ -300,6 +300,10 @@ namespace Brarenix.Musketeer.Server
 
                 InitDahuaClient();
 
+                if (tksSync == null)
+                {
+                    tksSync = new TimeKeeperSync();
+                }
                 tksSync.StatusChanged += AddTKStatusChanged;
 
                 OnStatusChanged(this, new ServerStatusChangedEventArgs(eServerStatus.SS_Message_Server_Online));
