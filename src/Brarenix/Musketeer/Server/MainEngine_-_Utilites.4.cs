@@ -302,14 +302,14 @@ namespace Brarenix.Musketeer.Server
                 var reader_status = BitConverter.ToInt32(temp, 0);
                 int i;
                 var loopTo = Queue_Diffrential_Limit - 1;
-                for (i = 0; i <= loopTo; i++, reader_status >>= 4)
+                for (i = 0; i <= loopTo; i++, reader_status >>= 4, reader_static_status_mode >>= 1)
                 {
                     if (i >= pnl.Readers.Length)
                         break;
                     var reader = pnl.Readers[i];
                     var old_status = (byte)(reader_status & 7);
-                    // The same static mode bit, bit 0 of byte 16, is read for every reader because
-                    // this byte is never shifted in the loop.
+                    // Static mode flags are one bit per reader in byte 16, reader i in bit i; the
+                    // byte is shifted once per pass.
                     var old_static_status_mode = (byte)(reader_static_status_mode & 1);
                     // The change is worked out before the new values are written, since afterwards
                     // the comparison would always be equal.
