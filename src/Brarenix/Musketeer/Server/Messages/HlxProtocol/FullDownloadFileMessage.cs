@@ -17,10 +17,9 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
         {
             Command = eHlxCommands.MSG_HLX_DOWN_FILES;
             Data = new byte[0];
-            // The block count is Length/blocklen + 1. An exact multiple therefore counts one block
-            // more than is sent. For example, 512 bytes at 128 per block announce 5 blocks but
-            // send 4.
-            AddMessage(new StartDownloadFileMessage(netid, authcode, blocklen, (file.Length / blocklen) + 1, filenum));
+            // The block count is Length/blocklen rounded up, so it matches the blocks sent. For
+            // example, 512 bytes at 128 per block announce 4 blocks and send 4.
+            AddMessage(new StartDownloadFileMessage(netid, authcode, blocklen, (file.Length + blocklen - 1) / blocklen, filenum));
             lstFirmwareMessages = new List<BaseHlxMessage>();
             // Block numbers start at 1. The final block may be shorter than blocklen. A blocklen
             // of 0 throws on the division above.
