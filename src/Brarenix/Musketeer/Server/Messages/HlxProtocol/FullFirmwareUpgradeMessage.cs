@@ -20,8 +20,8 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
         {
             Command = eHlxCommands.MSG_HLXUPGRADEFIRMWARE;
             Data = new byte[0];
-            // The block count follows the same Length/blocklen + 1 rule as file downloads.
-            AddMessage(new StartFirmwareUpgradeMessage(netid, authcode, blocklen, (firmware.Length/blocklen)+1, GetDataCRC(firmware)));
+            // The block count is the number of blocks actually sent, rounding a partial last block up.
+            AddMessage(new StartFirmwareUpgradeMessage(netid, authcode, blocklen, (firmware.Length + blocklen - 1)/blocklen, GetDataCRC(firmware)));
             lstFirmwareMessages = new List<BaseHlxMessage>();
             for (int i = 0, j = 1; i < firmware.Length; i += blocklen, j++)
             {
