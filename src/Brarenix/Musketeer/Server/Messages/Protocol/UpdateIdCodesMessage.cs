@@ -91,9 +91,8 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
                         break;
                     case eCardType.Wiegand37:
                         // Packs the fields at bit 0 (card), bit 16 (site), bit 23 (second
-                        // facility) and bit 33 (issue); the site multiply is done in int and may
-                        // overflow above 32767.
-                        cd = info.iCardCode + (ulong)(info.iSiteCode * 65536) + (ulong)info.iFacilityCodeSecond * 8388608 + (ulong)info.iIssueNumber * 8589934592;
+                        // facility) and bit 33 (issue); the site multiply is done in ulong.
+                        cd = info.iCardCode + (ulong)info.iSiteCode * 65536 + (ulong)info.iFacilityCodeSecond * 8388608 + (ulong)info.iIssueNumber * 8589934592;
                         break;
                     default:
                         Rule siteR = new Rule(formatInfo, Rule.DATA_CHARS);
