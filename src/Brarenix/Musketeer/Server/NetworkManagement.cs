@@ -149,7 +149,7 @@ namespace Brarenix.Musketeer.Server
                                 network.DeletePanel(info.IdHardware);
                             }
                         }
-                        else if (info is PanelExt825Info)
+                        else if (info is Ac825PanelInfo || info is PanelExt825Info)
                         {
                             Ac825Network network = NetworksManager.Instance.GetNetwork(info.IdNetwork) as Ac825Network;
                             if (network != null)
