@@ -194,7 +194,7 @@ namespace Brarenix.Musketeer.Server {
             get {
                 TMessage[] result;
                 // The caller gets a copy, so later queue changes do not affect the returned array.
-                lock (lockObject) {
+                lock (this.objQueueLock) {
                     result = this.messages.ToArray();
                 }
 
@@ -883,7 +883,9 @@ namespace Brarenix.Musketeer.Server {
             try {
                 // Unlike ResetPanelState, this leaves the firmware flag and the anti-passback
                 // slots unchanged.
-                this.messages.Clear();
+                lock (this.objQueueLock) {
+                    this.messages.Clear();
+                }
                 this.UpgradeMessages = 0;
                 this.SetPendingUpgradeCount(0);
                 this.DownloadsNum = 0;
