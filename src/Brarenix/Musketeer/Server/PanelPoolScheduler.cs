@@ -88,9 +88,9 @@ namespace Brarenix.Musketeer.Server
         {
             if (PanelNumber > 1)
             {
-                // Elapsed.Seconds is only the seconds part of the TimeSpan, not the total. After
-                // 65 seconds it reads 5, so the test fails again once each whole minute passes.
-                if (operationWatch.Elapsed.Seconds > 5)
+                // Elapsed.TotalSeconds is the whole elapsed time, not only the seconds part, so a
+                // turn of 65 seconds passes the test as well.
+                if (operationWatch.Elapsed.TotalSeconds > 5)
                 {
                     LeaveLoop = true;
 
@@ -112,9 +112,9 @@ namespace Brarenix.Musketeer.Server
         {
             if (PanelNumber > 1)
             {
-                // The seconds part of Elapsed is used here too, so a round of 80 seconds reads 20
-                // and does not pass the check.
-                if (loopWatch.Elapsed.Seconds > 20)
+                // The whole elapsed time is used here too, so a round of 80 seconds
+                // passes the check.
+                if (loopWatch.Elapsed.TotalSeconds > 20)
                 {
                     loopWatch.Reset();
 
