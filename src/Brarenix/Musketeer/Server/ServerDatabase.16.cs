@@ -100,6 +100,7 @@ namespace Brarenix.Musketeer.Server
 			catch (Exception ex)
 			{
 				RILCommonDebug.ErrorLog(ex, true, "DeleteEvent", "Brarenix.Server.DB.cs", 4558);
+				throw;
 			}
 		}
 
@@ -277,13 +278,13 @@ namespace Brarenix.Musketeer.Server
 				// The data layer's returned object replaces the caller's one, and the notification
 				// reads it from state. This assignment has to come before the Task.Run.
 				state.info = EventDB.Instance.InsertEvent(state.info);
+				// Runs before the notification is queued, so a listener sees the event with the
+				// full name filled in.
+				state.info.FillFullName();
 				// Listeners are notified on a pool thread without waiting, so this method returns
 				// without waiting for handlers to finish. A handler that throws does not reach the
 				// catch below.
 				Task.Run(new Action(state.NotifyInserted)).ConfigureAwait(continueOnCapturedContext: false);
-				// Runs after the notification has been queued, so a listener may see the event
-				// before or after the full name is filled in.
-				state.info.FillFullName();
 				return state.info;
 			}
 			catch (Exception ex)
