@@ -270,14 +270,14 @@ namespace Brarenix.Musketeer.Server
             EnsureReadyAndTrack(RILCommonDebug.GetCallerFunction(0));
             try
             {
-                // If this fails, the site codes for the reader stay in place and nothing reaches
-                // the caller. A following InsertSiteCode could then add to the old rows instead of
-                // replacing them.
+                // If this fails, the site codes for the reader stay in place and the error reaches
+                // the caller, so it does not go on to add new rows on top of the old ones.
                 SiteCodeDB.Instance.DeleteSiteByReader(rdr);
             }
             catch (Exception ex)
             {
                 RILCommonDebug.ErrorLog(ex, true, RILCommonDebug.GetCallerFunction(0), "DBJava.cs", 11510);
+                throw;
             }
         }
         /// <summary>
