@@ -125,12 +125,13 @@ namespace Brarenix.Musketeer.Server
             try
             {
                 // If this throws, hdiHolidays keeps its earlier value. On first load that value is
-                // null, and IsTimezoneNow then throws when it loops over it.
+                // null, so it is set to an empty array and no day counts as a holiday.
                 hdiHolidays = DB.Instance.GetHolidays().Where(h => h.bEnabled == true).ToArray();
             }
             catch (Exception e)
             {
                 RILCommonDebug.ErrorLog(e);
+                if (hdiHolidays == null) hdiHolidays = new HolidayInfo[0];
             }
         }
         #endregion Private functions
