@@ -68,6 +68,10 @@ namespace ConfigCache
                             if ((parts.Length == 2) && (!values.ContainsKey(parts[0].Trim())))
                             {
                                 values.Add(parts[0].Trim(), parts[1].Trim());
+                                if (!sections.ContainsKey(section))
+                                {
+                                    sections.Add(section, new List<string>());
+                                }
                                 sections[section].Add(parts[0].Trim());
                             }
                         }
