@@ -25,16 +25,17 @@ namespace CopyDatabaseTasks
             // Flag 1248 turns the whole task into a no-op.
             if(Resources.CryptoHelper.IsEnabled(1248)) return;
 
+            String currentDBpath = null;
 			try
             {
                 RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(91566), false, Resources.CryptoHelper.LookupString(91096), Resources.CryptoHelper.LookupString(91582), 26);
 
                 // The current path must be read before it is overwritten below, since it is the
                 // copy source.
-                String currentDBpath = ConfigCache.SettingsStore.GetValueOrDefault(Resources.CryptoHelper.LookupString(16998), Resources.CryptoHelper.LookupString(17018));
+                currentDBpath = ConfigCache.SettingsStore.GetValueOrDefault(Resources.CryptoHelper.LookupString(16998), Resources.CryptoHelper.LookupString(17018));
 
-                // The setting is changed and saved before the copy runs, so if the copy fails the
-                // saved path already names the new file.
+                // The setting is changed and saved before the copy runs; if the copy fails the
+                // saved path is set back to the previous file.
                 ConfigCache.SettingsStore.SetValue(Resources.CryptoHelper.LookupString(16998), _summaryFile);
 
                 ConfigCache.SettingsStore.SaveFile();
@@ -45,8 +46,13 @@ namespace CopyDatabaseTasks
 			catch (Exception ex)
 			{
 				RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(91096), Resources.CryptoHelper.LookupString(91582), 36);
-				// A failure at any step, including after the path was saved, only logs and
-				// requests a restart.
+				// A failure at any step logs, restores the previous saved path if it was read,
+				// and requests a restart.
+				if (currentDBpath != null)
+				{
+					ConfigCache.SettingsStore.SetValue(Resources.CryptoHelper.LookupString(16998), currentDBpath);
+					ConfigCache.SettingsStore.SaveFile();
+				}
 				ServerDatabase.RestartDb = true;
 			}
 		}
