@@ -64,8 +64,8 @@ namespace PanelEvents
 						}
 						UInt32 num = (UInt32)BitConverter.ToInt32(dataBytes, 0);
 
-						string strMessage = String.Format("[0x{0:X8}]", ErrorMessagesStrings.strSD_failure, num);
-						string desc = String.Format("[0x{0:X8}]", ErrorMessagesStrings.GetEngByName("strSD_failure"), num);
+						string strMessage = String.Format("{0} [0x{1:X8}]", ErrorMessagesStrings.strSD_failure, num);
+						string desc = String.Format("{0} [0x{1:X8}]", ErrorMessagesStrings.GetEngByName("strSD_failure"), num);
 						string additionalData = "";
 
 						// Four 5-byte records follow the header: a 4-byte big-endian page address
