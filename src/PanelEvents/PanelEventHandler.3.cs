@@ -158,11 +158,11 @@ namespace PanelEvents
                     RILCommonDebug.DBG(CryptoHelper.LookupString(63974) + panel.IdNetwork + CryptoHelper.LookupString(4044) + panel.IdHardware, false, CryptoHelper.LookupString(64012), CryptoHelper.LookupString(60434), 1280);
                     if (NetworksManager.Instance.ContainsNetwork(panel.IdNetwork))
                     {
-                        string file = string.Empty;
+                        string file = c.GetFirmware().Length < 50 ? string.Empty : c.GetFirmware();
 
                         // A firmware value shorter than 50 characters is treated as a file name
                         // and its file is read. At 50 or more characters this block is skipped and
-                        // the file text stays empty when it is passed on.
+                        // the value itself is passed on as the file text.
                         if (c.GetFirmware().Length < 50)
                         {
                             string path = Assembly.GetExecutingAssembly().Location;
