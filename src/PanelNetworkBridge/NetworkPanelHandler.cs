@@ -128,7 +128,7 @@ namespace PanelNetworkBridge {
                             if (panel != null) {
                                 panel.DeletePanel(panelInfo.IdHardware);
                             }
-                        } else if (panelInfo is PanelExt825Info) {
+                        } else if (panelInfo is Ac825PanelInfo || panelInfo is PanelExt825Info) {
                             Ac825Network panel = NetworksManager.Instance.Get(panelInfo.IdNetwork) as Ac825Network;
                             if (panel != null) {
                                 panel.DeletePanel(panelInfo.IdHardware);
