@@ -198,18 +198,21 @@ sealed internal partial class Ac215PanelMessageReceiver : PanelNetworkBase<BaseA
                             {
                                 collStatuses.Add(obj);
                             }
-                            NetworkBase.ReportInvalidUserCounter(obj, panel.Info, obj.IdEmp);
+                            if (panel != null)
+                            {
+                                NetworkBase.ReportInvalidUserCounter(obj, panel.Info, obj.IdEmp);
+                            }
                         }
                         // HasMoreUsers tells listeners whether further bitmap requests will
                         // follow.
                         RaiseAnswerUsersStatus(panel, msgLastCommand, collStatuses.ToArray(), ((IPendingCommand)msgLastCommand).HasMoreUsers());
-                        if (msgLastCommand.ExpectedResponse == AC215Commands.GET_BITMAP)
+                        if (msgLastCommand.ExpectedResponse == AC215Commands.GET_BITMAP && panel != null)
                         {
                             //Remove Ack Request
                             panel.OnAllCommandEvent(msgLastCommand);
 
                         }
-                        if (panel.Info.iFullUploadNum == 0)
+                        if (panel != null && panel.Info.iFullUploadNum == 0)
                         {
                             panel.Info.wStatus = (byte)eStatusPanel.STATUS_IDLE;
                         }
@@ -425,11 +428,14 @@ sealed internal partial class Ac215PanelMessageReceiver : PanelNetworkBase<BaseA
                         break;
                     case AC215Commands.FIRMWARE_ACK:
                         ((IFirmwareAckHandler)msgLastCommand).FirmwareAckReceived((eFirmwareAck)rec[iDataStart]);
-                        panel.Info.wStatus = (byte)eStatusPanel.STATUS_UPDATING;
+                        if (panel != null)
+                        {
+                            panel.Info.wStatus = (byte)eStatusPanel.STATUS_UPDATING;
+                        }
 
                         RaiseAnswerFirmware(panel, msgLastCommand, (eFirmwareAck)rec[iDataStart]);
                         //Conversion check
-                        if (!Enum.IsDefined(typeof(eFirmwareAck), rec[iDataStart]))
+                        if (panel != null && !Enum.IsDefined(typeof(eFirmwareAck), rec[iDataStart]))
                         {
                             NetworkBase.ReceivingUnsuitablePanelInformationMessages(panel.BaseInfo, NetworkBase.eWrongUploadDataType.AnswerFirmwareAck, rec[iDataStart].ToString(), "", 0);
                         }
@@ -437,10 +443,10 @@ sealed internal partial class Ac215PanelMessageReceiver : PanelNetworkBase<BaseA
                     case AC215Commands.OPEN_SESSION:
                         if (panel != null)
                         {
-                            // The password is read from fixed frame offset 13, not relative to
-                            // iHeaderStart, with '?' padding trimmed. A mismatch disables the
+                            // The password is read from offset 13 relative to iHeaderStart,
+                            // with '?' padding trimmed. A mismatch disables the
                             // panel.
-                            string receivedPassword = rec.GetString(13, 8).Trim(new Char[] { '?' });
+                            string receivedPassword = rec.GetString(iHeaderStart + 13, 8).Trim(new Char[] { '?' });
                             if (receivedPassword != itInfo.tPassword)
                             {
                                 panel.Info.bEnabled = false;
@@ -482,7 +488,7 @@ sealed internal partial class Ac215PanelMessageReceiver : PanelNetworkBase<BaseA
                                 }
                                 else
                                 {
-                                    if (ValidateEventNumber(seop[i], panel.Info, (i == 0)))
+                                    if (panel != null && ValidateEventNumber(seop[i], panel.Info, (i == 0)))
                                     {
                                         allResponses[i] = responsePart;
                                         validEventsReceived++;
