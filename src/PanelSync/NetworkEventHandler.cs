@@ -165,7 +165,7 @@ namespace PanelSync
                             }
                         }
                         else
-                            if (panelInfo is PanelExt825Info)
+                            if (panelInfo is Ac825PanelInfo || panelInfo is PanelExt825Info)
                         {
                             var net = NetworksManager.Instance.FindConnection(panelInfo.IdNetwork) as Ac825PanelNetwork;
                             if (net != null)
@@ -989,9 +989,8 @@ namespace PanelSync
                 {
                     ReaderInfo info = panel.Readers[index];
                     byte newValue = (byte)(value & 0x07);
-                    // valLock is never shifted, so every reader receives bit 0 of byte 16 as its
-                    // manual flag.
-                    byte newValueLock = (byte)(valLock & 0x01);
+                    // Byte 16 holds one manual bit per reader, bit 0 for reader 0.
+                    byte newValueLock = (byte)((valLock >> index) & 0x01);
                     var differ = info.wStatus != newValue || info.wStatusManual != newValueLock;
                     info.wStatus = newValue;
                     info.wStatusManual = newValueLock;
