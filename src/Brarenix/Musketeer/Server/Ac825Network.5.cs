@@ -203,7 +203,7 @@ namespace Brarenix.Musketeer.Server
 								// Commands answered by a plain Ack are finished here. They leave
 								// the panel queue, and their stored download record is removed
 								// when they had one.
-								p.Delete(msgLastCommand);
+								p?.Delete(msgLastCommand);
 								if (msgLastCommand.MessageId != 0)
 								{
 									DB.Instance.DeleteDownload(msgLastCommand.MessageId);
@@ -265,7 +265,7 @@ namespace Brarenix.Musketeer.Server
 										}
 									}
 
-									NetworkBase.UserCounterCheck(oUserStatus, p.Info, oUserStatus.IdEmp);
+									if (p != null) NetworkBase.UserCounterCheck(oUserStatus, p.Info, oUserStatus.IdEmp);
 								}
 							}
 
@@ -273,7 +273,7 @@ namespace Brarenix.Musketeer.Server
 
 							if (msgLastCommand.ExpectedResponse == AC215Commands.Status)
 							{
-								p.Delete(msgLastCommand);
+								p?.Delete(msgLastCommand);
 							}
 							break;
 
@@ -1023,7 +1023,7 @@ namespace Brarenix.Musketeer.Server
 								// After an event reply the main panel is forced back to Running.
 								// The exception is when it holds one of the error states that must
 								// survive until they are dealt with elsewhere.
-								if (p.Info.wStatus != (int)Panel_Status.Panel_Upload_Error && p.Info.wStatus != (int)Panel_Status.Panel_Security_Violation && p.Info.wStatus != (int)Panel_Status.FW_wasReplaced && p.Info.wStatus != (int)Panel_Status.AC825ExtensionNeedUpgrade)
+								if (p != null && p.Info.wStatus != (int)Panel_Status.Panel_Upload_Error && p.Info.wStatus != (int)Panel_Status.Panel_Security_Violation && p.Info.wStatus != (int)Panel_Status.FW_wasReplaced && p.Info.wStatus != (int)Panel_Status.AC825ExtensionNeedUpgrade)
 								{
 									p.Info.wStatus = (int)Panel_Status.Running;
 								}
