@@ -74,10 +74,13 @@ namespace Brarenix.Musketeer.Server
             }
             set {
                 BasePanelInfo pliOldValue = pliInfo;
+                if (pliOldValue != null) {
+                    pliOldValue.EnabledChanged -= OnEnabledChanged;
+                    pliOldValue.StatusChanged -= OnStatusChanged;
+                }
                 pliInfo = value;
-                // The new info object is subscribed to before the old and new values are compared.
-                // The old object is never unsubscribed here, so replacing Info repeatedly leaves
-                // those handlers attached to earlier objects.
+                // The new info object is subscribed to before the old and new values are compared;
+                // the old one no longer raises events on this panel.
                 pliInfo.EnabledChanged += OnEnabledChanged;
                 pliInfo.StatusChanged += OnStatusChanged;
 
