@@ -358,7 +358,7 @@ namespace Brarenix.Musketeer.Server
 		public override bool AddUpdateTime(int pnlid, bool automatic)
 		{
 			MoveFromBuffer(pnlid);
-			return dctPanels.ContainsKey(pnlid) && AddMessage(new UpdateTimeDateMessage(0, Info.ID, pnlid, new TimeSpan(dctPanels[pnlid].Info.lTimespanTicks), automatic));
+			return dctPanels.ContainsKey(pnlid) && AddMessage(new UpdateTimeDateMessage(0, Info.ID, pnlid, new TimeSpan(dctPanels[pnlid].Info.lTimespanTicks).Add(Info.NetworkDaylight?.GetTimespan() ?? new TimeSpan()), automatic));
 		}
 		public override bool AddRequestTime(int pnlid)
 		{
