@@ -18,14 +18,15 @@ namespace Brarenix.Musketeer.Server.Messages
         #region BaseDBMessage
         internal override void Run()
         {
+            string current = null;
             try
             {
                 RILCommonDebug.DBG("CopyDB");
                 // The current name is read before the ini file is changed so that it can serve as
                 // the copy source.
-                string current = ConfigCache.SettingsStore.GetValueOrDefault("CommonSchemaName", "AxTrax1");
+                current = ConfigCache.SettingsStore.GetValueOrDefault("CommonSchemaName", "AxTrax1");
                 // The ini file is saved and the connection strings renewed before the copy. If
-                // DoCopyDB fails, the settings already point at the new database.
+                // DoCopyDB fails, the settings are set back to the current database.
                 ConfigCache.SettingsStore.SetValue("CommonSchemaName", _newdb);
                 ConfigCache.SettingsStore.SaveFile();
                 DB.RenewConnectionStrings();
@@ -34,6 +35,11 @@ namespace Brarenix.Musketeer.Server.Messages
             catch (Exception exc)
             {
                 RILCommonDebug.ErrorLog(exc);
+                if (current != null)
+                {
+                    ConfigCache.SettingsStore.SetValue("CommonSchemaName", current);
+                    ConfigCache.SettingsStore.SaveFile();
+                }
                 DB.RestartDb = true;
             }
         }
