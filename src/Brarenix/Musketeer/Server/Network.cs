@@ -1645,12 +1645,12 @@ namespace Brarenix.Musketeer.Server
 								}
 								if (usi.IdEmp != 0) lstUsrStInfo.Add(usi);
 
-								NetworkBase.UserCounterCheck(usi, p.Info, usi.IdEmp);
+								if (p != null) NetworkBase.UserCounterCheck(usi, p.Info, usi.IdEmp);
 							}
 							RaiseAnswerUsersStatus(p, msgLastCommand, lstUsrStInfo.ToArray(), ((RequestUsersStatusMessage) msgLastCommand).SaveToDB);
 							if (msgLastCommand.ExpectedResponse == AC215Commands.AnswerUsersStatus)
-								p.Delete(msgLastCommand);
-							if (p.Info.iFullUploadNum == 0) p.Info.wStatus = (byte)ePanelStatus.Normal;
+								p?.Delete(msgLastCommand);
+							if (p != null && p.Info.iFullUploadNum == 0) p.Info.wStatus = (byte)ePanelStatus.Normal;
 							break;
 						case AC215Commands.AnswerRealTimeClock:
 							if (p != null)
@@ -1860,19 +1860,19 @@ namespace Brarenix.Musketeer.Server
 							break;
 						case AC215Commands.AnswerFirmwareAcknowledge:
 							((DownloadDataBlockMessage)msgLastCommand).Acknowlege = (eFirmwareAck)buff[pldlen];
-							p.Info.wStatus = (byte)ePanelStatus.Upgrade;
+							if (p != null) p.Info.wStatus = (byte)ePanelStatus.Upgrade;
 							RaiseAnswerFirmwareAck(p, msgLastCommand, (eFirmwareAck)buff[pldlen]);
-							if (!Enum.IsDefined(typeof(eFirmwareAck), buff[pldlen]))
+							if (p != null && !Enum.IsDefined(typeof(eFirmwareAck), buff[pldlen]))
 								NetworkBase.ReceivingUnsuitablePanelInformationMessages(p.BaseInfo, NetworkBase.eWrongUploadDataType.AnswerFirmwareAck, buff[pldlen].ToString());
 
 							break;
 						case AC215Commands.AnswerChallenge:
 							if (p != null)
 							{
-								// The password is read from fixed buffer offset 13, not relative
-								// to rxpos. Padding '?' characters are trimmed before the
+								// The password is read from offset 13 of the frame, relative to
+								// rxpos. Padding '?' characters are trimmed before the
 								// comparison.
-								string password = buff.GetString(13, 8).Trim('?');
+								string password = buff.GetString(rxpos + 13, 8).Trim('?');
 								if (password != itInfo.tPassword)
 								{
 									p.Info.bEnabled = false;
@@ -1892,7 +1892,7 @@ namespace Brarenix.Musketeer.Server
 							int modifiedEventsCount = 0;
 
 							//VALIDATING EVENT NUMBER
-							if (!(DB.Instance.GetIfPreserveEventNumberByPanel(p.Info.ID) > 0))
+							if (p != null && !(DB.Instance.GetIfPreserveEventNumberByPanel(p.Info.ID) > 0))
 							{
 								for (int i = 0; i < 2; i++)
 								{
