@@ -392,8 +392,13 @@ namespace PanelEvents
             {
                 try
                 {
-                    // The list is cleared before reloading. If GetTraxServers throws, the list
-                    // stays empty.
+                    // The servers held are detached and disposed, and the list is cleared before
+                    // reloading. If GetTraxServers throws, the list stays empty.
+                    foreach (VitraxServerObject server in vitraxServers.Values)
+                    {
+                        UnsubscribeVitraxEvents(server);
+                        server.Dispose();
+                    }
                     vitraxServers.Clear();
                     var servers = ServerDatabase.Instance.GetTraxServers();
                     if (servers != null)
