@@ -235,6 +235,10 @@ namespace PanelEvents
 					this.startTime = DateTime.Now;
 					this.SubscribeDbEvents();
 					this.InitDahuaNetClient();
+					if (this.timeKeeper == null)
+					{
+						this.timeKeeper = new TimeKeeperSync();
+					}
 					this.timeKeeper.StatusChanged += this.RelayTkStatusChanged57;
 					// The Started status is announced even if the database did not start; only the
 					// database-dependent steps above are skipped.
