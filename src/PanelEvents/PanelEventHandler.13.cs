@@ -446,7 +446,7 @@ namespace PanelEvents
 
             try
             {
-                // Byte 16 holds the readers' manual-mode flag.
+                // Byte 16 holds the readers' manual-mode flags, one bit per reader, reader 0 lowest.
                 byte manualMode = panelRecvBuff[16];
 
                 Byte[] byteReaders = new Byte[5];
@@ -460,7 +460,7 @@ namespace PanelEvents
                 // Int32, so after 8 shifts the readers get zero.
                 Int32 mode = BitConverter.ToInt32(byteReaders, 0);
 
-                for (int i = 0; (i < 10) && (i < (Int32)aPanel.Readers.Length); i++, mode >>= 4)
+                for (int i = 0; (i < 10) && (i < (Int32)aPanel.Readers.Length); i++, mode >>= 4, manualMode >>= 1)
                 {
                     ReaderInfo aReader = aPanel.Readers[i];
                     Byte byteVal = (Byte)(mode & 0x07);
