@@ -160,7 +160,7 @@ namespace Ac825Panels
             RILCommonDebug.DBG("Hardware id is  (825) AddUpdateTime");
             // The time offset always comes from the 825 hardware panel entry, whatever id is
             // passed; the id only has to exist in the panel map.
-            return (GetPanelsById().ContainsKey(id) && AddMessage(new UpdateTimeDateMessage(0, Info.ID, id, new TimeSpan(GetPanelsById()[(int) Ac825PanelInfo.IdHardware825].Info.lTimespanTicks), forcedEvent)));
+            return (GetPanelsById().ContainsKey(id) && AddMessage(new UpdateTimeDateMessage(0, Info.ID, id, new TimeSpan(GetPanelsById()[(int) Ac825PanelInfo.IdHardware825].Info.lTimespanTicks).Add(Info.NetworkDaylight != null ? Info.NetworkDaylight.GetTimespan() : new TimeSpan()), forcedEvent)));
         }
 
         public override bool AddRequestTime(int id)
