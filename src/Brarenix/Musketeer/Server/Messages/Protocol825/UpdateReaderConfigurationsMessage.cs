@@ -30,7 +30,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             Data[3] = (byte)keyt;
             Data[5] = (byte)rdrkeyop;
             Data[7] = (byte)(rdroptz);
-            Data[9] = (dualenabled ? (byte)(rdrkeytz) : (byte)0);
+            Data[9] = (byte)(rdrkeytz);
             Data[11] = (byte)rdrkeyprop;
             byte flags = 0;
             if (bCheckSite)
