@@ -936,8 +936,8 @@ namespace Brarenix.Musketeer.Server
 
         /// <summary>
         /// Classic panel layout. Bytes 12..15 form a little-endian 32-bit value with one 4-bit
-        /// field per reader, and the low 3 bits are the mode. Every reader takes its manual flag
-        /// from bit 0 of status[16].
+        /// field per reader, and the low 3 bits are the mode. Each reader takes its manual flag
+        /// from its own bit of status[16], reader 0 in bit 0.
         /// </summary>
         internal void SavePanelReadersStatus(Panel pnl, byte[] status)
         {
@@ -952,7 +952,7 @@ namespace Brarenix.Musketeer.Server
                 // Example: bytes 12..15 = 0x21 0x00 0x00 0x00 give reader 0 mode 1 and reader 1
                 // mode 2. At most 8 nibbles are read, so the arithmetic shift of the int has no
                 // effect.
-                for (int i = 0; (i < 8) && (i < pnl.Readers.Length); i++, rslt >>= 4)
+                for (int i = 0; (i < 8) && (i < pnl.Readers.Length); i++, rslt >>= 4, st >>= 1)
                 {
                     ReaderInfo rInfo = pnl.Readers[i];
                     byte t1 = (byte)(rslt & 7);
