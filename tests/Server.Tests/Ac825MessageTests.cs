@@ -156,6 +156,15 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void FullUploadFromADateSendsItsDayAndMonth()
+        {
+            var msg = new FullUploadMessage(0, 1, new DateTime(2025, 3, 14), 1);
+
+            // The day with the year's upper bits, then the year's low bits with the month.
+            Assert.Equal(new byte[] { 0x3E, 0x19, 0, 0, 0 }, msg.Data);
+        }
+
+        [Fact]
         public void PanelAnswerIsFoundAndBadCrcRefused()
         {
             byte[] ticket = RunTicket();

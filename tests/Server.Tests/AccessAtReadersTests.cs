@@ -203,6 +203,17 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void EachReaderTakesItsOwnManualModeBitFromThePanelsStatus()
+		{
+			PanelInfo panel = Doors(1)[0];
+			// Status byte 16 holds a manual-mode bit a reader: reader 2's only.
+			lock (sim.Network) sim.Network.Panels[1].Status[16] = 0x02;
+
+			Assert.True(Wait(() => db.DB.GetReaderBySlot(2, panel.ID).wStatusManual == 1, 15000), "reader 2 not in manual mode");
+			Assert.Equal(0, db.DB.GetReaderBySlot(1, panel.ID).wStatusManual);
+		}
+
+		[Fact]
 		public void Job4_AUsersAutoOpenOutputGroupOpensAtItsReaderWithinItsTimeZone()
 		{
 			PanelInfo panel = Doors(1)[0];

@@ -146,6 +146,46 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void ACopyThatCannotBeWrittenLeavesTheSettingsOnTheCurrentDatabase()
+		{
+			string snapshot = Snapshot();
+			// A folder stands where the copy's file would be written.
+			string copy = "Copy" + Guid.NewGuid().ToString("N");
+			string blocked = Path.Combine(fixture.DataFolder, copy + ".db");
+			Directory.CreateDirectory(blocked);
+			try
+			{
+				new CopyDBMessage(copy).Run();
+
+				Assert.True(ServerDatabase.RestartDb);
+				Assert.Contains("CommonSchemaName=" + fixture.Catalog, File.ReadAllLines(fixture.SettingsFile));
+			}
+			finally
+			{
+				Directory.Delete(blocked);
+				Restore(snapshot);
+			}
+		}
+
+		[Fact]
+		public void ASettingAboveTheSectionLineIsReadWithTheOthers()
+		{
+			string file = NewFolder("settings") + ".ini";
+			File.WriteAllLines(file, new[] { "isIntegratedSecurity=false", "[Misc]", "CommonSchemaName=" + fixture.Catalog });
+			try
+			{
+				SettingsStore.LoadFile(file);
+
+				Assert.Equal("false", SettingsStore.GetValueOrDefault("isIntegratedSecurity", ""));
+				Assert.Equal(fixture.Catalog, SettingsStore.GetValueOrDefault("CommonSchemaName", ""));
+			}
+			finally
+			{
+				fixture.UseSettings(fixture.SettingsFile);
+			}
+		}
+
+		[Fact]
 		public void ExportToASecondCatalogKeepsTheChosenEvents()
 		{
 			var day = new DateTime(2004, 4, 4, 10, 0, 0);

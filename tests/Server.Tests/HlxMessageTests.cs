@@ -97,6 +97,18 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void AnImageOfWholeBlocksAnnouncesAsManyBlocksAsItSends()
+        {
+            byte[] image = Enumerable.Range(0, 8).Select(i => (byte)i).ToArray();
+
+            // Two blocks of 4: the last block announced is block 2.
+            var firmware = new FullFirmwareUpgradeMessage(3, Auth, image, 4);
+            Assert.Equal(new byte[] { 0x12, 0x34, 4, 0, 2 }, firmware.PopLinkedMessage().Data.Take(5));
+            var file = new FullDownloadFileMessage(3, Auth, image, 4, 1);
+            Assert.Equal(new byte[] { 0x12, 0x34, 4, 0, 2, 1 }, file.PopLinkedMessage().Data);
+        }
+
+        [Fact]
         public void PanelAnswerIsFoundAndMalformedAnswerRefused()
         {
             byte[] answer = Frame(new SystemStatusRequestMessage(3, Auth));

@@ -85,6 +85,23 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void AnAc825PanelDeletedWhileTheEngineRunsLeavesItsNetwork()
+		{
+			using (var sim = new Ac825PanelSimulator(FreePortPair()))
+			{
+				sim.Start();
+				BaseNetworkInfo net = db.DB.InsertNetwork(new Ac825NetworkInfo { tDesc = "AC-825 net", wType = eNetworkType.SIP, wIp1 = 127, wIp4 = 1, iPort = sim.Port, bEnabled = true });
+				BasePanelInfo panel = db.DB.InsertPanel(new Ac825PanelInfo { tDesc = "AC-825", IdNetwork = net.ID, IdHardware = Ac825PanelInfo.IdHardware825, bEnabled = true, bVersionOK = true,
+					bDoublePanel = true, tFirmware = "ac825v20_945", tBootloader = "BL825v01", wACType = eACType.AC_8250_25 }, new bool[8], new bool[8], new PanelFilterInfo[0]);
+				IAcNetwork network = Started(net.ID, () => Pending(panel.ID) == 0);
+				Assert.Contains(network.Panels, p => p.BaseInfo.ID == panel.ID);
+
+				db.DB.DeletePanel(panel);
+				Assert.True(Wait(() => network.Panels.All(p => p.BaseInfo.ID != panel.ID)), "deleted panel still on its network");
+			}
+		}
+
+		[Fact]
 		public void Job2_AnHlxPanelAddedAfterTheStartIsPolledUntilDeleted()
 		{
 			using (var hlx = new HlxPanelSimulator())

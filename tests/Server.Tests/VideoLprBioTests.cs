@@ -167,6 +167,7 @@ namespace Server.Tests
 			ViTraxServerInfo server = AddVitraxServer("Plates");
 			CameraViTraxInfo camera = db.DB.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Gate LPR", ServerVitraxId = server.ID, tCameraIdent = "lpr-1", bLPREnabled = true, dOpenGateDelay = 2.5 });
 			db.DB.InsertVehicle(new VehicleInfo { tPlateNumber = "ABC123", AccessGroup = (int)eSpecialAccesGroup.AlwaysOpen });
+			db.DB.InsertVehicle(new VehicleInfo { tPlateNumber = "KLM456", AccessGroup = 3 });
 			RemoveNetworks();
 			using (var sim = new Ac215PanelSimulator())
 			try
@@ -200,6 +201,12 @@ namespace Server.Tests
 				Assert.Equal((byte)eEventTypeDenied.AccessDeniedVehicle, deniedEvent.iEventType);
 				Assert.Equal((byte)eEventDetailsAccessDenied.SubReasonNoEntitesFound, deniedEvent.iEventSubType);
 				Assert.Equal("ZZZ999", deniedEvent.tFullName);
+
+				// A known vehicle of a group that gives no camera a time zone: denied.
+				agent.SimulatePlate("Gate LPR", "KLM456", DateTime.Now);
+				denied = client.Take<DeviceEventArgs>(EventType.AccessEvent);
+				Assert.NotNull(denied);
+				Assert.Equal((byte)eEventDetailsAccessDenied.SubReasonERROR, ((EventPanelInfo)denied.EntityArr.Single()).iEventSubType);
 			}
 			finally
 			{
