@@ -20,9 +20,9 @@ namespace Server.Tests
 	/// with readers are disabled by the unlicensed reader limit.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineJobs4To8Tests : NetworkTestsBase, IDisposable
+	public sealed class EngineLinksOperationsTimeAndFirmwareTests : NetworkTestsBase, IDisposable
 	{
-		public EngineJobs4To8Tests(DatabaseFixture db) : base(db)
+		public EngineLinksOperationsTimeAndFirmwareTests(DatabaseFixture db) : base(db)
 		{
 			RemoveNetworks();
 		}
@@ -47,7 +47,7 @@ namespace Server.Tests
 			/// the whole start, which also names the product the messages are signed with);
 			/// stored stores what the engine is to load with the panel.
 			/// </summary>
-			public Running(EngineJobs4To8Tests t, bool viaMain = false, Action<PanelInfo> stored = null)
+			public Running(EngineLinksOperationsTimeAndFirmwareTests t, bool viaMain = false, Action<PanelInfo> stored = null)
 			{
 				SimPanel = Sim.Network.Add(1);
 				Sim.Start();

@@ -27,9 +27,9 @@ namespace Server.Tests
 	/// check (the fixture's design-time context), and stops it at its end.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineJobs9To12Tests : NetworkTestsBase, IDisposable
+	public sealed class EngineHlxDatabaseActionsLicenceAndSettingsTests : NetworkTestsBase, IDisposable
 	{
-		public EngineJobs9To12Tests(DatabaseFixture db) : base(db)
+		public EngineHlxDatabaseActionsLicenceAndSettingsTests(DatabaseFixture db) : base(db)
 		{
 			RemoveNetworks();
 		}

@@ -23,9 +23,9 @@ namespace Server.Tests
 	/// reader limit.
 	/// </summary>
 	[Collection("Database")]
-	public sealed class EngineJobs7And8Tests : NetworkTestsBase, IDisposable
+	public sealed class EngineUserStatusAndModemTests : NetworkTestsBase, IDisposable
 	{
-		public EngineJobs7And8Tests(DatabaseFixture db) : base(db)
+		public EngineUserStatusAndModemTests(DatabaseFixture db) : base(db)
 		{
 			RemoveNetworks();
 		}
