@@ -58,7 +58,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_ConnectsListensForThePanelKeepsAliveAndGoesOfflineOnLoss()
+		public void ConnectsListensForThePanelKeepsAliveAndGoesOfflineOnLoss()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -77,7 +77,7 @@ namespace Server.Tests
 			}
 		}
 		[Fact]
-		public void Job3_ADownloadRowReachesThePanelAndLeavesTheQueueWhenAcknowledged()
+		public void ADownloadRowReachesThePanelAndLeavesTheQueueWhenAcknowledged()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -105,7 +105,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_EventsAndStatusAreAcknowledgedAndRaisedDecoded()
+		public void EventsAndStatusAreAcknowledgedAndRaisedDecoded()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -132,7 +132,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job6_SetsAndReadsThePanelClock()
+		public void SetsAndReadsThePanelClock()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -155,7 +155,7 @@ namespace Server.Tests
 			}
 		}
 		[Fact]
-		public void Job9_SetsAndReadsThePanelLogLevel()
+		public void SetsAndReadsThePanelLogLevel()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -192,7 +192,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_EntersConfigurationModeForDownloadsAndLeavesItWhenTheyAreDone()
+		public void EntersConfigurationModeForDownloadsAndLeavesItWhenTheyAreDone()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -225,7 +225,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job5_ManualCommandsForgiveAndSpecialRequestsReachThePanelAndReportTheirState()
+		public void ManualCommandsForgiveAndSpecialRequestsReachThePanelAndReportTheirState()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -256,7 +256,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job7_AFullUploadBringsThePanelsStoredRecordsAgain()
+		public void AFullUploadBringsThePanelsStoredRecordsAgain()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -285,7 +285,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job8_SearchesExtensionsAndProgramsPanelAndExtensionFirmwareFromHexFilesWithProgress()
+		public void SearchesExtensionsAndProgramsPanelAndExtensionFirmwareFromHexFilesWithProgress()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))

@@ -93,7 +93,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_AKnownCardIsStoredAsGrantedWithItsUserAndReaderAndSentToClientsAnUnknownCardAsDenied()
+		public void AKnownCardIsStoredAsGrantedWithItsUserAndReaderAndSentToClientsAnUnknownCardAsDenied()
 		{
 			var client = new Client();
 			RemotingServer.Instance.Register(client);
@@ -132,7 +132,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_AUserWhoEntersAGlobalAntipassbackAreaIsReportedToItsOtherPanel()
+		public void AUserWhoEntersAGlobalAntipassbackAreaIsReportedToItsOtherPanel()
 		{
 			PanelInfo[] panels = Doors(1, 2);
 			int area = db.DB.InsertAccessArea(new AccAreaInfo { tDesc = "Hall", IsGlobalAp = true, AreaReaders = panels.Select(p => new AreaReaderInfo { IdReader = Reader1(p).ID, IdPanel = p.ID }).ToArray() });
@@ -157,7 +157,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_ACountedUsersCounterGoesDownAtACountingReaderTheCarParkCountsAndAResetClearsIt()
+		public void ACountedUsersCounterGoesDownAtACountingReaderTheCarParkCountsAndAResetClearsIt()
 		{
 			var client = new Client();
 			RemotingServer.Instance.Register(client);
@@ -214,7 +214,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_AUsersAutoOpenOutputGroupOpensAtItsReaderWithinItsTimeZone()
+		public void AUsersAutoOpenOutputGroupOpensAtItsReaderWithinItsTimeZone()
 		{
 			PanelInfo panel = Doors(1)[0];
 			int user = User("Dan", panel, 5);

@@ -54,7 +54,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job5_AGrantedEventAtAReaderTakesTheSnapshotOfItsCameraForTheClientOrStartsItsRecording()
+		public void AGrantedEventAtAReaderTakesTheSnapshotOfItsCameraForTheClientOrStartsItsRecording()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -99,7 +99,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job5_AClientsHikVisionCommandsSwitchMotionDetectionAndRecordingOfTheCamera()
+		public void AClientsHikVisionCommandsSwitchMotionDetectionAndRecordingOfTheCamera()
 		{
 			IHikVisionCamera cameras = db.DB;
 			HikVisionServerInfo server = ((IHikVisionServer)db.DB).InsertHikVisionServer(new HikVisionServerInfo { tDesc = "NVR", tIPAddress = "127.0.0.1" });
@@ -128,7 +128,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job5_AClientsDahuaCommandsSwitchMotionDetectionAndATimedRecordingOfTheCamera()
+		public void AClientsDahuaCommandsSwitchMotionDetectionAndATimedRecordingOfTheCamera()
 		{
 			ICameraViTrax cameras = db.DB;
 			var info = new DahuaCameraInfo { ID = db.DB.DahuaCamera.GetFreeID<DahuaCameraInfo>(), tDesc = "Yard", Channel = 1 };

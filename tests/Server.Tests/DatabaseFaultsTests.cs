@@ -71,7 +71,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_OnANewDatabaseACardOfAUserWithASlotIsSentToThePanel()
+		public void OnANewDatabaseACardOfAUserWithASlotIsSentToThePanel()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -107,7 +107,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_AScheduledBackupIsRunByTheTimerAndNextDueAPeriodLaterThenTheActionBehindItRuns()
+		public void AScheduledBackupIsRunByTheTimerAndNextDueAPeriodLaterThenTheActionBehindItRuns()
 		{
 			string folder = Path.Combine(db.Folder, "scheduled-" + Guid.NewGuid().ToString("N"));
 			DateTime now = DateTime.Now;
@@ -143,7 +143,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_EventsOfTwoInputsInOneSecondStayAndAnEventStoredTwiceIsKeptOnce()
+		public void EventsOfTwoInputsInOneSecondStayAndAnEventStoredTwiceIsKeptOnce()
 		{
 			var at = new DateTime(2033, 3, 3, 3, 3, 3);
 			// Inputs 1 and 2 of panel 84 open (type 51, the source the input) in the same second,
@@ -158,7 +158,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_ADueReportReachesTheClientsWithItsFile()
+		public void ADueReportReachesTheClientsWithItsFile()
 		{
 			var client = new Client();
 			RemotingServer.Instance.Register(client);

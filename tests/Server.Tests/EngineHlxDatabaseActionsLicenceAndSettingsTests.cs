@@ -48,7 +48,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job9_HlxRequestAndUpdateReachThePanelAndItsAlarmRunsTheLinkToAnAc215Output()
+		public void HlxRequestAndUpdateReachThePanelAndItsAlarmRunsTheLinkToAnAc215Output()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			using (var hlx = new HlxPanelSimulator())
@@ -117,7 +117,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job10_ClearEventsThroughTheFacadeStopsTheEngineRunsAndStartsItAgain()
+		public void ClearEventsThroughTheFacadeStopsTheEngineRunsAndStartsItAgain()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -152,7 +152,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job10_TheMaintenanceTimerRunsAScheduledDatabaseActionWhenDue()
+		public void TheMaintenanceTimerRunsAScheduledDatabaseActionWhenDue()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -189,7 +189,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job11_WithoutALicencePanelsWithReadersAreDisabledAndNoCameraIsLoaded()
+		public void WithoutALicencePanelsWithReadersAreDisabledAndNoCameraIsLoaded()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -224,7 +224,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job11_ANetworkWithoutReadersIsWithinTheReaderLimitOfNoLicence()
+		public void ANetworkWithoutReadersIsWithinTheReaderLimitOfNoLicence()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -267,7 +267,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job12_SettingsReachEveryNetworkTheDebugCommandAndTheMetricsReportWork()
+		public void SettingsReachEveryNetworkTheDebugCommandAndTheMetricsReportWork()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			using (var hlx = new HlxPanelSimulator())

@@ -99,7 +99,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_AnInputLinkOpensItsOutputGroupAndItsAlarmReachesClients()
+		public void AnInputLinkOpensItsOutputGroupAndItsAlarmReachesClients()
 		{
 			// A link of input 1 closed: it copies the input's state to output group 5 (relay 2)
 			// and raises an alarm.
@@ -142,7 +142,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_ManualAndMassManualOperationsReachThePanelAndComeBackAsSystemMessages()
+		public void ManualAndMassManualOperationsReachThePanelAndComeBackAsSystemMessages()
 		{
 			// Successful downloads are logged as system messages when the run settings say so.
 			RunInfo run = db.DB.GetRun();
@@ -205,7 +205,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job5_TimeIsSetAndReadThroughTheFacadeSyncedPeriodicallyAndOnAClockJump()
+		public void TimeIsSetAndReadThroughTheFacadeSyncedPeriodicallyAndOnAClockJump()
 		{
 			using (var r = new Running(this))
 			{
@@ -245,7 +245,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job6_AFirmwareUpgradeThroughTheFacadeIsProgrammedWithProgressToClients()
+		public void AFirmwareUpgradeThroughTheFacadeIsProgrammedWithProgressToClients()
 		{
 			// The progress messages are signed with the product's name, which ServerRoot.Main sets.
 			using (var r = new Running(this, viaMain: true))

@@ -61,7 +61,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_MainStartsTheNetworksHlxPanelsDownloadsAndHostingAndReturnsOnStop()
+		public void MainStartsTheNetworksHlxPanelsDownloadsAndHostingAndReturnsOnStop()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			using (var hlx = new HlxPanelSimulator())
@@ -104,7 +104,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_AConfigurationChangeThroughTheFacadeReachesTheAc215AndAc825Panels()
+		public void AConfigurationChangeThroughTheFacadeReachesTheAc215AndAc825Panels()
 		{
 			int port = FreePortPair();
 			using (var sim215 = new Ac215PanelSimulator())
@@ -145,7 +145,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_APanelEventIsStoredWithItsNumberAndSentToClients()
+		public void APanelEventIsStoredWithItsNumberAndSentToClients()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{

@@ -39,7 +39,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job7_UserStatusComesBackFromThePanelAndACounterResetZeroesTheCarPark()
+		public void UserStatusComesBackFromThePanelAndACounterResetZeroesTheCarPark()
 		{
 			int emp = db.DB.InsertEmployee(new EmployeeInfo { tFirstName = "Counted" });
 			// A car park with 12 cars in, known to the engine from its start.
@@ -95,7 +95,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job8_ModemConnectAndDisconnectThroughTheFacadeReachTheModem()
+		public void ModemConnectAndDisconnectThroughTheFacadeReachTheModem()
 		{
 			// The server's serial port COM7 is one end of a socat pseudo-terminal pair; the modem
 			// stand-in, which passes a call on to AC-215 panel 1, holds the other.

@@ -74,7 +74,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_AFirmwareFileInTheFirmwareFolderUpgradesAnAc215AndAnHlxPanel()
+		public void AFirmwareFileInTheFirmwareFolderUpgradesAnAc215AndAnHlxPanel()
 		{
 			string name = "fw" + Guid.NewGuid().ToString("N");
 			Directory.CreateDirectory(FirmwareFolder);
@@ -175,7 +175,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_FirmwareGivenAsContentIsProgrammedBlockByBlockAndAnExtensionUpgradeCarriesTheClientsVersion()
+		public void FirmwareGivenAsContentIsProgrammedBlockByBlockAndAnExtensionUpgradeCarriesTheClientsVersion()
 		{
 			int port = FreePortPair();
 			using (var sim215 = new Ac215PanelSimulator())
@@ -216,7 +216,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_AnAc825PanelWithAnExtensionBoardGetsItsInputsConfiguration()
+		public void AnAc825PanelWithAnExtensionBoardGetsItsInputsConfiguration()
 		{
 			int port = FreePortPair();
 			using (var sim = new Ac825PanelSimulator(port))
@@ -282,7 +282,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_StartedThroughMainTheRemotingChannelListensOnThePortOfTheSettingsFile()
+		public void StartedThroughMainTheRemotingChannelListensOnThePortOfTheSettingsFile()
 		{
 			// The settings file beside the program, as ServerDatabase reads it: this run's
 			// database and a Remoting port of its own.

@@ -53,7 +53,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_ANetworkAndPanelsAddedAfterTheStartAreConfiguredAndPolledUntilDisabledAndDeleted()
+		public void ANetworkAndPanelsAddedAfterTheStartAreConfiguredAndPolledUntilDisabledAndDeleted()
 		{
 			using (var sim = new Ac215PanelSimulator())
 			{
@@ -102,7 +102,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_AnHlxPanelAddedAfterTheStartIsPolledUntilDeleted()
+		public void AnHlxPanelAddedAfterTheStartIsPolledUntilDeleted()
 		{
 			using (var hlx = new HlxPanelSimulator())
 			{
@@ -119,7 +119,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_AVitraxServerAddedThroughTheFacadeConnectsWithItsCameraUntilDeleted()
+		public void AVitraxServerAddedThroughTheFacadeConnectsWithItsCameraUntilDeleted()
 		{
 			IViTraxServer client = db.DB;
 			ViTraxServerInfo server = client.InsertTraxServer(new ViTraxServerInfo { tDesc = "Video" });

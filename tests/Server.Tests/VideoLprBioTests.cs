@@ -82,7 +82,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_AVitraxServerLoadedAtStartConnectsAndItsCameraReportsMotionRecordingAndTakesTheTime()
+		public void AVitraxServerLoadedAtStartConnectsAndItsCameraReportsMotionRecordingAndTakesTheTime()
 		{
 			ViTraxServerInfo server = AddVitraxServer("Video 1");
 			CameraViTraxInfo camera = db.DB.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Lobby camera", ServerVitraxId = server.ID, tCameraIdent = "cam-lobby", bMotionSnapshot = true });
@@ -117,7 +117,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job1_AnAlarmLinkedToACameraTakesItsSnapshotForThePopupOrStartsARecording()
+		public void AnAlarmLinkedToACameraTakesItsSnapshotForThePopupOrStartsARecording()
 		{
 			ViTraxServerInfo server = AddVitraxServer("Video 2");
 			CameraViTraxInfo camera = db.DB.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Door camera", ServerVitraxId = server.ID, tCameraIdent = "cam-door" });
@@ -162,7 +162,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job2_APlateFromTheAgentOrLprServiceIsLookedUpAmongVehiclesOpensItsOutputAndWritesItsEvent()
+		public void APlateFromTheAgentOrLprServiceIsLookedUpAmongVehiclesOpensItsOutputAndWritesItsEvent()
 		{
 			ViTraxServerInfo server = AddVitraxServer("Plates");
 			CameraViTraxInfo camera = db.DB.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Gate LPR", ServerVitraxId = server.ID, tCameraIdent = "lpr-1", bLPREnabled = true, dOpenGateDelay = 2.5 });
@@ -215,7 +215,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job3_TheTerminalsManagerStartsWithTheEngineAndATerminalSnapshotIsStoredWithItsEventAndSent()
+		public void TheTerminalsManagerStartsWithTheEngineAndATerminalSnapshotIsStoredWithItsEventAndSent()
 		{
 			StartEngine();
 			Assert.True(TerminalsManager.Instance.IsRunning);
@@ -234,7 +234,7 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Job4_ARestartOfTheSynchronisationRunsItAfterTheImportToTimeKeeperAndStopsItWithoutTheDatabaseTellingTheClients()
+		public void ARestartOfTheSynchronisationRunsItAfterTheImportToTimeKeeperAndStopsItWithoutTheDatabaseTellingTheClients()
 		{
 			StartEngine();
 
