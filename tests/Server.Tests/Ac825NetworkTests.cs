@@ -19,7 +19,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 7: the AC-825 network (Ac825Network) against the AC-825 panel simulator on 127.0.0.1,
+	/// The AC-825 network (Ac825Network) against the AC-825 panel simulator on 127.0.0.1,
 	/// driven through the IAcNetwork members NetworkManagement and MainEngine use.
 	/// </summary>
 	[Collection("Database")]

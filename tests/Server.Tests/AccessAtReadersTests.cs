@@ -10,7 +10,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 17: access at readers, behind the licence checks. The engine starts first (its
+	/// Access at readers, behind the licence checks. The engine starts first (its
 	/// licence check disables every panel with readers it loads); then the network and the panels
 	/// with readers are added through the facade, as a client adds them, and the AC-215 panel
 	/// simulator reports access events at their readers (source 33 is reader 1).

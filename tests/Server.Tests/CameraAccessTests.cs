@@ -15,7 +15,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 17, job 5: the cameras of readers and the client's commands to HikVision and Dahua
+	/// The cameras of readers and the client's commands to HikVision and Dahua
 	/// cameras, through the engine started behind the licence check (as LiveChangesTests starts
 	/// it) and the camera stand-ins of stubs/, with a client registered for the events it pushes.
 	/// </summary>

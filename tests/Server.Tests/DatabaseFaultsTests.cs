@@ -13,7 +13,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 18: the reader formats of a new database, the schedule of database actions, the
+	/// The reader formats of a new database, the schedule of database actions, the
 	/// duplicate events and the scheduled reports, through the facade and the engine
 	/// (MainEngine.StartEngine, its timer and the job it runs as ServerRoot.Main does).
 	/// </summary>

@@ -20,7 +20,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 10, jobs 9 to 12: HLX requests, updates and links; database actions that stop and
+	/// HLX requests, updates and links; database actions that stop and
 	/// restart the engine; the unlicensed engine; settings, the debug command and the metrics.
 	/// Each test starts the engine as ServerRoot.Main does (MainEngine.StartEngine) with its
 	/// networks stored in the database and the panel simulators on 127.0.0.1, behind the licence

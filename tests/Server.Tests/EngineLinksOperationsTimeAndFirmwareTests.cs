@@ -14,7 +14,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 10, jobs 4 to 8: requests a client makes through ServerDatabase that the engine
+	/// Requests a client makes through ServerDatabase that the engine
 	/// (MainEngine.StartEngine) carries to the AC-215 panel simulator on 127.0.0.1, and what comes
 	/// back. As in EngineTests, the panel is a relay board (no readers of its own), since panels
 	/// with readers are disabled by the unlicensed reader limit.

@@ -17,7 +17,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 10: the engine as the program runs it (ServerRoot.Main, MainEngine.StartEngine and
+	/// The engine as the program runs it (ServerRoot.Main, MainEngine.StartEngine and
 	/// StopEngine), with its networks and HLX panels stored in the database and the panel
 	/// simulators on 127.0.0.1. Behind the licence check (the fixture's design-time context);
 	/// Intellilock still reports no licence, so panels with readers are disabled at start (the

@@ -16,7 +16,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 10, jobs 7 and 8: user status and counter reset, and modem commands, requested
+	/// User status and counter reset, and modem commands, requested
 	/// through ServerDatabase and carried by the engine (MainEngine.StartEngine) to the AC-215
 	/// panel simulator or the modem stand-in on 127.0.0.1 / a socat pseudo-terminal pair.
 	/// The panels are relay boards, since panels with readers are disabled by the unlicensed

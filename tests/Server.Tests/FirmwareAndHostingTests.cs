@@ -20,7 +20,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 19: firmware upgrades a client asks for through the facade, carried by the engine
+	/// Firmware upgrades a client asks for through the facade, carried by the engine
 	/// (MainEngine.StartEngine) to the panel simulators on 127.0.0.1; the inputs configuration of
 	/// an AC-825 extension board; and the Remoting port of the settings file at a start through
 	/// ServerRoot.Main.

@@ -12,7 +12,7 @@ using Xunit;
 namespace Server.Tests
 {
 	/// <summary>
-	/// Issue 15: what a client adds, changes or deletes through the facade while the engine runs
+	/// What a client adds, changes or deletes through the facade while the engine runs
 	/// (started as EngineTests starts it, behind the licence check) reaches the running networks,
 	/// HLX panels and video servers.
 	/// </summary>
