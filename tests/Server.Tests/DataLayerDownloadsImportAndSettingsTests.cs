@@ -15,11 +15,11 @@ namespace Server.Tests
 	/// settings and the vehicle settings, through ServerDatabase as the program calls it.
 	/// </summary>
 	[Collection("Database")]
-	public class DataLayerPart2Tests
+	public class DataLayerDownloadsImportAndSettingsTests
 	{
 		private readonly DatabaseFixture fixture;
 
-		public DataLayerPart2Tests(DatabaseFixture fixture)
+		public DataLayerDownloadsImportAndSettingsTests(DatabaseFixture fixture)
 		{
 			this.fixture = fixture;
 		}
