@@ -29,13 +29,13 @@ namespace Resources
             { 144, false },       // Ac825Network.Core.cs, LogProtocolMessage: returns at once when true
             { 148, true },        // Ac825Panel.Partial.cs, Info setter: runs its body only when true
             { 152, true },        // Ac825Panel.Partial.cs, CalculateMessages: runs its body only when true
-            { 244, false },       // ServerDatabase.2.cs, static ctor: returns at once when true
-            { 248, true },        // ServerDatabase.2.cs, CacheDatabases: runs its body only when true
-            { 0xfc, false },      // ServerDatabase.3.cs, Initialize: returns at once when true (0xfc = 252)
-            { 264, true },        // ServerDatabase.9.cs, DeleteCameraViTrax: runs its body only when true
-            { 268, true },        // ServerDatabase.9.cs, DeleteCameraViTraxByPanel: runs its body only when true
-            { 272, true },        // ServerDatabase.9.cs, DeleteCameraViTraxByVitraxServer: runs its body only when true
-            { 284, true },        // ServerDatabase.27.cs, UpdateEventNum: runs its body only when true
+            { 244, false },       // ServerDatabase.Instance.cs, static ctor: returns at once when true
+            { 248, true },        // ServerDatabase.Instance.cs, InitDBInterfaces: runs its body only when true
+            { 0xfc, false },      // ServerDatabase.Startup.cs, InitDB: returns at once when true (0xfc = 252)
+            { 264, true },        // ServerDatabase.ViTraxAndCardAutomation.cs, DeleteCameraViTrax: runs its body only when true
+            { 268, true },        // ServerDatabase.ViTraxAndCardAutomation.cs, DeleteCameraViTraxByPanel: runs its body only when true
+            { 272, true },        // ServerDatabase.ViTraxAndCardAutomation.cs, DeleteCameraViTraxByVitraxServer: runs its body only when true
+            { 284, true },        // ServerDatabase.Panels.cs, UpdateEventNum: runs its body only when true
             { 292, false },       // DB.cs, UnsubscribeDbEvents: returns at once when true
             { 296, true },        // DB.cs, ClearEventFields: runs its body only when true
             { 344, false },       // LPR_Manager.cs, ProcessPlateList: returns at once when true

@@ -437,7 +437,7 @@ namespace Metrics.Reports
 namespace Metrics.ConstantVariables
 {
     /// <summary>
-    /// The server imports this namespace (ServerDatabase.20.cs) but uses nothing from it; a
+    /// The server imports this namespace (ServerDatabase.Inputs.cs) but uses nothing from it; a
     /// namespace exists in a library only through a type it holds.
     /// </summary>
     internal static class NamespaceHolder

@@ -14,7 +14,7 @@ namespace Brarenix.Musketeer.Server
 	{
 		/// <summary>
 		/// Backing fields of the events Clear, ImportOld, ImportEarlier, Restart and Shrink
-		/// (ServerDatabase.7.cs), under the names that piece reads them by.
+		/// (ServerDatabase.BackupEventsAndCameraOptions.cs), under the names that piece reads them by.
 		/// </summary>
 		private EventHandler<EntityEventArgs> fhYkXi6N95;
 		private EventHandler<BackupEventArgs> ujRkUSREBT;
