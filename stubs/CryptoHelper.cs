@@ -36,8 +36,8 @@ namespace Resources
             { 268, true },        // ServerDatabase.ViTraxAndCardAutomation.cs, DeleteCameraViTraxByPanel: runs its body only when true
             { 272, true },        // ServerDatabase.ViTraxAndCardAutomation.cs, DeleteCameraViTraxByVitraxServer: runs its body only when true
             { 284, true },        // ServerDatabase.Panels.cs, UpdateEventNum: runs its body only when true
-            { 292, false },       // DB.cs, UnsubscribeDbEvents: returns at once when true
-            { 296, true },        // DB.cs, ClearEventFields: runs its body only when true
+            { 292, false },       // ServerDatabase.HandlersAndEventBuffer.cs, UnsubscribeDbEvents: returns at once when true
+            { 296, true },        // ServerDatabase.HandlersAndEventBuffer.cs, ClearEventFields: runs its body only when true
             { 344, false },       // LPR_Manager.cs, ProcessPlateList: returns at once when true
             { 348, true },        // LPR_Manager.cs, AddLuxLpr: returns at once when false
             { 352, false },       // LPR_Manager.cs, UpdateLuxLpr: returns at once when true
