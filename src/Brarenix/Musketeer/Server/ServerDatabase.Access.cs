@@ -16,11 +16,11 @@ namespace Brarenix.Musketeer.Server
 		/// Backing fields of the events Clear, ImportOld, ImportEarlier, Restart and Shrink
 		/// (ServerDatabase.BackupEventsAndCameraOptions.cs), under the names that piece reads them by.
 		/// </summary>
-		private EventHandler<EntityEventArgs> fhYkXi6N95;
-		private EventHandler<BackupEventArgs> ujRkUSREBT;
-		private EventHandler<BackupEventArgs> JYEkdJGp9x;
-		private EventHandler ElGkjxscDE;
-		private EventHandler KN9kYKbduy;
+		private EventHandler<EntityEventArgs> m_clearEvent;
+		private EventHandler<BackupEventArgs> m_importOldEvent;
+		private EventHandler<BackupEventArgs> m_importEarlierEvent;
+		private EventHandler m_restartEvent;
+		private EventHandler m_shrinkEvent;
 
 		/// <summary>
 		/// The ViTrax video servers.

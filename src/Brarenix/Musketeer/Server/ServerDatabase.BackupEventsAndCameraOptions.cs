@@ -63,19 +63,19 @@ namespace Brarenix.Musketeer.Server
         // concurrent add or remove is lost.
         public event EventHandler<ImportEventArgs> Import { add { EventHandler<ImportEventArgs> current = this.m_importEvent; EventHandler<ImportEventArgs> original; do { original = current; EventHandler<ImportEventArgs> updated = (EventHandler<ImportEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<ImportEventArgs>>(ref this.m_importEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<ImportEventArgs> current = this.m_importEvent; EventHandler<ImportEventArgs> original; do { original = current; EventHandler<ImportEventArgs> updated = (EventHandler<ImportEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<ImportEventArgs>>(ref this.m_importEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
-        public event EventHandler<EntityEventArgs> Clear { add { EventHandler<EntityEventArgs> current = this.fhYkXi6N95; EventHandler<EntityEventArgs> original; do { original = current; EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.fhYkXi6N95, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<EntityEventArgs> current = this.fhYkXi6N95; EventHandler<EntityEventArgs> original; do { original = current; EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.fhYkXi6N95, updated, original); } while (!ReferenceEquals(current, original)); } }
+        public event EventHandler<EntityEventArgs> Clear { add { EventHandler<EntityEventArgs> current = this.m_clearEvent; EventHandler<EntityEventArgs> original; do { original = current; EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.m_clearEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<EntityEventArgs> current = this.m_clearEvent; EventHandler<EntityEventArgs> original; do { original = current; EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.m_clearEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
         public event EventHandler<ClearEventsEventArgs> ClearEvents { add { EventHandler<ClearEventsEventArgs> current = this.m_clearEventsEvent; EventHandler<ClearEventsEventArgs> original; do { original = current; EventHandler<ClearEventsEventArgs> updated = (EventHandler<ClearEventsEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<ClearEventsEventArgs>>(ref this.m_clearEventsEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<ClearEventsEventArgs> current = this.m_clearEventsEvent; EventHandler<ClearEventsEventArgs> original; do { original = current; EventHandler<ClearEventsEventArgs> updated = (EventHandler<ClearEventsEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<ClearEventsEventArgs>>(ref this.m_clearEventsEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
 		// Same lock-free add/remove pattern as Import. ImportOld and ImportEarlier share the
 		// BackupEventArgs payload and differ only in which listeners they reach.
-		public event EventHandler<BackupEventArgs> ImportOld { add { EventHandler<BackupEventArgs> current = this.ujRkUSREBT; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.ujRkUSREBT, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<BackupEventArgs> current = this.ujRkUSREBT; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.ujRkUSREBT, updated, original); } while (!ReferenceEquals(current, original)); } }
+		public event EventHandler<BackupEventArgs> ImportOld { add { EventHandler<BackupEventArgs> current = this.m_importOldEvent; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.m_importOldEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<BackupEventArgs> current = this.m_importOldEvent; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.m_importOldEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
-		public event EventHandler<BackupEventArgs> ImportEarlier { add { EventHandler<BackupEventArgs> current = this.JYEkdJGp9x; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.JYEkdJGp9x, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<BackupEventArgs> current = this.JYEkdJGp9x; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.JYEkdJGp9x, updated, original); } while (!ReferenceEquals(current, original)); } }
+		public event EventHandler<BackupEventArgs> ImportEarlier { add { EventHandler<BackupEventArgs> current = this.m_importEarlierEvent; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.m_importEarlierEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<BackupEventArgs> current = this.m_importEarlierEvent; EventHandler<BackupEventArgs> original; do { original = current; EventHandler<BackupEventArgs> updated = (EventHandler<BackupEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<BackupEventArgs>>(ref this.m_importEarlierEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
-        public event EventHandler Restart { add { EventHandler current = this.ElGkjxscDE; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.ElGkjxscDE, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler current = this.ElGkjxscDE; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.ElGkjxscDE, updated, original); } while (!ReferenceEquals(current, original)); } }
+        public event EventHandler Restart { add { EventHandler current = this.m_restartEvent; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.m_restartEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler current = this.m_restartEvent; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.m_restartEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
-        public event EventHandler Shrink { add { EventHandler current = this.KN9kYKbduy; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.KN9kYKbduy, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler current = this.KN9kYKbduy; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.KN9kYKbduy, updated, original); } while (!ReferenceEquals(current, original)); } }
+        public event EventHandler Shrink { add { EventHandler current = this.m_shrinkEvent; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.m_shrinkEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler current = this.m_shrinkEvent; EventHandler original; do { original = current; EventHandler updated = (EventHandler)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler>(ref this.m_shrinkEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
         public event EventHandler<CopyDBEventArgs> CopyDB { add { EventHandler<CopyDBEventArgs> current = this.m_copyStatusEvent; EventHandler<CopyDBEventArgs> original; do { original = current; EventHandler<CopyDBEventArgs> updated = (EventHandler<CopyDBEventArgs>)Delegate.Combine(original, value); current = Interlocked.CompareExchange<EventHandler<CopyDBEventArgs>>(ref this.m_copyStatusEvent, updated, original); } while (!ReferenceEquals(current, original)); } remove { EventHandler<CopyDBEventArgs> current = this.m_copyStatusEvent; EventHandler<CopyDBEventArgs> original; do { original = current; EventHandler<CopyDBEventArgs> updated = (EventHandler<CopyDBEventArgs>)Delegate.Remove(original, value); current = Interlocked.CompareExchange<EventHandler<CopyDBEventArgs>>(ref this.m_copyStatusEvent, updated, original); } while (!ReferenceEquals(current, original)); } }
 
@@ -85,7 +85,7 @@ namespace Brarenix.Musketeer.Server
 		// them propagates to the caller of the Raise method.
 		private void RaiseRestart()
 		{
-			EventHandler handler = ElGkjxscDE;
+			EventHandler handler = m_restartEvent;
 			if (handler != null)
 			{
 				handler(this, new EventArgs());
@@ -103,7 +103,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseImportOld(string backupfullname, string zip_status)
 		{
-			EventHandler<BackupEventArgs> handler = ujRkUSREBT;
+			EventHandler<BackupEventArgs> handler = m_importOldEvent;
 			if (handler != null)
 			{
 				// The second argument is false for both ImportOld and ImportEarlier, and the zip
@@ -114,7 +114,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseImportEarlier(string backupfullname, string zip_status)
 		{
-			EventHandler<BackupEventArgs> handler = JYEkdJGp9x;
+			EventHandler<BackupEventArgs> handler = m_importEarlierEvent;
 			if (handler != null)
 			{
 				handler(this, new BackupEventArgs(backupfullname, false, zip_status));
@@ -136,7 +136,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseShrink()
 		{
-			EventHandler handler = KN9kYKbduy;
+			EventHandler handler = m_shrinkEvent;
 			if (handler != null)
 			{
 				handler(this, new EventArgs());
@@ -163,7 +163,7 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseClear()
 		{
-			EventHandler<EntityEventArgs> handler = fhYkXi6N95;
+			EventHandler<EntityEventArgs> handler = m_clearEvent;
 			if (handler != null)
 			{
 				// A clear always reports eBackupType.All, so listeners cannot tell which entities
