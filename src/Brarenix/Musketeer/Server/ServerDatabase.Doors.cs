@@ -270,17 +270,17 @@ namespace Brarenix.Musketeer.Server
 		public event EventHandler<EntityEventArgs> DoorsUpdated {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				TWLkKh2NNq = (EventHandler<EntityEventArgs>)Delegate.Combine(TWLkKh2NNq, value);
+				doorsUpdatedHandler = (EventHandler<EntityEventArgs>)Delegate.Combine(doorsUpdatedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				TWLkKh2NNq = (EventHandler<EntityEventArgs>)Delegate.Remove(TWLkKh2NNq, value);
+				doorsUpdatedHandler = (EventHandler<EntityEventArgs>)Delegate.Remove(doorsUpdatedHandler, value);
 			}
 		}
 		private void OnDoorsUpdated(BaseEntityInfo args) {
 			// The handler is copied to a local first, so an unsubscribe between the null check and
 			// the call cannot cause a null invocation.
-			var handler = TWLkKh2NNq;
+			var handler = doorsUpdatedHandler;
 			if (handler != null) {
 				// The event carries the panel entity and its ID, not the door, so listeners reload
 				// that panel's doors.

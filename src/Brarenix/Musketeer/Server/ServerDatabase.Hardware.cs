@@ -20,12 +20,12 @@ namespace Brarenix.Musketeer.Server
 		/// <summary>
 		/// Backing delegate of DoorsUpdated.
 		/// </summary>
-		private EventHandler<EntityEventArgs> TWLkKh2NNq;
+		private EventHandler<EntityEventArgs> doorsUpdatedHandler;
 
 		/// <summary>
 		/// Backing delegate of PanelTest.
 		/// </summary>
-		private EventHandler<EntityEventArgs> tQKrerOu11;
+		private EventHandler<EntityEventArgs> panelTestHandler;
 
 		#endregion
 

@@ -308,26 +308,26 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<EntityEventArgs> current = tQKrerOu11;
+                EventHandler<EntityEventArgs> current = panelTestHandler;
                 EventHandler<EntityEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<EntityEventArgs> combined = (EventHandler<EntityEventArgs>)(Delegate.Combine(original, value));
-                    current = System.Threading.Interlocked.CompareExchange(ref tQKrerOu11, combined, original);
+                    current = System.Threading.Interlocked.CompareExchange(ref panelTestHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
 
             remove
             {
-                EventHandler<EntityEventArgs> current = tQKrerOu11;
+                EventHandler<EntityEventArgs> current = panelTestHandler;
                 EventHandler<EntityEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<EntityEventArgs> reduced = (EventHandler<EntityEventArgs>)(Delegate.Remove(original, value));
-                    current = System.Threading.Interlocked.CompareExchange(ref tQKrerOu11, reduced, original);
+                    current = System.Threading.Interlocked.CompareExchange(ref panelTestHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -424,7 +424,7 @@ namespace Brarenix.Musketeer.Server
             {
                 // Forwards the incoming event to PanelTest subscribers with the original sender.
                 // Exceptions are logged and not rethrown.
-                EventHandler<EntityEventArgs> handler = tQKrerOu11;
+                EventHandler<EntityEventArgs> handler = panelTestHandler;
                 if (handler != null)
                     handler(sender, e);
             }
