@@ -50,11 +50,11 @@ namespace Brarenix.Musketeer.Server
             remove { startSearchHandler -= value; }
         }
 
-        // Backed by GLKryPorg1, which StartReceiveEvents raises.
+        // Backed by startReceiveEventsHandler, which StartReceiveEvents raises.
         public event EventHandler<DeviceIdEventArgs> StartReceiveEventsHlx
         {
-            add { GLKryPorg1 += value; }
-            remove { GLKryPorg1 -= value; }
+            add { startReceiveEventsHandler += value; }
+            remove { startReceiveEventsHandler -= value; }
         }
 
         public event EventHandler<HlxFirmwareUpgradeEventArgs> StartFirmwareUpgradeHlx
@@ -140,10 +140,10 @@ namespace Brarenix.Musketeer.Server
         }
 
         // Subscribers are registered through StartReceiveEventsHlx, whose accessors store them in
-        // GLKryPorg1.
+        // startReceiveEventsHandler.
         public void StartReceiveEvents(int hlxid)
         {
-            EventHandler<DeviceIdEventArgs> handle = GLKryPorg1;
+            EventHandler<DeviceIdEventArgs> handle = startReceiveEventsHandler;
 
             if (handle != null)
             {

@@ -27,17 +27,17 @@ namespace Brarenix.Musketeer.Server
 		/// <summary>
 		/// The listeners of IniSettingsChanged.
 		/// </summary>
-		private EventHandler tvaru9EJCU;
+		private EventHandler iniSettingsChangedHandler;
 
 		/// <summary>
 		/// The listeners of ResetCounter.
 		/// </summary>
-		private EventHandler<EntityEventArgs> e9DrWPAgTp;
+		private EventHandler<EntityEventArgs> resetCounterHandler;
 
 		/// <summary>
 		/// The listeners of StartReceiveEventsHlx.
 		/// </summary>
-		private EventHandler<DeviceIdEventArgs> GLKryPorg1;
+		private EventHandler<DeviceIdEventArgs> startReceiveEventsHandler;
 
 		/// <summary>
 		/// Checks, before a user is deleted, that no database job (backup, restore, clear,

@@ -94,11 +94,11 @@ namespace Brarenix.Musketeer.Server
 		{
 			add
 			{
-				tvaru9EJCU += value;
+				iniSettingsChangedHandler += value;
 			}
 			remove
 			{
-				tvaru9EJCU -= value;
+				iniSettingsChangedHandler -= value;
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace Brarenix.Musketeer.Server
 				result = SettingsStore.SaveFile();
 				// The handler is copied to a local before the null check so an unsubscribe on
 				// another thread cannot null it between check and invoke.
-				EventHandler iniSettingsChanged = tvaru9EJCU;
+				EventHandler iniSettingsChanged = iniSettingsChangedHandler;
 				// Listeners are notified only when optionsonly is set; the save itself happens
 				// either way.
 				if (optionsonly && iniSettingsChanged != null)
@@ -252,7 +252,7 @@ namespace Brarenix.Musketeer.Server
 				EnsureReadyAndTrack(CryptoHelper.LookupString(44202));
 				// The counter reset is only raised as an event; with no subscribers nothing
 				// happens. info must not be null, as its ID is read here.
-				e9DrWPAgTp?.Invoke(this, new EntityEventArgs(info, info.ID));
+				resetCounterHandler?.Invoke(this, new EntityEventArgs(info, info.ID));
 			}
 			catch (Exception ex)
 			{
@@ -264,11 +264,11 @@ namespace Brarenix.Musketeer.Server
 		{
 			add
 			{
-				e9DrWPAgTp += value;
+				resetCounterHandler += value;
 			}
 			remove
 			{
-				e9DrWPAgTp -= value;
+				resetCounterHandler -= value;
 			}
 		}
 
