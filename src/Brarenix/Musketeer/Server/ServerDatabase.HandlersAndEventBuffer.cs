@@ -108,25 +108,25 @@ namespace Brarenix.Musketeer.Server
 		{
 			add
 			{
-				EventHandler<EventArgs> databaseDisconnected = k0hr36DtFv;
+				EventHandler<EventArgs> databaseDisconnected = m_databaseDisconnected;
 				EventHandler<EventArgs> comparand;
 				do
 				{
 					comparand = databaseDisconnected;
 					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Combine(comparand, value);
-					databaseDisconnected = Interlocked.CompareExchange(ref k0hr36DtFv, value2, comparand);
+					databaseDisconnected = Interlocked.CompareExchange(ref m_databaseDisconnected, value2, comparand);
 				}
 				while ((object)databaseDisconnected != comparand);
 			}
 			remove
 			{
-				EventHandler<EventArgs> databaseDisconnected = k0hr36DtFv;
+				EventHandler<EventArgs> databaseDisconnected = m_databaseDisconnected;
 				EventHandler<EventArgs> comparand;
 				do
 				{
 					comparand = databaseDisconnected;
 					EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Remove(comparand, value);
-					databaseDisconnected = Interlocked.CompareExchange(ref k0hr36DtFv, value2, comparand);
+					databaseDisconnected = Interlocked.CompareExchange(ref m_databaseDisconnected, value2, comparand);
 				}
 				while ((object)databaseDisconnected != comparand);
 			}
@@ -136,7 +136,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			// Unlike OnEntitiesChanged, this has no try/catch, so an exception from a subscriber
 			// reaches the caller.
-			k0hr36DtFv?.Invoke(sender, e);
+			m_databaseDisconnected?.Invoke(sender, e);
 		}
 
 		private void ClearBaseDbEventHandlers()

@@ -79,7 +79,7 @@ namespace Brarenix.Musketeer.Server
 		/// <summary>
 		/// Backing delegate of DatabaseDisconnected.
 		/// </summary>
-		private EventHandler<EventArgs> k0hr36DtFv;
+		private EventHandler<EventArgs> m_databaseDisconnected;
 
 		private EventHandler<EntityEventArgs> backupUpdatedHandler;
 
