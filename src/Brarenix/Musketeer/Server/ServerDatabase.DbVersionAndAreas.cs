@@ -122,12 +122,12 @@ namespace Brarenix.Musketeer.Server
     {
         // Hooks change and disconnect notifications on each newly created database instance. A
         // sender that is not a BaseDB is logged and ignored rather than thrown.
-        private void OnDatabaseInstanceCreated(object b, EventArgs c)
+        private void OnDatabaseInstanceCreated(object sender, EventArgs e)
         {
             try
             {
-                ((BaseDB)b).EntityChanged += new EventHandler<EntitiesChangedEventArgs>(OnEntitiesChanged);
-                ((BaseDB)b).DatabaseDisconnected += new EventHandler<EventArgs>(OnDatabaseDisconnected);
+                ((BaseDB)sender).EntityChanged += new EventHandler<EntitiesChangedEventArgs>(OnEntitiesChanged);
+                ((BaseDB)sender).DatabaseDisconnected += new EventHandler<EventArgs>(OnDatabaseDisconnected);
             }
             catch (Exception ex)
             {
@@ -138,20 +138,20 @@ namespace Brarenix.Musketeer.Server
         // Returns true only when the schema version equals the current one and the server version
         // is not behind, after any permitted upgrades. Every false path first sets Started to
         // false and raises a RunningErrors status.
-        internal bool CheckDBVersion(RunInfo b)
+        internal bool CheckDBVersion(RunInfo runInfo)
         {
             RunInfo oldRun = null;
 
             // With no run info the version cannot be known, so it is reported as a schema needing
             // upgrade rather than being treated as current.
-            if (b == null)
+            if (runInfo == null)
             {
                 Started = false;
                 OnServerStatusChanged(eServerStatus.RunningErrors, eWathcdogMessageType.DbSchemaNeedUpgrade);
                 return false;
             }
 
-            if (b.iVersionDB != RunInfo.iVersionDBCurrent)
+            if (runInfo.iVersionDB != RunInfo.iVersionDBCurrent)
             {
                 SqlRightsInfo sqlRights = GetSqlRights();
                 if (!sqlRights.CanDoUpgrade)
@@ -170,9 +170,9 @@ namespace Brarenix.Musketeer.Server
                 // False means no upgrade was performed. The run info is reloaded afterwards either
                 // way, so the version check below sees whatever the upgrade actually left in the
                 // database.
-                bool c = BackupDB.Instance.UpgradeDB();
+                bool upgraded = BackupDB.Instance.UpgradeDB();
 
-                if (!c)     // no upgrade has been made
+                if (!upgraded)     // no upgrade has been made
                 {
                     // Clearing the auto-backup also depends on restore rights, which are checked
                     // separately from upgrade rights.
@@ -183,11 +183,11 @@ namespace Brarenix.Musketeer.Server
                 // Reload after the upgrade attempt. A null result or a schema version that still
                 // differs means the upgrade did not take effect, and the server is kept from
                 // starting.
-                b = GetRunWithoutDBChecking();
+                runInfo = GetRunWithoutDBChecking();
 
-                if (b != null)
+                if (runInfo != null)
                 {
-                    if (b.iVersionDB != RunInfo.iVersionDBCurrent)
+                    if (runInfo.iVersionDB != RunInfo.iVersionDBCurrent)
                     {
                         Started = false;
                         OnServerStatusChanged(eServerStatus.RunningErrors, eWathcdogMessageType.DbSchemaNeedUpgrade);
@@ -205,7 +205,7 @@ namespace Brarenix.Musketeer.Server
             // Server version is checked after the schema block, so it runs against the freshly
             // reloaded run info when an upgrade happened. A minor upgrade also needs upgrade
             // rights; without them, startup stops just as it does for the schema.
-            if (b.iVersionServer < RunInfo.iVersionServerCurrent)
+            if (runInfo.iVersionServer < RunInfo.iVersionServerCurrent)
             {
                 SqlRightsInfo sqlRights = GetSqlRights();
                 if (sqlRights.CanDoUpgrade)
@@ -218,7 +218,7 @@ namespace Brarenix.Musketeer.Server
                         MessagesDB.Instance.InsertMessageForm(newMessageFormat, Strings.GetEngByName("strAdministrative"));
                     }
 
-                    BackupDB.Instance.MinorUpgradeDB(b);
+                    BackupDB.Instance.MinorUpgradeDB(runInfo);
                 }
                 else
                 {
@@ -239,14 +239,14 @@ namespace Brarenix.Musketeer.Server
             return BackupDB.Instance.GetSQLServerDBVersion();
         }
         // Throws if either culture name in the run info is not a valid culture.
-        private void ApplyLanguage(RunInfo b)
+        private void ApplyLanguage(RunInfo runInfo)
         {
-            CurLanguage = b.iLanguage;
+            CurLanguage = runInfo.iLanguage;
 
             // Formatting culture and UI culture come from separate run-info fields. Both are set
             // on the calling thread only, and the event then reports the values actually applied.
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(b.Culture);
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo(b.NeitralCulture);
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(runInfo.Culture);
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(runInfo.NeitralCulture);
 
             // The handler is copied into a local first, so an unsubscribe between the null check
             // and the call cannot cause a null reference.

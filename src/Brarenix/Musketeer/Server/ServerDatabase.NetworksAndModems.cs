@@ -13,18 +13,18 @@ namespace Brarenix.Musketeer.Server
         /// Raises the message-inserted event to the registered listeners, passing the original
         /// sender and arguments through unchanged.
         /// </summary>
-        private void OnMessageInserted(object b, SystemEventArgs c)
+        private void OnMessageInserted(object sender, SystemEventArgs args)
         {
             try
             {
-                EventHandler<SystemEventArgs> d;
+                EventHandler<SystemEventArgs> handler;
                 
                 // Copy the delegate to a local before the null check, so a listener that
                 // unsubscribes between the check and the call cannot make the invoke throw.
-                d = this.messageInsertedHandler;
-                if (d != null)
+                handler = this.messageInsertedHandler;
+                if (handler != null)
                 {
-                    d(b, c);
+                    handler(sender, args);
                 }
             }
             catch (Exception e)

@@ -272,7 +272,7 @@ namespace Brarenix.Musketeer.Server
             remove { outputsUpdatedHandler -= value; }
         }
 
-        private void RaiseOutputUpdated(BaseEntityInfo b)
+        private void RaiseOutputUpdated(BaseEntityInfo info)
         {
             // The delegate is copied to a local before the null check. An unsubscribe on another
             // thread between the check and the call cannot then leave a null to invoke.
@@ -281,7 +281,7 @@ namespace Brarenix.Musketeer.Server
             {
                 // The entity and its ID are both passed, so handlers get the panel id without
                 // reading the entity.
-                handler(this, new EntityEventArgs(b, b.ID));
+                handler(this, new EntityEventArgs(info, info.ID));
             }
         }
         #endregion
