@@ -3,7 +3,7 @@ using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared;
 
 
-namespace OutputManual2
+namespace OutputManual
 {
     internal sealed class OutputManualMessage : BaseAcProtocolMessage, IOutputManualMessage
     {

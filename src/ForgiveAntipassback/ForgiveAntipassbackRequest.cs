@@ -3,7 +3,7 @@ using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using LinkedMessages;
 
-namespace ForgiveAntipassback2
+namespace ForgiveAntipassback
 {
 	/// <summary>
 	/// Antipassback forgiveness request; the reader and user selection are readonly and stay fixed

@@ -4,7 +4,7 @@ using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared;
 using LinkedMessages;
 
-namespace ReaderManual2
+namespace ReaderManual
 {
 	/// <summary>
 	/// Manual reader operations message; the getter hands out the stored array, not a copy.

@@ -3,7 +3,7 @@ using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared;
 
 
-namespace FirmwareProgramming2
+namespace FirmwareProgramming
 {
     internal sealed class PanelRestartMessage : LinkedMessage, IFirmwareProgrammingMessage
     {

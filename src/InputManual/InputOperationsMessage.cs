@@ -6,7 +6,7 @@ using Brarenix.Musketeer.Server.Messages.Protocol825.Parsers;
 using Brarenix.Musketeer.Shared;
 using LinkedMessages;
 
-namespace InputManual2
+namespace InputManual
 {
 	internal sealed class InputOperationsMessage : BaseAc825ProtocolMessage, IInputManualMessage, IMessage
 	{
