@@ -15,7 +15,7 @@ using App.Access.Passthrough;
 using App.Access.Schedules;
 using App.Access.Status;
 using Cards2;
-using Employees2;
+using Employees;
 using Resources;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages.Protocol825;

@@ -8,7 +8,7 @@ using AcTypes;
 using App.Access.Cards;
 using App.Access.Employees;
 using Cards2;
-using Employees2;
+using Employees;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol;

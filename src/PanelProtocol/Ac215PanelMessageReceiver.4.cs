@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using AccessControlNetworks;
 using Cards2;
-using Employees2;
+using Employees;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.RILShared;

@@ -1,6 +1,6 @@
 using AccessControlNetworks;
 using Cards2;
-using Employees2;
+using Employees;
 using Licensing3;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages;

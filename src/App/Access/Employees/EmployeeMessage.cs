@@ -15,9 +15,9 @@ namespace App.Access.Employees
             /// </summary>
             public static readonly EmployeeMessage.EmployeeSelectors SelectorInstance;
 
-            public static Func<Employees2.EmployeeEntry, bool> EmployeeFilter;
+            public static Func<global::Employees.EmployeeEntry, bool> EmployeeFilter;
 
-            public static Func<Employees2.EmployeeEntry, EmployeeInfo> EmployeeInfoSelector;
+            public static Func<global::Employees.EmployeeEntry, EmployeeInfo> EmployeeInfoSelector;
 
             static EmployeeSelectors()
             {
@@ -28,9 +28,9 @@ namespace App.Access.Employees
             /// Call HasEmployee first, because SelectEmployee on its own returns null for entries
             /// without an employee.
             /// </summary>
-            internal bool HasEmployee(Employees2.EmployeeEntry entry) => entry.Employee != null;
+            internal bool HasEmployee(global::Employees.EmployeeEntry entry) => entry.Employee != null;
 
-            internal EmployeeInfo SelectEmployee(Employees2.EmployeeEntry entry) => entry.Employee;
+            internal EmployeeInfo SelectEmployee(global::Employees.EmployeeEntry entry) => entry.Employee;
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Globalization;
 using Brarenix.Musketeer.Shared.ACEntities;
 
 
-namespace Employees2
+namespace Employees
 {
 	/// <summary>
 	/// Snapshot of one employee's panel slot fields, built either from an EmployeeInfo or as an
