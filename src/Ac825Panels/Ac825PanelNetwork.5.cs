@@ -11,7 +11,7 @@ namespace Ac825Panels
     using System.Linq;
     using Resources;
     using ValueCommands;
-    using MonrIocMswmun1jyBdb;
+    using FullDownload;
     using Ac825Panels2;
     using System.Runtime.CompilerServices;
     using System.ComponentModel.Design;

@@ -1,7 +1,7 @@
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 
-namespace MonrIocMswmun1jyBdb
+namespace FullDownload
 {
     /// <summary>
     /// Download of a full data image split into blocks; the block count is fixed at construction

@@ -1,7 +1,7 @@
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;
 
-namespace JKDpLkjlSbIhSPwDq7q
+namespace AntipassbackReset
 {
     /// <summary>
     /// Controller command that resets antipassback and takes no payload.

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using adRiJK5GPiGP4n8FGu2;
 
-namespace EUxs5ae5V3wYWmSbcTw
+namespace PanelLinkedMessages
 {
     /// <summary>
     /// Has no members of its own; behaviour comes from LinkedMessage.

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using adRiJK5GPiGP4n8FGu2;
 
-namespace ECYbEl48hrYMs7kb9BX
+namespace PanelCommands
 {
     /// <summary>
     /// Has no members of its own; behaviour comes from BaseAc825ProtocolMessage.
