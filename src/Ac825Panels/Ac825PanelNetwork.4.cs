@@ -18,7 +18,7 @@ using AccessControlNetworks;
 using Ac825Panels2;
 using PanelEvents;
 using Resources;
-using yAGLVCcKJI5FtLD1Jv6;
+using EchoTest;
 
 namespace Ac825Panels
 {

@@ -22,7 +22,7 @@ using dDGFaAnIXkiVShY5gOe;
 using fHw7dDKlAt7F0ZpMsH;
 using RT7fmqn84Ign4bW9pvU;
 using T5S3IpnLQEaBqmUu7Si;
-using yAGLVCcKJI5FtLD1Jv6;
+using EchoTest;
 
 namespace Ac825Panels
 {

@@ -36,14 +36,14 @@ namespace ExtendedQueries
     }
 }
 
-namespace tbcZbtc1H1clreLBgbe
+namespace PlainCommands
 {
     internal sealed class PlainProtocolMessage : BaseAc825ProtocolMessage
     {
     }
 }
 
-namespace yAGLVCcKJI5FtLD1Jv6
+namespace EchoTest
 {
     /// <summary>
     /// Sends command 0x10 and checks that the 0x91 reply echoes the test string.
