@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -12,7 +12,7 @@ namespace ClearDatabaseTasks
     /// Runs a full clear of the database; the base class holds the action kind in w7Mvtm56Oh, set
     /// here to ClearNow.
     /// </summary>
-    internal sealed class ClearDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class ClearDatabaseTask : DatabaseTasks.BackupSession
     {
         public ClearDatabaseTask() {
             w7Mvtm56Oh = eDataBaseAction.ClearNow;

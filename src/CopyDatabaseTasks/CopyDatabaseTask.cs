@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -12,7 +12,7 @@ namespace CopyDatabaseTasks
     /// Copies the current database to _summaryFile and repoints the stored database path at the
     /// copy.
     /// </summary>
-    internal sealed class CopyDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class CopyDatabaseTask : DatabaseTasks.BackupSession
     {
         private readonly string _summaryFile;
 

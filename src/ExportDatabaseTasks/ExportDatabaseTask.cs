@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -12,7 +12,7 @@ namespace ExportDatabaseTasks
     /// Exports the database to _summaryFile; the three flags are passed straight through to the
     /// export.
     /// </summary>
-    internal sealed class ExportDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class ExportDatabaseTask : DatabaseTasks.BackupSession
     {
         private readonly
             string _summaryFile;

@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -11,7 +11,7 @@ namespace ImportDatabaseTasks
     /// <summary>
     /// Imports a database from _path, optionally configuration only and optionally with events.
     /// </summary>
-    internal sealed class ImportDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class ImportDatabaseTask : DatabaseTasks.BackupSession
     {
         private readonly
             string _path;

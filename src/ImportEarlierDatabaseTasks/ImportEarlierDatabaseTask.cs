@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -11,7 +11,7 @@ namespace ImportEarlierDatabaseTasks
     /// <summary>
     /// Imports an earlier-format database from _sourcePath into _destPath.
     /// </summary>
-    internal sealed class ImportEarlierDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class ImportEarlierDatabaseTask : DatabaseTasks.BackupSession
     {
         private readonly string _sourcePath;
         private readonly string _destPath;

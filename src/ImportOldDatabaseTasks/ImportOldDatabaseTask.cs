@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -12,7 +12,7 @@ namespace ImportOldDatabaseTasks
     /// Imports an old-format, password-protected database and relays its progress events through
     /// _dispatcher.
     /// </summary>
-    internal sealed class ImportOldDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class ImportOldDatabaseTask : DatabaseTasks.BackupSession
     {
         private readonly string _dbPath;
         private readonly string _password;

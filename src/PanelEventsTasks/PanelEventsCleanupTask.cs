@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -12,7 +12,7 @@ namespace PanelEventsTasks
     /// Deletes controller events and messages, either trimming to a limit or removing those older
     /// than a date for one origin.
     /// </summary>
-    internal sealed class PanelEventsCleanupTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class PanelEventsCleanupTask : DatabaseTasks.BackupSession
     {
         private readonly DateTime _olderThanDate;
         private readonly string _origin;

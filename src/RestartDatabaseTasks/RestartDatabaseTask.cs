@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -11,7 +11,7 @@ namespace RestartDatabaseTasks
     /// <summary>
     /// Only asks for a database restart; the action kind is Exception.
     /// </summary>
-    internal sealed class RestartDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class RestartDatabaseTask : DatabaseTasks.BackupSession
     {
         public RestartDatabaseTask() {
             w7Mvtm56Oh = eDataBaseAction.Exception;

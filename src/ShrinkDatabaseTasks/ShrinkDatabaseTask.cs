@@ -1,5 +1,5 @@
 using System;
-using LKWni8uX2xm8vw9e0o;
+using DatabaseTasks;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
@@ -11,7 +11,7 @@ namespace ShrinkDatabaseTasks
     /// <summary>
     /// Shrinks the database file.
     /// </summary>
-    internal sealed class ShrinkDatabaseTask : LKWni8uX2xm8vw9e0o.BackupSession
+    internal sealed class ShrinkDatabaseTask : DatabaseTasks.BackupSession
     {
         public ShrinkDatabaseTask() {
             w7Mvtm56Oh = eDataBaseAction.Shrink;
