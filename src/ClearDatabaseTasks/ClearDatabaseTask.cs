@@ -9,13 +9,13 @@ using System.Data.OleDb;
 namespace ClearDatabaseTasks
 {
     /// <summary>
-    /// Runs a full clear of the database; the base class holds the action kind in w7Mvtm56Oh, set
+    /// Runs a full clear of the database; the base class holds the action kind in dbaAction, set
     /// here to ClearNow.
     /// </summary>
     internal sealed class ClearDatabaseTask : DatabaseTasks.BackupSession
     {
         public ClearDatabaseTask() {
-            w7Mvtm56Oh = eDataBaseAction.ClearNow;
+            dbaAction = eDataBaseAction.ClearNow;
         }
 
         internal override void Execute()

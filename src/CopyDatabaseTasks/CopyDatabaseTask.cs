@@ -17,7 +17,7 @@ namespace CopyDatabaseTasks
         private readonly string _summaryFile;
 
         public CopyDatabaseTask(string SummaryFile) {
-            w7Mvtm56Oh = eDataBaseAction.BackupLog;
+            dbaAction = eDataBaseAction.BackupLog;
             _summaryFile = SummaryFile;
         }
         internal override void Execute()

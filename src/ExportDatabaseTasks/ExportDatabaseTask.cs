@@ -21,7 +21,7 @@ namespace ExportDatabaseTasks
         private readonly bool _brarenixDbOnly;
 
         public ExportDatabaseTask(string summaryFile, bool activeTimeZones, bool otisExtensions, bool brarenixDbOnly) {
-            w7Mvtm56Oh = eDataBaseAction.ExportTZ;
+            dbaAction = eDataBaseAction.ExportTZ;
             _summaryFile = summaryFile;
             _activeTimeZones = activeTimeZones;
             _otisExtensions = otisExtensions;

@@ -22,7 +22,7 @@ namespace ImportDatabaseTasks
             _path = sPath;
             _rossConfigOnly = rossConfigOnly;
             _importEvents = imprtEvnts;
-            w7Mvtm56Oh = eDataBaseAction.ImportDb;
+            dbaAction = eDataBaseAction.ImportDb;
         }
         internal override void Execute()
         {

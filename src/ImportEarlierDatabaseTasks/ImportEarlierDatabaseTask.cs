@@ -19,7 +19,7 @@ namespace ImportEarlierDatabaseTasks
         public ImportEarlierDatabaseTask(String sPath, String _destPath) {
             _sourcePath = sPath;
             this._destPath = _destPath;
-            w7Mvtm56Oh = eDataBaseAction.ImportDbEx;
+            dbaAction = eDataBaseAction.ImportDbEx;
         }
         internal override void Execute()
         {

@@ -21,7 +21,7 @@ namespace ImportOldDatabaseTasks
         public ImportOldDatabaseTask(string dbPath, string password, xnUEcawoL1LDySEtoG.EventDispatcher svc) {
             _dbPath = dbPath;
             _password = password;
-            w7Mvtm56Oh = eDataBaseAction.ImportDbOldFormat;
+            dbaAction = eDataBaseAction.ImportDbOldFormat;
             _dispatcher = svc;
         }
         internal override void Execute()

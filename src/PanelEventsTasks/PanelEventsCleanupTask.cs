@@ -19,7 +19,7 @@ namespace PanelEventsTasks
         private readonly bool _isDeleteJustOne;
 
         public PanelEventsCleanupTask(DateTime olderThanDate, string origin, bool isDeleteJustOne) {
-            w7Mvtm56Oh = eDataBaseAction.PanelsEventsAndMessagesDb;
+            dbaAction = eDataBaseAction.PanelsEventsAndMessagesDb;
             _olderThanDate = olderThanDate;
             _origin = origin;
             _isDeleteJustOne = isDeleteJustOne;

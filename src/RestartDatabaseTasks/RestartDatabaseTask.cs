@@ -14,7 +14,7 @@ namespace RestartDatabaseTasks
     internal sealed class RestartDatabaseTask : DatabaseTasks.BackupSession
     {
         public RestartDatabaseTask() {
-            w7Mvtm56Oh = eDataBaseAction.Exception;
+            dbaAction = eDataBaseAction.Exception;
         }
         internal override void Execute()
         {

@@ -14,7 +14,7 @@ namespace ShrinkDatabaseTasks
     internal sealed class ShrinkDatabaseTask : DatabaseTasks.BackupSession
     {
         public ShrinkDatabaseTask() {
-            w7Mvtm56Oh = eDataBaseAction.Shrink;
+            dbaAction = eDataBaseAction.Shrink;
         }
         internal override void Execute()
         {

@@ -24,7 +24,7 @@ namespace Maintenance.Backup
             _databaseName = databaseName;
             _backupPath = backupPath;
             // A false isBackup selects Restore, recorded in the inherited action field.
-            ssZ9dtVADb = isBackup ? eDataBaseAction.Backup : eDataBaseAction.Restore;
+            dbaAction = isBackup ? eDataBaseAction.Backup : eDataBaseAction.Restore;
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Maintenance.Backup
         /// </summary>
         private const int StartDelayMilliseconds = 30000;
 
-        internal override void qU0rPQAg0C()
+        internal override void Execute()
         {
             try
             {
