@@ -17,11 +17,11 @@ namespace Messages.HlxQueue
         private int _pendingCount;
 
         /// <summary>
-        /// Places the message ahead of everything already in wur1hw17GN.
+        /// Places the message ahead of everything already in lstLinkedMessages.
         /// </summary>
         public void PrependMessage(BaseHlxMessage message)
         {
-            wur1hw17GN.Insert(0, message);
+            lstLinkedMessages.Insert(0, message);
         }
 
         public void PrependMessageAt(int index)
@@ -29,7 +29,7 @@ namespace Messages.HlxQueue
             // An index outside _messageHistory is ignored without error.
             if (index >= 0 && index < _messageHistory.Count)
             {
-                wur1hw17GN.Insert(0, _messageHistory[index]);
+                lstLinkedMessages.Insert(0, _messageHistory[index]);
             }
         }
 
