@@ -36,8 +36,8 @@ namespace Maintenance.Backup
         {
             try
             {
-                RILCommonDebug.DBG(nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96896) + _databaseName, false,
-                    nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96914), nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96924),
+                RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(96896) + _databaseName, false,
+                    Resources.CryptoHelper.LookupString(96914), Resources.CryptoHelper.LookupString(96924),
                     34);
 
                 Thread.Sleep(StartDelayMilliseconds);
@@ -46,8 +46,8 @@ namespace Maintenance.Backup
             catch (Exception ex)
             {
                 // Any failure, including one from the wait, is logged and sets DB.RestartDb.
-                RILCommonDebug.ErrorLog(ex, true, nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96914),
-                    nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96924), 40);
+                RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(96914),
+                    Resources.CryptoHelper.LookupString(96924), 40);
                 DB.RestartDb = true;
             }
         }

@@ -35,7 +35,7 @@ namespace Messages.AsciiReply
         public void ParseReply(byte[] reply)
         {
             // When this check is true the reply is ignored and IsMatched keeps its previous value.
-            if (!nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.dGcpZ10I4e(1296))
+            if (!Resources.CryptoHelper.IsEnabled(1296))
             {
                 var text = "";
                 try
@@ -56,8 +56,8 @@ namespace Messages.AsciiReply
                 }
                 catch (Exception ex)
                 {
-                    RILCommonDebug.ErrorLog(ex, true, nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(98634),
-                        nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(98682), 57);
+                    RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(98634),
+                        Resources.CryptoHelper.LookupString(98682), 57);
                 }
 
                 // Ordinal, case-sensitive comparison; on a caught exception the text stays empty.
