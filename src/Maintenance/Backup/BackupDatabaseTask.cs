@@ -24,7 +24,7 @@ namespace Maintenance.Backup
             _databaseName = databaseName;
             _backupPath = backupPath;
             // A false isBackup selects Restore, recorded in the inherited action field.
-            ssZ9dtVADb = isBackup ? eDataBaseAction.Backup : eDataBaseAction.Restore;
+            dbaAction = isBackup ? eDataBaseAction.Backup : eDataBaseAction.Restore;
         }
 
         /// <summary>
@@ -32,12 +32,12 @@ namespace Maintenance.Backup
         /// </summary>
         private const int StartDelayMilliseconds = 30000;
 
-        internal override void qU0rPQAg0C()
+        internal override void Execute()
         {
             try
             {
-                RILCommonDebug.DBG(nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96896) + _databaseName, false,
-                    nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96914), nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96924),
+                RILCommonDebug.DBG(Resources.CryptoHelper.LookupString(96896) + _databaseName, false,
+                    Resources.CryptoHelper.LookupString(96914), Resources.CryptoHelper.LookupString(96924),
                     34);
 
                 Thread.Sleep(StartDelayMilliseconds);
@@ -46,8 +46,8 @@ namespace Maintenance.Backup
             catch (Exception ex)
             {
                 // Any failure, including one from the wait, is logged and sets DB.RestartDb.
-                RILCommonDebug.ErrorLog(ex, true, nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96914),
-                    nANvjj5coPjxekJuAae.LkVieG5aHIIDZ7kAoBo.YV3p8yBGkI(96924), 40);
+                RILCommonDebug.ErrorLog(ex, true, Resources.CryptoHelper.LookupString(96914),
+                    Resources.CryptoHelper.LookupString(96924), 40);
                 DB.RestartDb = true;
             }
         }
