@@ -118,13 +118,13 @@ namespace Brarenix.Musketeer.Server
             //create firmware programing message
             foreach (var nextID in lnkmsg.ExtensionsId)
             {
-                var msgnfsfp = new ProgramAC825Extensions(0, Info.ID, Ac825PanelInfo.IdHardware825, dctPanels[Ac825PanelInfo.IdHardware825].Info.bDoublePanel, nextID);
+                var programMessage = new ProgramAC825Extensions(0, Info.ID, Ac825PanelInfo.IdHardware825, dctPanels[Ac825PanelInfo.IdHardware825].Info.bDoublePanel, nextID);
                 dctPanels[nextID].BaseInfo.bEnabled = true;
 
                 //add to sending buffer
                 dctPanels[Ac825PanelInfo.IdHardware825]
                     .Push(
-                        msgnfsfp);
+                        programMessage);
 
                 //populate firmware update message
                 DB.Instance.InsertMessageForm(Strings.strStarted, Strings.GetEngByName("strStarted"),

@@ -669,12 +669,12 @@ namespace Brarenix.Musketeer.Server
 								}
 							}
 
-							BaseAc825ProtocolMessage i800 = p.Top();
-							if (i800 is InitPanelMessage)
+							BaseAc825ProtocolMessage topMessage = p.Top();
+							if (topMessage is InitPanelMessage)
 							{
 								if (p.BootOnly || bootOnly)
 								{
-									RaiseLinkedMessageFinished(false, (LinkedMessage)i800, p);
+									RaiseLinkedMessageFinished(false, (LinkedMessage)topMessage, p);
 									buff.ClearBuffer();
 									ContinuePooling(true);
 									RILCommonDebug.DBG("osdpbootloader only, initialization failed");

@@ -497,7 +497,7 @@ namespace Brarenix.Musketeer.Server
 					return AddMessage(
 						new RequestFirmwareMessage(0, Info.ID, pnlid, false, false, true, false, false)
 						{
-							PanelType = isdouble ? Messages.Protocol.PanelType.Ac825Double : Messages.Protocol.PanelType.Ac8251,
+							PanelType = isdouble ? Messages.Protocol.PanelType.Ac825Double : Messages.Protocol.PanelType.Ac825Single,
 							PanelTypeAC825 = PanelTypeAC825byExt825ACType(ACType)
 						}
 					);

@@ -22,6 +22,6 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         AC_425 = SingleDoor,
         // The same two types under the names the AC-825 network and its messages use.
         PanelTypeAC825Double = TwoDoors, Double = TwoDoors, PanelType_825XL = TwoDoors, Ac825Double = TwoDoors, IS_825PANEL = TwoDoors, PP825 = TwoDoors,
-        PanelTypeAC825 = SingleDoor, Single = SingleDoor, PanelType_825 = SingleDoor, Ac8251 = SingleDoor, IS_815PANEL = SingleDoor, PCU902L = SingleDoor
+        PanelTypeAC825 = SingleDoor, Single = SingleDoor, PanelType_825 = SingleDoor, Ac825Single = SingleDoor, IS_815PANEL = SingleDoor, PCU902L = SingleDoor
     }
 }
