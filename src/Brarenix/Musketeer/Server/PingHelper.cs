@@ -43,9 +43,7 @@ namespace Brarenix.Musketeer.Server
             token.ThrowIfCancellationRequested();
             try
             {
-              var ttt = SendPing(ip, timeout);
-              var ttt1 = await ttt;
-              PingReply reply = ttt1;
+              PingReply reply = await SendPing(ip, timeout);
               // A duplicate host name overwrites its earlier reply.
               replies[ip] = reply;
             }
