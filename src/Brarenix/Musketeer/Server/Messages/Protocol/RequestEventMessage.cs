@@ -34,8 +34,8 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
                         if (BitConverter.IsLittleEndian) Array.Reverse(arrBytes);
                         arrSlots.Add(ginfo.UserSlot, new byte[] { arrBytes[0], arrBytes[1], 0, 0, 0, 0 });
                     }
-                    // Two readers share each byte, with the odd reader in the high nibble; reader
-                    // 3 goes to byte 3, high nibble, and reader 4 to the low nibble of the same
+                    // Two readers share each byte, with the odd reader in the low nibble; reader
+                    // 3 goes to byte 3, low nibble, and reader 4 to the high nibble of the same
                     // byte.
                     arrSlots[ginfo.UserSlot][(ginfo.ReaderNum - 1 >> 1) + 2] |= (byte)(ginfo.Blocked << ((ginfo.ReaderNum & 1 ^ 1) << 2));
                 }
