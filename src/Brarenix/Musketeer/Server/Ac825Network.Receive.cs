@@ -1194,18 +1194,18 @@ namespace Brarenix.Musketeer.Server
 							SendLogMessageFromPanelHandling(buff, j, sizeBytes - 11);
 							break;
 						case AC215Commands.GetTheLOGSeverity:
-							byte severity_019 = buff[j];
+							byte reportedSeverity = buff[j];
 							if (msgLastCommand.ExpectedResponse == AC215Commands.GetTheLOGSeverity)
 							{
 								p.Delete(msgLastCommand);
 							}
 							eEmbeddedLogSeverity Emb_severity = eEmbeddedLogSeverity.Info;
 							// Severity values that are not defined fall back to Info.
-							if (Enum.IsDefined(typeof(eEmbeddedLogSeverity), severity_019))
+							if (Enum.IsDefined(typeof(eEmbeddedLogSeverity), reportedSeverity))
 							{
-								Emb_severity = (eEmbeddedLogSeverity)severity_019;
+								Emb_severity = (eEmbeddedLogSeverity)reportedSeverity;
 							}
-							RILCommonDebug.DBG($"{"osdp"} Log Severity = {Emb_severity} (#{severity_019})");
+							RILCommonDebug.DBG($"{"osdp"} Log Severity = {Emb_severity} (#{reportedSeverity})");
 							LogSeverity.Instance.PublishSeverity(Emb_severity);
 							break;
 

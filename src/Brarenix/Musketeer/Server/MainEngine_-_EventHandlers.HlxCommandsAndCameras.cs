@@ -220,9 +220,9 @@ namespace Brarenix.Musketeer.Server
                                 // panels get a single request without a partition.
                                 if (hlxNetwork.Info is HLX20PanelInfo)
                                 {
-                                    for (int panel = 0; panel < 4; panel++)
+                                    for (int partition = 0; partition < 4; partition++)
                                     {
-                                        SystemStatusRequestMessage message = new SystemStatusRequestMessage(e.ID, hlxNetwork.Info.AuthCode.ToArray(), panel + 1);
+                                        SystemStatusRequestMessage message = new SystemStatusRequestMessage(e.ID, hlxNetwork.Info.AuthCode.ToArray(), partition + 1);
                                         hlxMessagesToSend.Add(message);
                                     }
                                 }
