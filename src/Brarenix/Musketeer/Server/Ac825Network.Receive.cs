@@ -243,9 +243,9 @@ namespace Brarenix.Musketeer.Server
 
 									if (oUserStatus.IdEmp > 0)
 									{
-										// A record whose two counter bytes both equal the
-										// no-SD-card timeout value is not added to the reported
-										// list.
+										// A record whose two counter bytes are both 0xFF (the
+										// value CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD holds)
+										// is not added to the reported list.
 										if (!(buff[next + 3] == CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD && buff[next + 4] == CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD))
 										{
 											oUserStatus.bCounter = (buff[next + 3] & 128) > 0;

@@ -88,7 +88,7 @@ namespace Brarenix.Musketeer.Server
             DB.Instance.AlarmUpdated -= AddAlarmUpdated;
             DB.Instance.AntipassUpdated -= AddAntipassUpdated;
 
-            //parking
+            //ViTrax servers, entities, events, language, messages and links
             DB.Instance.VitraxServerDeleted -= AddVitraxServerDeleted;
             DB.Instance.VitraxServerInserted -= AddVitraxServerInserted;
             DB.Instance.VitraxServerUpdated -= AddVitraxServerUpdated;

@@ -794,8 +794,8 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.DBG("OnClearEvents");
 
-                // Events are cleared up to args.Until. Path and the Scheduled flag are passed to
-                // the job unchanged.
+                // Events are cleared up to args.Until. Path and the clear-all flag (the job's
+                // scheduled parameter) are passed to the job unchanged.
                 bdmDbWork = new ClearEventsDbMessage(args.GetUntil(), args.GetPath(), args.GetClearAll());
                 AsyncStopEngine();
             }
