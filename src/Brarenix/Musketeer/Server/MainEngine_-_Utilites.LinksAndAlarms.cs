@@ -437,7 +437,7 @@ namespace Brarenix.Musketeer.Server
          // and no event is stored or broadcast.
          if (pDateTime.Year > 1000)
          {
-            BaseEntityInfo FireDate = new EventPanelInfo
+            BaseEntityInfo fireEvent = new EventPanelInfo
             {
                iEventType = (byte)(start ? 1 : 2),
                CameraId = pCameraInfo.ID,
@@ -448,9 +448,9 @@ namespace Brarenix.Musketeer.Server
             };
             // The event is stored before it is broadcast, so clients are told only about events
             // already in the database.
-            DB.Instance.InsertEvent((EventPanelInfo)FireDate);
+            DB.Instance.InsertEvent((EventPanelInfo)fireEvent);
 
-            ServerRemoting.FirePoolingEvent(AC215Commands.AC_NewEvents, FireDate);
+            ServerRemoting.FirePoolingEvent(AC215Commands.AC_NewEvents, fireEvent);
          }else
          {
             RILCommonDebug.ErrorLog(new Exception(string.Format("Wrong Date of Video Server  - {0} ", pDateTime)));
