@@ -17,13 +17,13 @@ internal sealed partial class Ac825Network : AcNetworkBase<Messages.Protocol825.
             // set.
             if (versionNumber < 20945)
             {
-                return (Shared.ACEntities.MCU_Type_AC825)CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD;
+                return Shared.ACEntities.MCU_Type_AC825.NotReported;
             }
 
             // Enum.IsDefined needs a value of the enum's underlying type, hence the int cast.
             if (!Enum.IsDefined(typeof(Shared.ACEntities.MCU_Type_AC825), (int)byte32))
             {
-                ((Shared.ACEntities.Ac825PanelInfo)info).MCU_Type = (Shared.ACEntities.MCU_Type_AC825)CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD;
+                ((Shared.ACEntities.Ac825PanelInfo)info).MCU_Type = Shared.ACEntities.MCU_Type_AC825.NotReported;
                 NetworkBase.ReceivingUnsuitablePanelInformationMessages(info, NetworkBase.eWrongUploadDataType.MCU_Type, byte32.ToString(), "", 0);
             }
             else
@@ -37,7 +37,7 @@ internal sealed partial class Ac825Network : AcNetworkBase<Messages.Protocol825.
         {
             Shared.RILShared.RILCommonDebug.ErrorLog(e, true);
         }
-        return (Shared.ACEntities.MCU_Type_AC825)CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD;
+        return Shared.ACEntities.MCU_Type_AC825.NotReported;
     }
 
     private void ExtensionStatus(Ac825Panel tmpPanel, bool bActive)

@@ -418,8 +418,8 @@ namespace Brarenix.Musketeer.Server
                 case PanelTypeAC825.Ext825_P805:
                     return eACType.Ext_AC825_P;
                 default:
-                    // Unknown panel types are returned as this timeout value cast to eACType.
-                    return (eACType)CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD;
+                    // Unknown panel types are returned as AC_Unknown_255.
+                    return eACType.AC_Unknown_255;
             }
         }
 
