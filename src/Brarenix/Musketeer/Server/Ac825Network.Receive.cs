@@ -243,9 +243,9 @@ namespace Brarenix.Musketeer.Server
 
 									if (oUserStatus.IdEmp > 0)
 									{
-										// A record whose two counter bytes both equal the
-										// no-SD-card timeout value is not added to the reported
-										// list.
+										// A record whose two counter bytes are both 0xFF (the
+										// value CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD holds)
+										// is not added to the reported list.
 										if (!(buff[next + 3] == CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD && buff[next + 4] == CONFIGURATION_MODE_TIMEOUT_ON_NO_SD_CARD))
 										{
 											oUserStatus.bCounter = (buff[next + 3] & 128) > 0;
@@ -669,12 +669,12 @@ namespace Brarenix.Musketeer.Server
 								}
 							}
 
-							BaseAc825ProtocolMessage i800 = p.Top();
-							if (i800 is InitPanelMessage)
+							BaseAc825ProtocolMessage topMessage = p.Top();
+							if (topMessage is InitPanelMessage)
 							{
 								if (p.BootOnly || bootOnly)
 								{
-									RaiseLinkedMessageFinished(false, (LinkedMessage)i800, p);
+									RaiseLinkedMessageFinished(false, (LinkedMessage)topMessage, p);
 									buff.ClearBuffer();
 									ContinuePooling(true);
 									RILCommonDebug.DBG("osdpbootloader only, initialization failed");
@@ -1194,18 +1194,18 @@ namespace Brarenix.Musketeer.Server
 							SendLogMessageFromPanelHandling(buff, j, sizeBytes - 11);
 							break;
 						case AC215Commands.GetTheLOGSeverity:
-							byte severity_019 = buff[j];
+							byte reportedSeverity = buff[j];
 							if (msgLastCommand.ExpectedResponse == AC215Commands.GetTheLOGSeverity)
 							{
 								p.Delete(msgLastCommand);
 							}
 							eEmbeddedLogSeverity Emb_severity = eEmbeddedLogSeverity.Info;
 							// Severity values that are not defined fall back to Info.
-							if (Enum.IsDefined(typeof(eEmbeddedLogSeverity), severity_019))
+							if (Enum.IsDefined(typeof(eEmbeddedLogSeverity), reportedSeverity))
 							{
-								Emb_severity = (eEmbeddedLogSeverity)severity_019;
+								Emb_severity = (eEmbeddedLogSeverity)reportedSeverity;
 							}
-							RILCommonDebug.DBG($"{"osdp"} Log Severity = {Emb_severity} (#{severity_019})");
+							RILCommonDebug.DBG($"{"osdp"} Log Severity = {Emb_severity} (#{reportedSeverity})");
 							LogSeverity.Instance.PublishSeverity(Emb_severity);
 							break;
 
