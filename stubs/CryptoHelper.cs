@@ -27,8 +27,8 @@ namespace Resources
             { 136, false },       // Ac825Network.Core.cs, Check825ConfigurationMode: returns at once when true
             { 140, true },        // Ac825Network.Core.cs, UpdatePanel2: runs its body only when true
             { 144, false },       // Ac825Network.Core.cs, LogProtocolMessage: returns at once when true
-            { 148, true },        // Ac825Panel.Partial.cs, Info setter: runs its body only when true
-            { 152, true },        // Ac825Panel.Partial.cs, CalculateMessages: runs its body only when true
+            { 148, true },        // Ac825PanelController.cs, Info setter: runs its body only when true
+            { 152, true },        // Ac825PanelController.cs, CalculateMessages: runs its body only when true
             { 244, false },       // ServerDatabase.2.cs, static ctor: returns at once when true
             { 248, true },        // ServerDatabase.2.cs, CacheDatabases: runs its body only when true
             { 0xfc, false },      // ServerDatabase.3.cs, Initialize: returns at once when true (0xfc = 252)

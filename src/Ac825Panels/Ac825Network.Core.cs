@@ -7,7 +7,6 @@ using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.RILShared;
 using ACLib;
 using AccessControlNetworks;
-using Ac825Panels2;
 using Network;
 using PanelEvents;
 using Resources;

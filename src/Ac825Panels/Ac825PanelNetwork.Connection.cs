@@ -12,7 +12,6 @@ namespace Ac825Panels
     using Resources;
     using ValueCommands;
     using MonrIocMswmun1jyBdb;
-    using Ac825Panels2;
     using System.Runtime.CompilerServices;
     using System.ComponentModel.Design;
     using Brarenix.Musketeer.Server;

@@ -1,6 +1,5 @@
 using System.Threading;
 using AccessControlNetworks;
-using Ac825Panels2;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.ACEntities;

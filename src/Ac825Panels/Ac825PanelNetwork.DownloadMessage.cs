@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using AccessControlNetworks;
-using Ac825Panels2;
 using App.Access.Bitmask;
 using App.Access.Cards;
 using App.Access.Checksum;

@@ -1,7 +1,6 @@
 namespace Ac825Panels
 {
   using AccessControlNetworks;
-  using Ac825Panels2;
   using App.Access.TimeSync;
   using IdleCommands;
   using Brarenix.Musketeer.Server;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AccessControlNetworks;
-using Ac825Panels2;
 using Ac825Messages;
 using AcTypes;
 using App.Access.Cards;

@@ -15,7 +15,6 @@ using Brarenix.Musketeer.Shared.DAL;
 using Metrics;
 using Brarenix.Musketeer.Server;
 using AccessControlNetworks;
-using Ac825Panels2;
 using PanelEvents;
 using Resources;
 using yAGLVCcKJI5FtLD1Jv6;

@@ -9,7 +9,6 @@ using Brarenix.Musketeer.Shared.SharedResources;
 using Brarenix.Musketeer.Shared.ACEntities;
 using RILShared = Brarenix.Musketeer.Shared.RILShared;
 using AccessControlNetworks;
-using Ac825Panels2;
 using PanelEvents;
 using StatusQueries;
 using FlagCommands;

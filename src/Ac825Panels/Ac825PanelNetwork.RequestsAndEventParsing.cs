@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Sockets;
 
 using AccessControlNetworks;
-using Ac825Panels2;
 using AckMessages;
 using App.Access.Init;
 using App.Access.TimeSync;

@@ -15,7 +15,6 @@ using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.Protocol825;
 
 using AccessControlNetworks;
-using Ac825Panels2;
 using App.Access.Checksum;
 using CIinwknPRYlo7OwREOI;
 using ConfigCache;

@@ -7,7 +7,7 @@ using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Resources;
-using Ac825Panels2;
+using Ac825Panels;
 
 namespace PanelEvents
 {

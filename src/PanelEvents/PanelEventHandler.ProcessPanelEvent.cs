@@ -31,7 +31,7 @@ using Brarenix.Musketeer.Shared;
 using System.Linq;
 using Metrics;
 using Microsoft.VisualBasic.CompilerServices;
-using Ac825Panels2;
+using Ac825Panels;
 using App.Access.TimeSync;
 using ldOhFxPFSYEErDu1jZE;
 using Resources;

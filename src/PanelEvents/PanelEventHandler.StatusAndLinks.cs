@@ -37,7 +37,7 @@ namespace PanelEvents
 				}
 			}
 		}
-		private void UpdateInputStatuses(Ac825Panels2.Ac825PanelController controller, byte[] status)
+		private void UpdateInputStatuses(Ac825Panels.Ac825PanelController controller, byte[] status)
 		{
 			if (Resources.CryptoHelper.IsEnabled(732))
 			{
@@ -92,7 +92,7 @@ namespace PanelEvents
 				}
 			}
 		}
-		private void UpdateDoorAndOutputStatuses(Ac825Panels2.Ac825PanelController controller, IList<byte> status)
+		private void UpdateDoorAndOutputStatuses(Ac825Panels.Ac825PanelController controller, IList<byte> status)
 		{
 			if (Resources.CryptoHelper.IsEnabled(736))
 			{
@@ -148,7 +148,7 @@ namespace PanelEvents
 				RILCommonDebug.ErrorLog(ex,true, Resources.CryptoHelper.LookupString(77404), Resources.CryptoHelper.LookupString(75318), 1595);
 			}
 		}
-		private void UpdateReaderStatuses(Ac825Panels2.Ac825PanelController controller, byte[] status)
+		private void UpdateReaderStatuses(Ac825Panels.Ac825PanelController controller, byte[] status)
 		{
 			if (Resources.CryptoHelper.IsEnabled(740))
 			{

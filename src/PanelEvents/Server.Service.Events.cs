@@ -1,7 +1,7 @@
 namespace PanelEvents
 {
     #region using
-    using Ac825Panels2;
+    using Ac825Panels;
     using Brarenix.Musketeer.Server;
     using Brarenix.Musketeer.Server.Device_State.Neuron;
     using Brarenix.Musketeer.Server.Server_State;

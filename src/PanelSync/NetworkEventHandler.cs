@@ -5,7 +5,6 @@ using System.Threading;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Ac825Panels;
-using Ac825Panels2;
 using PanelProtocol;
 using SOLLERACommonDebug = Brarenix.Musketeer.Shared.SOLLERAShared.SOLLERACommonDebug;
 using NetworkInfo = Brarenix.Musketeer.Shared.ACEntities.NetworkInfo;

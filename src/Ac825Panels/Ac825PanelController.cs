@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Ac825Panels2
+namespace Ac825Panels
 {
     internal sealed class Ac825PanelController : Brarenix.Musketeer.Server.PanelBase<Brarenix.Musketeer.Shared.ACEntities.BasePanelInfo, Brarenix.Musketeer.Shared.ACEntities.Ac825NetworkInfo, Brarenix.Musketeer.Server.Messages.Protocol825.BaseAc825ProtocolMessage>
     {
