@@ -240,7 +240,7 @@ namespace Ac825Panels
             }
         }
 
-        private void CancelPendingTasks() => PollLoop(GetCancellationSource().Token);
+        private void RunPollLoop() => PollLoop(GetCancellationSource().Token);
 
         private Ac825NetworkInfo GetNetworkInfo2() => (Ac825NetworkInfo)Info;
 

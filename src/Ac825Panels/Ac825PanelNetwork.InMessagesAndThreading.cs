@@ -229,7 +229,7 @@ namespace Ac825Panels
 
       // The token is read after the lock is released; StopPollingTask may set the source to null
       // in between.
-      Task.Run(CancelPendingTasks, this.GetCancellationSource().Token).ConfigureAwait(false);
+      Task.Run(RunPollLoop, this.GetCancellationSource().Token).ConfigureAwait(false);
     }
 
     /// <summary>
