@@ -21,7 +21,7 @@ namespace Ac825Panels
   {
     #region Methods
     #region In Message
-    public bool SetClock(DateTime dlastChecked, int IdHardware)
+    public bool RequestFullUpload(DateTime dlastChecked, int IdHardware)
     {            
       RILCommonDebug.DBG("ACUnits", false);
 

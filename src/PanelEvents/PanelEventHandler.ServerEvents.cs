@@ -397,12 +397,12 @@ namespace PanelEvents
                         if (network is Ac825PanelNetwork)
                         {
                             // For this panel type a set date takes precedence over an event
-                            // number: a date sets the panel clock, a nonzero number requests an
+                            // number: a date requests an upload from that date, a nonzero number requests an
                             // upload from that number, and with neither a full upload is
                             // requested.
                             if (e.FromDate != BaseEntityInfo.DEFAULT_DATE)
                             {
-                                ((Ac825PanelNetwork)network).SetClock(e.FromDate, e.Panel.IdHardware);
+                                ((Ac825PanelNetwork)network).RequestFullUpload(e.FromDate, e.Panel.IdHardware);
                             }
                             else if (e.FromNum != 0)
                             {
