@@ -39,7 +39,7 @@ namespace PanelEvents
                         accAreas[e.ent.ID].iCarParkingCurrCounter = 0;
                         ServerDatabase.Instance.UpdateAccessAreaCounter(accAreas[e.ent.ID]);
                         // Passing 0 addresses the area as a whole, not a single user group.
-                        P2UeaDawnd.SendAreaMessage(accAreas[e.ent.ID], 0, false);
+                        networkEventHandler.SendAreaMessage(accAreas[e.ent.ID], 0, false);
                     }
                 }
                 else if (e.ent is UserGroupCarParkingInfo)
@@ -56,7 +56,7 @@ namespace PanelEvents
                             ServerDatabase.Instance.UpdateUserGroupCarParkingCounter(carPark);
                             // The user group's car parking ID is narrowed to a byte for the panel
                             // message, so only its low 8 bits are sent.
-                            P2UeaDawnd.SendAreaMessage(accAreas[userGroupCarParkingInfo.iAccessAreaId], (byte)userGroupCarParkingInfo.ID, false);
+                            networkEventHandler.SendAreaMessage(accAreas[userGroupCarParkingInfo.iAccessAreaId], (byte)userGroupCarParkingInfo.ID, false);
                         }
                     }
                 }

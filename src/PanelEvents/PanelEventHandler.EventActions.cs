@@ -28,7 +28,7 @@ namespace PanelEvents
 					}
 					// Configuration mode is switched on before any download, and
 					// ProcessPanelEventState switches it off again on communication failure.
-					P2UeaDawnd.SetConfigurationMode(sender.BaseNetInfo.ID, true);
+					networkEventHandler.SetConfigurationMode(sender.BaseNetInfo.ID, true);
 					RILCommonDebug.DBG(string.Format(EventStrings.strrCtrlAdded, sender.BaseNetInfo.ID, sender.BaseNetInfo.tDesc, sender.BaseInfo.tDesc), false, m_oCallerFileName, GetCurrentMethod(), 509);
 					BasePanelInfo currPanel = sender.BaseInfo;
 					ServerDatabase.Instance.DownloadPanel(currPanel);
@@ -109,7 +109,7 @@ namespace PanelEvents
 					{
 						// When no card is present, the panel is put into configuration mode and
 						// flagged to save.
-						P2UeaDawnd.SetConfigurationMode(sender.BaseNetInfo.ID, true);
+						networkEventHandler.SetConfigurationMode(sender.BaseNetInfo.ID, true);
 						((Ac825PanelController)sender).SetSaveRequested(true);
 						var msg = new MessageInfo()
 						{
@@ -155,7 +155,7 @@ namespace PanelEvents
 						case eEventCategory.Fence_Network_Communication_Failure_SMS:
 							var net = sender as INetwork;
 							RILCommonDebug.DBG(String.Format("SENDING SMS NETWORK DISCONNECTED !!!!!!!!!!!!!!!!!!!!!!, panel: {0}, event: {1}, type {2}, SMS: {3}, email: {4}", evnt_pnl.PanelInfo.tDesc, evnt_pnl.tEventType, eventType, net?.NetSettingsHandler.SmsMsgDisconnect, net?.NetSettingsHandler.AlertEmail), false, "SendSMSControllerNotConnected", GetCurrentMethod(), 611);
-							P2UeaDawnd.SetConfigurationMode(sender.BaseNetInfo.ID, false);
+							networkEventHandler.SetConfigurationMode(sender.BaseNetInfo.ID, false);
 							break;
 					}
 				}
@@ -202,7 +202,7 @@ namespace PanelEvents
 					InOutPanelInfo[] outs = ServerDatabase.Instance.GetOutputPanelByGroup(autoOpen.OutputGroupID);
 					if (outs != null)
 					{
-						P2UeaDawnd.SendManualOperations(outs, autoOpen.dtTimer, 2);
+						networkEventHandler.SendManualOperations(outs, autoOpen.dtTimer, 2);
 					}
 				}
 				catch (Exception ex)
@@ -399,7 +399,7 @@ namespace PanelEvents
 						}
 						// Sent once for each area that contains the reader. A reader shared by
 						// several areas updates each of them.
-						P2UeaDawnd.SendAreaMessage(accArea, includeGroupOnOutput, sendToPanel);
+						networkEventHandler.SendAreaMessage(accArea, includeGroupOnOutput, sendToPanel);
 					}
 				}
 				catch (Exception ex)
@@ -417,15 +417,15 @@ namespace PanelEvents
 				{
 					// Group 0 carries the area-wide message, which is always sent as not full in
 					// group mode. After that, each group is sent its own full flag.
-					P2UeaDawnd.SendAreaMessage(accAreas[car_prk.ID], (byte)0, false);
+					networkEventHandler.SendAreaMessage(accAreas[car_prk.ID], (byte)0, false);
 					foreach (UserGroupCarParkingInfo userCP in car_prk.UserGroupCarParkings)
-						P2UeaDawnd.SendAreaMessage(accAreas[car_prk.ID], (byte)userCP.ID, ((userCP.iCarParkingCurrCount == userCP.iCarParkingMaxCount) && (car_prk.IsParking)));
+						networkEventHandler.SendAreaMessage(accAreas[car_prk.ID], (byte)userCP.ID, ((userCP.iCarParkingCurrCount == userCP.iCarParkingMaxCount) && (car_prk.IsParking)));
 				}
 				else
 				{
 					// Unlike the event path, this uses == rather than >=. The flag is also gated
 					// on IsParking.
-					P2UeaDawnd.SendAreaMessage(accAreas[car_prk.ID], (byte)0, ((accAreas[car_prk.ID].iCarParkingCurrCounter == accAreas[car_prk.ID].iCarParkingMaxCounter) && (car_prk.IsParking)));
+					networkEventHandler.SendAreaMessage(accAreas[car_prk.ID], (byte)0, ((accAreas[car_prk.ID].iCarParkingCurrCounter == accAreas[car_prk.ID].iCarParkingMaxCounter) && (car_prk.IsParking)));
 				}
 			}
 		}

@@ -218,7 +218,7 @@ namespace PanelEvents
                             // A network that is not yet managed is created and its polling started
                             // here. An existing connection is only looked up and is never
                             // restarted.
-                            receiver = P2UeaDawnd.CreateNetwork(network);
+                            receiver = networkEventHandler.CreateNetwork(network);
                             receiver.StartPooling();
                         }
                         else

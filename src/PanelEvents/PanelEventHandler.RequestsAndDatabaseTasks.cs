@@ -442,7 +442,7 @@ namespace PanelEvents
                         // id 0 is registered yet.
                         if (!NetworksManager.Instance.ContainsNetwork(info.ID))
                         {
-                            Ac215PanelMessageReceiver createNetwork = P2UeaDawnd.CreateNetwork(info);
+                            Ac215PanelMessageReceiver createNetwork = networkEventHandler.CreateNetwork(info);
                             createNetwork.HandleCommand(NetworkCommand.AddRecord);
                         }
                     }

@@ -144,7 +144,7 @@ namespace PanelEvents
 								{
 									// Events are detached before StopNetwork so that events raised
 									// while the network stops are not handled here.
-									P2UeaDawnd.UnsubscribeNetworkEvents(network);
+									networkEventHandler.UnsubscribeNetworkEvents(network);
 									network.StopNetwork();
 								}
 							}

@@ -196,7 +196,7 @@ namespace PanelEvents
 					{
 						// Close sends operation 3 and pulse sends 2. Any other operation sends
 						// nothing but still records the alarm message below.
-						P2UeaDawnd.SendManualOperations(outputs,link.dtTime, 3);
+						networkEventHandler.SendManualOperations(outputs,link.dtTime, 3);
 						if (link.bGlobalOutputManualClosed)
 						{
 							link.bGlobalOutputManualClosed = false;
@@ -207,7 +207,7 @@ namespace PanelEvents
 					{
 						if (operation == eOperationLink.eopl_Export_Trouble_Pulse)
 						{
-							P2UeaDawnd.SendManualOperations(outputs,link.dtTime, 2);
+							networkEventHandler.SendManualOperations(outputs,link.dtTime, 2);
 						}
 					}
 					MessageInfo message = new MessageInfo(Strings.strFireInputAlarm, Strings.GetEngByName(Resources.CryptoHelper.LookupString(77622)), panel.BaseInfo.ID, true, Strings.strOpen_all_Outputs_of_selected_Output_group, Strings.GetEngByName(Resources.CryptoHelper.LookupString(77660)), Resources.CryptoHelper.LookupString(61470), ServerRoot.CompanySolution.tSoftwareName);
@@ -279,7 +279,7 @@ namespace PanelEvents
 					if (command != 0)
 					{
 						IEnumerable<InOutPanelInfo> outputs = ServerDatabase.Instance.GetOutputPanelByGroup(link.wDestination);
-						P2UeaDawnd.SendManualOperations(outputs,time, command);
+						networkEventHandler.SendManualOperations(outputs,time, command);
 					}
 				}
 			}

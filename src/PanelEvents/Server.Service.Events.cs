@@ -119,19 +119,19 @@ namespace PanelEvents
                     // processors. Any other panel type ignores it.
                     if (networkInterface is Panel)
                     {
-                        P2UeaDawnd.ProcessSounderStatus((Panel)networkInterface, e.sTcp());
-                        P2UeaDawnd.SetSessionTcpCountersToPanel((Panel)networkInterface, e.sTcp());
-                        P2UeaDawnd.ProcessOutputStatus((Panel)networkInterface, e.sTcp());
-                        P2UeaDawnd.ProcessReaderStatus((Panel)networkInterface, e.sTcp());
+                        networkEventHandler.ProcessSounderStatus((Panel)networkInterface, e.sTcp());
+                        networkEventHandler.SetSessionTcpCountersToPanel((Panel)networkInterface, e.sTcp());
+                        networkEventHandler.ProcessOutputStatus((Panel)networkInterface, e.sTcp());
+                        networkEventHandler.ProcessReaderStatus((Panel)networkInterface, e.sTcp());
                         UpdateRecordingStatus((Panel)networkInterface, e.sTcp());
 
                     }
                     else if (networkInterface is Ac825PanelController)
                     {
-                        P2UeaDawnd.SetTcpCountersToPanels((Ac825PanelController)networkInterface, e.sTcp());
-                        P2UeaDawnd.ProcessInputFrame((Ac825PanelController)networkInterface, e.sTcp());
-                        P2UeaDawnd.ProcessOutputFrame((Ac825PanelController)networkInterface, e.sTcp());
-                        P2UeaDawnd.ProcessReaderFrame((Ac825PanelController)networkInterface, e.sTcp());
+                        networkEventHandler.SetTcpCountersToPanels((Ac825PanelController)networkInterface, e.sTcp());
+                        networkEventHandler.ProcessInputFrame((Ac825PanelController)networkInterface, e.sTcp());
+                        networkEventHandler.ProcessOutputFrame((Ac825PanelController)networkInterface, e.sTcp());
+                        networkEventHandler.ProcessReaderFrame((Ac825PanelController)networkInterface, e.sTcp());
                     }
                 }
 
