@@ -389,7 +389,7 @@ namespace Ac825Panels
                             {
                                 NetworkBase.ReceivingUnsuitablePanelInformationMessages(ldpLastUploadedPanelInfo,
                               NetworkBase.eWrongUploadDataType.Bootloader, ldpLastUploadedPanelInfo.tBootloader, "", 0);
-                                ServerDatabase.Instance.npOISAtctp(GetPanelsById()[(int)Ac825PanelInfo.IdHardware825].BaseInfo);
+                                ServerDatabase.Instance.DisablePanelsExtensionsBy825(GetPanelsById()[(int)Ac825PanelInfo.IdHardware825].BaseInfo);
                                 c.ClearBuffer();
                                 ContinuePooling(true);
                                 RILShared.RILCommonDebug.DBG("It is expected only one message CURRENTPANELCONFIG");
@@ -458,7 +458,7 @@ namespace Ac825Panels
                             {
                                 ldpLastUploadedPanelInfo.bVersionOK = false;
                                 bFirmwareError = true;
-                                ServerDatabase.Instance.npOISAtctp(GetPanelsById()[(int)Ac825PanelInfo.IdHardware825].BaseInfo);
+                                ServerDatabase.Instance.DisablePanelsExtensionsBy825(GetPanelsById()[(int)Ac825PanelInfo.IdHardware825].BaseInfo);
                                 NetworkBase.ReceivingUnsuitablePanelInformationMessages(ldpLastUploadedPanelInfo,
                                                             NetworkBase.eWrongUploadDataType.FirmwareInvalid, ldpLastUploadedPanelInfo.tFirmware, "", 0);
                             }
@@ -570,7 +570,7 @@ namespace Ac825Panels
                                                     {
                                                         db.wStatus = (int)NetworkStatuses.ERRORINDATA;
                                                     }
-                                                    ServerDatabase.Instance.WE6I6lv1ME(db, true);
+                                                    ServerDatabase.Instance.UpdatePanelOnly(db, true);
                                                 }
                                             }
 

@@ -39,7 +39,7 @@ namespace CopyDatabaseTasks
                 ConfigCache.SettingsStore.SetValue(Resources.CryptoHelper.LookupString(16998), _summaryFile);
 
                 ConfigCache.SettingsStore.SaveFile();
-				Brarenix.Musketeer.Server.ServerDatabase.jJNIy5NYS3();
+				Brarenix.Musketeer.Server.ServerDatabase.RenewConnectionStrings();
 
 				BaseDB<BackupDB>.Instance.DoCopyDB(currentDBpath, _summaryFile);
 			}

@@ -37,7 +37,7 @@ namespace PanelEvents
 						// NetworksManager check are queued, grouped so that each network receives
 						// its whole batch in a single AddMessages call.
 						foreach (IGrouping<int, DownloadInfo> grouping in from info in downloads
-						where info.IdPanel != 0 && NetworksManager.Instance.uLaa5FmeeK(info.IdNetwork)
+						where info.IdPanel != 0 && NetworksManager.Instance.IsNetworkExist(info.IdNetwork)
 						group info by info.IdNetwork)
 						{
 							// Every remaining key passed the NetworksManager check above, and the
@@ -96,11 +96,11 @@ namespace PanelEvents
 					// These three database calls run before InitializeCollections and before the
 					// event hookups that follow, so the handlers only attach once the database
 					// side is prepared.
-					ServerDatabase.Instance.mQchMeWVsY();
-					ServerDatabase.Instance.SFLhqV6aZF();
-					ServerDatabase.Instance.Ms8hY7Y6hO();
+					ServerDatabase.Instance.InitDB();
+					ServerDatabase.Instance.InitDBInterfaces();
+					ServerDatabase.Instance.RegisterDBEvents();
 					this.InitializeCollections();
-					ServerDatabase.Instance.CN6kTq0YMg += this.OnServerStatusChanged2;
+					ServerDatabase.Instance.DBStatusChanged += this.OnServerStatusChanged2;
 					ServerDatabase.Instance.WatchdogMessage += this.OnWatchdogMessageReceived;
 					// The status timer starts before TimeKeeperSync exists; its handler must not
 					// rely on timeKeeper.
@@ -139,7 +139,7 @@ namespace PanelEvents
 				// The LPR manager reports back through PostMessage, and its event is tied to
 				// manual panel operations.
 				this.lprManager = new LPR_Manager(this.messageHandler);
-				this.lprManager.BiUNpuid4o += this.RequestPanelManualOperation;
+				this.lprManager.OpenOutput += this.RequestPanelManualOperation;
 				this.hikVisionCameras = new Dictionary<int, HikVisionCameraObject>();
 				this.dahuaCameras = new Dictionary<int, Brarenix.Musketeer.Shared.DahuaCamera.DahuaCameraObject>();
 			}
@@ -174,11 +174,11 @@ namespace PanelEvents
 					ServerDatabase.DbBlocked = false;
 					// A pending restart request reopens the database and clears the request;
 					// otherwise a database that has already started is handed a value from
-					// L0kIMRM79h.
+					// GetRunWithoutDBChecking.
 					bool restartDb = ServerDatabase.RestartDb;
 					if (restartDb)
 					{
-						ServerDatabase.jJNIy5NYS3();
+						ServerDatabase.RenewConnectionStrings();
 						ServerDatabase.RestartDb = false;
 					}
 					else
@@ -186,7 +186,7 @@ namespace PanelEvents
 						bool started = ServerDatabase.Instance.Started;
 						if (started)
 						{
-							ServerDatabase.Instance.xCMhnL9fuk(ServerDatabase.L0kIMRM79h());
+							ServerDatabase.Instance.CheckDBVersion(ServerDatabase.GetRunWithoutDBChecking());
 						}
 					}
 					this.forwardingEnabled = true;
@@ -226,7 +226,7 @@ namespace PanelEvents
 						// reset and polling has started, so the connections they need already
 						// exist.
 						this.SendPendingDownloads();
-						this.backups = ServerDatabase.Instance.rojIh6XjiI();
+						this.backups = ServerDatabase.Instance.GetNextDataBaseActions();
 						this.extraActions = ServerDatabase.Instance.GetExtraActions();
 						this.backupsLoadedAt = DateTime.Now;
 						this.LoadRuntimeData();

@@ -248,7 +248,7 @@ namespace PanelProtocol
 
                     #region Card config
                     case AC215Commands.D_USER_BY_CARD_CONFIGURATION:
-                        var card = ServerDatabase.Instance.GKqIBkhOdP(info.IdRecord, info.IdPanel);
+                        var card = ServerDatabase.Instance.GetCardByPanel(info.IdRecord, info.IdPanel);
                         // A card with no card or user slot is sent in the first CardEntry form,
                         // with iTemp1 as the card slot. Otherwise the card is sent with the reader
                         // format for its card type.
@@ -363,7 +363,7 @@ namespace PanelProtocol
                         return new EmployeeCommand(info.ID, info.IdNetwork, PanelInfo.IdHardware, u_);
 
                     case AC215Commands.NDG_DELETE_ALL_CARD:
-                        var download = ServerDatabase.Instance.wAhIleSWQJ(info.ID, info.IdPanel);
+                        var download = ServerDatabase.Instance.GetCardsByDownloadId(info.ID, info.IdPanel);
                         var users = download.Select(crd => new CardEntry(crd, NetworkBase.GetReaderFormats()[(int)crd.eCardType])).ToArray();
                         return new CardUploadCommand(info.ID, info.IdNetwork, PanelInfo.IdHardware, users);
                     case AC215Commands.NDG_CARD_BATCH_DEL:

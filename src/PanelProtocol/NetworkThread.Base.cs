@@ -55,7 +55,7 @@ namespace PanelProtocol
 
                                         var cardIds = grp.Select(d => d.ID).ToArray();
 
-                                        var cards = ServerDatabase.Instance.MwnIaqtsoS(cardIds, grp.Key);
+                                        var cards = ServerDatabase.Instance.GetCardsByPanelDownloadIds(cardIds, grp.Key);
 
                                         foreach (var crdIds in cards)
                                         {
@@ -110,7 +110,7 @@ namespace PanelProtocol
 
                                         var empIds = grp.Select(d => d.ID).ToArray();
 
-                                        var emps = ServerDatabase.Instance.uS3IuPaJIJ(empIds, grp.Key);
+                                        var emps = ServerDatabase.Instance.GetEmployeesByPanelDownloadIds(empIds, grp.Key);
 
                                         foreach (var emp in emps)
                                         {
