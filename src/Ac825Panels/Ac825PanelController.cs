@@ -284,7 +284,7 @@ namespace Ac825Panels
                             {
                                 // Firmware start messages go into the upgrade totals and never
                                 // into DownloadsNum.
-                                SetPendingUpgradeCount(GetPendingUpgradeCount() + firmwareStartMessage.YC8u4XqPoX());
+                                SetPendingUpgradeCount(GetPendingUpgradeCount() + firmwareStartMessage.GetTotalMessageCount());
                                 UpgradeMessages += firmwareStartMessage.MessageNumber;
                             }
                             else

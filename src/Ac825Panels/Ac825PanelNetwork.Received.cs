@@ -79,9 +79,9 @@ namespace Ac825Panels
                     // Looks up the controller addressed by the last command. The lookup can fail,
                     // so panel may stay null. Several branches below still dereference it without
                     // a null check.
-                    if (GetPanelsById().ContainsKey(msgLastCommand.wLVWLcNsWR()))
+                    if (GetPanelsById().ContainsKey(msgLastCommand.GetPanelId()))
                     {
-                        panel = GetPanelsById()[msgLastCommand.wLVWLcNsWR()];
+                        panel = GetPanelsById()[msgLastCommand.GetPanelId()];
                     }
                     // The command byte sits at frame offset 10. Event buffers carry a 6-byte
                     // prefix, so there it moves to 16. The same shift applies to the body index
@@ -209,7 +209,7 @@ namespace Ac825Panels
                                     case AC215Commands.SETPANELLCOMPARAM:
                                         // For this command the configuration-mode check runs only
                                         // when the gated message reports it should.
-                                        bNeedToCheckUploadConfigModeEvents = msgLastCommand is GatedMessage && ((GatedMessage)msgLastCommand).JNfWh8i2uy();
+                                        bNeedToCheckUploadConfigModeEvents = msgLastCommand is GatedMessage && ((GatedMessage)msgLastCommand).GetPanelReset();
                                         break;
                                     case AC215Commands.SETCONFIGURATION:
                                         // The cast assumes SETCONFIGURATION is always sent as a
@@ -227,7 +227,7 @@ namespace Ac825Panels
                             // with 0 meaning no stored row. This runs even when panel is null.
                             if (msgLastCommand.ExpectedResponse == AC215Commands.ACK)
                             {
-                                if (panel != null) panel.FAllBmkOBH(msgLastCommand);
+                                if (panel != null) panel.Delete(msgLastCommand);
                                 if (msgLastCommand.MessageId != 0)
                                 {
                                     ServerDatabase.Instance.DeleteDownload(msgLastCommand.MessageId);
@@ -284,10 +284,10 @@ namespace Ac825Panels
                                 if (panel != null) NetworkBase.ReportInvalidUserCounter(mes, panel.Info, mes.IdEmp);
                             }
                             // The cast assumes this reply only answers a DownloadExemptMessage.
-                            RaiseAnswerUsersStatus(panel, msgLastCommand, users.ToArray(), ((DownloadExemptMessage)msgLastCommand).oSxW1PyqM2());
+                            RaiseAnswerUsersStatus(panel, msgLastCommand, users.ToArray(), ((DownloadExemptMessage)msgLastCommand).GetSaveToDb());
                             if (msgLastCommand.ExpectedResponse == AC215Commands.CURRENTPANELUSERS && panel != null)
                             {
-                                panel.FAllBmkOBH(msgLastCommand);
+                                panel.Delete(msgLastCommand);
                             }
 
                             break;
@@ -298,7 +298,7 @@ namespace Ac825Panels
                                 RILShared.RILCommonDebug.DBG("Received: TIMEZONELIST");
                                 if (msgLastCommand.ExpectedResponse == AC215Commands.TIMEZONELIST)
                                 {
-                                    panel.FAllBmkOBH(msgLastCommand);
+                                    panel.Delete(msgLastCommand);
                                 }
                                 // The clock is parsed only when the addressed controller is known.
                                 ParsePanelClock(panel, msgLastCommand, iBodyIndex, c);
@@ -315,8 +315,8 @@ namespace Ac825Panels
                         bool bUpdateRequired = false;
                         if (msgLastCommand is Ac825ControlMessage)
                         {
-                            bCheckConfigMode = ((Ac825ControlMessage)msgLastCommand).kWju7eujXZ();
-                            bUpdateRequired = ((Ac825ControlMessage)msgLastCommand).olPuXOKoaO();
+                            bCheckConfigMode = ((Ac825ControlMessage)msgLastCommand).GetSaveCounter();
+                            bUpdateRequired = ((Ac825ControlMessage)msgLastCommand).GetNewPanelInitialize();
                         }
 
                         // When the addressed controller is unknown or not an AC825 one, the main
@@ -336,12 +336,12 @@ namespace Ac825Panels
                         BaseAc825ProtocolMessage lastMessage = panel.PeekMessage();
                         if (lastMessage != null && lastMessage is Ac825ControlMessage)
                         {
-                            panel.FAllBmkOBH(lastMessage);
+                            panel.Delete(lastMessage);
                         }
 
                         RILShared.RILCommonDebug.DBG("ldpLastUploadedPanelInfo: " + ldpLastUploadedPanelInfo.GetType().ToString());
 
-                        ldpLastUploadedPanelInfo.IdHardware = msgLastCommand.wLVWLcNsWR();
+                        ldpLastUploadedPanelInfo.IdHardware = msgLastCommand.GetPanelId();
                         ldpLastUploadedPanelInfo.IdNetwork = Info.ID;
                         char[] trimChars = { '\0' };
                         ldpLastUploadedPanelInfo.dtLastDate = DateTime.Now;
@@ -351,7 +351,7 @@ namespace Ac825Panels
                         // If the control message asked for it and a firmware start with queued
                         // blocks is pending, that transfer resumes. The rest of the reply is not
                         // processed. The 1 s pause comes before polling resumes.
-                        if (msgLastCommand is Ac825ControlMessage && ((Ac825ControlMessage)msgLastCommand).vtiuKFZx5t())
+                        if (msgLastCommand is Ac825ControlMessage && ((Ac825ControlMessage)msgLastCommand).GetOnConnect())
                         {
                             BaseAc825ProtocolMessage lastAc825message = panel.PeekMessage();
                             if (lastAc825message is FirmwareStartMessage && ((FirmwareStartMessage)lastAc825message).HasMessages)
@@ -410,7 +410,7 @@ namespace Ac825Panels
                         // The length byte doubles as a status code. This value means there is no
                         // firmware, so an upload is requested and the firmware string is left
                         // empty.
-                        if (c[iMessageIndex + 4] == Ac825ControlMessage.snUuMab8Vf)
+                        if (c[iMessageIndex + 4] == Ac825ControlMessage.ReplyLengthBootloaderOnly)
                         {
                             ldpLastUploadedPanelInfo.tFirmware = "";
                             ldpLastUploadedPanelInfo.bVersionOK = false;
@@ -424,8 +424,8 @@ namespace Ac825Panels
 
                             RILShared.RILCommonDebug.DBG("Received FIRMWARE_NONE");
                         }
-                        else if (c[iMessageIndex + 4] >= Ac825ControlMessage.xBcuVinL42 &&
-                            c[iMessageIndex + 4] < Ac825ControlMessage.g0Gu5AucCZ)
+                        else if (c[iMessageIndex + 4] >= Ac825ControlMessage.ReplyLengthOldFirmware &&
+                            c[iMessageIndex + 4] < Ac825ControlMessage.ReplyLengthWithFirmware)
                         {
                             ldpLastUploadedPanelInfo.bVersionOK = false;
                             bFirmwareError = true;
@@ -687,12 +687,12 @@ namespace Ac825Panels
                             // 36 when firmware is missing and an upload was requested.
                             byte[] dataFirmwareAc825All = null;
                             ticket = null;
-                            if (c[iMessageIndex + 4] == Ac825ControlMessage.g0Gu5AucCZ)
+                            if (c[iMessageIndex + 4] == Ac825ControlMessage.ReplyLengthWithFirmware)
                             {
                                 dataFirmwareAc825All = c.GetArray(iBodyIndex + 133, 16);
                                 ticket = ByteBuffer.IsArrayUniform(dataFirmwareAc825All, 0) ? null : dataFirmwareAc825All;
                             }
-                            else if (c[iMessageIndex + 4] == Ac825ControlMessage.snUuMab8Vf && panel.IsUploadRequested())
+                            else if (c[iMessageIndex + 4] == Ac825ControlMessage.ReplyLengthBootloaderOnly && panel.IsUploadRequested())
                             {
                                 dataFirmwareAc825All = c.GetArray(iBodyIndex + 36, 16);
                                 ticket = ByteBuffer.IsArrayUniform(dataFirmwareAc825All, 0) ? null : dataFirmwareAc825All;
@@ -779,7 +779,7 @@ namespace Ac825Panels
                         // The raw byte is cast before it is validated. Undefined values are
                         // forwarded to the message first and reported afterwards.
                         eFirmwareAck ack = (eFirmwareAck)c[iBodyIndex];
-                        ((PF6kPXcd3YDFsUMp4Lc.FirmwareAckMessage)msgLastCommand).NY3ui4CDLI(ack);
+                        ((PF6kPXcd3YDFsUMp4Lc.FirmwareAckMessage)msgLastCommand).SetAckState(ack);
                         RILShared.RILCommonDebug.DBG("Read firmware ack : " + ack.ToString());
                         RaiseAnswerFirmware(panel, msgLastCommand, ack);
 
@@ -800,7 +800,7 @@ namespace Ac825Panels
 
                         if (msgLastCommand.ExpectedResponse == AC215Commands.ANSWERHEXFILEEXT)
                         {
-                            panel.FAllBmkOBH(msgLastCommand);
+                            panel.Delete(msgLastCommand);
                         }
 
                         GetPanelsById()[(int)Ac825PanelInfo.IdHardware825].DeferStatusSave();
@@ -867,7 +867,7 @@ namespace Ac825Panels
 
                         if (msgLastCommand.ExpectedResponse == AC215Commands.ACTIVATEFIRMWARELACK)
                         {
-                            panel.FAllBmkOBH(msgLastCommand);
+                            panel.Delete(msgLastCommand);
                         }
                         break;
 
@@ -1123,8 +1123,8 @@ namespace Ac825Panels
                                 // 15 for event buffers. Channel and type bits come from header
                                 // byte 7.
                                 if (dlMes == null) dlMes = new ResetMessage(c[iMessageIndex + 9 + (c.bEventByffer ? 6 : 0)], 1, Ac825PanelInfo.IdHardware825);
-                                dlMes.PaRWAEOB6i((ChannelMode)(c[iMessageIndex + 7] & 0x0F));
-                                dlMes.Y7kWGOjgPY((AcTypeCode)(c[iMessageIndex + 7] & 0x10));
+                                dlMes.SetKind((ChannelMode)(c[iMessageIndex + 7] & 0x0F));
+                                dlMes.SetFlags((AcTypeCode)(c[iMessageIndex + 7] & 0x10));
                                 SendProtocolMessage(dlMes);
                             }
                         }
@@ -1158,8 +1158,8 @@ namespace Ac825Panels
                         if (msgLastCommand.ExpectedResponse != AC215Commands.ACTIVATEFIRMWARELACK)
                         {
                             PanelStatusQueryMessage msgACK = new PanelStatusQueryMessage(c[iMessageIndex + 9 + (c.bEventByffer ? 6 : 0)], 1, Ac825PanelInfo.IdHardware825);
-                            msgACK.PaRWAEOB6i((ChannelMode)(c[iMessageIndex + 7] & 0x0F));
-                            msgACK.Y7kWGOjgPY((AcTypeCode)(c[iMessageIndex + 7] & 0x10));
+                            msgACK.SetKind((ChannelMode)(c[iMessageIndex + 7] & 0x0F));
+                            msgACK.SetFlags((AcTypeCode)(c[iMessageIndex + 7] & 0x10));
                             SendMessage(msgACK);
                         }
                         break;
@@ -1218,7 +1218,7 @@ namespace Ac825Panels
                                 msgLastCommand.NackCount = 0;
                                 if (msgLastCommand.ExpectedResponse == AC215Commands.ACTIVATEFIRMWARELACK)
                                 {
-                                    panel.FAllBmkOBH(msgLastCommand);
+                                    panel.Delete(msgLastCommand);
                                 }
                             }
                             else

@@ -448,13 +448,13 @@ namespace AccessControlNetworks
                             SendWithTracing(tx, prot825);
 
                             // These sends do not wait for a reply: an activation request, a
-                            // message whose wLVWLcNsWR() is 255, or a zero or negative timeout.
+                            // message whose GetPanelId() is 255, or a zero or negative timeout.
                             // Each of them counts as delivered as soon as it is sent.
                             if (msg.Command == AC215Commands.Request4Activation)
                             {
                                 return true;
                             }
-                            if (msg.wLVWLcNsWR() == byte.MaxValue)
+                            if (msg.GetPanelId() == byte.MaxValue)
                             {
                                 return true;
                             }
@@ -471,7 +471,7 @@ namespace AccessControlNetworks
                             RILCommonDebug.DBG(CryptoHelper.LookupString(12452) + num.ToString(), false, CryptoHelper.LookupString(3608), CryptoHelper.LookupString(11936), 573);
                             if (this is Ac825Panels.Ac825PanelNetwork)
                             {
-                                RILCommonDebug.ProtocolTracing(ePROTOCOL_TRACING.Tx + CryptoHelper.LookupString(10604) + msg.NetworkId + CryptoHelper.LookupString(12482) + msg.Command.ToString() + CryptoHelper.LookupString(11590) + ByteBuffer.ByteArrToString(msg.Data) + CryptoHelper.LookupString(12500) + num.ToString() + CryptoHelper.LookupString(11570) + msg.wLVWLcNsWR() + CryptoHelper.LookupString(4744), CryptoHelper.LookupString(3608), CryptoHelper.LookupString(11936), 576);
+                                RILCommonDebug.ProtocolTracing(ePROTOCOL_TRACING.Tx + CryptoHelper.LookupString(10604) + msg.NetworkId + CryptoHelper.LookupString(12482) + msg.Command.ToString() + CryptoHelper.LookupString(11590) + ByteBuffer.ByteArrToString(msg.Data) + CryptoHelper.LookupString(12500) + num.ToString() + CryptoHelper.LookupString(11570) + msg.GetPanelId() + CryptoHelper.LookupString(4744), CryptoHelper.LookupString(3608), CryptoHelper.LookupString(11936), 576);
                             }
                             if (bReceiveFault)
                             {
@@ -506,7 +506,7 @@ namespace AccessControlNetworks
                 if (this.Info.Is825)
                 {
                     RILCommonDebug.DBG(CryptoHelper.LookupString(12656), false, CryptoHelper.LookupString(3608), CryptoHelper.LookupString(11936), 608);
-                    HandleMessageTimeout((TPanel)this[msg.wLVWLcNsWR()], msgLastCommand);
+                    HandleMessageTimeout((TPanel)this[msg.GetPanelId()], msgLastCommand);
                 }
 
                 if (!msg.NoPing)
@@ -630,7 +630,7 @@ namespace AccessControlNetworks
         }
         /// <summary>
         /// Door mode commands always report a successful manual operation. SetSystemProgramming
-        /// reports one only for a GatedMessage whose JNfWh8i2uy() returns true.
+        /// reports one only for a GatedMessage whose GetPanelReset() returns true.
         /// </summary>
         protected void RaiseAnswerAck80(TPanel pnl, TMessage msg)
         {
@@ -644,7 +644,7 @@ namespace AccessControlNetworks
                     this.RaiseManualOperationState(pnl, true, msg);
                     break;
                 case AC215Commands.SetSystemProgramming:
-                    if (msg is AckMessages.GatedMessage && ((AckMessages.GatedMessage)(object)msg).JNfWh8i2uy())
+                    if (msg is AckMessages.GatedMessage && ((AckMessages.GatedMessage)(object)msg).GetPanelReset())
                     {
                         this.RaiseManualOperationState(pnl, true, msg);
                     }
@@ -794,7 +794,7 @@ namespace AccessControlNetworks
             EventHandler<Brarenix.Musketeer.Server.LinkedMessageFinishedEventArgs> linkedEvent;
             if (pnl != null)
             {
-                pnl.FAllBmkOBH(msg);
+                pnl.Delete(msg);
                 if (msg is IInitPanelMessage)
                 {
                     if (succeeded)
@@ -910,11 +910,11 @@ namespace AccessControlNetworks
                     // only when the message is a GatedMessage.
                     if ((pnl.Info is Ac825PanelInfo || pnl.Info is PanelExt825Info) && msg is AckMessages.GatedMessage)
                     {
-                        if (((AckMessages.GatedMessage)(object)msg).JNfWh8i2uy())
+                        if (((AckMessages.GatedMessage)(object)msg).GetPanelReset())
                         {
                             this.RaiseManualOperationState(pnl, false, msg);
                         }
-                        else if (((AckMessages.GatedMessage)(object)msg).BVGWroSb2V())
+                        else if (((AckMessages.GatedMessage)(object)msg).GetEraseAllData())
                         {
                             this.CancelPanelInit(pnl);
                         }

@@ -159,9 +159,9 @@ namespace PanelProtocol
 
         protected override int GetRetries(BaseAcProtocolMessage message)
         {
-            // Status requests, fast firmware requests and messages whose wLVWLcNsWR value is 255
+            // Status requests, fast firmware requests and messages whose GetPanelId value is 255
             // get a single try. Everything else gets 3.
-            return message.Command != AC215Commands.ACG_STATUS && !(message.Command == AC215Commands.P_GET_NETWORK && FastCommand) && message.wLVWLcNsWR() != 255 ? 3 : 1;
+            return message.Command != AC215Commands.ACG_STATUS && !(message.Command == AC215Commands.P_GET_NETWORK && FastCommand) && message.GetPanelId() != 255 ? 3 : 1;
         }
 
         private void RaisePanelPassword(Panel panel, BaseAcProtocolMessage message, string s)

@@ -376,10 +376,10 @@ namespace PanelProtocol
                     }
                 case AC215Commands.CMD_GET_MEMORY:
                     {
-                        // For a memory request the 40 s timeout applies only when qjsJNeypra()
+                        // For a memory request the 40 s timeout applies only when GetAfterFirmwareUpgrade()
                         // returns true on the firmware request; otherwise the standard timeout is
                         // used.
-                        return ((dAMM9pPoe6IJIAmNkkx.FirmwareRequestMessage)message).qjsJNeypra() ? 40000 : REQUEST_TIMEOUT;
+                        return ((dAMM9pPoe6IJIAmNkkx.FirmwareRequestMessage)message).GetAfterFirmwareUpgrade() ? 40000 : REQUEST_TIMEOUT;
                     }
                 default:
                     {
