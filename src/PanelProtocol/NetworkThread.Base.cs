@@ -422,11 +422,11 @@ namespace PanelProtocol
         }
 
         /// <summary>
-        /// Stop  certain object operation
+        /// Runs the polling loop with the token of the cancellation source
         /// </summary>
-        private void CancelPolling()
+        private void RunPollLoop()
         {
-            Y37i7OSHl8(RQobe1c157().Token);
+            PollLoop(GetCancellationSource().Token);
         }
         #endregion
     }
