@@ -30,10 +30,10 @@ namespace PanelEvents
                     VitraxServerObject vitraxServer = VitraxServerObject.CreateVitraxServer(viTraxInfo, camInfo);
                     if (vitraxServer != null)
                     {
-                        vitraxServer.ServerConnected += new EventHandler<EventArgs>(OnFirstStatusRaised);
-                        vitraxServer.ServerDisconnected += new EventHandler<EventArgs>(OnSecondStatusRaised);
+                        vitraxServer.ServerConnected += new EventHandler<EventArgs>(OnVitraxServerConnected);
+                        vitraxServer.ServerDisconnected += new EventHandler<EventArgs>(OnVitraxServerDisconnected);
                         vitraxServer.MotionStatus += new EventHandler<MotionStatusEventArgs>(OnMotionStatusChanged);
-                        vitraxServer.ConnectionFailed += new EventHandler<EventArgs>(OnThirdStatusRaised);
+                        vitraxServer.ConnectionFailed += new EventHandler<EventArgs>(OnVitraxConnectionFailed);
                         vitraxServer.RecordStatus += new EventHandler<RecordStatusEventArgs>(OnRecordStatusChanged);
                         vitraxServer.ServerMode = true;
                         // Dictionary.Add throws if this server ID is already present. The catch
@@ -89,10 +89,10 @@ namespace PanelEvents
         {
             try
             {
-                vitraxServerObj.ServerConnected -= new EventHandler<EventArgs>(OnFirstStatusRaised);
-                vitraxServerObj.ServerDisconnected -= new EventHandler<EventArgs>(OnSecondStatusRaised);
+                vitraxServerObj.ServerConnected -= new EventHandler<EventArgs>(OnVitraxServerConnected);
+                vitraxServerObj.ServerDisconnected -= new EventHandler<EventArgs>(OnVitraxServerDisconnected);
                 vitraxServerObj.MotionStatus -= new EventHandler<MotionStatusEventArgs>(OnMotionStatusChanged);
-                vitraxServerObj.ConnectionFailed -= new EventHandler<EventArgs>(OnThirdStatusRaised);
+                vitraxServerObj.ConnectionFailed -= new EventHandler<EventArgs>(OnVitraxConnectionFailed);
                 vitraxServerObj.RecordStatus -= new EventHandler<RecordStatusEventArgs>(OnRecordStatusChanged);
             }
             catch (Exception Ex)
@@ -162,10 +162,10 @@ namespace PanelEvents
 
                 HikVisionCameraObject ser = new HikVisionCameraObject(camera);
 
-                ser.Connected += new EventHandler<EventArgs>(OnEvent5);
-                ser.Disconnected += new EventHandler<EventArgs>(OnEvent6);
-                ser.MotionStart += OnEvent7;
-                ser.MotionStop += OnEvent8;
+                ser.Connected += new EventHandler<EventArgs>(OnHikVisionConnected);
+                ser.Disconnected += new EventHandler<EventArgs>(OnHikVisionDisconnected);
+                ser.MotionStart += OnHikVisionMotionStart;
+                ser.MotionStop += OnHikVisionMotionStop;
                 ser.RecordStatusChanged += OnHikVisionRecordStatus;
 
                 // This blocks the calling thread for ten seconds before motion detection is
@@ -197,10 +197,10 @@ namespace PanelEvents
                     HikVisionCameraObject obj = hikVisionCameras[cameraId];
                     // Handlers are detached first, so no device events reach this handler while
                     // the camera is being shut down.
-                    obj.Connected -= new EventHandler<EventArgs>(OnEvent5);
-                    obj.Disconnected -= new EventHandler<EventArgs>(OnEvent6);
-                    obj.MotionStart -= OnEvent7;
-                    obj.MotionStop -= OnEvent8;
+                    obj.Connected -= new EventHandler<EventArgs>(OnHikVisionConnected);
+                    obj.Disconnected -= new EventHandler<EventArgs>(OnHikVisionDisconnected);
+                    obj.MotionStart -= OnHikVisionMotionStart;
+                    obj.MotionStop -= OnHikVisionMotionStop;
                     obj.RecordStatusChanged -= OnHikVisionRecordStatus;
                     // Motion detection and live view are stopped before Dispose, while the object
                     // can still talk to the device.
@@ -300,10 +300,10 @@ namespace PanelEvents
                     {
                         DahuaCameraObject ser = new DahuaCameraObject(camera);
 
-                        ser.Connected += new EventHandler<EventArgs>(OnEvent10);
-                        ser.Disconnected += new EventHandler<EventArgs>(OnEvent11);
-                        ser.MotionStart += OnEvent12;
-                        ser.MotionStop += OnEvent13;
+                        ser.Connected += new EventHandler<EventArgs>(OnDahuaConnected);
+                        ser.Disconnected += new EventHandler<EventArgs>(OnDahuaDisconnected);
+                        ser.MotionStart += OnDahuaMotionStart;
+                        ser.MotionStop += OnDahuaMotionStop;
                         ser.RecordStatusChanged += OnDahuaRecordStatus;
 
 
@@ -332,10 +332,10 @@ namespace PanelEvents
                 if (dahuaCameras.ContainsKey(camId))
                 {
                     DahuaCameraObject obj = dahuaCameras[camId];
-                    obj.Connected -= new EventHandler<EventArgs>(OnEvent10);
-                    obj.Disconnected -= new EventHandler<EventArgs>(OnEvent11);
-                    obj.MotionStart -= OnEvent12;
-                    obj.MotionStop -= OnEvent13;
+                    obj.Connected -= new EventHandler<EventArgs>(OnDahuaConnected);
+                    obj.Disconnected -= new EventHandler<EventArgs>(OnDahuaDisconnected);
+                    obj.MotionStart -= OnDahuaMotionStart;
+                    obj.MotionStop -= OnDahuaMotionStop;
                     obj.RecordStatusChanged -= OnDahuaRecordStatus;
                     // As with HikVision, device activity is stopped before the object is disposed
                     // and removed.

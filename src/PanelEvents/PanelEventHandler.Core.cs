@@ -204,7 +204,7 @@ namespace PanelEvents
 
                                     if (sqlRights.CanDoBackup)
                                     {
-                                        RelayBackup16(this, new BackupEventArgs(backupInfo.tBackUpFolder, backupInfo.tFilePrefix, true));
+                                        RelayBackup(this, new BackupEventArgs(backupInfo.tBackUpFolder, backupInfo.tFilePrefix, true));
                                         // Set only when the action was relayed. When rights are
                                         // missing, the hold-off is not set and the warning repeats
                                         // on every tick until the rights change or the entry is no
@@ -232,7 +232,7 @@ namespace PanelEvents
                                             CryptoHelper.LookupString(79420),
                                             CryptoHelper.LookupString(79452), 189);
 
-                                        RelayClearEvents24(this, new ClearEventsEventArgs());
+                                        RelayClearEvents(this, new ClearEventsEventArgs());
                                         backupsLoadedAt = DateTime.Now.AddMinutes(20);
                                     }
                                     else
@@ -253,7 +253,7 @@ namespace PanelEvents
                                     // backup right used by the two cases above.
                                     if (sqlRights.IsSysAdmin)
                                     {
-                                        RelayPayloadEvent21(this, new DeviceEventArgs(backupInfo.tExportDBName,
+                                        RelayExportDatabase(this, new DeviceEventArgs(backupInfo.tExportDBName,
                                             backupInfo.bExportAccDenied, backupInfo.bExportAccGrant, backupInfo.bExportAccRecord));
                                         backupsLoadedAt = DateTime.Now.AddMinutes(20);
                                     }

@@ -17,7 +17,7 @@ namespace PanelEvents
         /// it. A new handler needs the same try/catch so that an exception never reaches whatever
         /// raised the event.
         /// </summary>
-        private void RelayEntityEvent7(object s, EntityEventArgs e)
+        private void RelayReadersUpdated(object s, EntityEventArgs e)
         {
             // If building the message or posting it throws, nothing is queued for this event and
             // the only trace is the ErrorLog entry. The sender and args are passed as received, so
@@ -25,23 +25,23 @@ namespace PanelEvents
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent7)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71042), CryptoHelper.LookupString(70620), 126); }
         }
-        private void RelayEntityEvent8(object s, EntityEventArgs e)
+        private void RelayOutputsUpdated(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent8)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71080), CryptoHelper.LookupString(70620), 138); }
         }
-        private void RelayEntityEvent9(object s, EntityEventArgs e) {
+        private void RelayCamerasUpdated(object s, EntityEventArgs e) {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent9));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71118), CryptoHelper.LookupString(70620), 150); }
         }
-        private void RelayEntityEvent10(object s, EntityEventArgs e)
+        private void RelayDownloadInserted(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent10));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71156), CryptoHelper.LookupString(70620), 162); }
         }
-        private void RelayEntityEvent11(object s, EntityEventArgs e)
+        private void RelayRequestUserStatus(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent11));
             }
@@ -52,7 +52,7 @@ namespace PanelEvents
         /// signature. The notification holds only the sender and the code, plus whatever the args
         /// object carries.
         /// </summary>
-        private void RelayGenericEvent39(object s, EventArgs e)
+        private void RelayLanguageChanged(object s, EventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.GenericEvent39));
             }
@@ -61,7 +61,7 @@ namespace PanelEvents
         /// <summary>
         /// This posts SystemEvent40 with SystemEventArgs.
         /// </summary>
-        private void RelaySystemEvent40(object s, SystemEventArgs e)
+        private void RelayMessageInserted(object s, SystemEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.SystemEvent40)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71238), CryptoHelper.LookupString(70620), 198); }
@@ -70,7 +70,7 @@ namespace PanelEvents
         /// This handler is tied to LinkChangedEventArgs, so it can only be subscribed to events of
         /// that delegate type. The args object goes into the message as it is.
         /// </summary>
-        private void RelayLinkChanged41(object s, LinkChangedEventArgs e)
+        private void RelayLinkChanged(object s, LinkChangedEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.LinkChanged41)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71278), CryptoHelper.LookupString(70620), 210); }
@@ -79,7 +79,7 @@ namespace PanelEvents
         /// This posts FullUpload42 with the FullUploadEventArgs from the event, so its fields reach
         /// message consumers as they are.
         /// </summary>
-        private void RelayFullUpload42(object s, FullUploadEventArgs e)
+        private void RelayFullUploadInitialized(object s, FullUploadEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.FullUpload42)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71310), CryptoHelper.LookupString(70620), 222); }
@@ -88,18 +88,18 @@ namespace PanelEvents
         /// This posts TimeUpdate12 with the time and date args passed straight through. Consumers
         /// read the payload from the message.
         /// </summary>
-        private void RelayTimeUpdate12(object s, UpdateTimeDateEventArgs e)
+        private void RelayUpdateTimeDate(object s, UpdateTimeDateEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.TimeUpdate12)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71362), CryptoHelper.LookupString(70620), 234); }
         }
-        private void RelayEntityEvent13(object s, EntityEventArgs e)
+        private void RelayRequestTimeDate(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent13));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71400), CryptoHelper.LookupString(70620), 246); }
         }
-        private void RelayEntityEvent14(object s, EntityEventArgs e)
+        private void RelayMassManualOperation(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent14));
             }
@@ -109,7 +109,7 @@ namespace PanelEvents
         /// This posts FirmwareUpdate15 for firmware update events. One message is queued per raised
         /// event.
         /// </summary>
-        private void RelayFirmwareUpdate15(object s, FirmwareUpdateEventArgs e)
+        private void RelayFirmwareUpdate(object s, FirmwareUpdateEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.FirmwareUpdate15));
             }
@@ -119,7 +119,7 @@ namespace PanelEvents
         /// This posts Backup16. The other two BackupEventArgs handlers differ only in the EventCode
         /// they attach.
         /// </summary>
-        private void RelayBackup16(object s, BackupEventArgs e)
+        private void RelayBackup(object s, BackupEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.Backup16));
             }
@@ -129,7 +129,7 @@ namespace PanelEvents
         /// This shares BackupEventArgs with Backup16 and Backup36 but posts Backup35. Each backup
         /// event must keep its own handler, or the three would arrive under one code.
         /// </summary>
-        private void RelayBackup35(object s, BackupEventArgs e)
+        private void RelayImportOld(object s, BackupEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.Backup35));
             }
@@ -139,7 +139,7 @@ namespace PanelEvents
         /// This shares BackupEventArgs with Backup16 and Backup35 and posts Backup36. Keep it
         /// subscribed to the matching event only.
         /// </summary>
-        private void RelayBackup36(object s, BackupEventArgs e)
+        private void RelayImportEarlier(object s, BackupEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.Backup36));
             }
@@ -149,12 +149,12 @@ namespace PanelEvents
         /// This posts Import17 with the ImportEventArgs from the event. An import that raises many
         /// events queues one message for each.
         /// </summary>
-        private void RelayImport17(object s, ImportEventArgs e)
+        private void RelayImport(object s, ImportEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.Import17)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71612), CryptoHelper.LookupString(70620), 318); }
         }
-        private void RelayEntityEvent18(object s, EntityEventArgs e)
+        private void RelayClear(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent18));
             }
@@ -163,18 +163,18 @@ namespace PanelEvents
         /// <summary>
         /// This posts ClearEvents24 with its ClearEventsEventArgs.
         /// </summary>
-        private void RelayClearEvents24(object s, ClearEventsEventArgs e)
+        private void RelayClearEvents(object s, ClearEventsEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.ClearEvents24));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71654), CryptoHelper.LookupString(70620), 342); }
         }
-        private void RelayGenericEvent19(object s, EventArgs e)
+        private void RelayRestart(object s, EventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.GenericEvent19)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71686), CryptoHelper.LookupString(70620), 354); }
         }
-        private void RelayGenericEvent20(object s, EventArgs e)
+        private void RelayShrink(object s, EventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.GenericEvent20)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71710), CryptoHelper.LookupString(70620), 366); }
@@ -183,7 +183,7 @@ namespace PanelEvents
         /// This posts PayloadEvent21 with DeviceEventArgs, the only handler in this file that takes
         /// that args type.
         /// </summary>
-        private void RelayPayloadEvent21(object s, DeviceEventArgs e)
+        private void RelayExportDatabase(object s, DeviceEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.PayloadEvent21));
             }
@@ -192,17 +192,17 @@ namespace PanelEvents
         /// <summary>
         /// This posts CopyDb22 with its CopyDBEventArgs.
         /// </summary>
-        private void RelayCopyDb22(object s, CopyDBEventArgs e)
+        private void RelayCopyDb(object s, CopyDBEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.CopyDb22)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71754), CryptoHelper.LookupString(70620), 390); }
         }
-        private void RelayEntityEvent23(object s, EntityEventArgs e)
+        private void RelayBackupUpdated(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent23)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71776), CryptoHelper.LookupString(70620), 402); }
         }
-        private void RelayEntityEvent25(object s, EntityEventArgs e)
+        private void RelayModemInitialize(object s, EntityEventArgs e)
         {
             try {
                 // The logging call in the catch uses a lookup key and a trailing number that
@@ -211,29 +211,29 @@ namespace PanelEvents
                 PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent25)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71812), CryptoHelper.LookupString(70620), 414); }
         }
-        private void RelayEntityEvent26(object s, EntityEventArgs e)
+        private void RelayModemConnect(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent26)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71852), CryptoHelper.LookupString(70620), 426); }
         }
-        private void RelayEntityEvent27(object s, EntityEventArgs e)
+        private void RelayModemDisconnect(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent27)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71886), CryptoHelper.LookupString(70620), 438); }
         }
-        private void RelayEntityEvent29(object s, EntityEventArgs e)
+        private void RelayAlarmUpdated(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent29));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71926), CryptoHelper.LookupString(70620), 450); }
         }
-        private void RelayEntityEvent30(object s, EntityEventArgs e)
+        private void RelayAntipassUpdated(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent30));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(71960), CryptoHelper.LookupString(70620), 462); }
         }
-        private void RelayEntityEvent32(object s, EntityEventArgs e)
+        private void RelayVitraxServerDeleted(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent32));
             }
@@ -243,13 +243,13 @@ namespace PanelEvents
         /// This handler comes after EntityEvent32 in the file. Placement in the file has no effect,
         /// because each handler is bound only by its own subscription.
         /// </summary>
-        private void RelayEntityEvent31(object s, EntityEventArgs e)
+        private void RelayVitraxServerInserted(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent31));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(72048), CryptoHelper.LookupString(70620), 486); }
         }
-        private void RelayEntityEvent33(object s, EntityEventArgs e)
+        private void RelayVitraxServerUpdated(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent33));
             }
@@ -259,7 +259,7 @@ namespace PanelEvents
         /// This posts EntitiesChanged34 with EntitiesChangedEventArgs, which differs from the
         /// EntityEventArgs used by the EntityEvent handlers.
         /// </summary>
-        private void RelayEntitiesChanged34(object s, EntitiesChangedEventArgs e)
+        private void RelayEntitiesChanged(object s, EntitiesChangedEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntitiesChanged34));
             }
@@ -269,23 +269,23 @@ namespace PanelEvents
         /// This posts GenericEvent64 and takes the base EventArgs, like the other GenericEvent
         /// handlers.
         /// </summary>
-        private void RelayGenericEvent64(object s, EventArgs e)
+        private void RelayDatabaseDisconnected(object s, EventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.GenericEvent64)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(72186), CryptoHelper.LookupString(70620), 523); }
         }
-        private void RelayEntityEvent37(object s, EntityEventArgs e)
+        private void RelayEventInserted(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent37)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(72236), CryptoHelper.LookupString(70620), 534); }
         }
-        private void RelayEntityEvent56(object s, EntityEventArgs e)
+        private void RelayHikVisionRecording(object s, EntityEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.EntityEvent56));
             }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(72272), CryptoHelper.LookupString(70620), 546); }
         }
-        private void RelayGenericEvent58(object s, EventArgs e)
+        private void RelayRestartSynchronization(object s, EventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.GenericEvent58)); }
             catch (Exception exc) { RILCommonDebug.ErrorLog(exc, true, CryptoHelper.LookupString(72318), CryptoHelper.LookupString(70620), 558); }
@@ -293,7 +293,7 @@ namespace PanelEvents
         /// <summary>
         /// This posts TkStatusChanged57 with TKStatusChangedEventArgs.
         /// </summary>
-        private void RelayTkStatusChanged57(object s, TKStatusChangedEventArgs e)
+        private void RelayTimeKeeperStatusChanged(object s, TKStatusChangedEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.TkStatusChanged57));
 }
@@ -314,7 +314,7 @@ namespace PanelEvents
         /// <summary>
         /// This posts HlxRequest43 with HlxRequestEventArgs.
         /// </summary>
-        private void RelayHlxRequest43(object s, HlxRequestEventArgs e)
+        private void RelayHlxRequest(object s, HlxRequestEventArgs e)
         {
             try { PostMessage(new SourceNotificationMessage(s, e, EventCode.HlxRequest43));
             }

@@ -72,7 +72,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnDeviceEvent(object sender, HLXDeviceEventArgs e)
+        private void OnWrongTypeDetected(object sender, HLXDeviceEventArgs e)
         {
             try
             {
@@ -113,7 +113,7 @@ namespace PanelEvents
         /// above build a DatabaseActionMessage with a DatabaseActionKind; a new handler must pick
         /// the message type that matches the consumer it is meant for.
         /// </summary>
-        private void OnEvent5(object sender, EventArgs e)
+        private void OnHikVisionConnected(object sender, EventArgs e)
         {
             try
             {
@@ -125,7 +125,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent6(object sender, EventArgs e)
+        private void OnHikVisionDisconnected(object sender, EventArgs e)
         {
             try
             {
@@ -137,7 +137,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent7(object sender, EventArgs e)
+        private void OnHikVisionMotionStart(object sender, EventArgs e)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent8(object sender, EventArgs e)
+        private void OnHikVisionMotionStop(object sender, EventArgs e)
         {
             try
             {
@@ -177,7 +177,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent10(object sender, EventArgs e)
+        private void OnDahuaConnected(object sender, EventArgs e)
         {
             try
             {
@@ -192,7 +192,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent11(object sender, EventArgs e)
+        private void OnDahuaDisconnected(object sender, EventArgs e)
         {
             try
             {
@@ -204,7 +204,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent12(object sender, EventArgs e)
+        private void OnDahuaMotionStart(object sender, EventArgs e)
         {
             try
             {
@@ -216,7 +216,7 @@ namespace PanelEvents
             }
         }
 
-        private void OnEvent13(object sender, EventArgs e)
+        private void OnDahuaMotionStop(object sender, EventArgs e)
         {
             try
             {

@@ -137,7 +137,7 @@ namespace PanelEvents {
         /// Handlers taking plain System.EventArgs carry no payload, so the event code alone is what
         /// the dispatcher acts on.
         /// </summary>
-        private void OnNotificationRaised(object b, System.EventArgs c) {
+        private void RelayIniSettingsChanged(object b, System.EventArgs c) {
             try {
                 this.PostMessage(new EventNotifications.SourceNotificationMessage(b, c, EventCodes.EventCode.TakeOutMadeEvent));
             }
@@ -146,7 +146,7 @@ namespace PanelEvents {
             }
         }
         
-        private void OnEntityChanged(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs c) {
+        private void RelayResetCounter(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs c) {
             try {
                 this.PostMessage(new EventNotifications.SourceNotificationMessage(b, c, EventCodes.EventCode.EntityChangedEvent));
             }
@@ -164,7 +164,7 @@ namespace PanelEvents {
             }
         }
         
-        private void OnEntityUpdated(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs c) {
+        private void RelaySnapshotAdded(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs c) {
             try {
                 this.PostMessage(new EventNotifications.SourceNotificationMessage(b, c, EventCodes.EventCode.EntityUpdatedEvent));
             }
@@ -173,7 +173,7 @@ namespace PanelEvents {
             }
         }
         
-        private void OnSignalRaised(object b, System.EventArgs c) {
+        private void RelayHikVisionCommand(object b, System.EventArgs c) {
             try {
                 this.PostMessage(new EventNotifications.SourceNotificationMessage(b, c, EventCodes.EventCode.CursorStateChanged));
             }
@@ -182,7 +182,7 @@ namespace PanelEvents {
             }
         }
         
-        private void OnEntityRemoved(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs c) {
+        private void RelayDahuaRecording(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.EntityEventArgs c) {
             try {
                 this.PostMessage(new EventNotifications.SourceNotificationMessage(b, c, EventCodes.EventCode.EntityRemovedEvent));
             }
@@ -191,7 +191,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnSignalDispatched(object b, System.EventArgs c)
+        private void RelayDahuaCommand(object b, System.EventArgs c)
         {
             try
             {
@@ -208,7 +208,7 @@ namespace PanelEvents {
         /// SourceNotificationMessage with an EventCode; the dispatcher keys on the message type, so
         /// keep each event on the family it already uses.
         /// </summary>
-        private void OnFirstStatusRaised(object b, System.EventArgs c){
+        private void OnVitraxServerConnected(object b, System.EventArgs c){
             try {
                 this.PostMessage(new Notifications.NotificationMessage(b, c, StatusCodes.GenericEventKind.CloseDrawerStartedEvent));
             }
@@ -217,7 +217,7 @@ namespace PanelEvents {
             }
         }
         
-        private void OnSecondStatusRaised(object b, System.EventArgs c) {
+        private void OnVitraxServerDisconnected(object b, System.EventArgs c) {
             try {
                 this.PostMessage(new Notifications.NotificationMessage(b, c, StatusCodes.GenericEventKind.CloseDrawerCompletedEvent));
             }
@@ -239,7 +239,7 @@ namespace PanelEvents {
             }
         }
         
-        private void OnThirdStatusRaised(object b, System.EventArgs c)
+        private void OnVitraxConnectionFailed(object b, System.EventArgs c)
         {
             try
             {
@@ -264,7 +264,7 @@ namespace PanelEvents {
         /// Device, port, camera and search events are posted as DatabaseActionMessage with a
         /// DatabaseActionKind, a third message family separate from the two above.
         /// </summary>
-        private void OnDeviceEventNineRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnPanelInformationReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -303,7 +303,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventOneRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnAutomationConfigurationReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -315,7 +315,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventTwoRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnAutomationKeyOptionReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -327,7 +327,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventThreeRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnEnrollingReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -339,7 +339,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventFiveRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnGlobalCommunicationSettingsReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -351,7 +351,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventSixRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnGprsSettingsReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -363,7 +363,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventSevenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnInstallerCodeReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -375,7 +375,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventEightRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnMessagesConfigurationReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -387,7 +387,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventSixteenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnZoneInformationReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -399,7 +399,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventNineteenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnSecurityConfigurationReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -411,7 +411,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventEighteenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnCommunicationNumbersAndCodesReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -423,7 +423,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventThirteenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnSystemStatusReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -435,7 +435,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventTenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnRssiReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -449,7 +449,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventFifteenRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnWrongDateReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {
@@ -461,7 +461,7 @@ namespace PanelEvents {
             }
         }
 
-        private void OnDeviceEventFourRaised(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
+        private void OnEraseEndedReceived(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.HLXDeviceEventArgs c)
         {
             try
             {

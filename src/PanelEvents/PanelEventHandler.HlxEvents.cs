@@ -364,7 +364,7 @@ namespace PanelEvents
         /// carries the sender, the args and a fixed event code, and only that code differs between
         /// them.
         /// </summary>
-        void OnEntityEventKind0(object b, EntityEventArgs c)
+        void RelayPanelManualOperation(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_1EntityInserted)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70576), CryptoHelper.LookupString(70620)); }
@@ -377,32 +377,32 @@ namespace PanelEvents
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_1HASPStatusChanged)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70756), CryptoHelper.LookupString(70620)); }
         }
-        void OnEntityEventKind1(object b, EntityEventArgs c)
+        void RelayPanelTest(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_1EntityUpdated)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70788), CryptoHelper.LookupString(70620)); }
         }
-        void OnEntityEventKind2(object b, EntityEventArgs c)
+        void RelaySearchExtensionManual(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_1EntityDeleted)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70816), CryptoHelper.LookupString(70620)); }
         }
-        void OnEntityEventKind3(object b, EntityEventArgs c)
+        void RelayStartedFindPanel(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_1EntityRestored)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70888), CryptoHelper.LookupString(70620)); }
         }
-        void OnEntityEventKind4(object b, EntityEventArgs c)
+        void RelayStoppedFindPanel(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_2EntityInserted)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70930), CryptoHelper.LookupString(70620)); }
         }
-        void OnEntityEventKind5(object b, EntityEventArgs c)
+        void RelayDoorsUpdated(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_2EntityUpdated)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(70972), CryptoHelper.LookupString(70620)); }
         }
-        void OnEntityEventKind6(object b, EntityEventArgs c)
+        void RelayInputsUpdated(object b, EntityEventArgs c)
         {
             try { PostMessage(new SourceNotificationMessage(b, c, EventCode.VitraxServer_2EntityDeleted)); }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex, true, CryptoHelper.LookupString(71006), CryptoHelper.LookupString(70620)); }

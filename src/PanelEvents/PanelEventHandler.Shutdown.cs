@@ -23,78 +23,78 @@ namespace PanelEvents
 			// does nothing and the handler keeps firing.
 			ServerDatabase.Instance.ServerStatusChanged -= OnServerStatusChanged2;
 			ServerDatabase.Instance.WatchdogMessage -= OnWatchdogMessageReceived;
-			ServerDatabase.Instance.PanelManualOperat -= OnEntityEventKind0;
-			ServerDatabase.Instance.PanelTest -= OnEntityEventKind1;
-			ServerDatabase.Instance._evSearchExtnsionManual -= OnEntityEventKind2;
-			ServerDatabase.Instance.StartedFindPanel -= OnEntityEventKind3;
-			ServerDatabase.Instance.StoppedFindPanel -= OnEntityEventKind4;
+			ServerDatabase.Instance.PanelManualOperat -= RelayPanelManualOperation;
+			ServerDatabase.Instance.PanelTest -= RelayPanelTest;
+			ServerDatabase.Instance._evSearchExtnsionManual -= RelaySearchExtensionManual;
+			ServerDatabase.Instance.StartedFindPanel -= RelayStartedFindPanel;
+			ServerDatabase.Instance.StoppedFindPanel -= RelayStoppedFindPanel;
 
-			ServerDatabase.Instance.DoorsUpdated -= OnEntityEventKind5;
-			ServerDatabase.Instance.InputsUpdated -= OnEntityEventKind6;
-			ServerDatabase.Instance.ReadersUpdated -= RelayEntityEvent7;
-			ServerDatabase.Instance.OutputsUpdated -= RelayEntityEvent8;
-			ServerDatabase.Instance.CamerasUpdated -= RelayEntityEvent9;
+			ServerDatabase.Instance.DoorsUpdated -= RelayDoorsUpdated;
+			ServerDatabase.Instance.InputsUpdated -= RelayInputsUpdated;
+			ServerDatabase.Instance.ReadersUpdated -= RelayReadersUpdated;
+			ServerDatabase.Instance.OutputsUpdated -= RelayOutputsUpdated;
+			ServerDatabase.Instance.CamerasUpdated -= RelayCamerasUpdated;
 
-			ServerDatabase.Instance.DownloadInserted -= RelayEntityEvent10;
-			ServerDatabase.Instance.RequestUserStatus -= RelayEntityEvent11;
+			ServerDatabase.Instance.DownloadInserted -= RelayDownloadInserted;
+			ServerDatabase.Instance.RequestUserStatus -= RelayRequestUserStatus;
 
-			ServerDatabase.Instance.UpdateTimeDate -= RelayTimeUpdate12;
-			ServerDatabase.Instance.RequestTimeDate -= RelayEntityEvent13;
+			ServerDatabase.Instance.UpdateTimeDate -= RelayUpdateTimeDate;
+			ServerDatabase.Instance.RequestTimeDate -= RelayRequestTimeDate;
 
-			ServerDatabase.Instance.MassManualOperation -= RelayEntityEvent14;
+			ServerDatabase.Instance.MassManualOperation -= RelayMassManualOperation;
 
-			ServerDatabase.Instance.FirmwareUpdate -= RelayFirmwareUpdate15;
-			ServerDatabase.Instance.Backup -= RelayBackup16;
-			ServerDatabase.Instance.Import -= RelayImport17;
-			ServerDatabase.Instance.ImportOld -= RelayBackup35;
-			ServerDatabase.Instance.ImportEarlier -= RelayBackup36;
-			ServerDatabase.Instance.Clear -= RelayEntityEvent18;
-			ServerDatabase.Instance.ClearEvents -= RelayClearEvents24;
-			ServerDatabase.Instance.Restart -= RelayGenericEvent19;
-			ServerDatabase.Instance.Shrink -= RelayGenericEvent20;
-			ServerDatabase.Instance.CopyDB -= RelayCopyDb22;
-			ServerDatabase.Instance.BackupUpdated -= RelayEntityEvent23;
+			ServerDatabase.Instance.FirmwareUpdate -= RelayFirmwareUpdate;
+			ServerDatabase.Instance.Backup -= RelayBackup;
+			ServerDatabase.Instance.Import -= RelayImport;
+			ServerDatabase.Instance.ImportOld -= RelayImportOld;
+			ServerDatabase.Instance.ImportEarlier -= RelayImportEarlier;
+			ServerDatabase.Instance.Clear -= RelayClear;
+			ServerDatabase.Instance.ClearEvents -= RelayClearEvents;
+			ServerDatabase.Instance.Restart -= RelayRestart;
+			ServerDatabase.Instance.Shrink -= RelayShrink;
+			ServerDatabase.Instance.CopyDB -= RelayCopyDb;
+			ServerDatabase.Instance.BackupUpdated -= RelayBackupUpdated;
 
-			ServerDatabase.Instance.ModemInitialize -= RelayEntityEvent25;
-			ServerDatabase.Instance.ModemConnect -= RelayEntityEvent26;
-			ServerDatabase.Instance.ModemDisconnect -= RelayEntityEvent27;
+			ServerDatabase.Instance.ModemInitialize -= RelayModemInitialize;
+			ServerDatabase.Instance.ModemConnect -= RelayModemConnect;
+			ServerDatabase.Instance.ModemDisconnect -= RelayModemDisconnect;
 
-			ServerDatabase.Instance.AlarmUpdated -= RelayEntityEvent29;
-			ServerDatabase.Instance.AntipassUpdated -= RelayEntityEvent30;
+			ServerDatabase.Instance.AlarmUpdated -= RelayAlarmUpdated;
+			ServerDatabase.Instance.AntipassUpdated -= RelayAntipassUpdated;
 
-			ServerDatabase.Instance.VitraxServerDeleted -= RelayEntityEvent32;
-			ServerDatabase.Instance.VitraxServerInserted -= RelayEntityEvent31;
-			ServerDatabase.Instance.VitraxServerUpdated -= RelayEntityEvent33;
+			ServerDatabase.Instance.VitraxServerDeleted -= RelayVitraxServerDeleted;
+			ServerDatabase.Instance.VitraxServerInserted -= RelayVitraxServerInserted;
+			ServerDatabase.Instance.VitraxServerUpdated -= RelayVitraxServerUpdated;
 
-			ServerDatabase.Instance.EntitiesChanged -= RelayEntitiesChanged34;
-			ServerDatabase.Instance.EventInserted -= RelayEntityEvent37;
+			ServerDatabase.Instance.EntitiesChanged -= RelayEntitiesChanged;
+			ServerDatabase.Instance.EventInserted -= RelayEventInserted;
 			ServerDatabase.Instance.RecordStatus -= OnRecordStatusChanged;
 
-			ServerDatabase.Instance.LanguageChanged -= RelayGenericEvent39;
-			ServerDatabase.Instance.MessageInserted -= RelaySystemEvent40;
-			ServerDatabase.Instance.LinkChanged -= RelayLinkChanged41;
-			ServerDatabase.Instance.FullUploadInitialized -= RelayFullUpload42;
+			ServerDatabase.Instance.LanguageChanged -= RelayLanguageChanged;
+			ServerDatabase.Instance.MessageInserted -= RelayMessageInserted;
+			ServerDatabase.Instance.LinkChanged -= RelayLinkChanged;
+			ServerDatabase.Instance.FullUploadInitialized -= RelayFullUploadInitialized;
 
-			ServerDatabase.Instance.HlxRequest -= RelayHlxRequest43;
+			ServerDatabase.Instance.HlxRequest -= RelayHlxRequest;
 			ServerDatabase.Instance.HlxUpdate -= OnHlxUpdateReceived;
 			ServerDatabase.Instance.StartSearchHlx -= OnDeviceIdReceived;
 			ServerDatabase.Instance.StartReceiveEventsHlx -= OnDeviceIdAcknowledged;
 			ServerDatabase.Instance.StartFirmwareUpgradeHlx -= OnFirmwareUpgradeReported;
 			ServerDatabase.Instance.HlxSystemStatusUpdate -= OnSystemStatusReported;
 			ServerDatabase.Instance.HlxCommand -= OnCommandReceived;
-			ServerDatabase.Instance.IniSettingsChanged -= OnNotificationRaised;
+			ServerDatabase.Instance.IniSettingsChanged -= RelayIniSettingsChanged;
 			ServerDatabase.Instance.HlxRemotePCActivation -= DB_HlxRemotePCActivation;
-			ServerDatabase.Instance.ResetCounter -= OnEntityChanged;
-			ServerDatabase.Instance.SnapshotAdded -= OnEntityUpdated;
+			ServerDatabase.Instance.ResetCounter -= RelayResetCounter;
+			ServerDatabase.Instance.SnapshotAdded -= RelaySnapshotAdded;
 			ServerDatabase.Instance.HlxRestoreDefaultSettings -= OnDefaultSettingsRestored;
-			ServerDatabase.Instance.HikVisionRecording -= RelayEntityEvent56;
-			ServerDatabase.Instance.DoRestartSyncronization -= RelayGenericEvent58;
+			ServerDatabase.Instance.HikVisionRecording -= RelayHikVisionRecording;
+			ServerDatabase.Instance.DoRestartSyncronization -= RelayRestartSynchronization;
 			// These two events belong to the DahuaCamera object reached through the database, not
 			// to the database itself.
-			ServerDatabase.Instance.DahuaCamera.DahuaCommand -= OnSignalDispatched;
-			ServerDatabase.Instance.DahuaCamera.DahuaRecording -= OnEntityRemoved;
+			ServerDatabase.Instance.DahuaCamera.DahuaCommand -= RelayDahuaCommand;
+			ServerDatabase.Instance.DahuaCamera.DahuaRecording -= RelayDahuaRecording;
 			ServerDatabase.Instance.DebugCommand -= OnDebugCommandReceived;
-			ServerDatabase.Instance.DatabaseDisconnected -= RelayGenericEvent64;
+			ServerDatabase.Instance.DatabaseDisconnected -= RelayDatabaseDisconnected;
 		}
 
 		private void BeginShutdown()
@@ -128,7 +128,7 @@ namespace PanelEvents
 						{
 							// Detach the status handler before stopping, so the stop itself raises
 							// nothing back into this handler.
-							timeKeeper.StatusChanged -= RelayTkStatusChanged57;
+							timeKeeper.StatusChanged -= RelayTimeKeeperStatusChanged;
 							// stop timekeeper
 							if (timeKeeper.IsRunning)
 							{

@@ -239,7 +239,7 @@ namespace PanelEvents
 					{
 						this.timeKeeper = new TimeKeeperSync();
 					}
-					this.timeKeeper.StatusChanged += this.RelayTkStatusChanged57;
+					this.timeKeeper.StatusChanged += this.RelayTimeKeeperStatusChanged;
 					// The Started status is announced even if the database did not start; only the
 					// database-dependent steps above are skipped.
 					this.OnServerStatusChanged(this, new ServerStatusChangedEventArgs(eServerStatus.Started));
@@ -286,67 +286,67 @@ namespace PanelEvents
 			{
 				// Handlers are added with += and never checked first, so a second call would
 				// attach each one twice and every event would be handled twice.
-				ServerDatabase.Instance.PanelManualOperat += this.OnEntityEventKind0;
-				ServerDatabase.Instance.PanelTest += this.OnEntityEventKind1;
-				ServerDatabase.Instance._evSearchExtnsionManual += this.OnEntityEventKind2;
-				ServerDatabase.Instance.StartedFindPanel += this.OnEntityEventKind3;
-				ServerDatabase.Instance.StoppedFindPanel += this.OnEntityEventKind4;
-				ServerDatabase.Instance.DoorsUpdated += this.OnEntityEventKind5;
-				ServerDatabase.Instance.InputsUpdated += this.OnEntityEventKind6;
-				ServerDatabase.Instance.ReadersUpdated += this.RelayEntityEvent7;
-				ServerDatabase.Instance.OutputsUpdated += this.RelayEntityEvent8;
-				ServerDatabase.Instance.CamerasUpdated += this.RelayEntityEvent9;
-				ServerDatabase.Instance.DownloadInserted += this.RelayEntityEvent10;
-				ServerDatabase.Instance.RequestUserStatus += this.RelayEntityEvent11;
-				ServerDatabase.Instance.UpdateTimeDate += this.RelayTimeUpdate12;
-				ServerDatabase.Instance.RequestTimeDate += this.RelayEntityEvent13;
-				ServerDatabase.Instance.MassManualOperation += this.RelayEntityEvent14;
-				ServerDatabase.Instance.FirmwareUpdate += this.RelayFirmwareUpdate15;
-				ServerDatabase.Instance.Backup += this.RelayBackup16;
-				ServerDatabase.Instance.Import += this.RelayImport17;
-				ServerDatabase.Instance.ImportOld += this.RelayBackup35;
-				ServerDatabase.Instance.ImportEarlier += this.RelayBackup36;
-				ServerDatabase.Instance.Clear += this.RelayEntityEvent18;
-				ServerDatabase.Instance.ClearEvents += this.RelayClearEvents24;
-				ServerDatabase.Instance.Restart += this.RelayGenericEvent19;
-				ServerDatabase.Instance.Shrink += this.RelayGenericEvent20;
-				ServerDatabase.Instance.CopyDB += this.RelayCopyDb22;
-				ServerDatabase.Instance.BackupUpdated += this.RelayEntityEvent23;
-				ServerDatabase.Instance.ModemInitialize += this.RelayEntityEvent25;
-				ServerDatabase.Instance.ModemConnect += this.RelayEntityEvent26;
-				ServerDatabase.Instance.ModemDisconnect += this.RelayEntityEvent27;
-				ServerDatabase.Instance.AlarmUpdated += this.RelayEntityEvent29;
-				ServerDatabase.Instance.AntipassUpdated += this.RelayEntityEvent30;
-				ServerDatabase.Instance.VitraxServerDeleted += this.RelayEntityEvent32;
-				ServerDatabase.Instance.VitraxServerInserted += this.RelayEntityEvent31;
-				ServerDatabase.Instance.VitraxServerUpdated += this.RelayEntityEvent33;
-				ServerDatabase.Instance.EntitiesChanged += this.RelayEntitiesChanged34;
-				ServerDatabase.Instance.EventInserted += this.RelayEntityEvent37;
+				ServerDatabase.Instance.PanelManualOperat += this.RelayPanelManualOperation;
+				ServerDatabase.Instance.PanelTest += this.RelayPanelTest;
+				ServerDatabase.Instance._evSearchExtnsionManual += this.RelaySearchExtensionManual;
+				ServerDatabase.Instance.StartedFindPanel += this.RelayStartedFindPanel;
+				ServerDatabase.Instance.StoppedFindPanel += this.RelayStoppedFindPanel;
+				ServerDatabase.Instance.DoorsUpdated += this.RelayDoorsUpdated;
+				ServerDatabase.Instance.InputsUpdated += this.RelayInputsUpdated;
+				ServerDatabase.Instance.ReadersUpdated += this.RelayReadersUpdated;
+				ServerDatabase.Instance.OutputsUpdated += this.RelayOutputsUpdated;
+				ServerDatabase.Instance.CamerasUpdated += this.RelayCamerasUpdated;
+				ServerDatabase.Instance.DownloadInserted += this.RelayDownloadInserted;
+				ServerDatabase.Instance.RequestUserStatus += this.RelayRequestUserStatus;
+				ServerDatabase.Instance.UpdateTimeDate += this.RelayUpdateTimeDate;
+				ServerDatabase.Instance.RequestTimeDate += this.RelayRequestTimeDate;
+				ServerDatabase.Instance.MassManualOperation += this.RelayMassManualOperation;
+				ServerDatabase.Instance.FirmwareUpdate += this.RelayFirmwareUpdate;
+				ServerDatabase.Instance.Backup += this.RelayBackup;
+				ServerDatabase.Instance.Import += this.RelayImport;
+				ServerDatabase.Instance.ImportOld += this.RelayImportOld;
+				ServerDatabase.Instance.ImportEarlier += this.RelayImportEarlier;
+				ServerDatabase.Instance.Clear += this.RelayClear;
+				ServerDatabase.Instance.ClearEvents += this.RelayClearEvents;
+				ServerDatabase.Instance.Restart += this.RelayRestart;
+				ServerDatabase.Instance.Shrink += this.RelayShrink;
+				ServerDatabase.Instance.CopyDB += this.RelayCopyDb;
+				ServerDatabase.Instance.BackupUpdated += this.RelayBackupUpdated;
+				ServerDatabase.Instance.ModemInitialize += this.RelayModemInitialize;
+				ServerDatabase.Instance.ModemConnect += this.RelayModemConnect;
+				ServerDatabase.Instance.ModemDisconnect += this.RelayModemDisconnect;
+				ServerDatabase.Instance.AlarmUpdated += this.RelayAlarmUpdated;
+				ServerDatabase.Instance.AntipassUpdated += this.RelayAntipassUpdated;
+				ServerDatabase.Instance.VitraxServerDeleted += this.RelayVitraxServerDeleted;
+				ServerDatabase.Instance.VitraxServerInserted += this.RelayVitraxServerInserted;
+				ServerDatabase.Instance.VitraxServerUpdated += this.RelayVitraxServerUpdated;
+				ServerDatabase.Instance.EntitiesChanged += this.RelayEntitiesChanged;
+				ServerDatabase.Instance.EventInserted += this.RelayEventInserted;
 				ServerDatabase.Instance.RecordStatus += this.OnRecordStatusChanged;
-				ServerDatabase.Instance.LanguageChanged += this.RelayGenericEvent39;
-				ServerDatabase.Instance.MessageInserted += this.RelaySystemEvent40;
-				ServerDatabase.Instance.LinkChanged += this.RelayLinkChanged41;
-				ServerDatabase.Instance.FullUploadInitialized += this.RelayFullUpload42;
-				ServerDatabase.Instance.HlxRequest += this.RelayHlxRequest43;
+				ServerDatabase.Instance.LanguageChanged += this.RelayLanguageChanged;
+				ServerDatabase.Instance.MessageInserted += this.RelayMessageInserted;
+				ServerDatabase.Instance.LinkChanged += this.RelayLinkChanged;
+				ServerDatabase.Instance.FullUploadInitialized += this.RelayFullUploadInitialized;
+				ServerDatabase.Instance.HlxRequest += this.RelayHlxRequest;
 				ServerDatabase.Instance.HlxUpdate += this.OnHlxUpdateReceived;
 				ServerDatabase.Instance.StartSearchHlx += this.OnDeviceIdReceived;
 				ServerDatabase.Instance.StartReceiveEventsHlx += this.OnDeviceIdAcknowledged;
 				ServerDatabase.Instance.StartFirmwareUpgradeHlx += this.OnFirmwareUpgradeReported;
 				ServerDatabase.Instance.HlxSystemStatusUpdate += this.OnSystemStatusReported;
 				ServerDatabase.Instance.HlxCommand += this.OnCommandReceived;
-				ServerDatabase.Instance.IniSettingsChanged += this.OnNotificationRaised;
+				ServerDatabase.Instance.IniSettingsChanged += this.RelayIniSettingsChanged;
 				ServerDatabase.Instance.HlxRemotePCActivation += this.OnRemotePcActivation;
-				ServerDatabase.Instance.ResetCounter += this.OnEntityChanged;
-				ServerDatabase.Instance.SnapshotAdded += this.OnEntityUpdated;
+				ServerDatabase.Instance.ResetCounter += this.RelayResetCounter;
+				ServerDatabase.Instance.SnapshotAdded += this.RelaySnapshotAdded;
 				ServerDatabase.Instance.HlxRestoreDefaultSettings += this.OnDefaultSettingsRestored;
-				ServerDatabase.Instance.HikVisionRecording += this.RelayEntityEvent56;
-				ServerDatabase.Instance.DoRestartSyncronization += this.RelayGenericEvent58;
-				ServerDatabase.Instance.HikVisionCommand += this.OnSignalRaised;
+				ServerDatabase.Instance.HikVisionRecording += this.RelayHikVisionRecording;
+				ServerDatabase.Instance.DoRestartSyncronization += this.RelayRestartSynchronization;
+				ServerDatabase.Instance.HikVisionCommand += this.RelayHikVisionCommand;
 				ServerDatabase.Instance.GetIsHikVisionRecording += this.IsHikVisionRecording;
-				ServerDatabase.Instance.DahuaCamera.DahuaCommand += this.OnSignalDispatched;
-				ServerDatabase.Instance.DahuaCamera.DahuaRecording += this.OnEntityRemoved;
+				ServerDatabase.Instance.DahuaCamera.DahuaCommand += this.RelayDahuaCommand;
+				ServerDatabase.Instance.DahuaCamera.DahuaRecording += this.RelayDahuaRecording;
 				ServerDatabase.Instance.DebugCommand += this.OnDebugCommandReceived;
-				ServerDatabase.Instance.DatabaseDisconnected += this.RelayGenericEvent64;
+				ServerDatabase.Instance.DatabaseDisconnected += this.RelayDatabaseDisconnected;
 			}
 		}
 	}

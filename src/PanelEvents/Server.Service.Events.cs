@@ -254,7 +254,7 @@ namespace PanelEvents
                     manOpReq};
                  EntityEventArgs eea = new EntityEventArgs(arrInfoReq, eventInfo.IdPanel);
                
-                this.OnEntityEventKind0(this, eea);
+                this.RelayPanelManualOperation(this, eea);
 
                 if (downloadEmployee)
                 {
