@@ -127,7 +127,7 @@ namespace PanelEvents
                         // The lock keeps two syncs from working on the same unknown cameras at
                         // once. The check inside AddHikVisionCamera also skips any ID that is
                         // already in the dictionary.
-                        lock (APeebSOKxS)
+                        lock (hikVisionLock)
                         {
                             // Take caps how many cameras are added in this pass at the licensed
                             // channel count. Cameras already loaded are not counted against it, so

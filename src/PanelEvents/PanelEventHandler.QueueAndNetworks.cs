@@ -131,7 +131,7 @@ namespace PanelEvents
 
                 // The count and the keys are read again under the lock. Any change made between
                 // the licence check above and this point is then reflected in the number removed.
-                lock (APeebSOKxS)
+                lock (hikVisionLock)
                 {
                     var maxChannel = Intellilock.Get_License_Detailed().iHikvisionChannels;
                     var amountToRemove = hikVisionCameras.Count - maxChannel;

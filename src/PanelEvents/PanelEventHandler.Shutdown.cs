@@ -191,7 +191,7 @@ namespace PanelEvents
 
 							vitraxServers.Clear();
 
-							lock (APeebSOKxS)
+							lock (hikVisionLock)
 							{
 								// The keys are copied into an array first because
 								// RemoveHikVisionCamera may take entries out of the dictionary,
