@@ -82,7 +82,7 @@ namespace Resources
             { 656, false },       // PanelEventHandler.HlxEvents.cs, OnHlxLinkedMessageFinished: returns at once when true
             { 660, false },       // PanelEventHandler.HlxEvents.cs, OnHlxEventsReceived: returns at once when true
             { 664, false },       // PanelEventHandler.HlxEvents.cs, OnHlxWrongTypeDetected: returns at once when true
-            { 668, false },       // PanelEventHandler.HlxEventRelays.cs, OnServerStatusChanged2: returns at once when true
+            { 668, false },       // PanelEventHandler.HlxEventRelays.cs, OnDbStatusChanged: returns at once when true
             { 672, true },        // PanelEventHandler.EventActions.cs, OnPanelOnline: runs its body only when true
             { 676, false },       // PanelEventHandler.EventActions.cs, HandleSdCardEvent: runs its body only when false
             { 680, false },       // PanelEventHandler.EventActions.cs, ProcessPanelEventState: runs its body only when false

@@ -94,7 +94,7 @@ namespace PanelEvents {
         /// Server status changes skip all handling when IsEnabled(668) is true, so neither the
         /// queued nor the direct route runs and nothing is logged for that event.
         /// </summary>
-        private void OnServerStatusChanged2(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.ServerStatusChangedEventArgs c) {
+        private void OnDbStatusChanged(object b, global::Brarenix.Musketeer.Shared.BrarenixSystemEventArgs.ServerStatusChangedEventArgs c) {
             if (Resources.CryptoHelper.IsEnabled(668)) {
                 return;
             }

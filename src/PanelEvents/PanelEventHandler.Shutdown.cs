@@ -21,7 +21,7 @@ namespace PanelEvents
 				return;
 			// Each handler must be removed with the same method it was added with, or the removal
 			// does nothing and the handler keeps firing.
-			ServerDatabase.Instance.ServerStatusChanged -= OnServerStatusChanged2;
+			ServerDatabase.Instance.ServerStatusChanged -= OnDbStatusChanged;
 			ServerDatabase.Instance.WatchdogMessage -= OnWatchdogMessageReceived;
 			ServerDatabase.Instance.PanelManualOperat -= RelayPanelManualOperation;
 			ServerDatabase.Instance.PanelTest -= RelayPanelTest;

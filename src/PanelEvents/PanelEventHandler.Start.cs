@@ -100,7 +100,7 @@ namespace PanelEvents
 					ServerDatabase.Instance.InitDBInterfaces();
 					ServerDatabase.Instance.RegisterDBEvents();
 					this.InitializeCollections();
-					ServerDatabase.Instance.DBStatusChanged += this.OnServerStatusChanged2;
+					ServerDatabase.Instance.DBStatusChanged += this.OnDbStatusChanged;
 					ServerDatabase.Instance.WatchdogMessage += this.OnWatchdogMessageReceived;
 					// The status timer starts before TimeKeeperSync exists; its handler must not
 					// rely on timeKeeper.
