@@ -7,7 +7,6 @@ using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Shared.RILShared;
 using ACLib;
 using AccessControlNetworks;
-using Ac825Panels2;
 using Network;
 using PanelEvents;
 using Resources;
@@ -241,7 +240,7 @@ namespace Ac825Panels
             }
         }
 
-        private void CancelPendingTasks() => PollLoop(GetCancellationSource().Token);
+        private void RunPollLoop() => PollLoop(GetCancellationSource().Token);
 
         private Ac825NetworkInfo GetNetworkInfo2() => (Ac825NetworkInfo)Info;
 

@@ -55,7 +55,7 @@ namespace PanelProtocol
 
                                         var cardIds = grp.Select(d => d.ID).ToArray();
 
-                                        var cards = ServerDatabase.Instance.MwnIaqtsoS(cardIds, grp.Key);
+                                        var cards = ServerDatabase.Instance.GetCardsByPanelDownloadIds(cardIds, grp.Key);
 
                                         foreach (var crdIds in cards)
                                         {
@@ -110,7 +110,7 @@ namespace PanelProtocol
 
                                         var empIds = grp.Select(d => d.ID).ToArray();
 
-                                        var emps = ServerDatabase.Instance.uS3IuPaJIJ(empIds, grp.Key);
+                                        var emps = ServerDatabase.Instance.GetEmployeesByPanelDownloadIds(empIds, grp.Key);
 
                                         foreach (var emp in emps)
                                         {
@@ -376,10 +376,10 @@ namespace PanelProtocol
                     }
                 case AC215Commands.CMD_GET_MEMORY:
                     {
-                        // For a memory request the 40 s timeout applies only when qjsJNeypra()
+                        // For a memory request the 40 s timeout applies only when GetAfterFirmwareUpgrade()
                         // returns true on the firmware request; otherwise the standard timeout is
                         // used.
-                        return ((dAMM9pPoe6IJIAmNkkx.FirmwareRequestMessage)message).qjsJNeypra() ? 40000 : REQUEST_TIMEOUT;
+                        return ((dAMM9pPoe6IJIAmNkkx.FirmwareRequestMessage)message).GetAfterFirmwareUpgrade() ? 40000 : REQUEST_TIMEOUT;
                     }
                 default:
                     {
@@ -422,11 +422,11 @@ namespace PanelProtocol
         }
 
         /// <summary>
-        /// Stop  certain object operation
+        /// Runs the polling loop with the token of the cancellation source
         /// </summary>
-        private void CancelPolling()
+        private void RunPollLoop()
         {
-            Y37i7OSHl8(RQobe1c157().Token);
+            PollLoop(GetCancellationSource().Token);
         }
         #endregion
     }

@@ -37,7 +37,7 @@ namespace PanelEvents
 				}
 			}
 		}
-		private void UpdateInputStatuses(Ac825Panels2.Ac825PanelController controller, byte[] status)
+		private void UpdateInputStatuses(Ac825Panels.Ac825PanelController controller, byte[] status)
 		{
 			if (Resources.CryptoHelper.IsEnabled(732))
 			{
@@ -92,7 +92,7 @@ namespace PanelEvents
 				}
 			}
 		}
-		private void UpdateDoorAndOutputStatuses(Ac825Panels2.Ac825PanelController controller, IList<byte> status)
+		private void UpdateDoorAndOutputStatuses(Ac825Panels.Ac825PanelController controller, IList<byte> status)
 		{
 			if (Resources.CryptoHelper.IsEnabled(736))
 			{
@@ -148,7 +148,7 @@ namespace PanelEvents
 				RILCommonDebug.ErrorLog(ex,true, Resources.CryptoHelper.LookupString(77404), Resources.CryptoHelper.LookupString(75318), 1595);
 			}
 		}
-		private void UpdateReaderStatuses(Ac825Panels2.Ac825PanelController controller, byte[] status)
+		private void UpdateReaderStatuses(Ac825Panels.Ac825PanelController controller, byte[] status)
 		{
 			if (Resources.CryptoHelper.IsEnabled(740))
 			{
@@ -196,7 +196,7 @@ namespace PanelEvents
 					{
 						// Close sends operation 3 and pulse sends 2. Any other operation sends
 						// nothing but still records the alarm message below.
-						P2UeaDawnd.SendManualOperations(outputs,link.dtTime, 3);
+						networkEventHandler.SendManualOperations(outputs,link.dtTime, 3);
 						if (link.bGlobalOutputManualClosed)
 						{
 							link.bGlobalOutputManualClosed = false;
@@ -207,7 +207,7 @@ namespace PanelEvents
 					{
 						if (operation == eOperationLink.eopl_Export_Trouble_Pulse)
 						{
-							P2UeaDawnd.SendManualOperations(outputs,link.dtTime, 2);
+							networkEventHandler.SendManualOperations(outputs,link.dtTime, 2);
 						}
 					}
 					MessageInfo message = new MessageInfo(Strings.strFireInputAlarm, Strings.GetEngByName(Resources.CryptoHelper.LookupString(77622)), panel.BaseInfo.ID, true, Strings.strOpen_all_Outputs_of_selected_Output_group, Strings.GetEngByName(Resources.CryptoHelper.LookupString(77660)), Resources.CryptoHelper.LookupString(61470), ServerRoot.CompanySolution.tSoftwareName);
@@ -279,7 +279,7 @@ namespace PanelEvents
 					if (command != 0)
 					{
 						IEnumerable<InOutPanelInfo> outputs = ServerDatabase.Instance.GetOutputPanelByGroup(link.wDestination);
-						P2UeaDawnd.SendManualOperations(outputs,time, command);
+						networkEventHandler.SendManualOperations(outputs,time, command);
 					}
 				}
 			}

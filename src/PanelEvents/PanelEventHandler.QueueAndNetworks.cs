@@ -131,7 +131,7 @@ namespace PanelEvents
 
                 // The count and the keys are read again under the lock. Any change made between
                 // the licence check above and this point is then reflected in the number removed.
-                lock (APeebSOKxS)
+                lock (hikVisionLock)
                 {
                     var maxChannel = Intellilock.Get_License_Detailed().iHikvisionChannels;
                     var amountToRemove = hikVisionCameras.Count - maxChannel;
@@ -279,28 +279,28 @@ namespace PanelEvents
             HlxNetwork network = new HlxNetwork(panelInfo);
 
             network.AcknowledgeReceived += new EventHandler<HlxCommandResponseEventArgs>(OnCommandResponseReceived);
-            network.AutomationConfigurationReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventOneRaised);
-            network.AutomationKeyOptionReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventTwoRaised);
-            network.EnrollingReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventThreeRaised);
-            network.EraseEndedReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventFourRaised);
-            network.GlobalCommunicationSettingsReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventFiveRaised);
-            network.GPRSSettingsReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventSixRaised);
-            network.InstallerCodeReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventSevenRaised);
-            network.MessagesConfigurationReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventEightRaised);
-            network.PanelInformationReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventNineRaised);
-            network.RSSIReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventTenRaised);
+            network.AutomationConfigurationReceived += new EventHandler<HLXDeviceEventArgs>(OnAutomationConfigurationReceived);
+            network.AutomationKeyOptionReceived += new EventHandler<HLXDeviceEventArgs>(OnAutomationKeyOptionReceived);
+            network.EnrollingReceived += new EventHandler<HLXDeviceEventArgs>(OnEnrollingReceived);
+            network.EraseEndedReceived += new EventHandler<HLXDeviceEventArgs>(OnEraseEndedReceived);
+            network.GlobalCommunicationSettingsReceived += new EventHandler<HLXDeviceEventArgs>(OnGlobalCommunicationSettingsReceived);
+            network.GPRSSettingsReceived += new EventHandler<HLXDeviceEventArgs>(OnGprsSettingsReceived);
+            network.InstallerCodeReceived += new EventHandler<HLXDeviceEventArgs>(OnInstallerCodeReceived);
+            network.MessagesConfigurationReceived += new EventHandler<HLXDeviceEventArgs>(OnMessagesConfigurationReceived);
+            network.PanelInformationReceived += new EventHandler<HLXDeviceEventArgs>(OnPanelInformationReceived);
+            network.RSSIReceived += new EventHandler<HLXDeviceEventArgs>(OnRssiReceived);
             network.SearchStatusChanged += new EventHandler<HlxSearchStatusEventArgs>(OnSearchStatusReceived);
             network.StatusChanged += new EventHandler<StatusChangedEventArgs>(OnStatusChanged);
-            network.SystemStatusReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventThirteenRaised);
+            network.SystemStatusReceived += new EventHandler<HLXDeviceEventArgs>(OnSystemStatusReceived);
             network.WrongBlockReceived += new EventHandler<HlxWrongNumberEventArgs>(OnWrongNumberDetected);
-            network.WrongDateReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventFifteenRaised);
-            network.ZoneInformationReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventSixteenRaised);
-            network.CommunicationNumbersAndCodesReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventEighteenRaised);
-            network.SecurityConfigurationReceived += new EventHandler<HLXDeviceEventArgs>(OnDeviceEventNineteenRaised);
+            network.WrongDateReceived += new EventHandler<HLXDeviceEventArgs>(OnWrongDateReceived);
+            network.ZoneInformationReceived += new EventHandler<HLXDeviceEventArgs>(OnZoneInformationReceived);
+            network.CommunicationNumbersAndCodesReceived += new EventHandler<HLXDeviceEventArgs>(OnCommunicationNumbersAndCodesReceived);
+            network.SecurityConfigurationReceived += new EventHandler<HLXDeviceEventArgs>(OnSecurityConfigurationReceived);
             network.TimeOutNow += new EventHandler<TimeOutNowEventArgs>(OnTimeOutNow);
             network.LinkedMessageFinished += new EventHandler<HlxLinkedMessageFinishedEventArgs>(OnLinkedMessageFinished);
             network.EventsReceived += new EventHandler<HlxEventsReceivedEventArgs>(OnEventsReceived);
-            network.WrongTypeDetected += new EventHandler<HLXDeviceEventArgs>(OnDeviceEvent);
+            network.WrongTypeDetected += new EventHandler<HLXDeviceEventArgs>(OnWrongTypeDetected);
             network.KeepAliveStatusReceived += new EventHandler<HlxKeepAliveStatusReceivedEventArgs>(OnKeepAliveStatusReceived);
             network.SystemBypassStatusReceived += new EventHandler<HlxSystemBypassStatusReceivedEventArgs>(OnSystemBypassStatusReceived);
 
@@ -345,28 +345,28 @@ namespace PanelEvents
             // This list must match the subscriptions in CreateHlxNetwork one for one. An event
             // that is added there but not here stays attached after removal.
             network.AcknowledgeReceived -= OnCommandResponseReceived;
-            network.AutomationConfigurationReceived -= OnDeviceEventOneRaised;
-            network.AutomationKeyOptionReceived -= OnDeviceEventTwoRaised;
-            network.EnrollingReceived -= OnDeviceEventThreeRaised;
-            network.EraseEndedReceived -= OnDeviceEventFourRaised;
-            network.GlobalCommunicationSettingsReceived -= OnDeviceEventFiveRaised;
-            network.GPRSSettingsReceived -= OnDeviceEventSixRaised;
-            network.InstallerCodeReceived -= OnDeviceEventSevenRaised;
-            network.MessagesConfigurationReceived -= OnDeviceEventEightRaised;
-            network.PanelInformationReceived -= OnDeviceEventNineRaised;
-            network.RSSIReceived -= OnDeviceEventTenRaised;
+            network.AutomationConfigurationReceived -= OnAutomationConfigurationReceived;
+            network.AutomationKeyOptionReceived -= OnAutomationKeyOptionReceived;
+            network.EnrollingReceived -= OnEnrollingReceived;
+            network.EraseEndedReceived -= OnEraseEndedReceived;
+            network.GlobalCommunicationSettingsReceived -= OnGlobalCommunicationSettingsReceived;
+            network.GPRSSettingsReceived -= OnGprsSettingsReceived;
+            network.InstallerCodeReceived -= OnInstallerCodeReceived;
+            network.MessagesConfigurationReceived -= OnMessagesConfigurationReceived;
+            network.PanelInformationReceived -= OnPanelInformationReceived;
+            network.RSSIReceived -= OnRssiReceived;
             network.SearchStatusChanged -= OnSearchStatusReceived;
             network.StatusChanged -= OnStatusChanged;
-            network.SystemStatusReceived -= OnDeviceEventThirteenRaised;
+            network.SystemStatusReceived -= OnSystemStatusReceived;
             network.WrongBlockReceived -= OnWrongNumberDetected;
-            network.WrongDateReceived -= OnDeviceEventFifteenRaised;
-            network.ZoneInformationReceived -= OnDeviceEventSixteenRaised;
-            network.CommunicationNumbersAndCodesReceived -= OnDeviceEventEighteenRaised;
-            network.SecurityConfigurationReceived -= OnDeviceEventNineteenRaised;
+            network.WrongDateReceived -= OnWrongDateReceived;
+            network.ZoneInformationReceived -= OnZoneInformationReceived;
+            network.CommunicationNumbersAndCodesReceived -= OnCommunicationNumbersAndCodesReceived;
+            network.SecurityConfigurationReceived -= OnSecurityConfigurationReceived;
             network.TimeOutNow -= OnTimeOutNow;
             network.LinkedMessageFinished -= OnLinkedMessageFinished;
             network.EventsReceived -= OnEventsReceived;
-            network.WrongTypeDetected -= OnDeviceEvent;
+            network.WrongTypeDetected -= OnWrongTypeDetected;
             network.KeepAliveStatusReceived -= OnKeepAliveStatusReceived;
             network.SystemBypassStatusReceived -= OnSystemBypassStatusReceived;
         }

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Ac825Panels2
+namespace Ac825Panels
 {
     internal sealed class Ac825PanelController : Brarenix.Musketeer.Server.PanelBase<Brarenix.Musketeer.Shared.ACEntities.BasePanelInfo, Brarenix.Musketeer.Shared.ACEntities.Ac825NetworkInfo, Brarenix.Musketeer.Server.Messages.Protocol825.BaseAc825ProtocolMessage>
     {
@@ -284,7 +284,7 @@ namespace Ac825Panels2
                             {
                                 // Firmware start messages go into the upgrade totals and never
                                 // into DownloadsNum.
-                                SetPendingUpgradeCount(GetPendingUpgradeCount() + firmwareStartMessage.YC8u4XqPoX());
+                                SetPendingUpgradeCount(GetPendingUpgradeCount() + firmwareStartMessage.GetTotalMessageCount());
                                 UpgradeMessages += firmwareStartMessage.MessageNumber;
                             }
                             else

@@ -37,7 +37,7 @@ namespace PanelEvents
 						// NetworksManager check are queued, grouped so that each network receives
 						// its whole batch in a single AddMessages call.
 						foreach (IGrouping<int, DownloadInfo> grouping in from info in downloads
-						where info.IdPanel != 0 && NetworksManager.Instance.uLaa5FmeeK(info.IdNetwork)
+						where info.IdPanel != 0 && NetworksManager.Instance.IsNetworkExist(info.IdNetwork)
 						group info by info.IdNetwork)
 						{
 							// Every remaining key passed the NetworksManager check above, and the
@@ -96,11 +96,11 @@ namespace PanelEvents
 					// These three database calls run before InitializeCollections and before the
 					// event hookups that follow, so the handlers only attach once the database
 					// side is prepared.
-					ServerDatabase.Instance.mQchMeWVsY();
-					ServerDatabase.Instance.SFLhqV6aZF();
-					ServerDatabase.Instance.Ms8hY7Y6hO();
+					ServerDatabase.Instance.InitDB();
+					ServerDatabase.Instance.InitDBInterfaces();
+					ServerDatabase.Instance.RegisterDBEvents();
 					this.InitializeCollections();
-					ServerDatabase.Instance.CN6kTq0YMg += this.OnServerStatusChanged2;
+					ServerDatabase.Instance.DBStatusChanged += this.OnDbStatusChanged;
 					ServerDatabase.Instance.WatchdogMessage += this.OnWatchdogMessageReceived;
 					// The status timer starts before TimeKeeperSync exists; its handler must not
 					// rely on timeKeeper.
@@ -139,7 +139,7 @@ namespace PanelEvents
 				// The LPR manager reports back through PostMessage, and its event is tied to
 				// manual panel operations.
 				this.lprManager = new LPR_Manager(this.messageHandler);
-				this.lprManager.BiUNpuid4o += this.RequestPanelManualOperation;
+				this.lprManager.OpenOutput += this.RequestPanelManualOperation;
 				this.hikVisionCameras = new Dictionary<int, HikVisionCameraObject>();
 				this.dahuaCameras = new Dictionary<int, Brarenix.Musketeer.Shared.DahuaCamera.DahuaCameraObject>();
 			}
@@ -174,11 +174,11 @@ namespace PanelEvents
 					ServerDatabase.DbBlocked = false;
 					// A pending restart request reopens the database and clears the request;
 					// otherwise a database that has already started is handed a value from
-					// L0kIMRM79h.
+					// GetRunWithoutDBChecking.
 					bool restartDb = ServerDatabase.RestartDb;
 					if (restartDb)
 					{
-						ServerDatabase.jJNIy5NYS3();
+						ServerDatabase.RenewConnectionStrings();
 						ServerDatabase.RestartDb = false;
 					}
 					else
@@ -186,7 +186,7 @@ namespace PanelEvents
 						bool started = ServerDatabase.Instance.Started;
 						if (started)
 						{
-							ServerDatabase.Instance.xCMhnL9fuk(ServerDatabase.L0kIMRM79h());
+							ServerDatabase.Instance.CheckDBVersion(ServerDatabase.GetRunWithoutDBChecking());
 						}
 					}
 					this.forwardingEnabled = true;
@@ -226,7 +226,7 @@ namespace PanelEvents
 						// reset and polling has started, so the connections they need already
 						// exist.
 						this.SendPendingDownloads();
-						this.backups = ServerDatabase.Instance.rojIh6XjiI();
+						this.backups = ServerDatabase.Instance.GetNextDataBaseActions();
 						this.extraActions = ServerDatabase.Instance.GetExtraActions();
 						this.backupsLoadedAt = DateTime.Now;
 						this.LoadRuntimeData();
@@ -239,7 +239,7 @@ namespace PanelEvents
 					{
 						this.timeKeeper = new TimeKeeperSync();
 					}
-					this.timeKeeper.StatusChanged += this.RelayTkStatusChanged57;
+					this.timeKeeper.StatusChanged += this.RelayTimeKeeperStatusChanged;
 					// The Started status is announced even if the database did not start; only the
 					// database-dependent steps above are skipped.
 					this.OnServerStatusChanged(this, new ServerStatusChangedEventArgs(eServerStatus.Started));
@@ -286,67 +286,67 @@ namespace PanelEvents
 			{
 				// Handlers are added with += and never checked first, so a second call would
 				// attach each one twice and every event would be handled twice.
-				ServerDatabase.Instance.PanelManualOperat += this.OnEntityEventKind0;
-				ServerDatabase.Instance.PanelTest += this.OnEntityEventKind1;
-				ServerDatabase.Instance._evSearchExtnsionManual += this.OnEntityEventKind2;
-				ServerDatabase.Instance.StartedFindPanel += this.OnEntityEventKind3;
-				ServerDatabase.Instance.StoppedFindPanel += this.OnEntityEventKind4;
-				ServerDatabase.Instance.DoorsUpdated += this.OnEntityEventKind5;
-				ServerDatabase.Instance.InputsUpdated += this.OnEntityEventKind6;
-				ServerDatabase.Instance.ReadersUpdated += this.RelayEntityEvent7;
-				ServerDatabase.Instance.OutputsUpdated += this.RelayEntityEvent8;
-				ServerDatabase.Instance.CamerasUpdated += this.RelayEntityEvent9;
-				ServerDatabase.Instance.DownloadInserted += this.RelayEntityEvent10;
-				ServerDatabase.Instance.RequestUserStatus += this.RelayEntityEvent11;
-				ServerDatabase.Instance.UpdateTimeDate += this.RelayTimeUpdate12;
-				ServerDatabase.Instance.RequestTimeDate += this.RelayEntityEvent13;
-				ServerDatabase.Instance.MassManualOperation += this.RelayEntityEvent14;
-				ServerDatabase.Instance.FirmwareUpdate += this.RelayFirmwareUpdate15;
-				ServerDatabase.Instance.Backup += this.RelayBackup16;
-				ServerDatabase.Instance.Import += this.RelayImport17;
-				ServerDatabase.Instance.ImportOld += this.RelayBackup35;
-				ServerDatabase.Instance.ImportEarlier += this.RelayBackup36;
-				ServerDatabase.Instance.Clear += this.RelayEntityEvent18;
-				ServerDatabase.Instance.ClearEvents += this.RelayClearEvents24;
-				ServerDatabase.Instance.Restart += this.RelayGenericEvent19;
-				ServerDatabase.Instance.Shrink += this.RelayGenericEvent20;
-				ServerDatabase.Instance.CopyDB += this.RelayCopyDb22;
-				ServerDatabase.Instance.BackupUpdated += this.RelayEntityEvent23;
-				ServerDatabase.Instance.ModemInitialize += this.RelayEntityEvent25;
-				ServerDatabase.Instance.ModemConnect += this.RelayEntityEvent26;
-				ServerDatabase.Instance.ModemDisconnect += this.RelayEntityEvent27;
-				ServerDatabase.Instance.AlarmUpdated += this.RelayEntityEvent29;
-				ServerDatabase.Instance.AntipassUpdated += this.RelayEntityEvent30;
-				ServerDatabase.Instance.VitraxServerDeleted += this.RelayEntityEvent32;
-				ServerDatabase.Instance.VitraxServerInserted += this.RelayEntityEvent31;
-				ServerDatabase.Instance.VitraxServerUpdated += this.RelayEntityEvent33;
-				ServerDatabase.Instance.EntitiesChanged += this.RelayEntitiesChanged34;
-				ServerDatabase.Instance.EventInserted += this.RelayEntityEvent37;
+				ServerDatabase.Instance.PanelManualOperat += this.RelayPanelManualOperation;
+				ServerDatabase.Instance.PanelTest += this.RelayPanelTest;
+				ServerDatabase.Instance._evSearchExtnsionManual += this.RelaySearchExtensionManual;
+				ServerDatabase.Instance.StartedFindPanel += this.RelayStartedFindPanel;
+				ServerDatabase.Instance.StoppedFindPanel += this.RelayStoppedFindPanel;
+				ServerDatabase.Instance.DoorsUpdated += this.RelayDoorsUpdated;
+				ServerDatabase.Instance.InputsUpdated += this.RelayInputsUpdated;
+				ServerDatabase.Instance.ReadersUpdated += this.RelayReadersUpdated;
+				ServerDatabase.Instance.OutputsUpdated += this.RelayOutputsUpdated;
+				ServerDatabase.Instance.CamerasUpdated += this.RelayCamerasUpdated;
+				ServerDatabase.Instance.DownloadInserted += this.RelayDownloadInserted;
+				ServerDatabase.Instance.RequestUserStatus += this.RelayRequestUserStatus;
+				ServerDatabase.Instance.UpdateTimeDate += this.RelayUpdateTimeDate;
+				ServerDatabase.Instance.RequestTimeDate += this.RelayRequestTimeDate;
+				ServerDatabase.Instance.MassManualOperation += this.RelayMassManualOperation;
+				ServerDatabase.Instance.FirmwareUpdate += this.RelayFirmwareUpdate;
+				ServerDatabase.Instance.Backup += this.RelayBackup;
+				ServerDatabase.Instance.Import += this.RelayImport;
+				ServerDatabase.Instance.ImportOld += this.RelayImportOld;
+				ServerDatabase.Instance.ImportEarlier += this.RelayImportEarlier;
+				ServerDatabase.Instance.Clear += this.RelayClear;
+				ServerDatabase.Instance.ClearEvents += this.RelayClearEvents;
+				ServerDatabase.Instance.Restart += this.RelayRestart;
+				ServerDatabase.Instance.Shrink += this.RelayShrink;
+				ServerDatabase.Instance.CopyDB += this.RelayCopyDb;
+				ServerDatabase.Instance.BackupUpdated += this.RelayBackupUpdated;
+				ServerDatabase.Instance.ModemInitialize += this.RelayModemInitialize;
+				ServerDatabase.Instance.ModemConnect += this.RelayModemConnect;
+				ServerDatabase.Instance.ModemDisconnect += this.RelayModemDisconnect;
+				ServerDatabase.Instance.AlarmUpdated += this.RelayAlarmUpdated;
+				ServerDatabase.Instance.AntipassUpdated += this.RelayAntipassUpdated;
+				ServerDatabase.Instance.VitraxServerDeleted += this.RelayVitraxServerDeleted;
+				ServerDatabase.Instance.VitraxServerInserted += this.RelayVitraxServerInserted;
+				ServerDatabase.Instance.VitraxServerUpdated += this.RelayVitraxServerUpdated;
+				ServerDatabase.Instance.EntitiesChanged += this.RelayEntitiesChanged;
+				ServerDatabase.Instance.EventInserted += this.RelayEventInserted;
 				ServerDatabase.Instance.RecordStatus += this.OnRecordStatusChanged;
-				ServerDatabase.Instance.LanguageChanged += this.RelayGenericEvent39;
-				ServerDatabase.Instance.MessageInserted += this.RelaySystemEvent40;
-				ServerDatabase.Instance.LinkChanged += this.RelayLinkChanged41;
-				ServerDatabase.Instance.FullUploadInitialized += this.RelayFullUpload42;
-				ServerDatabase.Instance.HlxRequest += this.RelayHlxRequest43;
+				ServerDatabase.Instance.LanguageChanged += this.RelayLanguageChanged;
+				ServerDatabase.Instance.MessageInserted += this.RelayMessageInserted;
+				ServerDatabase.Instance.LinkChanged += this.RelayLinkChanged;
+				ServerDatabase.Instance.FullUploadInitialized += this.RelayFullUploadInitialized;
+				ServerDatabase.Instance.HlxRequest += this.RelayHlxRequest;
 				ServerDatabase.Instance.HlxUpdate += this.OnHlxUpdateReceived;
 				ServerDatabase.Instance.StartSearchHlx += this.OnDeviceIdReceived;
 				ServerDatabase.Instance.StartReceiveEventsHlx += this.OnDeviceIdAcknowledged;
 				ServerDatabase.Instance.StartFirmwareUpgradeHlx += this.OnFirmwareUpgradeReported;
 				ServerDatabase.Instance.HlxSystemStatusUpdate += this.OnSystemStatusReported;
 				ServerDatabase.Instance.HlxCommand += this.OnCommandReceived;
-				ServerDatabase.Instance.IniSettingsChanged += this.OnNotificationRaised;
+				ServerDatabase.Instance.IniSettingsChanged += this.RelayIniSettingsChanged;
 				ServerDatabase.Instance.HlxRemotePCActivation += this.OnRemotePcActivation;
-				ServerDatabase.Instance.ResetCounter += this.OnEntityChanged;
-				ServerDatabase.Instance.SnapshotAdded += this.OnEntityUpdated;
+				ServerDatabase.Instance.ResetCounter += this.RelayResetCounter;
+				ServerDatabase.Instance.SnapshotAdded += this.RelaySnapshotAdded;
 				ServerDatabase.Instance.HlxRestoreDefaultSettings += this.OnDefaultSettingsRestored;
-				ServerDatabase.Instance.HikVisionRecording += this.RelayEntityEvent56;
-				ServerDatabase.Instance.DoRestartSyncronization += this.RelayGenericEvent58;
-				ServerDatabase.Instance.HikVisionCommand += this.OnSignalRaised;
+				ServerDatabase.Instance.HikVisionRecording += this.RelayHikVisionRecording;
+				ServerDatabase.Instance.DoRestartSyncronization += this.RelayRestartSynchronization;
+				ServerDatabase.Instance.HikVisionCommand += this.RelayHikVisionCommand;
 				ServerDatabase.Instance.GetIsHikVisionRecording += this.IsHikVisionRecording;
-				ServerDatabase.Instance.DahuaCamera.DahuaCommand += this.OnSignalDispatched;
-				ServerDatabase.Instance.DahuaCamera.DahuaRecording += this.OnEntityRemoved;
+				ServerDatabase.Instance.DahuaCamera.DahuaCommand += this.RelayDahuaCommand;
+				ServerDatabase.Instance.DahuaCamera.DahuaRecording += this.RelayDahuaRecording;
 				ServerDatabase.Instance.DebugCommand += this.OnDebugCommandReceived;
-				ServerDatabase.Instance.DatabaseDisconnected += this.RelayGenericEvent64;
+				ServerDatabase.Instance.DatabaseDisconnected += this.RelayDatabaseDisconnected;
 			}
 		}
 	}

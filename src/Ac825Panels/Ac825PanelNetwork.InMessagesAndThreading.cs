@@ -1,7 +1,6 @@
 namespace Ac825Panels
 {
   using AccessControlNetworks;
-  using Ac825Panels2;
   using App.Access.TimeSync;
   using IdleCommands;
   using Brarenix.Musketeer.Server;
@@ -22,7 +21,7 @@ namespace Ac825Panels
   {
     #region Methods
     #region In Message
-    public bool SetClock(DateTime dlastChecked, int IdHardware)
+    public bool RequestFullUpload(DateTime dlastChecked, int IdHardware)
     {            
       RILCommonDebug.DBG("ACUnits", false);
 
@@ -230,7 +229,7 @@ namespace Ac825Panels
 
       // The token is read after the lock is released; StopPollingTask may set the source to null
       // in between.
-      Task.Run(CancelPendingTasks, this.GetCancellationSource().Token).ConfigureAwait(false);
+      Task.Run(RunPollLoop, this.GetCancellationSource().Token).ConfigureAwait(false);
     }
 
     /// <summary>
