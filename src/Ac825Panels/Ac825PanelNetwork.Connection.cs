@@ -1,7 +1,7 @@
 namespace Ac825Panels
 {
     using AccessControlNetworks;
-    using RT7fmqn84Ign4bW9pvU;
+    using Brarenix.Musketeer.Server.Messages.Common;
     using phPj2YczFGiwAGM3pY4;
     using ResetCommands;
     using StatusQueries;

@@ -19,7 +19,7 @@ using Mpav0Ncv03ErDC9YxoZ;
 using phPj2YczFGiwAGM3pY4;
 using dDGFaAnIXkiVShY5gOe;
 using fHw7dDKlAt7F0ZpMsH;
-using RT7fmqn84Ign4bW9pvU;
+using Brarenix.Musketeer.Server.Messages.Common;
 using T5S3IpnLQEaBqmUu7Si;
 using EchoTest;
 

@@ -40,7 +40,7 @@ namespace ValueCommands
             Command = (AC215Commands)0x12;
             ExpectedResponse = (AC215Commands)0x93;
             // Relay selects channel mode 3, otherwise 2.
-            SetKind((RT7fmqn84Ign4bW9pvU.ChannelMode)(isRelay ? 3 : 2));
+            SetKind((Brarenix.Musketeer.Server.Messages.Common.ChannelMode)(isRelay ? 3 : 2));
             Data = new byte[1];
             // Only the low byte is sent, so 300 goes out as 44, but GetByteValue still returns
             // 300.

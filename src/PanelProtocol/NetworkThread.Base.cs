@@ -120,7 +120,7 @@ namespace PanelProtocol
                                                 // message.
                                                 if (emp.Value != null && emp.Value.Count > 0)
                                                 {
-                                                    var setEmps = new UR89eTkcfAaeI5t4qjB.EmployeeCommand(emp.Key, dicPanels[grp.Key].Info.IdNetwork, dicPanels[grp.Key].Info.IdHardware, emp.Value.Select(e => new Employees.EmployeeEntry(e.Value)).ToList());
+                                                    var setEmps = new AcEmployeeMessages.EmployeeCommand(emp.Key, dicPanels[grp.Key].Info.IdNetwork, dicPanels[grp.Key].Info.IdHardware, emp.Value.Select(e => new Employees.EmployeeEntry(e.Value)).ToList());
 
                                                     if (setEmps != null)
                                                         messages.Add(setEmps);
