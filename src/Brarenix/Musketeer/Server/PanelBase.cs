@@ -37,11 +37,6 @@ namespace Brarenix.Musketeer.Server {
         private static readonly TimeSpan cancelPanelAntiPassOffset = new TimeSpan(0, 3, 0);
 
         /// <summary>
-        /// Locker.
-        /// </summary>
-        private static readonly object lockObject = new object();
-
-        /// <summary>
         /// The info of the panel.
         /// </summary>
         protected TPanelInfo pliInfo;
