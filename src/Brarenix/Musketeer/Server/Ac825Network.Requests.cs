@@ -71,10 +71,7 @@ namespace Brarenix.Musketeer.Server
 			if ( !dctPanels.ContainsKey(pnlid)) return false;
 			// The time message always targets the AC825 hardware panel, whatever pnlid is passed.
 			// The pnlid only gates the call through the ContainsKey check.
-			TimeSpan ts = new TimeSpan(dctPanels[(int)Ac825PanelInfo.IdHardware825].Info.lTimespanTicks);
-			if (Info.NetworkDaylight != null)
-				ts = ts.Add(Info.NetworkDaylight.GetTimespan());
-			return AddMessage(new UpdateTimeDateMessage(0, Info.ID, Ac825PanelInfo.IdHardware825, ts, automatic));
+			return AddMessage(new UpdateTimeDateMessage(0, Info.ID, Ac825PanelInfo.IdHardware825, PanelClockOffset(dctPanels[(int)Ac825PanelInfo.IdHardware825].Info), automatic));
 		}
 
 		public override bool AddRequestTime(int pnlid)
@@ -351,12 +348,7 @@ namespace Brarenix.Musketeer.Server
 					if (pan.PanelReadyForDownload())
 					{
 						//232 + day-light saving time
-						TimeSpan ts = new TimeSpan(pan.Info.lTimespanTicks);
-						// Daylight saving is added on top of the panel's stored offset only when
-						// the network defines it.
-						if (Info.NetworkDaylight != null)
-							ts = ts.Add(Info.NetworkDaylight.GetTimespan());
-						UpdateTimeDateMessage msg = new UpdateTimeDateMessage(0, Info.ID, Ac825PanelInfo.IdHardware825, ts, true);
+						UpdateTimeDateMessage msg = new UpdateTimeDateMessage(0, Info.ID, Ac825PanelInfo.IdHardware825, PanelClockOffset(pan.Info), true);
 						pan.Push(msg);
 					}
 					// The timestamp is refreshed even when the panel is not ready, so automatic

@@ -337,6 +337,15 @@ namespace Brarenix.Musketeer.Server
         }
 
         /// <summary>
+        /// The offset a panel's clock is set with: the panel's own offset, plus the network's
+        /// daylight saving time when the network defines it.
+        /// </summary>
+        protected TimeSpan PanelClockOffset(BasePanelInfo pi)
+        {
+            return new TimeSpan(pi.lTimespanTicks).Add(Info.NetworkDaylight?.GetTimespan() ?? new TimeSpan());
+        }
+
+        /// <summary>
         /// Does nothing unless the network is enabled. Otherwise it queues an INIT_PANEL download
         /// in the database; only AC215 and 825 panels are marked Initializing.
         /// </summary>

@@ -358,7 +358,7 @@ namespace Brarenix.Musketeer.Server
 		public override bool AddUpdateTime(int pnlid, bool automatic)
 		{
 			MoveFromBuffer(pnlid);
-			return dctPanels.ContainsKey(pnlid) && AddMessage(new UpdateTimeDateMessage(0, Info.ID, pnlid, new TimeSpan(dctPanels[pnlid].Info.lTimespanTicks).Add(Info.NetworkDaylight?.GetTimespan() ?? new TimeSpan()), automatic));
+			return dctPanels.ContainsKey(pnlid) && AddMessage(new UpdateTimeDateMessage(0, Info.ID, pnlid, PanelClockOffset(dctPanels[pnlid].Info), automatic));
 		}
 		public override bool AddRequestTime(int pnlid)
 		{
@@ -758,11 +758,10 @@ namespace Brarenix.Musketeer.Server
 			{
 				lock (objDictonaryLock)
 				{
-					TimeSpan nettime = Info.NetworkDaylight?.GetTimespan() ?? new TimeSpan();
 					foreach (Panel pnl in dctPanels.Values
 						.Where(pnl => pnl.PanelReadyForDownload() && !pnl.CameraARecordingNow && !pnl.CameraBRecordingNow))
 					{
-						pnl.Push(new UpdateTimeDateMessage(0, Info.ID, pnl.Info.IdHardware, new TimeSpan(pnl.Info.lTimespanTicks).Add(nettime), true));
+						pnl.Push(new UpdateTimeDateMessage(0, Info.ID, pnl.Info.IdHardware, PanelClockOffset(pnl.Info), true));
 					}
 				}
 				dLastTimeUpdate = DateTime.Now;
