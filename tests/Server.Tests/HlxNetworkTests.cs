@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
@@ -86,15 +88,16 @@ namespace Server.Tests
 		/// <summary>
 		/// The next event of that name, skipping the others (a bounded wait).
 		/// </summary>
-		private T Next<T>(string name) where T : EventArgs
+		private T Next<T>(string name, TimeSpan? within = null) where T : EventArgs
 		{
+			TimeSpan wait = within ?? Wait;
 			var watch = Stopwatch.StartNew();
 			Tuple<string, EventArgs> item;
-			while (raised.TryTake(out item, Wait - watch.Elapsed > TimeSpan.Zero ? Wait - watch.Elapsed : TimeSpan.Zero))
+			while (raised.TryTake(out item, wait - watch.Elapsed > TimeSpan.Zero ? wait - watch.Elapsed : TimeSpan.Zero))
 			{
 				if (item.Item1 == name) return (T)item.Item2;
 			}
-			throw new Xunit.Sdk.XunitException("no " + name + " within " + Wait);
+			throw new Xunit.Sdk.XunitException("no " + name + " within " + wait);
 		}
 
 		private HlxCommandResponseEventArgs Acknowledge(BaseHlxMessage msg)
@@ -133,6 +136,48 @@ namespace Server.Tests
 			Assert.Equal(1, status.ZoneOpen.Count(open => open));
 			Assert.False(status.Ready);
 			Assert.Equal(eArmMode.Disarmed, status.Arm);
+		}
+
+		[Fact]
+		public void APanelThatKeepsAnsweringWithBadFramesTimesOut()
+		{
+			// A line that answers every request with bytes that are no frame.
+			var noisy = new TcpListener(IPAddress.Loopback, 0);
+			noisy.Start();
+			new Thread(() =>
+			{
+				try
+				{
+					using (TcpClient client = noisy.AcceptTcpClient())
+					{
+						NetworkStream stream = client.GetStream();
+						var buffer = new byte[256];
+						while (stream.Read(buffer, 0, buffer.Length) > 0)
+							stream.Write(new byte[] { 1, 2, 3, 4 }, 0, 4);
+					}
+				}
+				catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			try
+			{
+				network = Listen(new HlxNetwork(new HLX40PanelInfo
+				{
+					ID = Interlocked.Increment(ref nextId),
+					AuthCode = new byte[] { 0x12, 0x34 },
+					wType = eHlxNetworkType.IP,
+					wIp = new byte[] { 127, 0, 0, 1 },
+					iPort = ((IPEndPoint)noisy.LocalEndpoint).Port,
+					bEnabled = true
+				}));
+				network.StartPooling();
+				// The panel information request has three tries of 9 s, and the first bad answer
+				// refunds one.
+				Assert.NotNull(Next<TimeOutNowEventArgs>("TimeOutNow", TimeSpan.FromSeconds(60)));
+			}
+			finally
+			{
+				noisy.Stop();
+			}
 		}
 
 		[Fact]

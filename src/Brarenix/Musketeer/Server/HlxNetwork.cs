@@ -931,6 +931,8 @@ namespace Brarenix.Musketeer.Server
 
                 // Set the max amount of retries
                 Int32 retries = bSearchingBaudrate || msg.Pooling ? 1 : 3;
+                // A malformed answer refunds a try once per message.
+                Int32 refunds = 1;
                 msgLastCommand = msg;
 
                 // The message number wraps from 255 to 0 and is bumped once per message, not once
@@ -984,10 +986,10 @@ namespace Brarenix.Musketeer.Server
                             {
                                 RILCommonDebug.DBG("Bad answer", false, MODULE_NAME, Tracer.TAG, 841);
                             }
-                            // A malformed answer refunds the attempt; only silent timeouts use up
-                            // retries. A panel that keeps sending bad frames keeps the loop
-                            // running.
-                            retries++;
+                            // The first malformed answer refunds the attempt; later ones use up
+                            // retries, so a panel that keeps sending bad frames runs out of them.
+                            if (refunds-- > 0)
+                                retries++;
                         }
                     }
                 }
