@@ -56,19 +56,14 @@ namespace PanelEvents
                             // Null and zero-length records are skipped before byte 5 is read.
                             foreach (byte[] b in e.Events.Where(evnt => evnt != null && evnt.Length > 0))
                             {
+                                // The wait-buffer status array is parallel to Events, so each
+                                // record takes the slot at its own position.
+                                iEventIndexFromArray = Array.IndexOf(e.Events, b);
                                 // Only if b[5] is different from 0...
                                 if ((b[5] != 0) && (b[5] > (byte)eEventType.Area && b[5] < (byte)eEventType.System_Event_Z200 ))
                                 {
-                                    // The index into the wait-buffer status array counts only the
-                                    // events stored so far, because it is advanced just for
-                                    // records that pass the type filter.
                                     EventPanelInfo EventInfo = ProcessPanelEvent(networkInterface, b, iEventIndexFromArray, e.SntpTime(), e.N300WaitBufStatus()[iEventIndexFromArray], e.DataSizeOfEventsCommand(), e.BufferFlashUsage());
                                     InsertEventToFinalTable(networkInterface, EventInfo);
-
-                                    // This is advanced only for stored events and not for skipped
-                                    // or empty records, so skipped records do not use up a
-                                    // wait-buffer slot.
-                                    iEventIndexFromArray++;
 
                                     if (EventInfo != null)
                                     {

@@ -172,6 +172,17 @@ namespace Server.Tests
 					EventPanelInfo stored = db.DB.GetEventsAll(at.AddMinutes(-2), DateTime.Now.AddMinutes(1)).SingleOrDefault(e => e.IdPanel == panel.ID && e.iEventType == 51);
 					Assert.NotNull(stored);
 					Assert.Equal(1, stored.iEventNum);
+
+					// In the next answer an event of a type the engine does not handle (5) comes
+					// first: the input event after it keeps its own number (3).
+					lock (sim.Network)
+					{
+						sp.Events.Enqueue(Ac215Event(at, 5, 0, 1));
+						sp.Events.Enqueue(Ac215Event(at, 51, 0, 2));
+					}
+					EventPanelInfo second = null;
+					Assert.True(Wait(() => (second = db.DB.GetEventsAll(at.AddMinutes(-2), DateTime.Now.AddMinutes(1)).SingleOrDefault(e => e.IdPanel == panel.ID && e.iEventType == 51 && e.iEventNum != 1)) != null), "second event not stored");
+					Assert.Equal(3, second.iEventNum);
 				}
 				finally
 				{

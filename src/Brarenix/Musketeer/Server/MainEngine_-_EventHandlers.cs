@@ -265,6 +265,9 @@ namespace Brarenix.Musketeer.Server
                         // Null and empty event arrays are skipped before byte 5 is read.
                         foreach (var evnt in args.Events.Where(evnt => evnt != null && evnt.Length != 0))
                         {
+                            // EventsNum is parallel to Events, so each event takes the number at
+                            // its own position, whatever was skipped before it.
+                            eventIndex = Array.IndexOf(args.Events, evnt);
                             // Only events whose byte 5 lies from 17 to 207 are processed; the
                             // nonzero test is already covered by the range.
                             if (evnt[5] != 0
@@ -275,10 +278,6 @@ namespace Brarenix.Musketeer.Server
 
                                 AccessDeniedCheck(panel, evInfo);                                
 
-                                // eventIndex counts only the processed events, while EventsNum is
-                                // indexed by it, so skipped entries do not consume a counter slot.
-                                eventIndex++;
-                                
                                 // LastEvent only moves forward, and never to a time in the future,
                                 // so a panel clock running ahead cannot push it past now.
                                 if (evInfo != null && panel.LastEvent < evInfo.dtEventReal && evInfo.dtEventReal < DateTime.Now)
