@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.VitraxLib;
 using Stubs;
 using Stubs.Ac215;
@@ -98,6 +102,95 @@ namespace Server.Tests
 
 				db.DB.DeletePanel(panel);
 				Assert.True(Wait(() => network.Panels.All(p => p.BaseInfo.ID != panel.ID)), "deleted panel still on its network");
+			}
+		}
+
+		/// <summary>
+		/// A network that only notes the threads that poll it.
+		/// </summary>
+		private sealed class PolledNetwork : IAcNetwork
+		{
+			public readonly ConcurrentBag<int> Pollers = new ConcurrentBag<int>();
+			public PolledNetwork(int id) { Info = new NetworkInfo { ID = id, tDesc = "Polled" }; }
+			public void Pool() { Pollers.Add(Thread.CurrentThread.ManagedThreadId); }
+			public bool Enabled { get { return true; } set { } }
+			public BaseNetworkInfo Info { get; set; }
+			public void Dispose() { }
+#pragma warning disable CS0067
+			public event EventHandler<AnswerAck80EventArgs> AnswerAck80;
+			public event EventHandler<AnswerEventsEventArgs> AnswerEvents;
+			public event EventHandler<AnswerFirmVerEventArgs> AnswerFirmVer;
+			public event EventHandler<AnswerFirmwareEventArgs> AnswerFirmwareAck;
+			public event EventHandler<AnswerTimeEventArgs> AnswerTime;
+			public event EventHandler<AnswerUsersStatusEventArgs> AnswerUsersStatus;
+			public event EventHandler<EventNumChangedEventArgs> EventNumChanged;
+			public event EventHandler<FirmwareProgrammingEventArgs> FirmwareProgrammingStatus;
+			public event EventHandler<LinkedMessageFinishedEventArgs> LinkedMessageFinished;
+			public event EventHandler<ManualOperationStateEventArgs> ManualOperationState;
+			public event EventHandler<EventArgs> NetworkFailed;
+			public event EventHandler<PanelDetectedEventArgs> PanelDetected;
+			public event EventHandler<SearchExtensionManualEventArgs> _ehSearchExtensionManual;
+			public event EventHandler<PanelFailedEventArgs> PanelFailed;
+			public event EventHandler<EntityEventArgs> PanelFailCanceled;
+			public event EventHandler<StatusChangedEventArgs> PanelStatusChanged;
+			public event EventHandler<StatusChangedEventArgs> StatusChanged;
+			public event EventHandler<TimeOutNowEventArgs> TimeOutNow;
+			public event EventHandler<TransportStateEventArgs> TransportState;
+			public event EventHandler<FullUploadEventArgs> FullUploadStatus;
+			public event EventHandler<EventArgs> PanelsUpdated;
+			public event EventHandler<ManualOperationStateEventArgs> FirmwareProgrammAC825ExtensionsState;
+#pragma warning restore CS0067
+			public bool Connected { get { throw new NotSupportedException(); } }
+			public IEnumerable<IPanel> Panels { get { throw new NotSupportedException(); } }
+			public long DownloadsNum { get { throw new NotSupportedException(); } }
+			public int UpgradePanels { get { throw new NotSupportedException(); } }
+			public long UpgradeMessages { get { throw new NotSupportedException(); } }
+			public long TotalUpgradeMessages { get { throw new NotSupportedException(); } }
+			public IPanel this[int id] { get { throw new NotSupportedException(); } }
+			public ConnectionStatistics ConnectionStatistics { get { throw new NotSupportedException(); } }
+			public void StopNetwork() { throw new NotSupportedException(); }
+			public void UpdateTimeDate() { throw new NotSupportedException(); }
+			public void StopPooling(bool p) { throw new NotSupportedException(); }
+			public void StartPooling() { throw new NotSupportedException(); }
+			public void AddGlobalAntipass(GlobalAntipUserSlotInfo info) { throw new NotSupportedException(); }
+			public bool AddMessage(DownloadInfo dwn) { throw new NotSupportedException(); }
+			public bool AddMessages(DownloadInfo[] dwn) { throw new NotSupportedException(); }
+			public bool AddFirmwareRequest(int pnlid, bool isdouble, eACType eACType) { throw new NotSupportedException(); }
+			public bool AddSearchExtensionManualRequset(int pnlid) { throw new NotSupportedException(); }
+			public bool AddUpdateTime(int pnlid, bool automatic = false) { throw new NotSupportedException(); }
+			public bool AddRequestTime(int pnlid) { throw new NotSupportedException(); }
+			public bool AddManualOperation(ManualOperaionInfo manual, int pnlid) { throw new NotSupportedException(); }
+			public bool AddRequestUserStatus(int pnlid, int[] usrs, bool savetodb = false) { throw new NotSupportedException(); }
+			public bool AddFullAreaMessage(int pnlid, byte subgrp, bool full, AccAreaInfo acc) { throw new NotSupportedException(); }
+			public bool AddFirmwareUpgrade(int pnlid, string firmware) { throw new NotSupportedException(); }
+			public bool AddFirmwareUpgradeExtensions(int pnlid, string firmware, int[] extIds, string frmwareVersion) { throw new NotSupportedException(); }
+			public void AddConfigurationModeAC825(bool conf) { throw new NotSupportedException(); }
+			public void ChangeLanguage(LanguageChangedEventArgs args) { throw new NotSupportedException(); }
+			public void ReadIniSettings() { throw new NotSupportedException(); }
+			public void UpdatePanel(BasePanelInfo info) { throw new NotSupportedException(); }
+			public string GetStatus() { throw new NotSupportedException(); }
+		}
+
+		[Fact]
+		public void ANetworkAddedJustAfterTheLastIsRemovedIsPolledByOneLoop()
+		{
+			NetworksManager.Instance.RemoveAll();
+			var first = new PolledNetwork(9101);
+			NetworksManager.Instance.Add(first);
+			Assert.True(Wait(() => !first.Pollers.IsEmpty), "network not polled");
+			NetworksManager.Instance.Remove(first.Info.ID);
+			var second = new PolledNetwork(9102);
+			NetworksManager.Instance.Add(second);
+			try
+			{
+				// The loop that polled the first network wakes within 10 s and ends; the loop
+				// started for the second goes on alone.
+				Thread.Sleep(12000);
+				Assert.Single(second.Pollers.Distinct());
+			}
+			finally
+			{
+				NetworksManager.Instance.Remove(second.Info.ID);
 			}
 		}
 

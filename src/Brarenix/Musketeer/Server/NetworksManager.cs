@@ -21,6 +21,11 @@ namespace Brarenix.Musketeer.Server
         private bool ContinuePooling { get; set; }
 
         /// <summary>
+        /// The number of the poll loop started last; an older loop ends when it wakes.
+        /// </summary>
+        private int poolingRun;
+
+        /// <summary>
         /// Single instance, created by the static constructor.
         /// </summary>
         private static readonly NetworksManager instance;
@@ -102,7 +107,8 @@ namespace Brarenix.Musketeer.Server
                     // the replaced instance is not disposed here.
                     _networks[((BaseEntityInfo)network.Info).ID] = network;
                     // Polling starts only when the flag is off, so repeated adds queue a single
-                    // poll loop. After the flag is cleared, the next add starts a new one.
+                    // poll loop. After the flag is cleared, the next add starts a new one, and a
+                    // loop still asleep from before ends when it wakes.
                     if (!ContinuePooling)
                     {
                         StartPoolingThreads();
@@ -200,7 +206,7 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.DBG("Server Start, Enter...   ", false, "StartPoolingThreads()", "NetworksManager");
 
-                ThreadPool.QueueUserWorkItem(new WaitCallback(PoolAllNetworks));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(PoolAllNetworks), ++poolingRun);
                 //start the Network Sync Threads...
                 NetworkConnectionStatusManager.Instance.Start();
             }
@@ -231,8 +237,9 @@ namespace Brarenix.Musketeer.Server
                     Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo((int)ServerDatabase.Instance.CurLanguage);
 
 
-                    // This is a do-while, so at least one pass runs. The flag is checked only
-                    // after the sleep, so a stop takes effect up to 10 or 30 seconds later.
+                    // This is a do-while, so at least one pass runs. The flag and the loop's
+                    // number are checked only after the sleep, so a stop takes effect up to 10 or
+                    // 30 seconds later.
                     do
                     {
                         if (!ServerDatabase.Instance.GetConnectionCreated())
@@ -256,7 +263,7 @@ namespace Brarenix.Musketeer.Server
                             Thread.Sleep(10 * 1000);
                         }
                     }
-                    while (ContinuePooling);
+                    while (ContinuePooling && (int)state == poolingRun);
                 }
                 catch (Exception ex)
                 {
