@@ -223,7 +223,13 @@ namespace Server.Tests
 				"server or camera not loaded, or not connected");
 			Assert.Contains("Connect", loaded.Commands);
 
+			CameraViTraxInfo door = client.InsertCameraViTrax(new CameraViTraxInfo { tDesc = "Door", ServerVitraxId = server.ID, tCameraIdent = "cam-door" });
+			Assert.True(Wait(() => loaded[door.ID] != null), "added camera not loaded");
 			client.DeleteCameraViTrax(camera.ID);
+			Assert.True(Wait(() => loaded[camera.ID] == null), "deleted camera still on its server");
+			// The cameras left on the server, deleted all at once, leave the running server too.
+			client.DeleteCameraViTraxByVitraxServer(server.ID);
+			Assert.True(Wait(() => loaded[door.ID] == null), "deleted cameras still on their server");
 			client.DeleteTraxServer(server.ID);
 			Assert.True(Wait(() => !loaded.Connected), "deleted server still connected");
 			Assert.Contains("Dispose", loaded.Commands);

@@ -204,8 +204,9 @@ namespace Brarenix.Musketeer.Server
                     List<int> panels = new List<int>();
                     List<BaseEntityInfo> send = new List<BaseEntityInfo>() { GetTraxServerByID(ServerVitraxId) };
                     // Panels are de-duplicated lazily by ID as the query is enumerated, so each
-                    // affected panel appears once after the server in the event payload.
-                    foreach (NetworkInfo n in cameras.Select(x => GetNetworkByCamera(x.ID)).Where(x => !panels.Contains(x.ID)))
+                    // affected panel appears once after the server in the event payload. A camera
+                    // that is no network's camera adds none.
+                    foreach (NetworkInfo n in cameras.Select(x => GetNetworkByCamera(x.ID)).Where(x => x != null && !panels.Contains(x.ID)))
                     {
                         panels.Add(n.ID);
                         send.Add(n);
