@@ -133,6 +133,32 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void AWriteTheDatabaseRefusesReachesTheWcfClientAsAFault()
+		{
+			ISite sites = HostingFixture.Facade<ISite>();
+			int site = sites.InsertSite(new SiteInfo { tDesc = "Wcf site" });
+			IEmployeeUserField fields = HostingFixture.Facade<IEmployeeUserField>();
+			var field = new EmployeeUserFieldInfo { IdEmployee = 7201, IdField = 1, tValue = "blue" };
+			fields.UpdateEmployeeUserField(field);
+			// The database refuses to delete a site or to store a user's field.
+			db.QueryFile("CREATE TRIGGER NoSiteDelete BEFORE DELETE ON Sites BEGIN SELECT RAISE(ABORT, 'refused'); END");
+			db.QueryFile("CREATE TRIGGER NoUserField BEFORE INSERT ON EmployeeUserFields BEGIN SELECT RAISE(ABORT, 'refused'); END");
+			try
+			{
+				Assert.ThrowsAny<FaultException>(() => sites.DeleteSite(site));
+				Assert.NotNull(db.DB.GetSiteById(site));
+				field.tValue = "green";
+				Assert.ThrowsAny<FaultException>(() => fields.UpdateEmployeeUserField(field));
+			}
+			finally
+			{
+				db.QueryFile("DROP TRIGGER NoSiteDelete");
+				db.QueryFile("DROP TRIGGER NoUserField");
+				db.DB.DeleteSite(site);
+			}
+		}
+
+		[Fact]
 		public void AClientAddsAnHlxPanelSendsItBackWithAChangedSettingAndRestoresItsDefaults()
 		{
 			RemoveNetworks();

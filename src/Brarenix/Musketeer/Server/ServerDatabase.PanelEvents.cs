@@ -13,8 +13,7 @@ namespace Brarenix.Musketeer.Server
 	public sealed partial class ServerDatabase : ACDAL.IServerDB, ACCSInterface.IAccessGrp, ACCSInterface.IGeneralCComm, ACCSInterface.IACComm, ACCSInterface.ICards, ACCSInterface.IDepartment, ACCSInterface.IDoors, ACCSInterface.IHasAlarm, ACCSInterface.IEmployees, ACCSInterface.IEvent, ACCSInterface.IHoliday, ACCSInterface.IMessage, ACCSInterface.INetworks, ACCSInterface.IPanels, ACCSInterface.IReaders, ACCSInterface.ITimeZone, ACCSInterface.IOperator, ACCSInterface.IAccReaderTZ, ACCSInterface.IProtocol, ACCSInterface.IAreaReader, ACCSInterface.IAccessArea, ACCSInterface.IStatusMap, ACCSInterface.ISiteCode, ACCSInterface.IInput, ACCSInterface.IOutput, ACCSInterface.IInputGroup, ACCSInterface.IOutputGroup, ACCSInterface.IInputPanel, ACCSInterface.IOutputPanel, ACCSInterface.ILinksPanel, ACCSInterface.ILinkAlarmPC, ACCSInterface.IAntipReader, ACCSInterface.IGlobalAp, ACCSInterface.ISlot, ACCSInterface.IDownload, ACCSInterface.IEmployeeUserField, ACCSInterface.IBackup, ACCSInterface.IRun, ACCSInterface.IColor, ACCSInterface.IUserField, ACCSInterface.IUserFieldList, ACCSInterface.ICompanyDetails, ACCSInterface.IPanelFilter, ACCSInterface.IAlarm, ACCSInterface.IViTraxServer, ACCSInterface.ICameraViTrax, ACCSInterface.ICameraOptions, ACCSInterface.ICameraSnapshots, ACCSInterface.IReaderAccess, ACCSInterface.IDoorWarning, ACCSInterface.INetworksDaylight, ACCSInterface.IEventFilter, ACCSInterface.IHlxPanel, ACCSInterface.IHlxAutomationSettings, ACCSInterface.IHlxMessage, ACCSInterface.IHlxZone, ACCSInterface.IHlxEnrollment, ACCSInterface.IHlxDelays, ACCSInterface.IHlxAutoArming, ACCSInterface.IHlxSirens, ACCSInterface.IHlxGeneralSecurity, ACCSInterface.IHlxExtendedOption, ACCSInterface.IHlxCommunication, ACCSInterface.IHlxGprs, ACCSInterface.IHlxPrivateReporting, ACCSInterface.IHlxCentralStation, ACCSInterface.IHlxMiscellaneous, ACCSInterface.IHlxProtocol, ACCSInterface.IHlxSecurity, ACCSInterface.IHlxEvent, ACCSInterface.IHLXACLink, ACCSInterface.IHLXACLinkVideoPopup, ACCSInterface.IHLXDoorRemoteActivation, ACCSInterface.IHLXReaderRemoteActivation, ACCSInterface.IUserGroupCarParking, ACCSInterface.IExtraAction, ACCSInterface.ITASchedule, ACCSInterface.ITAPayment, ACCSInterface.ITABreak, ACCSInterface.ITATimegroup, ACCSInterface.ITAReaders, ACCSInterface.ITAReport, ACCSInterface.ITAPreview, ACCSInterface.ITAEvents, ACCSInterface.ITADetails, ACCSInterface.IReaderRuleData, ACCSInterface.IReaderFormat, ACCSInterface.IReaderFormatRules, ACCSInterface.IUserCardAndCardGroup, ACCSInterface.ICardAutomations, ACCSInterface.ICardClubDesign, ACCSInterface.IUserStatus, ACCSInterface.IHikVisionServer, ACCSInterface.IHikVisionCamera, ACCSInterface.IInterlink, ACCSInterface.ICardDesignField, ACCSInterface.ITimeKeeper, ACCSInterface.ISite, ACCSInterface.ILprServer, ACCSInterface.IVehicle, ACCSInterface.IVehicleManufactor, ACCSInterface.IVehicleType, ACCSInterface.IVehicleAccessGroup, ACCSInterface.IVehicleAccessGrpCameraTZ, ACCSInterface.ILPROutput
 	{
 
-		// Write-only wrappers like this one log the error and swallow it. The caller cannot tell
-		// whether the update was applied.
+		// A failed update is logged and reaches the caller, so it is not taken for saved.
 		public void UpdateEmployeeUserField(EmployeeUserFieldInfo field)
 		{
 			EnsureReadyAndTrack("UpdateEmployeeUserField");
@@ -25,6 +24,7 @@ namespace Brarenix.Musketeer.Server
 			catch (Exception ex)
 			{
 				RILCommonDebug.ErrorLog(ex, true, "UpdateEmployeeUserField", "Brarenix.Server.DB.cs", 4475);
+				throw;
 			}
 		}
 

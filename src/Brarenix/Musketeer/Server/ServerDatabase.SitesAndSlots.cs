@@ -176,12 +176,13 @@ namespace Brarenix.Musketeer.Server
             try
             {
                 // Writes are not retried, because repeating a write could apply it twice. A
-                // failure is only logged, and the caller sees success.
+                // failure is logged and reaches the caller, so the site is not taken for deleted.
                 SiteDB.Instance.DeleteSite(id);
             }
             catch (Exception ex)
             {
                 RILCommonDebug.ErrorLog(ex, true, RILCommonDebug.GetCallerFunction(0), "DBJava.cs", 11431);
+                throw;
             }
 
         }
