@@ -76,8 +76,6 @@ namespace Brarenix.Musketeer.Server
 			}
 		}
 
-		private object syncMoveBuffer = new object();
-
 		internal void OnMainTimerTick(object sender, EventArgs args)
 		{
 			try
@@ -1429,7 +1427,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				lock (syncMoveBuffer)
+				lock (objPanelBufferLock)
 				{
 					if (lstPanelBuffer.Count > 0)
 					{
