@@ -24,12 +24,13 @@ namespace App.Backup
         {
             if (FeatureToggles.IsEnabled(1276))
             {
+                string dbFilePath = null;
                 try
                 {
                     RILCommonDebug.DBG("Restoring functional DB", false, "RestoreDbTable", "Execute", 27);
                     // Read the current path before it is overwritten below, since it is the copy
                     // source.
-                    string dbFilePath = IniFile.GetValue("DATABASE", "FilePath");
+                    dbFilePath = IniFile.GetValue("DATABASE", "FilePath");
                     IniFile.SetValue("DATABASE", backupFile);
                     IniFile.SaveIniFile();
                     // The reader is closed before the copy so the file is not in use while it is
@@ -39,8 +40,14 @@ namespace App.Backup
                 }
                 catch (Exception e)
                 {
-                    // Any failure is logged and the database is flagged for restart.
+                    // Any failure is logged, the saved path is set back to the current file if
+                    // it was read, and the database is flagged for restart.
                     RILCommonDebug.ErrorLog(e, true, "RestoreDbTable", "Execute", 37);
+                    if (dbFilePath != null)
+                    {
+                        IniFile.SetValue("DATABASE", dbFilePath);
+                        IniFile.SaveIniFile();
+                    }
                     DB.RestartDb = true;
                 }
             }
