@@ -21,7 +21,7 @@ namespace ExportDatabaseTasks
         private readonly bool _brarenixDbOnly;
 
         public ExportDatabaseTask(string summaryFile, bool activeTimeZones, bool otisExtensions, bool brarenixDbOnly) {
-            dbaAction = eDataBaseAction.ExportTZ;
+            dbaAction = eDataBaseAction.Exporting;
             _summaryFile = summaryFile;
             _activeTimeZones = activeTimeZones;
             _otisExtensions = otisExtensions;
