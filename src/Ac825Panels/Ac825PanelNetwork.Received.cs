@@ -720,7 +720,7 @@ namespace Ac825Panels
                         Boolean bEn8xx = ldpLastUploadedPanelInfo.bEnabled;
                         // A panel already in firmware progress keeps its status and is not written
                         // to the database.
-                        if (ldpLastUploadedPanelInfo.wStatus != (int)NetworkStatuses.FIRMWAREINPROGRESS)
+                        if (ldpLastUploadedPanelInfo.wStatus != (int)NetworkStatuses.FIREMWAREINPROGRESS)
                         {
                             ldpLastUploadedPanelInfo.wStatus = bFirmwareError ? (byte)NetworkStatuses.FIREMWAREINPROGRESS : GetPanelStatus(ldpLastUploadedPanelInfo, false);
                             ldpLastUploadedPanelInfo.bEnabled = ldpLastUploadedPanelInfo.bEnabled && ldpLastUploadedPanelInfo.bVersionOK;
