@@ -109,7 +109,10 @@ namespace Server.Tests
 		{
 			Assert.True(Wait(() => NetworksManager.Instance.IsNetworkExist(networkId)), "network " + networkId + " not loaded");
 			IAcNetwork network = NetworksManager.Instance.GetNetwork(networkId);
-			Assert.True(Wait(() => network.Connected, 10000), "network " + networkId + " not connected");
+			// The networks are polled every 10 s. An AC-825 network is registered before its
+			// panels are loaded, so its first pass may find no panel and return; it connects on
+			// the next pass, and its link is up some seconds after that.
+			Assert.True(Wait(() => network.Connected, 20000), "network " + networkId + " not connected");
 			Assert.True(Wait(sent, 10000), "configuration of network " + networkId + " not sent");
 			return network;
 		}
