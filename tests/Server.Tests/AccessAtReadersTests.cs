@@ -172,6 +172,8 @@ namespace Server.Tests
 				int user = User("Cid", panel, 5, counted: true);
 				park = db.DB.InsertAccessArea(new AccAreaInfo { tDesc = "Car park", tDescCarParking = "Car park", IsParking = true, iCarParkingMaxCounter = 40,
 					AreaReaders = new[] { new AreaReaderInfo { IdReader = reader.ID, IdPanel = panel.ID } } });
+				// The car comes once the engine has taken the car park and told the clients (its batches may overlap).
+				Assert.NotNull(client.Take<EntitiesChangedEventArgs>(EventType.EntitiesChanged, e => e.Type == EntityType.AccessArea));
 
 				// The panel counts the passage down, from the user's 5 to 4 (its counter flag on).
 				lock (sim.Network)
