@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.BrarenixSystemEventArgs;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Server.Tests
@@ -126,6 +128,30 @@ namespace Server.Tests
 				DB.DownloadInserted -= onQueued;
 				DB.EntitiesChanged -= onChanged;
 			}
+		}
+
+		[Fact]
+		public void AStateStoredWhileAClientDeletesTheNetworkDoesNotBringItBack()
+		{
+			// The engine stores a network's state while a client's delete is being written; the
+			// state waits for the delete, and the network stays deleted.
+			BaseNetworkInfo net = NewNetwork();
+			var engine = new Thread(() => DB.UpdateNetworkStatus(net.ID, eNetworkStatus.Normal));
+			using (var con = new SqliteConnection("Data Source=" + fixture.DatabaseFile + ";Version=3"))
+			{
+				con.Open();
+				using (var begin = new SqliteCommand("BEGIN IMMEDIATE", con))
+					begin.ExecuteNonQuery();
+				engine.Start();
+				Thread.Sleep(500);
+				using (var delete = new SqliteCommand("DELETE FROM Networks WHERE ID = @id; COMMIT", con))
+				{
+					delete.Parameters.AddWithValue("@id", net.ID);
+					delete.ExecuteNonQuery();
+				}
+			}
+			Assert.True(engine.Join(10000), "state not stored");
+			Assert.Null(DB.GetNetworkById(net.ID));
 		}
 
 		[Fact]

@@ -280,6 +280,27 @@ namespace Brarenix.Musketeer.Server.ACDAL
 			}
 		}
 
+		/// <summary>
+		/// Reads the entity of an id, changes it and stores it again in one transaction, so that a
+		/// row deleted or stored anew meanwhile is neither brought back nor overwritten with what
+		/// was read before. Null when the table holds no such id.
+		/// </summary>
+		protected TInfo Change<TInfo>(string table, int id, Action<TInfo> change) where TInfo : class
+		{
+			TInfo info = null;
+			using (SqliteConnection con = Open())
+				InTransaction(con, () =>
+				{
+					using (SqliteCommand cmd = Command(con, "SELECT Data FROM " + table + " WHERE ID = @p0", new object[] { id }))
+						info = cmd.ExecuteScalar() is byte[] data ? (TInfo)Deserialize(data) : null;
+					if (info == null)
+						return;
+					change(info);
+					Execute(con, "UPDATE " + table + " SET Data = @p1 WHERE ID = @p0", id, Serialize(info));
+				});
+			return info;
+		}
+
 		protected int Delete(string table, string where, params object[] values)
 		{
 			return Execute("DELETE FROM " + table + " WHERE " + where, values);

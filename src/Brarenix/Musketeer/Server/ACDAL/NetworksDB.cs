@@ -162,11 +162,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public void UpdateNetworkStatus(int id, eNetworkStatus status)
 		{
-			BaseNetworkInfo info = GetNetworkById(id);
-			if (info == null)
-				return;
-			info.wStatus = (byte)status;
-			Save("Networks", info);
+			Change<BaseNetworkInfo>("Networks", id, info => info.wStatus = (byte)status);
 		}
 
 		/// <summary>

@@ -194,6 +194,17 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		}
 
 		/// <summary>
+		/// Changes a stored panel in one transaction (BaseDB.Change).
+		/// </summary>
+		private BasePanelInfo ChangeStored(int id, Action<BasePanelInfo> change)
+		{
+			BasePanelInfo panel = Change("Panels", id, change);
+			if (panel == null)
+				throw new ArgumentException("No panel " + id);
+			return panel;
+		}
+
+		/// <summary>
 		/// Stores a new panel with the readers of its model and its event filter, sets the
 		/// antipassback of its readers and the interlock of its doors (one flag each, in number
 		/// order), queues its configuration for its network and returns it with its id. A second
@@ -356,9 +367,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
 		public void PanelDisabledByID(int id)
 		{
-			BasePanelInfo panel = Stored(id);
-			panel.bEnabled = false;
-			Store(panel);
+			BasePanelInfo panel = ChangeStored(id, p => p.bEnabled = false);
 			Changed(EntityAction.Update, panel);
 		}
 
@@ -381,9 +390,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public void UpdatePanelStatus(BasePanelInfo info)
 		{
-			BasePanelInfo panel = Stored(info.ID);
-			panel.wStatus = info.wStatus;
-			Store(panel);
+			ChangeStored(info.ID, panel => panel.wStatus = info.wStatus);
 		}
 
 		/// <summary>
@@ -391,10 +398,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public void UpdateEventNum(int pnlid, int evntnum, int fullupload)
 		{
-			BasePanelInfo panel = Stored(pnlid);
-			panel.iEventNum = evntnum;
-			panel.iFullUploadNum = fullupload;
-			Store(panel);
+			ChangeStored(pnlid, panel =>
+			{
+				panel.iEventNum = evntnum;
+				panel.iFullUploadNum = fullupload;
+			});
 		}
 
 		/// <summary>
@@ -402,9 +410,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public void UpdateEventNum(int pnlid, int fullupload)
 		{
-			BasePanelInfo panel = Stored(pnlid);
-			panel.iFullUploadNum = fullupload;
-			Store(panel);
+			ChangeStored(pnlid, panel => panel.iFullUploadNum = fullupload);
 		}
 
 		/// <summary>
@@ -412,18 +418,13 @@ namespace Brarenix.Musketeer.Server.ACDAL
 		/// </summary>
 		public void MassUpdateEventNum(Dictionary<int, int> dct)
 		{
-			foreach (BasePanelInfo panel in GetPanelsByIds(dct.Keys))
-			{
-				panel.iEventNum = dct[panel.ID];
-				Store(panel);
-			}
+			foreach (KeyValuePair<int, int> num in dct)
+				Change<BasePanelInfo>("Panels", num.Key, panel => panel.iEventNum = num.Value);
 		}
 
 		public void UpdatePanelClock(int pnlid, DateTime dtPanelClock)
 		{
-			BasePanelInfo panel = Stored(pnlid);
-			panel.dtPanelClock = dtPanelClock;
-			Store(panel);
+			ChangeStored(pnlid, panel => panel.dtPanelClock = dtPanelClock);
 		}
 
 		/// <summary>
