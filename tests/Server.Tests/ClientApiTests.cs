@@ -42,6 +42,9 @@ namespace Server.Tests
 
 		public HostingFixture()
 		{
+			// The host's HTTP listener closes a connection idle for 15 s. A client that reuses one
+			// at that moment has its call reset, so the clients let theirs go after 10 s.
+			ServicePointManager.MaxServicePointIdleTime = 10000;
 			RemotingPort = FreePort();
 			SettingsStore.SetValue("RemotingPort", RemotingPort.ToString());
 			HostingManager.GetInstance().StartHosting();
