@@ -1195,7 +1195,10 @@ namespace Brarenix.Musketeer.Server
 					}
 					lock (objModemLock)
 					{
-						mcmCommand = ModemCommand.Nothing;
+						// A command set since this one was taken (the timer's dial) is kept for
+						// the next pass.
+						if (mcmCommand == mcm)
+							mcmCommand = ModemCommand.Nothing;
 					}
 				}
 				if (conConnection != null)
